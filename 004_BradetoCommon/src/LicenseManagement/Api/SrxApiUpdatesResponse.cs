@@ -1,0 +1,20 @@
+using System.Net;
+
+namespace Bradeto.Common.LicenseManagement.Api
+{
+    /// <summary>
+    /// Adds an HTTP status to the base response.
+    /// </summary>
+    public class SrxApiUpdatesResponse : SrxApiResponse
+    {
+        public SrxApiUpdatesResponse()
+        {
+        }
+
+        /// <summary>
+        /// Starts as OK, so it reads as success unless the caller changes it.
+        /// </summary>
+        public HttpStatusCode StatusCode { get; set; } = HttpStatusCode.OK;
+    }
+
+}

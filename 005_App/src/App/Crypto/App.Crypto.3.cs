@@ -1,0 +1,1151 @@
+using System;
+namespace App.Crypto
+{
+    internal class StringPair : ICloneable
+    {
+        private TextBuffer first = new TextBuffer();
+        private TextBuffer second = new TextBuffer();
+        public StringPair()
+        {
+        }
+        public StringPair(string firstValue, string secondValue)
+        {
+            first._8tc(firstValue);
+            second._8tc(secondValue);
+        }
+        public string GetFirst()
+        {
+            return first._21B();
+        }
+        public void SetFirst(string value)
+        {
+            first._8tc(value);
+        }
+        public void SetFirstWithCount(string value, int count)
+        {
+            first._2s(value, count);
+        }
+        public void ReplaceInFirst(string oldValue, string newValue)
+        {
+            first._YMb(oldValue, newValue);
+        }
+        public string GetSecond()
+        {
+            return second._21B();
+        }
+        public void SetSecond(string value)
+        {
+            second._8tc(value);
+        }
+        public void SetSecondInt(int value)
+        {
+            // The second text is cleared first so that the number replaces the old text rather
+            // than being appended to it.
+            second._4Kc();
+            second._uzA(value);
+        }
+        public void SetSecondLong(long value)
+        {
+            second._xF(value);
+        }
+        /// <summary>
+        /// This is a shallow copy, so the clone shares both TextBuffer instances with the original
+        /// and edits to one show in the other.
+        /// </summary>
+        public virtual object Clone()
+        {
+            return MemberwiseClone();
+        }
+        internal void AppendToSecond(string value)
+        {
+            second._e2A(value);
+        }
+        /// <summary>
+        /// Pairs are ordered by the first text, and the second text is compared only when the first
+        /// texts are equal.
+        /// </summary>
+        internal int CompareTo(StringPair other, bool useExactCompare)
+        {
+            return CompareParts(first._21B(), second._21B(), other.first._21B(), other.second._21B(), useExactCompare);
+        }
+        internal static int CompareParts(string firstA, string secondA, string firstB, string secondB, bool useExactCompare)
+        {
+            int result = useExactCompare ? TextBuffer._uIb(firstA, firstB) : TextBuffer._HgA(firstA, firstB);
+            if (result == 0)
+            {
+                if (!useExactCompare)
+                {
+                    return TextBuffer._HgA(secondA, secondB);
+                }
+                return TextBuffer._uIb(secondA, secondB);
+            }
+            return result;
+        }
+    }
+    internal class DateTimeFormatter
+    {
+        public const int InvalidDateErrorCode = 676;
+        private int year;
+        private int month;
+        private int day;
+        private int dayOfWeek;
+        private int hour;
+        private int minute;
+        private int second;
+        private int millisecond;
+        private int utcOffset;
+        private const long TicksPerHour = 36000000000L;
+        private const char YearUpper = 'Y';
+        private const char YearLower = 'y';
+        private const char MonthChar = 'M';
+        private const char DayChar = 'd';
+        private const char DayNameChar = 'D';
+        private const char Hour12Char = 'h';
+        private const char AmPmLower = 'a';
+        private const char AmPmUpper = 'A';
+        private const char Hour24Char = 'H';
+        private const char MinuteChar = 'm';
+        private const char SecondChar = 's';
+        private const char MillisecondChar = 'x';
+        private const char OffsetChar = 'G';
+        private const char ZoneChar = 'Z';
+        private const char QuoteChar = '\'';
+
+        public DateTimeFormatter()
+            : this(false)
+        {
+        }
+
+        private bool IsUnset(System.DateTime value)
+        {
+            return value == Unset;
+        }
+        public int GetUtcOffsetHours(System.DateTime value)
+        {
+            // Only whole hours are kept, so a zone with a half-hour offset loses the half hour.
+            return System.TimeZoneInfo.Local.GetUtcOffset(IsUnset(value) ? System.DateTime.Now : value).Hours;
+        }
+        public void UpdateUtcOffset()
+        {
+            System.DateTime value = new System.DateTime(year, month, day, hour, minute, second, millisecond);
+            utcOffset = GetUtcOffsetHours(value);
+        }
+        public DateTimeFormatter(bool useNow)
+            : this(useNow ? System.DateTime.Now : Unset)
+        {
+        }
+        private bool isAm = true;
+        public DateTimeFormatter(System.DateTime value)
+        {
+            // The offset is taken even when the value is unset, and in that case it uses the
+            // current local time.
+            utcOffset = GetUtcOffsetHours(value);
+            if (!IsUnset(value))
+            {
+                SetFrom(value);
+            }
+        }
+        private void SetFrom(System.DateTime value)
+        {
+            year = value.Year;
+            month = value.Month;
+            day = value.Day;
+            dayOfWeek = (int)value.DayOfWeek;
+            isAm = value.Hour < 12;
+            hour = value.Hour;
+            minute = value.Minute;
+            second = value.Second;
+            millisecond = value.Millisecond;
+        }
+        public void SetFromUnixMilliseconds(long milliseconds)
+        {
+            utcOffset = 0;
+            // Milliseconds are counted from the Unix epoch in UTC, and the offset is forced to 0
+            // to match.
+            SetFrom(new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).AddMilliseconds(milliseconds));
+        }
+        public int GetYear()
+        {
+            return year;
+        }
+        public int GetMonth()
+        {
+            return month;
+        }
+        public int GetDay()
+        {
+            return day;
+        }
+        public int GetDayOfWeek()
+        {
+            return dayOfWeek;
+        }
+        public int GetHour12()
+        {
+            // Reading the 12-hour value also refreshes the AM/PM flag from the 24-hour hour.
+            isAm = hour < 12;
+            return hour - (isAm ? 0 : 12);
+        }
+        public int GetHour24()
+        {
+            return hour;
+        }
+        public int GetMinute()
+        {
+            return minute;
+        }
+        public int GetSecond()
+        {
+            return second;
+        }
+        public int GetMillisecond()
+        {
+            return millisecond;
+        }
+        public int GetUtcOffset()
+        {
+            return utcOffset;
+        }
+        public bool IsAm()
+        {
+            return isAm;
+        }
+        public void SetYear(int value)
+        {
+            year = value;
+        }
+        public void SetMonth(int value)
+        {
+            month = value;
+        }
+        public void SetDay(int value)
+        {
+            day = value;
+        }
+        public void SetDayOfWeek(int value)
+        {
+            dayOfWeek = value;
+        }
+        /// <summary>
+        /// Keeps the AM/PM flag in step with the hour. SetHour24 leaves the flag as it was.
+        /// </summary>
+        public void SetHour24AndAm(int value)
+        {
+            isAm = (value < 12);
+            hour = value;
+        }
+        public void SetHour24(int value)
+        {
+            hour = value;
+        }
+        public void SetMinute(int value)
+        {
+            minute = value;
+        }
+        public void SetSecond(int value)
+        {
+            second = value;
+        }
+        public void SetMillisecond(int value)
+        {
+            millisecond = value;
+        }
+        public void SetUtcOffset(int value)
+        {
+            utcOffset = value;
+        }
+        public string GetZoneName()
+        {
+            // Offset 13 reads the entry at index 14 rather than 25, so it shares its name with
+            // offset 2; any other offset outside -12..12 indexes past the table and throws.
+            if (utcOffset == 13)
+            {
+                return zoneNames[utcOffset + 1];
+            }
+            // The zone table is indexed by offset plus 12, so -12 maps to index 0, 0 maps to index
+            // 12, and +12 maps to index 24.
+            return zoneNames[utcOffset + 12];
+        }
+        public int FormatInto(TextBuffer output, string format)
+        {
+            int result = 0;
+            int hour12 = 0;
+            int offset = 0;
+            TextBuffer pattern = new TextBuffer();
+            pattern._8tc(format);
+            for (int i = 0; i < pattern._12(); i++)
+            {
+                int count = 1;
+                char c = pattern._njA(i);
+                while (i + 1 < pattern._12() && pattern._njA(i + 1) == c)
+                {
+                    i++;
+                    count++;
+                }
+                switch (c)
+                {
+                    case 'Y':
+                    case 'y':
+                        // One to three 'y' letters write the last two digits of the year, so 2024
+                        // becomes "24"; four or more write the last four digits.
+                        if (count <= 3)
+                        {
+                            AppendNumberTruncated(output, year, Min(count, 2), '0');
+                            break;
+                        }
+                        AppendNumberTruncated(output, year, Min(count, 4), '0');
+                        break;
+                    case 'M':
+                        if (count <= 2)
+                        {
+                            AppendNumberTruncated(output, month, Min(count, 2), '0');
+                            break;
+                        }
+                        if (count == 3)
+                        {
+                            output._e2A(shortMonthNames[month - 1]);
+                            break;
+                        }
+                        output._e2A(monthNames[month - 1]);
+                        break;
+                    case 'd':
+                        AppendNumber(output, day, Min(count, 2), '0', false);
+                        break;
+                    case 'D':
+                        switch (count)
+                        {
+                            case 1:
+                                output._e2A(twoLetterDayNames[dayOfWeek]);
+                                break;
+                            case 2:
+                                output._e2A(shortDayNames[dayOfWeek]);
+                                break;
+                            default:
+                                output._e2A(dayNames[dayOfWeek]);
+                                break;
+                        }
+                        break;
+                    case 'h':
+                        hour12 = GetHour12();
+                        // Hour 0 and hour 12 both show as 12 on the 12-hour clock.
+                        if (hour12 == 0)
+                        {
+                            AppendNumber(output, 12, Min(count, 2), '0', false);
+                            break;
+                        }
+                        AppendNumber(output, hour12, Min(count, 2), '0', false);
+                        break;
+                    case 'A':
+                    case 'a':
+                        if (count == 1)
+                        {
+                            output._e2A(isAm ? "A" : "P");
+                            break;
+                        }
+                        output._e2A(isAm ? "AM" : "PM");
+                        break;
+                    case 'H':
+                        AppendNumber(output, hour, Min(count, 2), '0', false);
+                        break;
+                    case 'm':
+                        AppendNumber(output, minute, Min(count, 2), '0', false);
+                        break;
+                    case 's':
+                        AppendNumber(output, second, Min(count, 2), '0', false);
+                        break;
+                    case 'x':
+                        AppendNumber(output, millisecond, 3, '0', false);
+                        break;
+                    case 'G':
+                        offset = utcOffset;
+                        if (offset < 0)
+                        {
+                            output._HGC('-');
+                            offset = -offset;
+                        }
+                        else
+                        {
+                            output._HGC('+');
+                        }
+                        AppendNumber(output, offset, Min(count, 2), '0', false);
+                        // Three or more 'G' letters append "00", giving forms like "+0500". The
+                        // hour is padded to two digits.
+                        if (count > 2)
+                        {
+                            output._e2A("00");
+                        }
+                        break;
+                    case 'Z':
+                        output._e2A(GetZoneName());
+                        break;
+                    case '\'':
+                        // Characters inside quotes are copied as written, and the closing quote is
+                        // not copied. If the closing quote is missing, the rest of the format is
+                        // taken as literal.
+                        while (++i < pattern._12())
+                        {
+                            c = pattern._njA(i);
+                            if (c == '\'')
+                            {
+                                break;
+                            }
+                            output._HGC(c);
+                        }
+                        break;
+                    default:
+                        // A run of any unrecognised character is copied as many times as it
+                        // repeats.
+                        while (count-- > 0)
+                        {
+                            output._HGC(c);
+                        }
+                        break;
+                }
+            }
+            return result;
+        }
+        public int ParseFrom(string text, string format)
+        {
+            int result = 0;
+            bool hasMillisecond = false;
+            bool hasOffset = false;
+            TextBuffer pattern = new TextBuffer();
+            TextBuffer input = new TextBuffer();
+            pattern._8tc(format);
+            input._8tc(text);
+            TextBuffer field = new TextBuffer();
+            int index = 0;
+            int shift = 0;
+            for (int i = 0; i < pattern._12(); i++)
+            {
+                int count = 1;
+                // The shift keeps the input position in step with the pattern when a field in the
+                // input is shorter or longer than its run of pattern letters.
+                int position = i + shift;
+                char c = pattern._njA(i);
+                while (i + 1 < pattern._12() && pattern._njA(i + 1) == c)
+                {
+                    i++;
+                    count++;
+                }
+                // Each field is cut from the input at the shifted position, with the pattern run's
+                // length; a full name is re-read from the position to the end of the input.
+                field._2s(input._m8b(position), count);
+                switch (c)
+                {
+                    case 'Y':
+                    case 'y':
+                        // A year of one or two digits is placed in the 2000s, so "24" parses as
+                        // 2024; earlier centuries cannot be written this way.
+                        if (count <= 2)
+                        {
+                            year = field._XtB() + 2000;
+                        }
+                        else
+                        {
+                            year = field._XtB();
+                        }
+                        break;
+                    case 'M':
+                        switch (count)
+                        {
+                            case 1:
+                                month = field._XtB();
+                                break;
+                            case 2:
+                                month = field._XtB();
+                                // A two-letter run whose second character is not a digit means the
+                                // month was written as one digit. Moving the shift back one keeps
+                                // the later fields aligned; for example, "3/" against "MM/" puts
+                                // the '/' one place earlier.
+                                if (field._njA(1) < '0' || field._njA(1) > '9')
+                                {
+                                    shift--;
+                                }
+                                break;
+                            case 3:
+                                for (index = 0; index < 12; index++)
+                                {
+                                    if (field._yVb(shortMonthNames[index]))
+                                    {
+                                        month = index + 1;
+                                        break;
+                                    }
+                                }
+                                if (index == 12)
+                                {
+                                    throw new EngineException(InvalidDateErrorCode, "Invalid date.");
+                                }
+                                break;
+                            default:
+                                field._8tc(input._m8b(position));
+                                for (index = 0; index < 12; index++)
+                                {
+                                    if (field._Rgb(monthNames[index]))
+                                    {
+                                        month = index + 1;
+                                        // The pattern run for a full month name is shorter than
+                                        // the name, so the shift grows by the extra characters.
+                                        // "September" matched by "MMMM" adds 5.
+                                        shift += (GetLength(monthNames[index]) - count);
+                                        break;
+                                    }
+                                }
+                                if (index == 12)
+                                {
+                                    throw new EngineException(InvalidDateErrorCode, "Invalid date.");
+                                }
+                                break;
+                        }
+                        break;
+                    case 'd':
+                        switch (count)
+                        {
+                            case 1:
+                                day = field._XtB();
+                                break;
+                            case 2:
+                                day = field._XtB();
+                                if (field._njA(1) < '0' || field._njA(1) > '9')
+                                {
+                                    shift--;
+                                }
+                                break;
+                            default:
+                                throw new EngineException(InvalidDateErrorCode, "Invalid date.");
+                        }
+                        break;
+                    case 'D':
+                        switch (count)
+                        {
+                            case 2:
+                                for (index = 0; index < 7; index++)
+                                {
+                                    if (field._yVb(twoLetterDayNames[index]))
+                                    {
+                                        dayOfWeek = index;
+                                        break;
+                                    }
+                                }
+                                if (index == 7)
+                                {
+                                    throw new EngineException(InvalidDateErrorCode, "Invalid date.");
+                                }
+                                break;
+                            case 3:
+                                for (index = 0; index < 7; index++)
+                                {
+                                    if (field._yVb(shortDayNames[index]))
+                                    {
+                                        dayOfWeek = index;
+                                        break;
+                                    }
+                                }
+                                if (index == 7)
+                                {
+                                    throw new EngineException(InvalidDateErrorCode, "Invalid date.");
+                                }
+                                break;
+                            default:
+                                field._8tc(input._m8b(position));
+                                for (index = 0; index < 7; index++)
+                                {
+                                    if (field._Rgb(dayNames[index]))
+                                    {
+                                        dayOfWeek = index;
+                                        shift += (GetLength(dayNames[index]) - count);
+                                        break;
+                                    }
+                                }
+                                if (index == 7)
+                                {
+                                    throw new EngineException(InvalidDateErrorCode, "Invalid date.");
+                                }
+                                break;
+                        }
+                        break;
+                    case 'h':
+                        hour = field._XtB();
+                        break;
+                    case 'A':
+                        if (field._yVb("A") || field._yVb("AM"))
+                        {
+                            isAm = true;
+                            break;
+                        }
+                        if (!field._yVb("P") && !field._yVb("PM"))
+                        {
+                            throw new EngineException(InvalidDateErrorCode, "Invalid date.");
+                        }
+                        isAm = false;
+                        // PM moves the hour onto a 24-hour clock only when the hour was already
+                        // parsed. This means 'h' must come before 'A' in the format. 'a' is not
+                        // handled here, so it falls to the default branch.
+                        if (hour < 12)
+                        {
+                            hour += 12;
+                            break;
+                        }
+                        break;
+                    case 'H':
+                        hour = field._XtB();
+                        break;
+                    case 'm':
+                        minute = field._XtB();
+                        break;
+                    case 's':
+                        second = field._XtB();
+                        break;
+                    case 'x':
+                        millisecond = field._XtB();
+                        hasMillisecond = true;
+                        break;
+                    case 'G':
+                        // A "+0500" style field has its trailing "00" dropped so that only the
+                        // hour part is read.
+                        if (field._ElA("00"))
+                        {
+                            field._EHc(field._12() - 2);
+                        }
+                        // Only the upper bound is checked. The offset is then reparsed from the
+                        // same field.
+                        if (field._XtB() > 24)
+                        {
+                            throw new EngineException(InvalidDateErrorCode, "Invalid date.");
+                        }
+                        utcOffset = field._XtB();
+                        hasOffset = true;
+                        break;
+                    case 'Z':
+                        field._8tc(input._m8b(position));
+                        // Entries that hold a blank or a trailing space may match input before the
+                        // intended name does, because the scan stops at the first index that
+                        // matches.
+                        for (index = 0; index < 25; index++)
+                        {
+                            if (field._Rgb(zoneNames[index]))
+                            {
+                                // The matched index is turned back into an hour offset by
+                                // subtracting 12; for example, index 7 gives -5.
+                                utcOffset = index - 12;
+                                hasOffset = true;
+                                // Zone names are matched against the rest of the input, so the
+                                // shift takes up the difference between the name's length and the
+                                // pattern run. A three-letter name matched by a single 'Z' adds 2.
+                                shift += (GetLength(zoneNames[index]) - count);
+                                break;
+                            }
+                        }
+                        if (index == 25)
+                        {
+                            throw new EngineException(InvalidDateErrorCode, "Invalid date.");
+                        }
+                        break;
+                    default:
+                        // Any literal character in the pattern clears the milliseconds, unless an
+                        // 'x' field has already set them.
+                        if (!hasMillisecond)
+                        {
+                            millisecond = 0;
+                        }
+                        break;
+                }
+            }
+            // When neither 'G' nor 'Z' supplied an offset, the local offset for the parsed date is
+            // used. If the date fields are invalid, the DateTime constructor throws here.
+            if (!hasOffset)
+            {
+                UpdateUtcOffset();
+            }
+            return result;
+        }
+
+        private static int Min(int value, int limit)
+        {
+            if (value <= limit)
+            {
+                return value;
+            }
+            return limit;
+        }
+        public static int FormatCurrentInto(TextBuffer output, string format)
+        {
+            DateTimeFormatter formatter = new DateTimeFormatter(true);
+            return formatter.FormatInto(output, format);
+        }
+        private int AppendNumberTruncated(TextBuffer output, int value, int width, char padding)
+        {
+            return AppendNumber(output, value, width, padding, true);
+        }
+        private int AppendNumber(TextBuffer output, int value, int width, char padding, bool truncate)
+        {
+            TextBuffer digits = new TextBuffer();
+            // A negative value writes its minus sign before any padding, so -5 at width 2 becomes
+            // "-05".
+            if (value < 0)
+            {
+                output._e2A("-");
+                value = -value;
+            }
+            digits._uzA(value);
+            // The value is padded with the padding character up to the given width. The padding
+            // loop reads the digit count before truncation, so truncation never adds padding.
+            for (int i = 0; i < width - digits._12(); i++)
+            {
+                output._HGC(padding);
+            }
+            if (truncate && width < digits._12())
+            {
+                // Leading digits are removed so that only the last width digits remain; for
+                // example, 2024 at width 2 gives "24".
+                digits._bI(digits._12() - width);
+            }
+            return output._e2A(digits._21B());
+        }
+        public System.DateTime ToLocalDateTime()
+        {
+            System.DateTime value = new System.DateTime(year, month, day, hour, minute, second, millisecond);
+            System.TimeZoneInfo local = System.TimeZoneInfo.Local;
+            // The stored fields are wall-clock time at utcOffset. Subtracting the offset gives
+            // UTC, which is then converted to local time.
+            value = value.AddHours(-utcOffset);
+            return System.TimeZoneInfo.ConvertTime(value, local);
+        }
+        public int GetLength(string value)
+        {
+            return value.Length;
+        }
+        public int CompareLeadingChars(string first, string second, int length)
+        {
+            // The result is only 0 when the leading characters are equal, and 1 otherwise; there
+            // is no ordering.
+            if (!ByteArrayHelper._f9A(first, 0, length).Equals(ByteArrayHelper._f9A(second, 0, length)))
+            {
+                return 1;
+            }
+            return 0;
+        }
+        private static string[] zoneNames = new string[]
+        {
+			"IDLW",
+			"NT ",
+			"AHST",
+			"YST",
+			"PST",
+			"MST",
+			"CST",
+			"EST",
+			"EDT",
+			"",
+			"AT ",
+			"WAT",
+			"GMT",
+			"CET",
+			"EET",
+			"BT ",
+			"",
+			"",
+			"",
+			"",
+			"CCT",
+			"JST",
+			"GST",
+			"",
+			"IDLE"
+		};
+        private static string[] shortMonthNames = new string[]
+        {
+            "Jan",
+            "Feb",
+            "Mar",
+            "Apr",
+            "May",
+            "Jun",
+            "Jul",
+            "Aug",
+            "Sep",
+            "Oct",
+            "Nov",
+            "Dec"
+        };
+        private static string[] monthNames = new string[]
+        {
+            "January",
+            "February",
+            "March",
+            "April",
+            "May",
+            "June",
+            "July",
+            "August",
+            "September",
+            "October",
+            "November",
+            "December"
+        };
+        private static string[] twoLetterDayNames = new string[]
+        {
+            "Su",
+            "Mo",
+            "Tu",
+            "We",
+            "Th",
+            "Fr",
+            "Sa"
+        };
+        private static string[] shortDayNames = new string[]
+        {
+            "Sun",
+            "Mon",
+            "Tue",
+            "Wed",
+            "Thu",
+            "Fri",
+            "Sat"
+        };
+        private static string[] dayNames = new string[]
+        {
+            "Sunday",
+            "Monday",
+            "Tuesday",
+            "Wednesday",
+            "Thursday",
+            "Friday",
+            "Saturday"
+        };
+        /// <summary>
+        /// The zero-tick DateTime marks that no time was given. A formatter built from it keeps all
+        /// of its fields at zero.
+        /// </summary>
+        private static System.DateTime Unset = new System.DateTime(0L);
+    }
+
+    internal class IntList
+    {
+        private const int InitialCapacity = 10;
+        private int count;
+        private int[] items;
+        public IntList()
+        {
+            Reset();
+        }
+        public void Reset()
+        {
+            count = 0;
+            items = new int[InitialCapacity];
+        }
+        public int GetCount()
+        {
+            return count;
+        }
+        /// <summary>
+        /// Only the array length is checked here, so an index between count and capacity returns a
+        /// stale or zero value.
+        /// </summary>
+        public int GetAt(int index)
+        {
+            return items[index];
+        }
+        /// <summary>
+        /// Copies the whole backing array, so the copy keeps the same capacity as the source.
+        /// </summary>
+        public void CopyFrom(IntList other)
+        {
+            items = new int[other.items.Length];
+            SharedCore.ArrayCopy._c(other.items, 0, items, 0, items.Length);
+            count = other.count;
+        }
+        public void Add(int value)
+        {
+            if (count == items.Length)
+            {
+                // Capacity grows by half each time, for example 10, 15, 22. A capacity below 2
+                // would not grow.
+                int[] grown = new int[items.Length + items.Length / 2];
+                SharedCore.ArrayCopy._c(items, 0, grown, 0, items.Length);
+                items = grown;
+            }
+            items[count] = value;
+            count++;
+        }
+        public void RemoveAt(int index)
+        {
+            // An index outside 0..count-1 is ignored silently. Removing the last item only lowers
+            // the count, and the old value stays in the array.
+            int size = GetCount();
+            if (index < 0 || index >= size)
+            {
+                return;
+            }
+            if (index < size - 1)
+            {
+                int next = index + 1;
+                int moved = size - next;
+                SharedCore.ArrayCopy._c(items, next, items, index, moved);
+            }
+            count--;
+        }
+    }
+
+    internal class LongList
+    {
+        private const int InitialCapacity = 10;
+        private int count;
+        private long[] items;
+        public LongList()
+        {
+            Reset();
+        }
+        public void Reset()
+        {
+            count = 0;
+            items = new long[InitialCapacity];
+        }
+        public int GetCount()
+        {
+            return count;
+        }
+        public long GetAt(int index)
+        {
+            return items[index];
+        }
+        public void CopyFrom(LongList other)
+        {
+            items = new long[other.items.Length];
+            SharedCore.ArrayCopy._c(other.items, 0, items, 0, items.Length);
+            count = other.count;
+        }
+        public void Add(long value)
+        {
+            if (count == items.Length)
+            {
+                // Capacity grows by half each time, for example 10, 15, 22.
+                long[] grown = new long[items.Length + items.Length / 2];
+                SharedCore.ArrayCopy._c(items, 0, grown, 0, items.Length);
+                items = grown;
+            }
+            items[count] = value;
+            count++;
+        }
+        public void RemoveAt(int index)
+        {
+            // An index outside 0..count-1 is ignored silently, and the items after it move down by
+            // one.
+            int size = GetCount();
+            if (index < 0 || index >= size)
+            {
+                return;
+            }
+            if (index < size - 1)
+            {
+                int next = index + 1;
+                int moved = size - next;
+                SharedCore.ArrayCopy._c(items, next, items, index, moved);
+            }
+            count--;
+        }
+    }
+    internal class SocketConnection : SocketBase, ICloneable, IConnectionHandler
+    {
+        private ConnectionManager manager;
+        private int pendingSkip;
+        protected internal bool isSecured;
+        protected internal string connectionId;
+        private byte[] buffer = FipsPolicy._1mb;
+        internal SocketConnection(ConnectionManager manager, System.Net.Sockets.Socket socket, object state, string connectionId) : base(null, socket, state)
+        {
+            this.manager = manager;
+            this.connectionId = connectionId;
+        }
+        public void SetHostName(string hostName)
+        {
+            if (ContextProvider._2NB() != null)
+            {
+                ContextProvider._2NB()._DnA(hostName);
+            }
+        }
+        public string GetHostName()
+        {
+            if (ContextProvider._2NB() != null)
+            {
+                return ((IHostNameProvider)ContextProvider._2NB())._1Gc();
+            }
+            // "*" is returned when no context provider is available.
+            return "*";
+        }
+        public override void SetSecured(bool value)
+        {
+            isSecured = value;
+        }
+        public override bool IsSecured()
+        {
+            return isSecured;
+        }
+        public virtual void ProcessData(SharedCore.StreamAdapter data)
+        {
+            _S7A(data);
+        }
+        public string GetConnectionId()
+        {
+            return connectionId;
+        }
+        public byte[] GetBuffer()
+        {
+            return buffer;
+        }
+        public void SetBuffer(byte[] value)
+        {
+            buffer = value;
+        }
+        public void SetBufferRange(byte[] data, int offset, int length)
+        {
+            SetBuffer(ByteArrayHelper._rDc(data, offset, length));
+        }
+        public string GetConnectionName()
+        {
+            return _Kcc();
+        }
+        public override void ResetPending()
+        {
+            // Arms a one-time skip of the next chunk, but only when the base condition holds.
+            pendingSkip = (_wZ() ? 16 : 0);
+        }
+        public override void ReportError(int code, string description)
+        {
+            manager._4Ec(connectionId, code, description);
+        }
+        public override void NotifyDisconnected()
+        {
+            manager._AAA(connectionId);
+        }
+        public override void HandleReceivedData(byte[] data, bool isEndOfLine)
+        {
+            // While the skip is armed, a chunk starting with bytes 20,0,0,12 is dropped without
+            // being passed on. Any chunk clears the flag, so only the first chunk can be skipped.
+            // The chunk needs at least four bytes before this check is reached.
+            if (pendingSkip > 0 && data[0] == 20 && data[1] == 0 && data[2] == 0 && data[3] == 12)
+            {
+                pendingSkip = 0;
+                return;
+            }
+            pendingSkip = 0;
+            manager._MZB(connectionId, data, isEndOfLine);
+        }
+        public override void ReportStatus(int code, string description)
+        {
+            manager._8c(connectionId, code, description);
+        }
+        public override void ReportWarning(int code, string description)
+        {
+            manager._HK(connectionId, code, description);
+        }
+        public override void FireSSLServerAuthentication(byte[] e, string o, string @as, string by, bool[] ce)
+        {
+            manager._uk(connectionId, e, o, @as, by, ce);
+        }
+        public override void FireSSLStatus(string e)
+        {
+            manager._xYA(connectionId, e);
+        }
+        public void RaiseServerAuthentication(string id, byte[] certificate, string fingerprint, string issuer, string status, bool[] accept)
+        {
+            manager._uk(connectionId, certificate, fingerprint, issuer, status, accept);
+        }
+        public void RaiseSslStatus(string id, string message)
+        {
+            manager._xYA(connectionId, message);
+        }
+        public void RaiseCertificateEvent(string id, string first, string second, int[] numbers, string[] values1, string[] values2, string[] values3)
+        {
+            manager._iI(connectionId, first, second, numbers, values1, values2, values3);
+        }
+        /// <summary>
+        /// Connections cannot be cloned, and calling Clone always throws.
+        /// </summary>
+        public virtual object Clone()
+        {
+            throw new EngineException(_Vz, "Clone is not supported by Connection.");
+        }
+    }
+    internal class MailAttachment : MultipartPart
+    {
+        public MailAttachment() : this("", "", null, "")
+        {
+        }
+        public MailAttachment(string fileName) : this(fileName, "", null, "")
+        {
+        }
+        /// <summary>
+        /// The arguments are passed in swapped order, so the display name here comes before the
+        /// file name.
+        /// </summary>
+        public MailAttachment(string displayName, string fileName) : this(fileName, displayName, null, "")
+        {
+        }
+        public MailAttachment(string displayName, SharedCore.StreamAdapter content) : this("", displayName, content, "")
+        {
+        }
+        public MailAttachment(string displayName, SharedCore.StreamAdapter content, string option) : this("", displayName, content, option)
+        {
+        }
+        /// <summary>
+        /// Empty strings and a null content leave the matching setting untouched. The option is
+        /// applied first, and the disposition is set to "attachment" last.
+        /// </summary>
+        public MailAttachment(string fileName, string displayName, SharedCore.StreamAdapter content, string option)
+        {
+            if (option.Length > 0)
+            {
+                _soB(option);
+            }
+            if (fileName.Length > 0)
+            {
+                SetFileName(fileName);
+            }
+            if (displayName.Length > 0)
+            {
+                SetDisplayName(displayName);
+            }
+            if (content != null)
+            {
+                SetContent(content);
+            }
+            _NTB("attachment");
+        }
+        public string GetFileName()
+        {
+            return _Ahc();
+        }
+        public SharedCore.StreamAdapter GetEncoding()
+        {
+            return _WFc();
+        }
+        public override void SetDisplayName(string value)
+        {
+            base.SetDisplayName(value);
+            // The display name is repeated into the extra setting only once an encoding stream is
+            // present.
+            if (GetEncoding() != null)
+            {
+                _51b(value);
+            }
+        }
+        public void SetFileName(string value)
+        {
+            _CiB(value);
+        }
+        public void SetContent(SharedCore.StreamAdapter content)
+        {
+            // When content is given, the value from _Toc is stored before the content is replaced.
+            if (content != null)
+            {
+                _51b(_Toc());
+            }
+            _ClB(content);
+        }
+        public override object Clone()
+        {
+            return MemberwiseClone();
+        }
+    }
+}

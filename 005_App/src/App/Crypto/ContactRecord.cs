@@ -1,0 +1,282 @@
+using System;
+
+namespace App.Crypto {
+    /// <summary>
+    /// Holds contact names, phones and similar text in sixteen TextBuffer fields, plus five flags
+    /// and numbers. Setters store values with no validation.
+    /// </summary>
+    internal class ContactRecord: ICloneable {
+        private bool _isVerified;
+        private long _stampValue;
+        private bool _isBlocked;
+        private bool _isFavorite;
+        private int _priorityLevel;
+        private bool _isArchived;
+
+        private TextBuffer _givenName = new TextBuffer();
+        private TextBuffer _familyName = new TextBuffer();
+        private TextBuffer _middleName = new TextBuffer();
+        private TextBuffer _nickName = new TextBuffer();
+        private TextBuffer _prefixName = new TextBuffer();
+        private TextBuffer _suffixName = new TextBuffer();
+        private TextBuffer _companyName = new TextBuffer();
+        private TextBuffer _departmentName = new TextBuffer();
+        private TextBuffer _jobTitle = new TextBuffer();
+        private TextBuffer _workEmail = new TextBuffer();
+        private TextBuffer _homePhone = new TextBuffer();
+        private TextBuffer _workPhone = new TextBuffer();
+        private TextBuffer _mobilePhone = new TextBuffer();
+        private TextBuffer _faxNumber = new TextBuffer();
+        private TextBuffer _websiteUrl = new TextBuffer();
+        private TextBuffer _birthdayText = new TextBuffer();
+
+        public ContactRecord() {
+            ResetContact();
+        }
+
+        /// <summary>
+        /// This sets every flag to false, the stamp and priority to 0, and calls _4Kc on all
+        /// sixteen buffers. The constructor depends on this, so any new field needs a line here.
+        /// </summary>
+        public void ResetContact() {
+            _isVerified = false;
+            _stampValue = 0;
+            _isBlocked = false;
+            _isFavorite = false;
+            _priorityLevel = 0;
+            _isArchived = false;
+            _givenName._4Kc();
+            _familyName._4Kc();
+            _middleName._4Kc();
+            _nickName._4Kc();
+            _prefixName._4Kc();
+            _suffixName._4Kc();
+            _companyName._4Kc();
+            _departmentName._4Kc();
+            _jobTitle._4Kc();
+            _workEmail._4Kc();
+            _homePhone._4Kc();
+            _workPhone._4Kc();
+            _mobilePhone._4Kc();
+            _faxNumber._4Kc();
+            _websiteUrl._4Kc();
+            _birthdayText._4Kc();
+        }
+
+        public bool GetIsVerified() {
+            return _isVerified;
+        }
+
+        public void SetIsVerified(bool value) {
+            _isVerified = value;
+        }
+
+        public string GetGivenName() {
+            return _givenName._21B();
+        }
+
+        public void SetGivenName(string value) {
+            _givenName._8tc(value);
+        }
+
+        public string GetFamilyName() {
+            return _familyName._21B();
+        }
+
+        public void SetFamilyName(string value) {
+            _familyName._8tc(value);
+        }
+
+        public string GetMiddleName() {
+            return _middleName._21B();
+        }
+
+        public void SetMiddleName(string value) {
+            _middleName._8tc(value);
+        }
+
+        public string GetNickName() {
+            return _nickName._21B();
+        }
+
+        public void SetNickName(string value) {
+            _nickName._8tc(value);
+        }
+
+        public string GetPrefixName() {
+            return _prefixName._21B();
+        }
+
+        public void SetPrefixName(string value) {
+            _prefixName._8tc(value);
+        }
+
+        public string GetSuffixName() {
+            return _suffixName._21B();
+        }
+
+        public void SetSuffixName(string value) {
+            _suffixName._8tc(value);
+        }
+
+        public string GetCompanyName() {
+            return _companyName._21B();
+        }
+
+        public void SetCompanyName(string value) {
+            _companyName._8tc(value);
+        }
+
+        public string GetDepartmentName() {
+            return _departmentName._21B();
+        }
+
+        public void SetDepartmentName(string value) {
+            _departmentName._8tc(value);
+        }
+
+        public string GetJobTitle() {
+            return _jobTitle._21B();
+        }
+
+        public void SetJobTitle(string value) {
+            _jobTitle._8tc(value);
+        }
+
+        public string GetWorkEmail() {
+            return _workEmail._21B();
+        }
+
+        public void SetWorkEmail(string value) {
+            _workEmail._8tc(value);
+        }
+
+        public string GetHomePhone() {
+            return _homePhone._21B();
+        }
+
+        public void SetHomePhone(string value) {
+            _homePhone._8tc(value);
+        }
+
+        public string GetWorkPhone() {
+            return _workPhone._21B();
+        }
+
+        public void SetWorkPhone(string value) {
+            _workPhone._8tc(value);
+        }
+
+        public string GetMobilePhone() {
+            return _mobilePhone._21B();
+        }
+
+        public void SetMobilePhone(string value) {
+            _mobilePhone._8tc(value);
+        }
+
+        public string GetFaxNumber() {
+            return _faxNumber._21B();
+        }
+
+        public void SetFaxNumber(string value) {
+            _faxNumber._8tc(value);
+        }
+
+        public long GetStampValue() {
+            return _stampValue;
+        }
+
+        public void SetStampValue(long value) {
+            _stampValue = value;
+        }
+
+        public bool GetIsBlocked() {
+            return _isBlocked;
+        }
+
+        public void SetIsBlocked(bool value) {
+            _isBlocked = value;
+        }
+
+        public string GetWebsiteUrl() {
+            return _websiteUrl._21B();
+        }
+
+        public void SetWebsiteUrl(string value) {
+            _websiteUrl._8tc(value);
+        }
+
+        public bool GetIsFavorite() {
+            return _isFavorite;
+        }
+
+        public void SetIsFavorite(bool value) {
+            _isFavorite = value;
+        }
+
+        public int GetPriorityLevel() {
+            return _priorityLevel;
+        }
+
+        public void SetPriorityLevel(int value) {
+            _priorityLevel = value;
+        }
+
+        public bool GetIsArchived() {
+            return _isArchived;
+        }
+
+        public void SetIsArchived(bool value) {
+            _isArchived = value;
+        }
+
+        public string GetBirthdayText() {
+            return _birthdayText._21B();
+        }
+
+        public void SetBirthdayText(string value) {
+            _birthdayText._8tc(value);
+        }
+
+        /// <summary>
+        /// MemberwiseClone copies the buffer references rather than their text. Use CopyFrom when
+        /// independent buffers are required.
+        /// </summary>
+        public virtual object Clone() {
+            return MemberwiseClone();
+        }
+
+        /// <summary>
+        /// Values pass through the getters and the setters, so text lands in this record's existing
+        /// buffers rather than sharing the source's buffers. Each setter is independent, so the
+        /// order of calls has no effect. A null other throws NullReferenceException at the first
+        /// getter. Any field added to the class must also be added here, or it will keep its old
+        /// value after a copy.
+        /// </summary>
+        public void CopyFrom(ContactRecord other) {
+            SetIsVerified(other.GetIsVerified());
+            SetGivenName(other.GetGivenName());
+            SetFamilyName(other.GetFamilyName());
+            SetMiddleName(other.GetMiddleName());
+            SetPrefixName(other.GetPrefixName());
+            SetNickName(other.GetNickName());
+            SetSuffixName(other.GetSuffixName());
+            SetCompanyName(other.GetCompanyName());
+            SetDepartmentName(other.GetDepartmentName());
+            SetJobTitle(other.GetJobTitle());
+            SetWorkEmail(other.GetWorkEmail());
+            SetHomePhone(other.GetHomePhone());
+            SetWorkPhone(other.GetWorkPhone());
+            SetMobilePhone(other.GetMobilePhone());
+            SetStampValue(other.GetStampValue());
+            SetWebsiteUrl(other.GetWebsiteUrl());
+            SetIsBlocked(other.GetIsBlocked());
+            SetIsFavorite(other.GetIsFavorite());
+            SetPriorityLevel(other.GetPriorityLevel());
+            SetIsArchived(other.GetIsArchived());
+            SetBirthdayText(other.GetBirthdayText());
+        }
+    }
+
+}

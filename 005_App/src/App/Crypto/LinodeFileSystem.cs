@@ -1,0 +1,116 @@
+namespace App.Crypto {
+	internal class LinodeFileSystem : TransferEventRelay {
+		private TransferClient client;
+
+		public LinodeFileSystem(object owner, object events, TransferClient client) : base(owner, events) {
+			this.client = client;
+		}
+
+		/// <summary>
+		/// Returns true only if the lookup completes without an EngineException; any such failure,
+		/// not just a missing item, counts as absent.
+		/// </summary>
+		bool ItemExists(string path) {
+			try {
+				this._lbC(path);
+				return true;
+			} catch (EngineException) {
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// An empty path is rejected before the remote path is set, so later calls never run
+		/// against an unset location.
+		/// </summary>
+		void SelectRemotePath(TextBuffer remotePath) {
+			if (remotePath._12() == 0) { throw new EngineException(ErrorMissingValue, "RemotePath must be specified."); }
+			this._Wzc(remotePath._21B());
+		}
+
+		public void RemoveFile(string path) {
+			TextBuffer dir = new TextBuffer(), name = new TextBuffer();
+			TransferSession.SplitLastSegment(path, dir, name, true);
+			this.SelectRemotePath(dir);
+			this._MUA(name._21B());
+		}
+
+		public void MoveFile(string path) {
+			TextBuffer dir = new TextBuffer(), name = new TextBuffer();
+			TransferSession.SplitLastSegment(path, dir, name, true);
+			this.SelectRemotePath(dir);
+			this._SVb(name._21B());
+		}
+
+		public void SyncDirectory(string path, bool recursive) {
+			TextBuffer dir = new TextBuffer(), filter = new TextBuffer();
+			TransferSession.SplitLastSegment(path, dir, filter, true);
+			// With no directory part, the path-less branch runs and the filter is ignored.
+			if (dir._12() == 0) {
+				this._tVB();
+				return;
+			}
+			this._Wzc(dir._21B());
+			// A "/" delimiter keeps the listing to one level when recursion is off.
+			if (!recursive) { this._81B("/"); }
+			if (filter._12() > 0) {
+				// The filter is given a trailing "/" so it matches a folder prefix, not any name
+				// starting with the same text.
+				if (!filter._ElA("/")) { filter._e2A("/"); }
+				this._ksb(filter._21B());
+				this._tCB(true);
+			}
+			// Listing repeats while the marker is non-empty; the finally block clears delimiter,
+			// prefix, marker and flag even if a page fails.
+			try {
+				do {
+					this._x();
+				} while (this._44A(this._iDb()) > 0);
+			} finally {
+				this._81B(""); this._ksb(""); this._WyA(""); this._tCB(false);
+			}
+		}
+
+		public void CreateDirectory(string path) {
+			TextBuffer dir = new TextBuffer(), name = new TextBuffer();
+			TransferSession.SplitLastSegment(path, dir, name, true);
+			this.SelectRemotePath(dir);
+			if (name._12() == 0) {
+				this._8jA();
+				return;
+			}
+			if (!name._ElA("/")) { name._e2A("/"); }
+			this._Es(name._21B());
+		}
+
+		public void RemoveDirectory(string path) {
+			TextBuffer dir = new TextBuffer(), name = new TextBuffer();
+			TransferSession.SplitLastSegment(path, dir, name, true);
+			this.SelectRemotePath(dir);
+			// An empty name removes every listed entry first, then the container itself.
+			if (name._12() == 0) {
+				this._x();
+				for (int i = 0; i < this.GetTags()._SiA(); i++) { this._MUA(((FragmentState)this.GetTags()._IjB(i))._jp()); }
+				this._jsb();
+				return;
+			}
+			if (!name._ElA("/")) { name._e2A("/"); }
+			this._MUA(name._21B());
+		}
+
+		public void RenameFile(string path, string newName) {
+			throw new EngineException(ErrorOperationNotAllowed, "RenameFile is not supported for Linode.");
+		}
+
+		public void CopyFile(string path, bool overwrite) {
+			TextBuffer dir = new TextBuffer(), name = new TextBuffer();
+			TransferSession.SplitLastSegment(path, dir, name, true);
+			this.SelectRemotePath(dir);
+			// The existence check runs before the write, so without overwrite an existing name
+			// raises ErrorOverwriteDenied.
+			if (!overwrite && this.ItemExists(name._21B())) { throw new EngineException(ErrorOverwriteDenied, "Item with the same name already exists."); }
+			this._Es(name._21B());
+		}
+
+	}
+}

@@ -1,0 +1,100 @@
+using System;
+
+namespace App.Crypto {
+    /// <summary>
+    /// Holds an enabled flag, three int dimensions and three text buffers. No range is enforced, so
+    /// negative or zero dimensions are stored as given.
+    /// </summary>
+    internal class MeasureRecord: ICloneable {
+        private bool _isEnabled;
+        private int _widthValue;
+        private int _heightValue;
+        private int _depthValue;
+
+        private TextBuffer _unitText = new TextBuffer();
+        private TextBuffer _formatText = new TextBuffer();
+        private TextBuffer _captionText = new TextBuffer();
+
+        public MeasureRecord() {
+            ResetMeasure();
+        }
+
+        /// <summary>
+        /// This sets all three dimensions to 0 and the flag to false, and calls _4Kc on the unit,
+        /// format and caption buffers. The constructor relies on it for initial state.
+        /// </summary>
+        public void ResetMeasure() {
+            _isEnabled = false;
+            _widthValue = 0;
+            _heightValue = 0;
+            _depthValue = 0;
+            _unitText._4Kc();
+            _formatText._4Kc();
+            _captionText._4Kc();
+        }
+
+        public bool GetIsEnabled() {
+            return _isEnabled;
+        }
+
+        public void SetIsEnabled(bool value) {
+            _isEnabled = value;
+        }
+
+        public string GetUnitText() {
+            return _unitText._21B();
+        }
+
+        public void SetUnitText(string value) {
+            _unitText._8tc(value);
+        }
+
+        public string GetFormatText() {
+            return _formatText._21B();
+        }
+
+        public void SetFormatText(string value) {
+            _formatText._8tc(value);
+        }
+
+        public string GetCaptionText() {
+            return _captionText._21B();
+        }
+
+        public void SetCaptionText(string value) {
+            _captionText._8tc(value);
+        }
+
+        public int GetWidthValue() {
+            return _widthValue;
+        }
+
+        public void SetWidthValue(int value) {
+            _widthValue = value;
+        }
+
+        public int GetHeightValue() {
+            return _heightValue;
+        }
+
+        public void SetHeightValue(int value) {
+            _heightValue = value;
+        }
+
+        public int GetDepthValue() {
+            return _depthValue;
+        }
+
+        public void SetDepthValue(int value) {
+            _depthValue = value;
+        }
+
+        /// <summary>
+        /// This is a shallow copy, so the clone holds the same buffer references as the original.
+        /// </summary>
+        public virtual object Clone() {
+            return MemberwiseClone();
+        }
+    }
+
+}

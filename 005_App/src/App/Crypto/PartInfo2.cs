@@ -1,0 +1,83 @@
+namespace App.Crypto {
+    using System;
+
+    /// <summary>
+    /// Details of one part of a multipart upload: name, checksum, byte offset, last-part flag and
+    /// upload id.
+    /// </summary>
+    internal class PartInfo2: ICloneable {
+
+		// Fields
+        private TextBuffer name = new TextBuffer();
+        private TextBuffer checksum = new TextBuffer();
+        private long offset = (long) 0;
+        private bool isLastPart = false;
+        private TextBuffer uploadId = new TextBuffer();
+
+        public PartInfo2() {
+            this.isLastPart = false;
+            this.offset = (long)0;
+        }
+
+        /// <summary>
+        /// No values are checked here; a negative offset or null text is stored as given.
+        /// </summary>
+        public PartInfo2(string name, string checksum, bool isLastPart, long offset,
+			string uploadId) {
+            this.name.SetValue(name);
+            this.checksum.SetValue(checksum);
+            this.isLastPart = isLastPart;
+            this.offset = offset;
+            this.uploadId.SetValue(uploadId);
+        }
+
+        public string GetName() {
+            return this.name.GetValue();
+        }
+
+        public void SetName(string value) {
+            this.name.SetValue(value);
+        }
+
+        public string GetChecksum() {
+            return this.checksum.GetValue();
+        }
+
+        public void SetChecksum(string value) {
+            this.checksum.SetValue(value);
+        }
+
+        public long GetOffset() {
+            return this.offset;
+        }
+
+        public void SetOffset(long value) {
+            this.offset = value;
+        }
+
+        public bool IsLastPart() {
+            return this.isLastPart;
+        }
+
+        public void SetIsLastPart(bool value) {
+            this.isLastPart = value;
+        }
+
+        public string GetUploadId() {
+            return this.uploadId.GetValue();
+        }
+
+        public void SetUploadId(string value) {
+            this.uploadId.SetValue(value);
+        }
+
+        /// <summary>
+        /// MemberwiseClone shares the TextBuffer fields with the original, so changing the name,
+        /// checksum or upload id on a clone also changes them on the original; offset and the
+        /// last-part flag are copied.
+        /// </summary>
+        public object Clone() {
+            return this.MemberwiseClone();
+        }
+    }
+}

@@ -1,0 +1,204 @@
+using System;
+
+namespace App.Crypto {
+    /// <summary>
+    /// Holds profile text in TextBuffer fields and counters in plain fields. A new instance starts
+    /// in the same state that ResetProfile produces.
+    /// </summary>
+    internal class ProfileRecord: ICloneable {
+        private long _firstCount;
+        private long _secondCount;
+        private long _thirdCount;
+        private int _flagCount;
+        private long _lastStamp;
+
+        private TextBuffer _name = new TextBuffer();
+        private TextBuffer _email = new TextBuffer();
+        private TextBuffer _phone = new TextBuffer();
+        private TextBuffer _address = new TextBuffer();
+        private TextBuffer _city = new TextBuffer();
+        private TextBuffer _region = new TextBuffer();
+        private TextBuffer _postal = new TextBuffer();
+        private TextBuffer _country = new TextBuffer();
+        private TextBuffer _title = new TextBuffer();
+        private TextBuffer _note = new TextBuffer();
+        private TextBuffer _tag = new TextBuffer();
+        private TextBuffer _url = new TextBuffer();
+
+        public ProfileRecord() {
+            // The constructor calls ResetProfile so that the defaults are defined in one place.
+            // New fields must be cleared there too.
+            ResetProfile();
+        }
+
+        /// <summary>
+        /// This sets every counter and the stamp to 0 and calls _4Kc on every buffer. The buffers
+        /// are reused, not replaced, so any code holding a reference to one of them sees the reset.
+        /// </summary>
+        public void ResetProfile() {
+            _firstCount = 0;
+            _secondCount = 0;
+            _thirdCount = 0;
+            _flagCount = 0;
+            _lastStamp = 0;
+            _name._4Kc();
+            _email._4Kc();
+            _phone._4Kc();
+            _address._4Kc();
+            _city._4Kc();
+            _region._4Kc();
+            _postal._4Kc();
+            _country._4Kc();
+            _title._4Kc();
+            _note._4Kc();
+            _tag._4Kc();
+            _url._4Kc();
+        }
+
+        public string GetName() {
+            return _name._21B();
+        }
+
+        public void SetName(string value) {
+            _name._8tc(value);
+        }
+
+        public string GetEmail() {
+            return _email._21B();
+        }
+
+        public void SetEmail(string value) {
+            _email._8tc(value);
+        }
+
+        public string GetPhone() {
+            return _phone._21B();
+        }
+
+        public void SetPhone(string value) {
+            _phone._8tc(value);
+        }
+
+        public string GetAddress() {
+            return _address._21B();
+        }
+
+        public void SetAddress(string value) {
+            _address._8tc(value);
+        }
+
+        public string GetCity() {
+            return _city._21B();
+        }
+
+        public void SetCity(string value) {
+            _city._8tc(value);
+        }
+
+        public string GetRegion() {
+            return _region._21B();
+        }
+
+        public void SetRegion(string value) {
+            _region._8tc(value);
+        }
+
+        public string GetPostal() {
+            return _postal._21B();
+        }
+
+        public void SetPostal(string value) {
+            _postal._8tc(value);
+        }
+
+        public string GetCountry() {
+            return _country._21B();
+        }
+
+        public void SetCountry(string value) {
+            _country._8tc(value);
+        }
+
+        public string GetTitle() {
+            return _title._21B();
+        }
+
+        public void SetTitle(string value) {
+            _title._8tc(value);
+        }
+
+        public string GetNote() {
+            return _note._21B();
+        }
+
+        public void SetNote(string value) {
+            _note._8tc(value);
+        }
+
+        public string GetTag() {
+            return _tag._21B();
+        }
+
+        public void SetTag(string value) {
+            _tag._8tc(value);
+        }
+
+        public string GetUrl() {
+            return _url._21B();
+        }
+
+        public void SetUrl(string value) {
+            _url._8tc(value);
+        }
+
+        public long GetFirstCount() {
+            return _firstCount;
+        }
+
+        public void SetFirstCount(long value) {
+            _firstCount = value;
+        }
+
+        public long GetSecondCount() {
+            return _secondCount;
+        }
+
+        public void SetSecondCount(long value) {
+            _secondCount = value;
+        }
+
+        public long GetThirdCount() {
+            return _thirdCount;
+        }
+
+        public void SetThirdCount(long value) {
+            _thirdCount = value;
+        }
+
+        public int GetFlagCount() {
+            return _flagCount;
+        }
+
+        public void SetFlagCount(int value) {
+            _flagCount = value;
+        }
+
+        public long GetLastStamp() {
+            return _lastStamp;
+        }
+
+        public void SetLastStamp(long value) {
+            _lastStamp = value;
+        }
+
+        /// <summary>
+        /// MemberwiseClone is shallow, so each TextBuffer reference is copied as-is rather than
+        /// rebuilt through _8tc. Unlike OrderRecord.Clone, this does not produce fresh buffers, and
+        /// the clone and the original can end up sharing text state.
+        /// </summary>
+        public virtual object Clone() {
+            return MemberwiseClone();
+        }
+    }
+
+}

@@ -1,0 +1,108 @@
+using System;
+
+namespace App.Crypto {
+    /// <summary>
+    /// Holds a paused flag, four tick values and three text blocks.
+    /// </summary>
+    internal class ScheduleRecord: ICloneable {
+        private bool _isPaused;
+        private long _startTick;
+        private long _endTick;
+        private long _intervalTicks;
+        private long _nextTick;
+
+        private TextBuffer _headerText = new TextBuffer();
+        private TextBuffer _bodyText = new TextBuffer();
+        private TextBuffer _footerText = new TextBuffer();
+
+        public ScheduleRecord() {
+            ResetSchedule();
+        }
+
+        /// <summary>
+        /// Unlike the other records, which reset numbers to 0, this one resets all four tick values
+        /// to -1. A reset schedule can therefore be told apart from one explicitly set to tick 0.
+        /// Any check written against 0 would treat a reset schedule as having been set.
+        /// </summary>
+        public void ResetSchedule() {
+            _isPaused = false;
+            _startTick =  _endTick = _intervalTicks = _nextTick = -1;
+            _headerText._4Kc();
+            _bodyText._4Kc();
+            _footerText._4Kc();
+        }
+
+        public bool GetIsPaused() {
+            return _isPaused;
+        }
+
+        public void SetIsPaused(bool value) {
+            _isPaused = value;
+        }
+
+        public long GetStartTick() {
+            return _startTick;
+        }
+
+        public void SetStartTick(long value) {
+            _startTick = value;
+        }
+
+        public string GetHeaderText() {
+            return _headerText._21B();
+        }
+
+        public void SetHeaderText(string value) {
+            _headerText._8tc(value);
+        }
+
+        public string GetBodyText() {
+            return _bodyText._21B();
+        }
+
+        public void SetBodyText(string value) {
+            _bodyText._8tc(value);
+        }
+
+        public string GetFooterText() {
+            return _footerText._21B();
+        }
+
+        public void SetFooterText(string value) {
+            _footerText._8tc(value);
+        }
+
+        public long GetEndTick() {
+            return _endTick;
+        }
+
+        public void SetEndTick(long value) {
+            _endTick = value;
+        }
+
+        public long GetIntervalTicks() {
+            return _intervalTicks;
+        }
+
+        public void SetIntervalTicks(long value) {
+            _intervalTicks = value;
+        }
+
+        public long GetNextTick() {
+            return _nextTick;
+        }
+
+        public void SetNextTick(long value) {
+            _nextTick = value;
+        }
+
+        /// <summary>
+        /// This is a shallow copy, so the header, body and footer buffers are the same references
+        /// in the clone.
+        /// </summary>
+        public virtual object Clone() {
+            return MemberwiseClone();
+        }
+    }
+
+}

@@ -1,0 +1,90 @@
+using System;
+
+namespace App.Crypto {
+    /// <summary>
+    /// Holds a total, a ready flag, a rank and three text buffers, all with default values of 0,
+    /// false or a buffer reset by _4Kc.
+    /// </summary>
+    internal class SummaryRecord: ICloneable {
+        private int _totalCount;
+        private bool _isReady;
+        private int _rankValue;
+
+        private TextBuffer _labelText = new TextBuffer();
+        private TextBuffer _detailText = new TextBuffer();
+        private TextBuffer _shortText = new TextBuffer();
+
+        public SummaryRecord() {
+            ResetSummary();
+        }
+
+        /// <summary>
+        /// The constructor calls this, so it is the single definition of the initial state.
+        /// </summary>
+        public void ResetSummary() {
+            _totalCount = 0;
+            _isReady = false;
+            _rankValue = 0;
+            _labelText._4Kc();
+            _detailText._4Kc();
+            _shortText._4Kc();
+        }
+
+        public int GetTotalCount() {
+            return _totalCount;
+        }
+
+        public void SetTotalCount(int value) {
+            _totalCount = value;
+        }
+
+        public string GetLabelText() {
+            return _labelText._21B();
+        }
+
+        public void SetLabelText(string value) {
+            _labelText._8tc(value);
+        }
+
+        public bool GetIsReady() {
+            return _isReady;
+        }
+
+        public void SetIsReady(bool value) {
+            _isReady = value;
+        }
+
+        public string GetDetailText() {
+            return _detailText._21B();
+        }
+
+        public void SetDetailText(string value) {
+            _detailText._8tc(value);
+        }
+
+        public string GetShortText() {
+            return _shortText._21B();
+        }
+
+        public void SetShortText(string value) {
+            _shortText._8tc(value);
+        }
+
+        public int GetRankValue() {
+            return _rankValue;
+        }
+
+        public void SetRankValue(int value) {
+            _rankValue = value;
+        }
+
+        /// <summary>
+        /// This is a shallow copy: the label, detail and short buffers are shared by reference with
+        /// the clone.
+        /// </summary>
+        public virtual object Clone() {
+            return MemberwiseClone();
+        }
+    }
+
+}

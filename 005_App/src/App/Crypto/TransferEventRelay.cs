@@ -1,0 +1,73 @@
+	namespace App.Crypto {
+		/// <summary>
+		/// Relays transfer events to the owning component when that owner implements
+		/// ICloudComponent4; otherwise events are dropped without error.
+		/// </summary>
+		internal class TransferEventRelay : TransferHandlerBase<UploadPart, FragmentState, PartState> {
+			private ICloudComponent4 component;
+			private SharedCore.ObjectList headers = new SharedCore.ObjectList();
+			private SharedCore.ObjectList tags = new SharedCore.ObjectList();
+			private SharedCore.ObjectList metadata = new SharedCore.ObjectList();
+			
+			
+			/// <summary>
+			/// The literal 9 is passed through to the base handler unchanged.
+			/// </summary>
+			public TransferEventRelay(object owner, object context) : base(owner, context, 9) {
+				if (owner is ICloudComponent4) {
+					// Stays null when the owner is another type, which is why every event handler
+					// checks it first.
+					component = (ICloudComponent4)owner;
+				}
+			}
+
+			protected internal override UploadPart CreateRequest() {
+				return new UploadPart();
+			}
+
+			protected internal override FragmentState CreateResponse() {
+				return new FragmentState();
+			}
+
+			protected internal override PartState CreateResult() {
+				return new PartState();
+			}
+
+			protected internal override SharedCore.ObjectList GetHeaders() {
+				return headers;
+			}
+
+			protected internal override SharedCore.ObjectList GetTags() {
+				return tags;
+			}
+
+			protected internal override SharedCore.ObjectList GetMetadata() {
+				return metadata;
+			}
+
+			protected internal override string ValidateConfigProperty(ArgumentReader reader) {
+				// These names are rejected as unknown here, so they never reach the base
+				// validation.
+				if (reader._0xB("EnableTransferAcceleration") || reader._0xB("UseTransferAcceleration") || reader._0xB("ProductToken") || reader._0xB("UserToken") || reader._0xB("UseServerSideEncryption")) {
+					throw new EngineException(202, "Unknown config property name \"" + reader._2lB() + "\".");
+				}
+				
+				return base.ValidateConfigProperty(reader);
+			}
+
+			public override void OnFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt) {
+				if (component != null) {
+					component.FireFragmentComplete(fragmentNumber, fragmentCount, interrupt);
+				}
+			}
+
+			/// <summary>
+			/// Arguments are forwarded in the same order they arrive.
+			/// </summary>
+			public override void OnPartList(int partNumber, string field1, string field2, long size, string field3, string field4, string field5) {
+				if (component != null) {
+					component.FirePartList(partNumber, field1, field2, size, field3, field4, field5);
+				}
+			}
+		}
+	}

@@ -1,0 +1,333 @@
+using System;
+
+using SharedCore;
+
+
+
+
+
+namespace App.Crypto
+
+{
+
+  /// <summary>
+  /// One Reference entry: target URI, digest and canonicalization methods, and the pipe that
+  /// computes its digest. Clone copies only the settings, not the excluded flag or the pipe state.
+  /// </summary>
+  class XmlReference : System.ICloneable {
+    private bool excluded;
+
+
+
+    private TextBuffer uri = new TextBuffer();
+
+
+
+    private TextBuffer id = new TextBuffer();
+
+
+
+    private TextBuffer digestMethod = new TextBuffer();
+
+
+
+    private TextBuffer digestValue = new TextBuffer();
+
+
+
+    private TextBuffer canonicalMethod = new TextBuffer();
+
+
+
+    private TextBuffer inclusiveNamespaces = new TextBuffer();
+
+
+
+    private DigestPipe digestPipe = new DigestPipe();
+
+
+
+    public XmlReference(string referenceUri, string referenceId, string digestAlgorithm, string digest, string canonicalization)
+
+    {
+
+      Initialize();
+
+      uri._8tc(referenceUri);
+
+      id._8tc(referenceId);
+
+      digestMethod._8tc(digestAlgorithm);
+
+      digestValue._8tc(digest);
+
+      canonicalMethod._8tc(canonicalization);
+
+    }
+
+
+
+    public XmlReference()
+
+    {
+
+       Initialize();
+    }
+
+
+
+    public void Initialize()
+
+    {
+
+      // Defaults are the whole document ("/"), a SHA1 digest, and C14N canonicalization.
+      uri._8tc("/");
+
+      id._4Kc();
+
+      digestMethod._8tc("SHA1");
+
+      digestValue._4Kc();
+
+      canonicalMethod._8tc("C14N");
+
+      inclusiveNamespaces._4Kc();
+
+      excluded = false;
+
+    }
+
+
+
+    public void CanonicalizeInto(IProcessor cursor, bool removeSignature, bool preserveWhitespace, bool normalizeLineEndings)
+
+    {
+
+      StringList methods = new StringList();
+
+      StringList prefixes = new StringList();
+
+      digestPipe.ResetPipe();
+
+      digestPipe.SetCursor(cursor);
+
+      digestPipe.SetByteCount(0);
+
+      digestPipe.SetDigestAlgorithm(GetDigestMethod());
+
+      // Canonical methods form a comma-separated list. The inclusive-prefix list is split with
+      // empty entries kept, so that entry i lines up with method i even when a slot is blank.
+      digestPipe.SplitTokens(GetCanonicalMethod(), ",", methods);
+
+      digestPipe.SplitTokensKeepEmpty(GetInclusiveNamespaces(), ",", prefixes);
+
+      bool hasTransform = false;
+
+      bool enveloped = false;
+
+      for (int i = 0; i < methods._lBb(); i++) {
+
+        if (XmlAlgorithmMapper.TextEquals("ENVELOPED", methods._X6A(i))) {
+
+          enveloped = true;
+
+          if (removeSignature) {
+
+            digestPipe.AddSimpleProcessor("Signature", 1);
+
+          }
+
+        }
+
+        else {
+
+          enveloped = false;
+
+          hasTransform = true;
+
+          // If there are fewer prefix entries than methods, this index can run past the end of the
+          // prefix list.
+          digestPipe.AddCanonicalizerDefault(methods._X6A(i), GetUri(), preserveWhitespace, normalizeLineEndings, prefixes._X6A(i));
+
+        }
+
+      }
+
+      // Whitespace is forced to be preserved only when ENVELOPED is the last method in the list,
+      // because each later method resets the flag.
+      if (enveloped) {
+
+        preserveWhitespace = true;
+
+      }
+
+      // A final C14N stage always runs last, whatever transforms came before it.
+      digestPipe.AddCanonicalizerDefault("C14N", "", preserveWhitespace, normalizeLineEndings, "");
+
+      // With no explicit canonicalizer, a simple selector by URI picks out the target element
+      // instead.
+      if (! hasTransform) {
+
+        digestPipe.AddSimpleProcessor(GetUri(), 0);
+
+      }
+
+    }
+
+
+
+    public void Canonicalize(string data, bool final)
+
+    {
+
+      digestPipe.ProcessInputData(data, final);
+
+      // The digest is stored only on the final call and only when bytes actually passed through,
+      // so an unmatched reference keeps its empty digest.
+      if ((final == true) && (digestPipe.GetByteCount() > 0)) {
+
+        SetDigestValue(digestPipe.GetOutput());
+
+      }
+
+    }
+
+
+
+    public string GetUri()
+    {
+      return uri._21B();
+
+    }
+
+
+
+    public string GetId()
+    {
+
+      return id._21B();
+
+    }
+
+
+
+    public string GetDigestMethod()
+    {
+
+      return digestMethod._21B();
+
+    }
+
+
+
+    public string GetDigestValue()
+    {
+
+      return digestValue._21B();
+
+    }
+
+
+
+    public string GetCanonicalMethod()
+    {
+
+      return canonicalMethod._21B();
+
+    }
+
+
+
+    public string GetInclusiveNamespaces()
+    {
+
+      return inclusiveNamespaces._21B();
+
+    }
+
+
+
+    public bool IsExcluded()
+    {
+
+      return excluded;
+
+    }
+
+
+
+    public void SetUri(string value)
+    {
+
+      uri._8tc(value);
+
+    }
+
+
+
+    public void SetId(string value)
+    {
+
+      id._8tc(value);
+
+    }
+
+
+
+    public void SetDigestMethod(string value)
+    {
+
+      digestMethod._8tc(value);
+
+    }
+
+
+
+    public void SetDigestValue(string value)
+    {
+
+      digestValue._8tc(value);
+
+    }
+
+
+
+    public void SetCanonicalMethod(string value)
+    {
+
+      canonicalMethod._8tc(value);
+
+    }
+
+
+
+    public void SetInclusiveNamespaces(string value)
+    {
+
+      inclusiveNamespaces._8tc(value);
+
+    }
+
+
+
+    public void SetExcluded(bool value)
+    {
+
+      excluded = value;
+
+    }
+
+
+
+    public object Clone()
+    {
+
+        XmlReference copy = new XmlReference(uri._21B(), id._21B(), digestMethod._21B(), digestValue._21B(), canonicalMethod._21B());
+
+        copy.SetInclusiveNamespaces(GetInclusiveNamespaces());
+
+        return copy;
+
+    }
+  }
+}
