@@ -17,7 +17,7 @@ namespace Bradeto.Common
         /// Each of these three sections is serialized as the lowest configuration layer, so every
         /// file or environment variable below can override any single key of it.
         /// </summary>
-        public GarratroCompanyInfo CompanyInfo { get; set; }
+        public SrxCompanyInfo CompanyInfo { get; set; }
         public GarratroProductInfo ProductInfo { get; set; }
         public GarratroEnvironmentPoco Environment { get; set; }
     }
@@ -30,7 +30,7 @@ namespace Bradeto.Common
         // The core settings.  In case we can't even read the appsettings
         static _appSettings defaultSettings = new _appSettings
         {
-            CompanyInfo = new GarratroCompanyInfo() { LongName = "Example Vendor, Inc", ShortName = "Example Vendor", WebsiteUrl = "http://www.vendor.example/", SalesUrl= "https://www.vendor.example", SalesEmail= "sales@vendor.example", ContactUrl= "https://www.vendor.example" },
+            CompanyInfo = new SrxCompanyInfo() { LongName = "Example Vendor, Inc", ShortName = "Example Vendor", WebsiteUrl = "http://www.vendor.example/", SalesUrl= "https://www.vendor.example", SalesEmail= "sales@vendor.example", ContactUrl= "https://www.vendor.example" },
             ProductInfo = new GarratroProductInfo() ,
             Environment = new GarratroEnvironmentPoco
             {
@@ -159,23 +159,23 @@ namespace Bradeto.Common
 
         }
 
-        static GarratroCompanyInfo? _garratroCompanyInfo = null;
-        public static GarratroCompanyInfo CompanyInfo
+        static SrxCompanyInfo? _garratroCompanyInfo = null;
+        public static SrxCompanyInfo CompanyInfo
         {
             get
             {
                 if(_garratroCompanyInfo == null)
                 {
                     // Loaded once and cached for the life of the process.
-                    return _garratroCompanyInfo = GarratroCompanyInfo.GetCompanyInfo();
+                    return _garratroCompanyInfo = SrxCompanyInfo.GetCompanyInfo();
                 }
                 return _garratroCompanyInfo;
             }
         }
 
         
-        static GarratroConnectionStrings? _connectionStrings = null;
-        public static GarratroConnectionStrings ConnectionStrings
+        static SrxConnectionStrings? _connectionStrings = null;
+        public static SrxConnectionStrings ConnectionStrings
         {
             get
             {
@@ -183,7 +183,7 @@ namespace Bradeto.Common
                 {
                     // Loaded once and cached; later changes to the configuration are not seen
                     // here.
-                    _connectionStrings = GarratroConnectionStrings.GetConnectionStrings();
+                    _connectionStrings = SrxConnectionStrings.GetConnectionStrings();
                 }
                 return _connectionStrings;
             }
@@ -210,7 +210,7 @@ namespace Bradeto.Common
             try
             {
                 GarratroEnvironmentVars e = Environment;
-                GarratroCompanyInfo c = CompanyInfo;
+                SrxCompanyInfo c = CompanyInfo;
                 GarratroProductInfo p = ProductInfo;
 
                 string envCommonAppData = e.CommonApplicationData;
@@ -221,9 +221,9 @@ namespace Bradeto.Common
                 // "srxserver" folder, whatever ProductPath says.
                 string productPath = IsCornerstone || IsTitan ? "srxserver" : string.IsNullOrEmpty(e.ProductPath) ? p.ShortName : e.ProductPath;
 
-                if (GarratroWin32Registry.IsWindows)
+                if (SrxWin32Registry.IsWindows)
                 {
-                    if (StringExtensions.NxIsEqual(subDir, GarratroConst.DEF_FOLDER_DATA) || StringExtensions.NxIsEqual(subDir, GarratroConst.DEF_FOLDER_LOGS))
+                    if (StringExtensions.NxIsEqual(subDir, SrxConst.DEF_FOLDER_DATA) || StringExtensions.NxIsEqual(subDir, SrxConst.DEF_FOLDER_LOGS))
                     {
                         // The data and logs folders go at the root of the drive, with subDir glued
                         // to "Bradeto" and no separator. With "C:\ProgramData" and a subDir of
@@ -236,7 +236,7 @@ namespace Bradeto.Common
                 // The whole path is lowercased, including CommonApplicationData. "/var",
                 // "ExampleVendor", "GarratroServer", "Data" gives
                 // "/var/examplevendor/srxserver/data".
-                if (!GarratroWin32Registry.IsWindows)
+                if (!SrxWin32Registry.IsWindows)
                 {
                     // Linux is case sensitive so we need to have consistent casing in appsettings.json
                     return Path.Combine(envCommonAppData, companyPath, productPath, subDir).ToLower();

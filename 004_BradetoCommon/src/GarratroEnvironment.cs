@@ -24,7 +24,7 @@ namespace Bradeto.Common
                         var jo = config.GetSection("Environment").Get<GarratroEnvPoco>();
                         // Only the section for the running platform is used; the other platform's
                         // block is ignored.
-                        env = GarratroWin32Registry.IsWindows ? jo?.Windows : jo?.Linux;
+                        env = SrxWin32Registry.IsWindows ? jo?.Windows : jo?.Linux;
                     }
                     // A missing section or platform block yields default settings, so Env is never
                     // null.

@@ -18,7 +18,7 @@ namespace Bradeto.Common
                 string str = this._cad;
                 // On non-Windows systems a configured value wins, otherwise '/var' is returned;
                 // the Windows special folder is never consulted there.
-                if (!GarratroWin32Registry.IsWindows)
+                if (!SrxWin32Registry.IsWindows)
                 {
                     if (!string.IsNullOrEmpty(str))
                         return str;

@@ -119,10 +119,10 @@ namespace Bradeto.Common
         });
 
         // Convert back to the object we were passed in as (must be compatible with existing T)
-        var obj = JsonConvert.DeserializeObject<T>(oTarget.ToString(), GarratroConst.JSON_DESERIALIZER_SETTINGS);
+        var obj = JsonConvert.DeserializeObject<T>(oTarget.ToString(), SrxConst.JSON_DESERIALIZER_SETTINGS);
         // The merged result is copied back into the caller's instance, since target is passed by
         // value and cannot be reassigned.
-        GarratroCopy.XCopy(target, obj, false);
+        SrxCopy.XCopy(target, obj, false);
       }
       catch (Exception e)
       {

@@ -3,7 +3,7 @@ using Microsoft.Extensions.Configuration;
 
 namespace Bradeto.Common
 {
-    public class SrxCompanyInfo : SrxVersionInfo
+    public class SrxCompanyInfo : GarratroVersionInfo
     {
         public string LongName { get; set; } = string.Empty;
         public string ShortName { get; set; } = string.Empty;
@@ -22,7 +22,7 @@ namespace Bradeto.Common
         /// </summary>
         public static SrxCompanyInfo GetCompanyInfo()
         {
-            var section = SrxAppSettings.Config?.GetSection("CompanyInfo");
+            var section = GarratroAppSettings.Config?.GetSection("CompanyInfo");
             // Binding fills only the keys present in the section; absent keys keep their empty
             // defaults.
             var companyInfo = section?.Get<SrxCompanyInfo>();

@@ -52,7 +52,7 @@ namespace Bradeto.Common
             Converters = new List<JsonConverter>()
             {
                 new SrxDoubleSerializer(),
-                new SrxTimeSpanSerializer()
+                new GarratroTimeSpanSerializer()
             }
         };
 
@@ -70,9 +70,9 @@ namespace Bradeto.Common
             Converters = new List<JsonConverter>()
             {
                 new SrxDoubleSerializer(),
-                new SrxTimeSpanSerializer(),
+                new GarratroTimeSpanSerializer(),
                 new SrxIntSerializer(),
-                new SrxDateTimeSerializer()
+                new GarratroDateTimeSerializer()
             }
         };
 

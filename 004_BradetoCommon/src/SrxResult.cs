@@ -11,7 +11,7 @@ namespace Bradeto.Common
     /// Generic result that carries a value of type T alongside the error codes held by the
     /// non-generic base.
     /// </summary>
-    public class SrxResult<T> : SrxResult
+    public class SrxResult<T> : GarratroResult
     {
         /// <summary>
         /// Returns the value on success; on failure throws with the supplied code instead of the
@@ -21,7 +21,7 @@ namespace Bradeto.Common
         {
             if (!result.IsSuccess)
             {
-                throw new SrxException(ErrorCode);
+                throw new GarratroException(ErrorCode);
             }
 
             return result.Result;
@@ -31,7 +31,7 @@ namespace Bradeto.Common
         {
             if (!result.IsSuccess)
             {
-                throw new SrxException(result.ErrorCode);
+                throw new GarratroException(result.ErrorCode);
             }
 
             return result.Result;
@@ -75,7 +75,7 @@ namespace Bradeto.Common
             SetLastError(ErrorCode);
         }
 
-        public SrxResult(T result, SrxResult sResult)
+        public SrxResult(T result, GarratroResult sResult)
         {
             this.Result = result == null ? Activator.CreateInstance<T>() : result;
 
@@ -105,7 +105,7 @@ namespace Bradeto.Common
 
         public virtual T Result { get; set; }
 
-        public SrxResult<T> SetResult<T1>(SrxException src, T r)
+        public SrxResult<T> SetResult<T1>(GarratroException src, T r)
         {
             SetErrors(src);
             this.Result = r;

@@ -39,7 +39,7 @@ namespace Bradeto.Common.Database
                             var dbDir = Path.GetDirectoryName(sDataSource);
                             var dbName = Path.GetFileNameWithoutExtension(sDataSource);
                             
-                            dbDir = SrxAppSettings.CommonProgramDataFolder(SrxConst.DEF_FOLDER_DATABASE);
+                            dbDir = GarratroAppSettings.CommonProgramDataFolder(SrxConst.DEF_FOLDER_DATABASE);
                             conn["Data Source"] = Path.Combine(dbDir, (dbName + ".db"));
                             _usrdb = conn.ConnectionString;
                         }
@@ -73,7 +73,7 @@ namespace Bradeto.Common.Database
                             var dbDir = Path.GetDirectoryName(sDataSource);
                             var dbName = Path.GetFileNameWithoutExtension(sDataSource);
 
-                            dbDir = SrxAppSettings.CommonProgramDataFolder(SrxConst.DEF_FOLDER_DATABASE);
+                            dbDir = GarratroAppSettings.CommonProgramDataFolder(SrxConst.DEF_FOLDER_DATABASE);
                             conn["Data Source"] = Path.Combine(dbDir, (dbName + ".db"));
                             _lasdb = conn.ConnectionString;
                         }
@@ -99,10 +99,10 @@ namespace Bradeto.Common.Database
                     // Setting it to "" makes it be chosen again.
                     if (string.IsNullOrEmpty(_dbprefix))
                     {
-                        if (SrxAppSettings.IsDMZedge) _dbprefix = "dmzdb";
-                        else if (SrxAppSettings.IsSyslog) _dbprefix = "slsdb";
-                        else if (SrxAppSettings.IsIcapAv) _dbprefix = "avsdb";
-                        else if (SrxAppSettings.IsMcm) _dbprefix = "mcmdb";
+                        if (GarratroAppSettings.IsDMZedge) _dbprefix = "dmzdb";
+                        else if (GarratroAppSettings.IsSyslog) _dbprefix = "slsdb";
+                        else if (GarratroAppSettings.IsIcapAv) _dbprefix = "avsdb";
+                        else if (GarratroAppSettings.IsMcm) _dbprefix = "mcmdb";
                         else _dbprefix = "srxdb";
                     }
                 }
@@ -118,7 +118,7 @@ namespace Bradeto.Common.Database
 
         public SrxConnectionStrings()
         {
-            DatabaseDirectory = SrxAppSettings.CommonProgramDataFolder(SrxConst.DEF_FOLDER_DATABASE);
+            DatabaseDirectory = GarratroAppSettings.CommonProgramDataFolder(SrxConst.DEF_FOLDER_DATABASE);
 
             // These defaults carry Database=, so the getters leave them alone. Configuration
             // binding then overwrites only the keys present in the section.
@@ -142,7 +142,7 @@ namespace Bradeto.Common.Database
                     // file name has an empty directory, which is not rooted, so "Data Source=x.db"
                     // moves to the default folder. The ".db" extension is always forced.
                     if (!Path.IsPathRooted(dbDir) | bResetPath)
-                        dbDir = SrxAppSettings.CommonProgramDataFolder(SrxConst.DEF_FOLDER_DATABASE);
+                        dbDir = GarratroAppSettings.CommonProgramDataFolder(SrxConst.DEF_FOLDER_DATABASE);
 
                     conn["Data Source"] = Path.Combine(dbDir, (dbName + ".db"));
                     connectionString = conn.ConnectionString;
@@ -183,7 +183,7 @@ namespace Bradeto.Common.Database
 
         public static SrxConnectionStrings GetConnectionStrings()
         {
-            IConfigurationSection configSection = SrxAppSettings.Config?.GetSection("ConnectionStrings");
+            IConfigurationSection configSection = GarratroAppSettings.Config?.GetSection("ConnectionStrings");
             var connectionSrxStringSection = configSection?.Get<SrxConnectionStrings>();
             // A missing configuration or section gives the built-in defaults.
             if (connectionSrxStringSection == null)

@@ -11,7 +11,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Diagnostics.CodeAnalysis;
-using CustomExceptionHandling;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 
@@ -34,13 +33,13 @@ namespace Bradeto.Common.Database
 		///        and take appropriate actions *** </para>
 		/// </summary>
 		/// <param name="branch">Registry branch to search</param>
-		/// <exception cref="SrxException">Not on Windows OS</exception>
+		/// <exception cref="GarratroException">Not on Windows OS</exception>
 		public static SrxResult<List<string>> LoadBranchKeys(string branch)
 		{
 			SrxResult<List<string>> resp = new SrxResult<List<string>>(false);
 			// This throw is outside the try, so it reaches the caller instead of being stored on
 			// the result.
-			if (!IsWindows) throw new SrxException(SrxError.E_502_NOTIMPL);
+			if (!IsWindows) throw new GarratroException(GarratroError.E_502_NOTIMPL);
 			try
 			{
 				resp.Result = new List<string>();
@@ -48,11 +47,11 @@ namespace Bradeto.Common.Database
 				{
 					// Thrown inside the try and caught below, so a missing branch becomes an
 					// E_BADPARAM error on the result.
-					if (rk == null) throw new SrxException(SrxError.E_BADPARAM);
+					if (rk == null) throw new GarratroException(GarratroError.E_BADPARAM);
 					rk.GetSubKeyNames().ToList().ForEach(s => resp.Result.Add(s.Trim()));
 				}
 			}
-			catch (SrxException srx) { resp.SetErrors(srx); } catch (Exception ex) { resp.SetErrors(ex);}
+			catch (GarratroException srx) { resp.SetErrors(srx); } catch (Exception ex) { resp.SetErrors(ex);}
 			return resp;
 		}
 
@@ -81,7 +80,7 @@ namespace Bradeto.Common.Database
 				{
 					if (rk == null)
 					{
-						resp.SetLastError(SrxError.E_BADPARAM);
+						resp.SetLastError(GarratroError.E_BADPARAM);
 						return resp;
 					}
 					// Values keep the object type GetValue returns, so numbers and arrays are not
@@ -112,7 +111,7 @@ namespace Bradeto.Common.Database
 				{
 					if (rk == null)
 					{
-						result.SetLastError(SrxError.E_BADPARAM);
+						result.SetLastError(GarratroError.E_BADPARAM);
 						return result;
 					}
 					rk.GetValueNames().ToList().ForEach(s => dict.Add(s.Trim(), rk.GetValue(s)));
@@ -160,7 +159,7 @@ namespace Bradeto.Common.Database
 					{
 						if (rk == null)
 						{
-							resp.SetLastError(SrxError.E_BADPARAM);
+							resp.SetLastError(GarratroError.E_BADPARAM);
 							return resp;
 						}
 						rk.GetValueNames().ToList().ForEach(s => tagVals.Add(s.Trim(), rk.GetValue(s)));
@@ -192,7 +191,7 @@ namespace Bradeto.Common.Database
 					{
 						if (rk == null)
 						{
-							resp.SetLastError(SrxError.E_BADPARAM);
+							resp.SetLastError(GarratroError.E_BADPARAM);
 							return resp;
 						}
 						rk.SetValue(valueName, valueData);
@@ -220,7 +219,7 @@ namespace Bradeto.Common.Database
 					// one.
 					if (rk == null || rk.SubKeyCount == 0) // nothing in branch
 					{
-						result.SetLastError(SrxError.E_BADPARAM);
+						result.SetLastError(GarratroError.E_BADPARAM);
 						return result;
 					}
 					rk.GetSubKeyNames().ToList().ForEach(s => result.Result.Add(s.Trim()));

@@ -37,7 +37,7 @@ public static class ObjectExtensions
             if (o == null)
                 return null;
 
-            var prop = o.GetType().GetProperty(propertyName, GarratroConst.BINDERFLAGS);
+            var prop = o.GetType().GetProperty(propertyName, SrxConst.BINDERFLAGS);
             if (prop != null)
                 retVal = prop.GetValue(o, null);
         }
@@ -61,7 +61,7 @@ public static class ObjectExtensions
             if (propertyName.NxContains(".") && bRecurse)
             {
                 var propNames = propertyName.NxSplit(".", 2);
-                var prop = o.GetType().GetProperty(propNames.FirstOrDefault(), GarratroConst.BINDERFLAGS);
+                var prop = o.GetType().GetProperty(propNames.FirstOrDefault(), SrxConst.BINDERFLAGS);
                 if (prop != null)
                 {
                     // When the intermediate value is null, the recursive call hits its own null
@@ -71,7 +71,7 @@ public static class ObjectExtensions
             }
             else
             {
-                var prop = o.GetType().GetProperty(propertyName, GarratroConst.BINDERFLAGS);
+                var prop = o.GetType().GetProperty(propertyName, SrxConst.BINDERFLAGS);
                 if (prop != null)
                     retVal = prop.GetValue(o, null);
             }
@@ -92,7 +92,7 @@ public static class ObjectExtensions
         {
             if (o != null && !string.IsNullOrEmpty(propertyName))
             {
-                var prop = o.GetType().GetProperty(propertyName, GarratroConst.BINDERFLAGS);
+                var prop = o.GetType().GetProperty(propertyName, SrxConst.BINDERFLAGS);
                 if (prop != null)
                 {
                     var methodInfo = prop.GetSetMethod();
@@ -445,7 +445,7 @@ public static class ObjectExtensions
         Attribute? retVal = null;
         try
         {
-            var propList = o.GetType().GetProperties(GarratroConst.BINDERFLAGS);
+            var propList = o.GetType().GetProperties(SrxConst.BINDERFLAGS);
             if (propList != null)
             {
                 var prop = propList.FirstOrDefault(p => p.Name.NxIsEqual(propertyName));
@@ -496,7 +496,7 @@ public static class ObjectExtensions
             {
                 var x = (DateTime)o.NxGetPropertyValue(propName);
                 x = x.ToLocalTime();
-                propVal = x.ToString(GarratroConst.DATEFORMAT_LOCAL);
+                propVal = x.ToString(SrxConst.DATEFORMAT_LOCAL);
             }
 
             sRetVal += propDispName + "=" + propVal + ", ";

@@ -101,7 +101,7 @@ namespace Bradeto.Common.Extensions
         public static string NxHash(this string s)
         {
 
-            return Security.SrxHash.SHA2_Generate256(s);
+            return Security.GarratroHash.SHA2_Generate256(s);
 
 
         }
@@ -912,7 +912,7 @@ namespace Bradeto.Common.Extensions
 
         public static ulong NxCrc64(this string s1)
         {
-            return Security.SrxHash.Crc64(s1);
+            return Security.GarratroHash.Crc64(s1);
         }
 
         #endregion

@@ -42,7 +42,7 @@ namespace Bradeto.Common.Inet
         public SrxEmailClient()
         {
             // Throws if the "Email" section is missing, because _doConfig reads _config directly.
-            _config = SrxAppSettings.Config.GetSection("Email").Get<SrxEmailClientPoco>();
+            _config = GarratroAppSettings.Config.GetSection("Email").Get<SrxEmailClientPoco>();
             _doConfig();
         }
         /// <summary>

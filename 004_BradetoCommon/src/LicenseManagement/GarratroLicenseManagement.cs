@@ -774,7 +774,7 @@ namespace Bradeto.Common.LicenseManagement
                 throw new GarratroException(Constants.ErrorCode.LicenseRegCodeInvalidFormat);
             }
 
-            var _Activation = new GarratroActivation("");
+            var _Activation = new SrxActivation("");
             var response = (activate) ?
                 _Activation.Activate(regCodeList ??
                 [
@@ -789,10 +789,10 @@ namespace Bradeto.Common.LicenseManagement
             {
                 switch (response.Result.ResultCode)
                 {
-                    case GarratroApiActivationResultCode.Success:
+                    case SrxApiActivationResultCode.Success:
                     // Partial registration failures are handled like success. The per-code results
                     // below decide each code's IsActivated.
-                    case GarratroApiActivationResultCode.ActivationFailedRegistrationFailures:
+                    case SrxApiActivationResultCode.SuccessWithInfo:
                         // Only bulk responses are stored, since their entitlements describe the
                         // whole set of codes.
                         if (regCodeList != null)
@@ -812,7 +812,7 @@ namespace Bradeto.Common.LicenseManagement
                                     garratroRegCodeInfo.SubscriptionExpirationDate = regCode.ExpiresOn.NxToDateTime();
                                 }
 
-                                if (regCode.ResultCode == GarratroApiActivationResultCode.Success)
+                                if (regCode.ResultCode == SrxApiActivationResultCode.Success)
                                 {
                                     garratroRegCodeInfo.IsActivated = activate;
                                 }
@@ -824,7 +824,7 @@ namespace Bradeto.Common.LicenseManagement
                                     // inactive and the loop goes on.
                                     if (regCodeInfo != null) // selected single reg code
                                     {
-                                        throw new GarratroException(GarratroActivation.ApiToNxError((GarratroLicenseApiResultCode)regCode.ResultCode));
+                                        throw new GarratroException(SrxActivation.ApiToNxError((SrxLicenseApiResultCode)regCode.ResultCode));
                                     }
                                 }
                             }

@@ -77,10 +77,10 @@ namespace Bradeto.Common.LicenseManagement
         /// Retrieves the current release for a give product.
         /// </summary>
         /// <returns></returns>
-        public GarratroResult<List<GarratroProductReleasePoco>> CheckForUpdate(string regCode)
+        public SrxResult<List<GarratroProductReleasePoco>> CheckForUpdate(string regCode)
         {
             // Starts as a failure, so the result only reports success when the body finishes.
-            var ret = new GarratroResult<List<GarratroProductReleasePoco>>() { ErrorCode = GarratroError.E_OTHER };
+            var ret = new SrxResult<List<GarratroProductReleasePoco>>() { ErrorCode = GarratroError.E_OTHER };
 
             try
             {

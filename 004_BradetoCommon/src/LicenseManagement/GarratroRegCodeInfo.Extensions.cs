@@ -199,11 +199,11 @@ public static class GarratroRegCodeInfoExtensions
 
         if (rci != null)
         {
-            string? dtString = rci.ExpirationDate.NxDateOnly().ToString(GarratroConst.DATEONLYFORMAT);
+            string? dtString = rci.ExpirationDate.NxDateOnly().ToString(SrxConst.DATEONLYFORMAT);
             string validState = (!rci.IsValid) ? "invalid" : "valid";
             // Uses the UTC expiration date, unlike UxExpirationState, which converts to local time
             // first.
-            string expireDate = rci.LicenseIsExpired() ? $"expired on {rci.ExpirationDate.NxDateOnly().ToString(GarratroConst.DATEONLYFORMAT)}" : $"expires in {rci.LicenseDaysRemaining()} Days on {dtString}";
+            string expireDate = rci.LicenseIsExpired() ? $"expired on {rci.ExpirationDate.NxDateOnly().ToString(SrxConst.DATEONLYFORMAT)}" : $"expires in {rci.LicenseDaysRemaining()} Days on {dtString}";
 
             // MSOnly drops the "Your license is ..." sentence and keeps only the subscription or
             // maintenance expiry sentence.

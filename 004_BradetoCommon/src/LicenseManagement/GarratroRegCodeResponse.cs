@@ -19,7 +19,7 @@ public class GarratroRegCodeResponse
     /// <summary>
     /// Get result code enum for this RegCode
     /// </summary>
-    public GarratroLicenseApiResultCode ResultCode { get; set; }
+    public SrxLicenseApiResultCode ResultCode { get; set; }
 
     /// <summary>
     /// Get or set the ID of the program product for activation

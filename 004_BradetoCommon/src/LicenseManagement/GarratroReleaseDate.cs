@@ -80,7 +80,7 @@ public class  GarratroReleaseDate
             {
                 // Product ids not handled here, such as WebDrive, return the default date for
                 // every version.
-                case Products.DmzServer.Id: // DMZ
+                case Products.DMZ_ID: // DMZ
                     {
                         if (iVersion == 20)
                         {
@@ -136,7 +136,7 @@ public class  GarratroReleaseDate
                         }
                     }
                     break;
-                case Products.MftServer.Id: // MFT
+                case Products.MFT_ID: // MFT
                     {
                         if (iVersion == 20)
                         {
@@ -181,7 +181,7 @@ public class  GarratroReleaseDate
                     }
                     break;
                 // Titan and Priveren share one release table.
-                case Products.TitanSFTP.Id: // Titan
+                case Products.SFTP_ID: // Titan
                 case Products.Priveren.Id: // Priveren
                     {
                         if (iVersion == 20)
@@ -282,16 +282,16 @@ public class  GarratroReleaseDate
             {
                 // Version numbering jumps to 16 after MFT 6, Titan and Priveren 11, and DMZ 12, so
                 // the next release is looked up as version 16.
-                case Products.MftServer.Id: // MFT
+                case Products.MFT_ID: // MFT
                     if (iVersion == 6)
                         nextVersion = 16;
                     break;
-                case Products.TitanSFTP.Id:
+                case Products.SFTP_ID:
                 case Products.Priveren.Id: // Priveren
                     if (iVersion == 11)
                         nextVersion = 16;
                     break;
-                case Products.DmzServer.Id: // DMZ
+                case Products.DMZ_ID: // DMZ
                     if (iVersion == 12)
                         nextVersion = 16;
                     break;

@@ -12,8 +12,8 @@ namespace Bradeto.Common.LicenseManagement
     public static class Products
     {
         /// <summary>
-        /// Product ids double as Product_Catelog keys and as the digits of RegCodePrefix. An id of
-        /// 4 is not defined here, so no catalog entry or prefix uses it. Two products sharing an id
+        /// Product ids double as Product_Catelog keys and as the digits of RegCodePrefix. Id 4
+        /// (Priveren) has no catalog entry, so no prefix uses it. Two products sharing an id
         /// would make the catalog initializer throw on the duplicate key.
         /// </summary>
         public const int UNKNOWN_ID = 0;
@@ -25,6 +25,11 @@ namespace Bradeto.Common.LicenseManagement
         public const int ICAP_ID = 7;
         public const int SLS_ID = 8;
         public const int NEO_ID = 9;
+
+        /// <summary>
+        /// Priveren shares Titan's release table; its id is a constant for use as a case label.
+        /// </summary>
+        public static class Priveren { public const int Id = 4; }
 
         /// <summary>
         /// Identity of a product: id, short code, display name and short name. GarratroProductPoco

@@ -5,9 +5,9 @@ namespace Bradeto.Common.Logging
     /// </summary>
     public class GarratroLogger : ISRXLogger
     {
-        public GarratroResult<T> LogMsgTrap<T>(T ex)
+        public SrxResult<T> LogMsgTrap<T>(T ex)
         {
-            return new GarratroResult<T>(ex);
+            return new SrxResult<T>(ex);
         }
     }
 }

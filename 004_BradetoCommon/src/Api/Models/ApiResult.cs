@@ -14,12 +14,12 @@ namespace Bradeto.Common.Api.Models
         /// <summary>
         /// A null Result counts as failure.
         /// </summary>
-        public bool IsSuccess() => Result != null && Result.ErrorCode == SrxError.SUCCESS;
+        public bool IsSuccess() => Result != null && Result.ErrorCode == GarratroError.SUCCESS;
 
         /// <summary>
         /// Both overloads dereference Result, so it must not be set to null first.
         /// </summary>
-        public void SetErrors(SrxException srx) => Result.SetErrors(srx);
+        public void SetErrors(GarratroException srx) => Result.SetErrors(srx);
         public void SetErrors(System.Exception ex) => Result.SetErrors(ex);
     }
     

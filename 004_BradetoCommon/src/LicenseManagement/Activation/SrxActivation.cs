@@ -44,7 +44,7 @@ namespace Bradeto.Common.LicenseManagement.Activation
             switch (errorCode)
             {
                 case SrxLicenseApiResultCode.Success:
-                    nxResult = SrxError.SUCCESS;
+                    nxResult = GarratroError.SUCCESS;
                     break;
                 case SrxLicenseApiResultCode.Refunded:
                     nxResult = 10027;
@@ -77,9 +77,9 @@ namespace Bradeto.Common.LicenseManagement.Activation
         /// Sends one request and parses the reply; failures are stored in the returned result,
         /// never thrown to the caller.
         /// </summary>
-        SrxResult<SrxApiActivationResponse> _doActRequest(SrxApiActivationRequest request1)
+        SrxResult<GarratroApiActivationResponse> _doActRequest(SrxApiActivationRequest request1)
         {
-            SrxResult<SrxApiActivationResponse> result1 = new SrxResult<SrxApiActivationResponse>();
+            SrxResult<GarratroApiActivationResponse> result1 = new SrxResult<GarratroApiActivationResponse>();
             try
             {
                 // The time is recorded before sending, so it changes even when the request then
@@ -121,7 +121,7 @@ namespace Bradeto.Common.LicenseManagement.Activation
                 {
                     // An empty or non-JSON reply ends here; error 10032 marks a reply that could
                     // not be read, apart from network errors caught below.
-                    result1.Result = JsonConvert.DeserializeObject<SrxApiActivationResponse>(actResultString);
+                    result1.Result = JsonConvert.DeserializeObject<GarratroApiActivationResponse>(actResultString);
                 }
                 catch (Exception ex)
                 {
@@ -129,7 +129,7 @@ namespace Bradeto.Common.LicenseManagement.Activation
                     result1.ErrorCode = 10032;
                 }
             }
-            catch (SrxException ex)
+            catch (GarratroException ex)
             {
                 result1.SetErrors(ex);
             }
@@ -140,7 +140,7 @@ namespace Bradeto.Common.LicenseManagement.Activation
             return result1;
         }
 
-        public async Task<SrxResult<SrxApiActivationResponse>> DeactivateAsync(List<string> regCodeList, bool deactAll = false)
+        public async Task<SrxResult<GarratroApiActivationResponse>> DeactivateAsync(List<string> regCodeList, bool deactAll = false)
         {
             return await Task.Run(() => Deactivate(regCodeList, deactAll));
         }
@@ -148,9 +148,9 @@ namespace Bradeto.Common.LicenseManagement.Activation
         /// With deactAll set, RequestType becomes DeactAll while Activate stays at the Deactivate
         /// value.
         /// </summary>
-        public SrxResult<SrxApiActivationResponse> Deactivate(List<string> regCodeList, bool deactAll = false)
+        public SrxResult<GarratroApiActivationResponse> Deactivate(List<string> regCodeList, bool deactAll = false)
         {
-            SrxResult<SrxApiActivationResponse> result1 = new SrxResult<SrxApiActivationResponse>();
+            SrxResult<GarratroApiActivationResponse> result1 = new SrxResult<GarratroApiActivationResponse>();
             try
             {
                 result1 = _doActRequest(new SrxApiActivationRequest()
@@ -159,14 +159,14 @@ namespace Bradeto.Common.LicenseManagement.Activation
                     IpAddress = IPAddress.None.NxMyIPAddress(true),
                     PcName = SrxConst.MachineName,
                     DownloadCookie = null,
-                    MachineCookie = SrxRegCodeInfo.GetMachineCookie(SrxAppSettings.CommonProgramDataFolder()),
+                    MachineCookie = GarratroRegCodeInfo.GetMachineCookie(GarratroAppSettings.CommonProgramDataFolder()),
                     Activate = (int)ActRequestType.Deactivate,
                     IsLegacy = false,
                     Metadata = null,
                     RequestType = deactAll ? ActRequestType.DeactAll : (int)ActRequestType.Deactivate
                 });
             }
-            catch (SrxException ex)
+            catch (GarratroException ex)
             {
                 result1.SetErrors(ex);
             }
@@ -180,9 +180,9 @@ namespace Bradeto.Common.LicenseManagement.Activation
         /// <summary>
         /// Perform the activation of a registration code at the first point of entry of a product. Used from the Blazor Editions
         /// </summary>
-        public SrxResult<SrxApiActivationResponse> Activate(List<string> regCodeList)
+        public SrxResult<GarratroApiActivationResponse> Activate(List<string> regCodeList)
         {
-            SrxResult<SrxApiActivationResponse> result1 = new SrxResult<SrxApiActivationResponse>();
+            SrxResult<GarratroApiActivationResponse> result1 = new SrxResult<GarratroApiActivationResponse>();
             try
             {
                 result1 = _doActRequest(new SrxApiActivationRequest()
@@ -191,14 +191,14 @@ namespace Bradeto.Common.LicenseManagement.Activation
                     IpAddress = IPAddress.None.NxMyIPAddress(true),
                     PcName = SrxConst.MachineName,
                     DownloadCookie = null,
-                    MachineCookie = SrxRegCodeInfo.GetMachineCookie(SrxAppSettings.CommonProgramDataFolder()),
+                    MachineCookie = GarratroRegCodeInfo.GetMachineCookie(GarratroAppSettings.CommonProgramDataFolder()),
                     Activate = 1,
                     IsLegacy = false,
                     Metadata = null,
                     RequestType = (int)ActRequestType.Activate
                 });
             }
-            catch (SrxException ex)
+            catch (GarratroException ex)
             {
                 result1.SetErrors(ex);
             }
@@ -208,7 +208,7 @@ namespace Bradeto.Common.LicenseManagement.Activation
             }
             return result1;
         }
-        public async Task<SrxResult<SrxApiActivationResponse>> ActivateAsync(List<string> regCodeList)
+        public async Task<SrxResult<GarratroApiActivationResponse>> ActivateAsync(List<string> regCodeList)
         {
             return await Task.Run(() => Activate(regCodeList));
         }
@@ -216,9 +216,9 @@ namespace Bradeto.Common.LicenseManagement.Activation
         /// <summary>
         /// Sends Activate = 1 like Activate does; only RequestType picks the Status endpoint.
         /// </summary>
-        public SrxResult<SrxApiActivationResponse> Status(List<string> regCodeList)
+        public SrxResult<GarratroApiActivationResponse> Status(List<string> regCodeList)
         {
-            SrxResult<SrxApiActivationResponse> result1 = new SrxResult<SrxApiActivationResponse>();
+            SrxResult<GarratroApiActivationResponse> result1 = new SrxResult<GarratroApiActivationResponse>();
             try
             {
                 var actResp = _doActRequest(new SrxApiActivationRequest()
@@ -227,7 +227,7 @@ namespace Bradeto.Common.LicenseManagement.Activation
                     IpAddress = IPAddress.None.NxMyIPAddress(true),
                     PcName = SrxConst.MachineName,
                     DownloadCookie = null,
-                    MachineCookie = SrxRegCodeInfo.GetMachineCookie(SrxAppSettings.CommonProgramDataFolder()),
+                    MachineCookie = GarratroRegCodeInfo.GetMachineCookie(GarratroAppSettings.CommonProgramDataFolder()),
                     Activate = 1,
                     IsLegacy = false,
                     Metadata = null,
@@ -236,7 +236,7 @@ namespace Bradeto.Common.LicenseManagement.Activation
 
                 return actResp;
             }
-            catch (SrxException ex)
+            catch (GarratroException ex)
             {
                 result1.SetErrors(ex);
             }
@@ -246,7 +246,7 @@ namespace Bradeto.Common.LicenseManagement.Activation
             }
             return result1;
         }
-        public async Task<SrxResult<SrxApiActivationResponse>> StatusAsync(List<string> regCodeList)
+        public async Task<SrxResult<GarratroApiActivationResponse>> StatusAsync(List<string> regCodeList)
         {
             return await Task.Run(() => Status(regCodeList));
         }

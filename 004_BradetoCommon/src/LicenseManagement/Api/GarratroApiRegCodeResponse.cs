@@ -74,7 +74,7 @@ public class GarratroApiRegCodeResponse : GarratroApiResponse
     {
         RegCode = null;
         // Success is the baseline, so a response is successful unless a caller changes ResultCode.
-        ResultCode = GarratroApiActivationResultCode.Success;
+        ResultCode = SrxApiActivationResultCode.Success;
         ProductId = null;
         ProductName = null;
         LicenseId = null;
@@ -110,9 +110,9 @@ public class GarratroApiRegCodeResponse : GarratroApiResponse
         ProductName = rci.ProductName;
         LicenseId = rci.LicenseId;
         LicenseName = rci.LicenseName;
-        // Dates are stored as text in GarratroConst.DATEONLYFORMAT, not as DateOnly.
-        RegisteredOn = rci.RegistrationDate.NxDateOnly().ToString(GarratroConst.DATEONLYFORMAT);
-        ExpiresOn = rci.ExpirationDate.NxDateOnly().ToString(GarratroConst.DATEONLYFORMAT);
+        // Dates are stored as text in SrxConst.DATEONLYFORMAT, not as DateOnly.
+        RegisteredOn = rci.RegistrationDate.NxDateOnly().ToString(SrxConst.DATEONLYFORMAT);
+        ExpiresOn = rci.ExpirationDate.NxDateOnly().ToString(SrxConst.DATEONLYFORMAT);
         // ActivationsAllowed comes from the code's default seat count, not from the licensing
         // database.
         ActivationsAllowed = rci.DefaultSeatCount();

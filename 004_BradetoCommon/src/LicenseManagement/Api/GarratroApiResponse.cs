@@ -11,7 +11,7 @@ public class GarratroApiResponse
     /// <summary>
     /// Activation Result code from API. Success (0) is default.
     /// </summary>
-    public GarratroApiActivationResultCode ResultCode { get; set; }
+    public SrxApiActivationResultCode ResultCode { get; set; }
 
     /// <summary>
     /// Activation Result string describing the activation. "API Request Successful" is default.
@@ -25,7 +25,7 @@ public class GarratroApiResponse
 
     /// <summary>
     /// Future use for use by the backend server to catagorize error codes beyond
-    /// what the GarratroApiActivationResultCode list can provide.
+    /// what the SrxApiActivationResultCode list can provide.
     /// </summary>
     public int? SubErrorCode { get; set; }
 

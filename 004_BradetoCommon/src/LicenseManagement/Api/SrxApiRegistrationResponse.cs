@@ -3,7 +3,7 @@ namespace Bradeto.Common.LicenseManagement.Api
     /// <summary>
     /// Adds no members of its own, so it carries only what the base response holds.
     /// </summary>
-    public class SrxApiRegistrationResponse : SrxApiResponse
+    public class SrxApiRegistrationResponse : GarratroApiResponse
     {
         public SrxApiRegistrationResponse()
         {

@@ -5,7 +5,7 @@ namespace Bradeto.Common.LicenseManagement.Api
     /// <summary>
     /// Adds an HTTP status to the base response.
     /// </summary>
-    public class SrxApiUpdatesResponse : SrxApiResponse
+    public class SrxApiUpdatesResponse : GarratroApiResponse
     {
         public SrxApiUpdatesResponse()
         {

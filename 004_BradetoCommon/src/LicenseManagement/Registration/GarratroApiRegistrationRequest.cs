@@ -49,9 +49,9 @@ public class GarratroApiRegistrationRequest
     public string ProductName { get; set; } = string.Empty;
     public int ProductId { get; set; }
     /// <summary>
-    /// The default is taken from GarratroConst.MachineName when the object is created.
+    /// The default is taken from SrxConst.MachineName when the object is created.
     /// </summary>
-    public string PcName { get; set; } = GarratroConst.MachineName;
+    public string PcName { get; set; } = SrxConst.MachineName;
     public string IpAddress { get; set; } = string.Empty;
     public string DownloadCookie { get; set; } = string.Empty;
     public string Metadata { get; set; } = string.Empty;
@@ -88,7 +88,7 @@ public class GarratroApiRegistrationRequest
     /// <returns></returns>
     public string FormatJsonRequest()
     {
-        return JsonConvert.SerializeObject(this, GarratroConst.JSON_SERIALIZER_SETTING);
+        return JsonConvert.SerializeObject(this, SrxConst.JSON_SERIALIZER_SETTING);
     }
 
     /// <summary>
@@ -128,8 +128,8 @@ public class GarratroApiRegistrationRequest
             UserDetails.Email = UserDetails.Email?.Trim();
             UserDetails.Title = UserDetails.Title?.Trim();
 
-            // The trimmed country is replaced by the Code that GarratroCountryCode.Get returns.
-            UserDetails.Country = GarratroCountryCode.Get(UserDetails.Country?.Trim()).Code;
+            // The trimmed country is replaced by the Code that SrxCountryCode.Get returns.
+            UserDetails.Country = SrxCountryCode.Get(UserDetails.Country?.Trim()).Code;
         }
         catch (GarratroException ex)
         {
