@@ -1,0 +1,152 @@
+using System;
+namespace App.Crypto
+{
+    internal class StringPair : ICloneable
+    {
+        private TextBuffer first = new TextBuffer();
+        private TextBuffer second = new TextBuffer();
+        public StringPair()
+        {
+        }
+        public StringPair(string firstValue, string secondValue)
+        {
+            first._8tc(firstValue);
+            second._8tc(secondValue);
+        }
+        public string GetFirst()
+        {
+            return first._21B();
+        }
+        public void SetFirst(string value)
+        {
+            first._8tc(value);
+        }
+        public void SetFirstWithCount(string value, int count)
+        {
+            first._2s(value, count);
+        }
+        public void ReplaceInFirst(string oldValue, string newValue)
+        {
+            first._YMb(oldValue, newValue);
+        }
+        public string GetSecond()
+        {
+            return second._21B();
+        }
+        public void SetSecond(string value)
+        {
+            second._8tc(value);
+        }
+        public void SetSecondInt(int value)
+        {
+            // The second text is cleared first so that the number replaces the old text rather
+            // than being appended to it.
+            second._4Kc();
+            second._uzA(value);
+        }
+        public void SetSecondLong(long value)
+        {
+            second._xF(value);
+        }
+        /// <summary>
+        /// This is a shallow copy, so the clone shares both TextBuffer instances with the original
+        /// and edits to one show in the other.
+        /// </summary>
+        public virtual object Clone()
+        {
+            return MemberwiseClone();
+        }
+        internal void AppendToSecond(string value)
+        {
+            second._e2A(value);
+        }
+        /// <summary>
+        /// Pairs are ordered by the first text, and the second text is compared only when the first
+        /// texts are equal.
+        /// </summary>
+        internal int CompareTo(StringPair other, bool useExactCompare)
+        {
+            return CompareParts(first._21B(), second._21B(), other.first._21B(), other.second._21B(), useExactCompare);
+        }
+        internal static int CompareParts(string firstA, string secondA, string firstB, string secondB, bool useExactCompare)
+        {
+            int result = useExactCompare ? TextBuffer._uIb(firstA, firstB) : TextBuffer._HgA(firstA, firstB);
+            if (result == 0)
+            {
+                if (!useExactCompare)
+                {
+                    return TextBuffer._HgA(secondA, secondB);
+                }
+                return TextBuffer._uIb(secondA, secondB);
+            }
+            return result;
+        }
+    }
+
+    internal class IntList
+    {
+        private const int InitialCapacity = 10;
+        private int count;
+        private int[] items;
+        public IntList()
+        {
+            Reset();
+        }
+        public void Reset()
+        {
+            count = 0;
+            items = new int[InitialCapacity];
+        }
+        public int GetCount()
+        {
+            return count;
+        }
+        /// <summary>
+        /// Only the array length is checked here, so an index between count and capacity returns a
+        /// stale or zero value.
+        /// </summary>
+        public int GetAt(int index)
+        {
+            return items[index];
+        }
+        /// <summary>
+        /// Copies the whole backing array, so the copy keeps the same capacity as the source.
+        /// </summary>
+        public void CopyFrom(IntList other)
+        {
+            items = new int[other.items.Length];
+            SharedCore.ArrayCopy._c(other.items, 0, items, 0, items.Length);
+            count = other.count;
+        }
+        public void Add(int value)
+        {
+            if (count == items.Length)
+            {
+                // Capacity grows by half each time, for example 10, 15, 22. A capacity below 2
+                // would not grow.
+                int[] grown = new int[items.Length + items.Length / 2];
+                SharedCore.ArrayCopy._c(items, 0, grown, 0, items.Length);
+                items = grown;
+            }
+            items[count] = value;
+            count++;
+        }
+        public void RemoveAt(int index)
+        {
+            // An index outside 0..count-1 is ignored silently. Removing the last item only lowers
+            // the count, and the old value stays in the array.
+            int size = GetCount();
+            if (index < 0 || index >= size)
+            {
+                return;
+            }
+            if (index < size - 1)
+            {
+                int next = index + 1;
+                int moved = size - next;
+                SharedCore.ArrayCopy._c(items, next, items, index, moved);
+            }
+            count--;
+        }
+    }
+}
