@@ -13,7 +13,7 @@ namespace WelvoNor
         {
             switch (type)
             {
-                case DbConnetionType.SQLite:
+                case DbConnetionType.Sqlite:
                     return new SqliteConnection(connectionString);
                 default:
                     return null;

@@ -123,7 +123,7 @@ namespace WelvoNor
         // called when a remote file is renamed, moved or deleted, the file is checked in and dropped from the cache
         public void OnRemoteFileAction(ConnectorAction action)
         {
-            if (action.Type == ConnectorActionType.FileRenameMove || action.Type == ConnectorActionType.FileDeleted)
+            if (action.Type == ConnectorActionType.FileRenamed || action.Type == ConnectorActionType.FileDeleted)
             {
                 Log.Info($"Remote file action {action.Type} occured for '{action.RemoteFileInfo.FileSpec}' check in file");
                 cache.Remove(action.RemoteFileInfo.FileSpec, false);

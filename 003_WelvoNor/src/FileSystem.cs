@@ -117,7 +117,7 @@ namespace WelvoNor
                 }
                 // The read-only flag is added on top of the offline flag when both apply.
                 if (cacheManager.SiteParams.DriveReadOnly == true)
-                    fileAttributes |= (uint)HTTPInterface.FILE_ATTRIBUTE_READONLY;
+                    fileAttributes |= (uint)System.IO.FileAttributes.ReadOnly;
             }
             return fileAttributes;
         }

@@ -5,7 +5,7 @@ namespace WelvoNor
     /// </summary>
     public enum JobType
     {
-        Copy,
+        CopyMove,
         Sync
     }
 }

@@ -88,7 +88,9 @@ namespace WelvoNor
                 fileTarget.Encoding = Encoding.Unicode;
                 fileTarget.WriteBom = true;
 
-                fileTarget.ArchiveNumbering = NLog.Targets.ArchiveNumberingMode.Rolling;
+                // NLog 6 numbers archives in sequence (file_01, file_02, ...) and MaxArchiveFiles
+                // drops the oldest, which keeps the same bounded set of archives.
+                fileTarget.ArchiveSuffixFormat = "_{0:00}";
 
                 // All loggers at Debug and above reach the file; filtering by Level is done in
                 // this class.

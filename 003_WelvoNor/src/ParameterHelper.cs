@@ -12,7 +12,7 @@ namespace WelvoNor
         {
             switch (databaseType)
             {
-                case DbConnetionType.SQLite:
+                case DbConnetionType.Sqlite:
                     return new SqliteParameter{ParameterName = parameterName, Value = value};
                 default:
                     return null;

@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 using ZalneTec;
 using ZalneTec.ErrorHandling;
 using WelvoNor.Connectors;
-using WelvoNor.Connectors.ConnectorOneDrive;
+using static WelvoNor.Connectors.ConnectorOneDrive;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -606,7 +606,7 @@ namespace WelvoNor
                 if (IsConnectorAmazonS3 || IsConnectorGoogleStorage || IsConnectorIBMStorage || IsConnectorAzureBlob)
                 {
                     #region Default for bucket sites was check valid mode for directory
-                    if (CacheParams.Directory.ValidateMode == ValidationMode.Default)
+                    if (CacheParams.Directory.ValidateMode == default(ValidationMode))
                     {
                         CacheParams.Directory.ValidateMode = ValidationMode.Expiration;
                         CacheParams.Directory.ExpireTime = 2;

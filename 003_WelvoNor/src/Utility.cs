@@ -578,7 +578,7 @@ namespace WelvoNor
             response = string.Empty;
             // A failed send still returns true, with response holding the JSON of a new
             // WDAPIResult. The response text, not the return value, carries the outcome.
-            if (client.SendCommand(pipeName, msg, ref response))
+            if (client.SendCommand(pipeName, msg, out response))
             {
                 bRC = true;
             }

@@ -8,7 +8,6 @@ using Microsoft.Data.Sqlite;
 using Bradeto.Common;
 using WelvoNor;
 using WelvoNor.Connectors;
-using WDResult = Bradeto.Common.JobResult;
 using WelvoNor.CacheSystem;
 using WelvoNor.Properties;
 
@@ -168,7 +167,7 @@ namespace WelvoNor
                 cacheManager.CheckInFiles();
             }
 
-            _fileSystem = new FileSystemCallback(_logger, cacheManager);
+            _fileSystem = new FileSystemWinfsp(_logger, cacheManager);
             // Keeps the callback object reachable by the GC while the native file system layer
             // uses it. It is freed on init failure, or in UnMount after a successful dismount.
             _handleFileSystem = GCHandle.Alloc(_fileSystem);
@@ -589,13 +588,4 @@ namespace WelvoNor
         }
     }
 
-    public class VolumeParams
-    {
-        public SiteParams SiteParams { get; set; }
-        public UserParams UserParams { get; set; }
-        public CacheParams CacheParams { get; set; }
-        public CacheManager CacheManager { get; set; }
-        public Logger Logger { get; set; }
-        public ConnectorManager ConnectorManager { get; set; }
-    }
 }

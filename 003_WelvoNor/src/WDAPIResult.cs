@@ -26,7 +26,7 @@ namespace WelvoNor
     [JsonProperty]
     public bool MountComplete { get; set; }
 
-    public WDAPIResult(ZalneTec.ErrorHandling.GarratroErrorInfo errInfo) {
+    public WDAPIResult(ZalneTec.ErrorHandling.SrxErrorInfo errInfo) {
             this.ErrorCode = errInfo.ErrorCode;
             this.ErrorStr = errInfo.ErrorStr;
             // Error mirrors ErrorStr so both serialized fields carry the same message.

@@ -3,7 +3,7 @@ using ZalneTec.ErrorHandling;
 
 namespace WelvoNor
 {
-    public class WDResult : GarratroErrorInfo
+    public class WDResult : SrxErrorInfo
     {
         [JsonProperty]
         public string Error { get; set; }

@@ -734,8 +734,8 @@ internal class Wdfs : FileSystemBase
 
                     if (FileDesc.DirInfo != null && FileDesc.DirInfo.Parent != null)
                     {
-                        Result.Add(".", new WebDriveFileInfo(".", FileAttributes.Directory));
-                        Result.Add("..", new WebDriveFileInfo("..", FileAttributes.Directory));
+                        Result.Add(".", new WebDriveFileInfo { FileName = ".", FileAttributes = FileAttributes.Directory });
+                        Result.Add("..", new WebDriveFileInfo { FileName = "..", FileAttributes = FileAttributes.Directory });
                     }
 
                     // Dot entries from the cache are skipped. A second "." or ".." key would make

@@ -8,7 +8,6 @@ using System.Threading;
 using System.IO;
 using System.IO.Compression;
 
-using nsoftware.IPWorks;
 using NLog;
 using NLog.Targets;
 
@@ -243,7 +242,7 @@ namespace WelvoNor
 
     public class LicenseManager : SrxErrorHandler
     {
-        private SrxLicenseManagement _licenseInfo = null;
+        private GarratroLicenseManagement _licenseInfo = null;
         private string _licenseFile;
 
         private const string LICENSE_FILENAME = "wdlic.json";
@@ -281,13 +280,13 @@ namespace WelvoNor
 
                         json = crypto.DecryptJson(json);
 
-                        _licenseInfo = JsonConvert.DeserializeObject<SrxLicenseManagement>(json, DalleVel.SrxGlobals.JSON_DESERIALIZER_SETTINGS);
+                        _licenseInfo = JsonConvert.DeserializeObject<GarratroLicenseManagement>(json, Bradeto.Common.SrxConst.JSON_DESERIALIZER_SETTINGS);
                     }
                     else
                     {
-                        _licenseInfo = new SrxLicenseManagement(5);
+                        _licenseInfo = new GarratroLicenseManagement(5);
 
-                        SrxRegCodeInfo licenseInfo = new SrxRegCodeInfo(SrxRegCodeInfo.GenTrial(5, 26));
+                        GarratroRegCodeInfo licenseInfo = new GarratroRegCodeInfo(GarratroRegCodeInfo.GenTrial(5, 26));
                         _licenseInfo.AddRegCode(licenseInfo.RegCode, false);
 
                         // Create a new license file
@@ -322,7 +321,7 @@ namespace WelvoNor
                     string fileNamei = _licenseFile;
                     LogMsgDebug("Saving License Information to " + fileNamei + "...");
 
-                    string json = JsonConvert.SerializeObject(_licenseInfo, DalleVel.SrxGlobals.JSON_SERIALIZER_SETTING);
+                    string json = JsonConvert.SerializeObject(_licenseInfo, Bradeto.Common.SrxConst.JSON_SERIALIZER_SETTING);
                     CryptoUtils crypto = new CryptoUtils();
                     json = crypto.EncryptJson(json);
 
@@ -376,7 +375,7 @@ namespace WelvoNor
         public bool Validate()
         {
             bool bRetVal = false;
-            SetLastError(SrxErrorCodes.SR_SUCCESS);
+            SetLastError(GarratroErrorCodes.SR_SUCCESS);
 
             try
             {
@@ -418,7 +417,7 @@ namespace WelvoNor
 
             try
             {
-                SetLastError(SrxErrorCodes.SR_SUCCESS);
+                SetLastError(GarratroErrorCodes.SR_SUCCESS);
 
                 if (!LoadLicenseFile())
                     return false;
@@ -432,7 +431,7 @@ namespace WelvoNor
 
                 return bRetVal;
             }
-            catch (Bradeto.Common.SrxException e)
+            catch (Bradeto.Common.GarratroException e)
             {
                 SetErrors(e);
 
@@ -453,7 +452,7 @@ namespace WelvoNor
         public bool Deactivate(string regCode)
         {
             bool bRetVal = false;
-            SetLastError(SrxErrorCodes.SR_SUCCESS);
+            SetLastError(GarratroErrorCodes.SR_SUCCESS);
 
             try
             {
@@ -485,7 +484,7 @@ namespace WelvoNor
         public bool TrialIsValid { get; set; }
         public int TrialDaysRemaining { get; set; }
 
-        public SrxRegCodeInfo RegCodeInfo { get; set; }
+        public GarratroRegCodeInfo RegCodeInfo { get; set; }
 
         public string GetJson()
         {

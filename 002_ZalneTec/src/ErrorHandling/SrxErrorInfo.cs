@@ -18,7 +18,7 @@ namespace ZalneTec.ErrorHandling
         private static ResourceManager _rm = null;
 
         [JsonIgnore]
-        public bool IsSuccess { get { return ErrorCode == SrxErrorCodes.SR_SUCCESS; } }
+        public bool IsSuccess { get { return ErrorCode == GarratroErrorCodes.SR_SUCCESS; } }
 
         public SrxErrorInfo() : base()
         { }
@@ -56,7 +56,7 @@ namespace ZalneTec.ErrorHandling
         /// </summary>
         public void SetErrors(System.Exception ex)
         {
-            ErrorCode = SrxErrorCodes.SR_E_EXCEPTION;
+            ErrorCode = GarratroErrorCodes.SR_E_EXCEPTION;
             ErrorStr = this.GetErrorString(ErrorCode);
             SubErrorCode = (uint)ex.HResult;
             SubErrorStr = ex.Message;
@@ -74,10 +74,10 @@ namespace ZalneTec.ErrorHandling
         }
 
         /// <summary>
-        /// Set errors based on Bradeto.Common.SrxException exception type.
+        /// Set errors based on Bradeto.Common.GarratroException exception type.
         /// </summary>
         /// <param name="ex"></param>
-        public void SetErrors(Bradeto.Common.SrxException ex)
+        public void SetErrors(Bradeto.Common.GarratroException ex)
         {
             ErrorCode = ex.ErrorCode;
             ErrorStr = ex.ErrorStr;
@@ -103,7 +103,7 @@ namespace ZalneTec.ErrorHandling
 
                 try
                 {
-                    if (SrxErrorCodes.SR_SUCCESS == ErrorCode)
+                    if (GarratroErrorCodes.SR_SUCCESS == ErrorCode)
                     {
                         strErrInfo = GetErrorString(ErrorCode);
                     }
@@ -173,13 +173,13 @@ namespace ZalneTec.ErrorHandling
             {
                 _errMap = new ConcurrentDictionary<int, string>();
 
-                _errMap.TryAdd(SrxErrorCodes.SR_SUCCESS, nameof(SrxErrorCodes.SR_SUCCESS));
-                _errMap.TryAdd(SrxErrorCodes.SR_CANCEL, nameof(SrxErrorCodes.SR_CANCEL));
-                _errMap.TryAdd(SrxErrorCodes.SR_E_NOTIMPL, nameof(SrxErrorCodes.SR_E_NOTIMPL));
-                _errMap.TryAdd(SrxErrorCodes.SR_E_MEMORY, nameof(SrxErrorCodes.SR_E_MEMORY));
-                _errMap.TryAdd(SrxErrorCodes.SR_E_EXCEPTION, nameof(SrxErrorCodes.SR_E_EXCEPTION));
-                _errMap.TryAdd(SrxErrorCodes.SR_E_OTHER, nameof(SrxErrorCodes.SR_E_OTHER));
-                _errMap.TryAdd(SrxErrorCodes.SR_E_CONNECT, nameof(SrxErrorCodes.SR_E_CONNECT));
+                _errMap.TryAdd(GarratroErrorCodes.SR_SUCCESS, nameof(GarratroErrorCodes.SR_SUCCESS));
+                _errMap.TryAdd(GarratroErrorCodes.SR_CANCEL, nameof(GarratroErrorCodes.SR_CANCEL));
+                _errMap.TryAdd(GarratroErrorCodes.SR_E_NOTIMPL, nameof(GarratroErrorCodes.SR_E_NOTIMPL));
+                _errMap.TryAdd(GarratroErrorCodes.SR_E_MEMORY, nameof(GarratroErrorCodes.SR_E_MEMORY));
+                _errMap.TryAdd(GarratroErrorCodes.SR_E_EXCEPTION, nameof(GarratroErrorCodes.SR_E_EXCEPTION));
+                _errMap.TryAdd(GarratroErrorCodes.SR_E_OTHER, nameof(GarratroErrorCodes.SR_E_OTHER));
+                _errMap.TryAdd(GarratroErrorCodes.SR_E_CONNECT, nameof(GarratroErrorCodes.SR_E_CONNECT));
 
                 // Farx Socket Errors
                 _errMap.TryAdd(10001, "FX_E_SOCK_BIND");

@@ -2,7 +2,6 @@ using NLog;
 using NLog.Config;
 using NLog.Layouts;
 using NLog.Targets;
-using NLog.Targets.Syslog;
 using NLog.Targets.Wrappers;
 using System.Text;
 
@@ -126,13 +125,13 @@ namespace ZalneTec.ErrorHandling
 
                     if (sysLogEnabled)
                     {
-                        sysTarget.MessageSend.Udp.Port = sysLogPort;
-                        sysTarget.MessageSend.Udp.Server = sysLogHost;
+                        // TEMP(003 worktree) sysTarget.MessageSend.Udp.Port = sysLogPort;
+                        // TEMP(003 worktree) sysTarget.MessageSend.Udp.Server = sysLogHost;
                     }
                     else
                     {
-                        sysTarget.MessageSend.Udp.Port = 0;
-                        sysTarget.MessageSend.Udp.Server = string.Empty;
+                        // TEMP(003 worktree) sysTarget.MessageSend.Udp.Port = 0;
+                        // TEMP(003 worktree) sysTarget.MessageSend.Udp.Server = string.Empty;
                     }
                 }
             }
@@ -165,8 +164,8 @@ namespace ZalneTec.ErrorHandling
 
                     var sysLogTarget = new SyslogTarget();
                     sysLogTarget.Layout = "${message}";
-                    sysLogTarget.MessageSend.Udp.Port = 514;
-                    sysLogTarget.MessageSend.Udp.Server = "127.0.0.1";
+                    // TEMP(003 worktree) sysLogTarget.MessageSend.Udp.Port = 514;
+                    // TEMP(003 worktree) sysLogTarget.MessageSend.Udp.Server = "127.0.0.1";
 
                     var fileTarget = new FileTarget();
                     fileTarget.FileName = Path.Combine(System.IO.Path.GetTempPath(), "srxLogger_" + dtStr + ".log") ;

@@ -190,11 +190,11 @@ namespace WelvoNor.CacheSystem
 			CacheInfo.DownloadedTime = Utility.GetCurrentTime();
 			// The completion flag is set even when the download fails. Only a successful download
 			// clears Dirty, so a failed listing stays marked as needing a refresh.
-			CacheInfo.ChangeState(CacheInfo.StateFlags.UploadComplete, success);
+			CacheInfo.ChangeState(CacheInfo.ContentState.Complete, success);
 			CacheInfo.UpdateLastValidateTime();
 			if (success)
 			{
-				CacheInfo.ClearStateFlags(CacheInfo.StateFlags.Dirty);
+				CacheInfo.ClearStateFlags(CacheInfo.ContentState.Stale);
 			}
 
 			EventDownloadComplete.Set();
@@ -322,7 +322,7 @@ namespace WelvoNor.CacheSystem
 
 						// Validate mode is at the shallowest level -- could be a metadata change.  Did the mod
 						// time change? 
-						if (connector.siteParams.CacheParams.Directory.ValidateMode == CacheParams.DirValidateMode.Shallow &&
+						if (connector.siteParams.CacheParams.Directory.ValidateMode == ValidationMode.Compare &&
 							!connector.siteParams.CacheParams.ServerChangeListEnable && !CacheInfo.FileInfo.IsSharedWithMe)
 						{
 							cacheInfo.SetupConnector(connector);
@@ -373,7 +373,7 @@ namespace WelvoNor.CacheSystem
 
 							// Indicate cache is valid
 							CacheInfo.DownloadedTime = Utility.GetCurrentTime();
-							CacheInfo.ClearStateFlags(CacheInfo.StateFlags.Dirty);
+							CacheInfo.ClearStateFlags(CacheInfo.ContentState.Stale);
 						}
 						finally
 						{
@@ -478,7 +478,7 @@ namespace WelvoNor.CacheSystem
 
 							// Validate mode is at the shallowest level -- could be a metadata change.  Did the mod
 							// time change? 
-							if (connector.siteParams.CacheParams.Directory.ValidateMode == CacheParams.DirValidateMode.Shallow &&
+							if (connector.siteParams.CacheParams.Directory.ValidateMode == ValidationMode.Compare &&
 								!connector.siteParams.CacheParams.ServerChangeListEnable && !CacheInfo.FileInfo.IsSharedWithMe)
 							{
 								cacheInfo.SetupConnector(connector);

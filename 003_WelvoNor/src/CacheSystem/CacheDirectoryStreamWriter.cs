@@ -1,5 +1,4 @@
 using WelvoNor.Connectors;
-using WelvoNor.Diagnostics;
 
 namespace WelvoNor.CacheSystem
 {

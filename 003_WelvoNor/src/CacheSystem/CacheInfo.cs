@@ -236,6 +236,16 @@ namespace WelvoNor.CacheSystem
         public const int StateInvalid = 0x2;
 
         /// <summary>
+        /// The states callers set: Complete is StateValid, Stale is StateInvalid, Invalid clears both.
+        /// </summary>
+        public static class ContentState
+        {
+            public const int Invalid = 0;
+            public const int Complete = StateValid;
+            public const int Stale = StateInvalid;
+        }
+
+        /// <summary>
         /// A new lock object keeps the clone from sharing locks with the original; FileInfo and
         /// CheckoutInfo are copied so edits don't leak between them.
         /// </summary>

@@ -724,7 +724,7 @@ namespace WelvoNor.CacheSystem
             else
                 cacheInfo.FileInfo.FileName = Path.GetFileName(cacheInfo.FileSpec);
 
-            cacheInfo.SetState(creatingFile ? CacheInfo.State.CreateFile : CacheInfo.State.UpdateFile);
+            cacheInfo.SetState(creatingFile ? CacheInfo.ContentState.Complete : CacheInfo.ContentState.Invalid);
 
             return FileOpenByParentId(cacheInfo, out file, openOptions);
         }
@@ -946,7 +946,7 @@ namespace WelvoNor.CacheSystem
                     }
 
                     // we have to turn on this flag, so the correct cache file info gets changed when we open the file below
-                    info.ChangeState(CacheInfo.State.CreateFile, true);
+                    info.ChangeState(CacheInfo.ContentState.Complete, true);
 
                     if (!openOptions.HasFlag(CacheManager.OpenOptions.FileIsADirectory))
                         info.SyncNeeded = true;
@@ -2170,57 +2170,4 @@ namespace WelvoNor.CacheSystem
         #endregion
     }
 
-    /// <summary>
-    /// These are running totals of the cached items, kept up to date on each change and checked
-    /// against the purge limits.
-    /// </summary>
-    public class CacheContents
-    {
-        public int FileCount = 0;
-        public long TotalFileBytes = 0;
-        public int DirectoryCount = 0;
-        public long TotalDirectoryBytes = 0;
-        public long TotalCacheBytes = 0;
-
-        /// <summary>
-        /// Each counter is clamped at zero. Drift between incremental updates and the real cache,
-        /// such as double removals, then shows up as zero and never as a negative total.
-        /// </summary>
-        public void ModifyFileCount(int change)
-        {
-            FileCount += change;
-            if (FileCount < 0)
-                FileCount = 0;
-        }
-
-        public void ModifyDirectoryCount(int change)
-        {
-            DirectoryCount += change;
-            if (DirectoryCount < 0)
-                DirectoryCount = 0;
-        }
-
-
-        public void ModifyTotalFileBytes(long change)
-        {
-            TotalFileBytes += change;
-            if (TotalFileBytes < 0)
-                TotalFileBytes = 0;
-        }
-
-        public void ModifyTotalDirectoryBytes(long change)
-        {
-            TotalDirectoryBytes += change;
-            if (TotalDirectoryBytes < 0)
-                TotalDirectoryBytes = 0;
-        }
-
-        public void ModifyTotalCacheBytes(long change)
-        {
-            TotalCacheBytes += change;
-            if (TotalCacheBytes < 0)
-                TotalCacheBytes = 0;
-
-        }
-    }
 }

@@ -47,7 +47,7 @@ namespace WelvoNor.CacheSystem
             // Falls back to pure expiry when the connector cannot validate this file, even in
             // validate-and-expire mode. This branch reads ExpireTime, while the shared branch
             // above reads ExpireTimeInSeconds.
-            if (cacheFileParams.ValidateMode == ValidationMode.Expiration || (cacheFileParams.ValidateMode == ValidationMode.ValidatAndExpiration && connector.CanValidateFile(cacheInfo.FileSpec) == false))
+            if (cacheFileParams.ValidateMode == ValidationMode.Expiration || (cacheFileParams.ValidateMode == ValidationMode.Compare && connector.CanValidateFile(cacheInfo.FileSpec) == false))
             {
                 TimeSpan ageTs = DateTime.UtcNow.Subtract(cacheInfo.DownloadedTime);
                 if (ageTs.TotalSeconds > cacheFileParams.ExpireTime)
@@ -58,7 +58,7 @@ namespace WelvoNor.CacheSystem
             }
             // Reached only when the age check did not already return true. It asks the server for
             // the current modification time.
-            if (cacheFileParams.ValidateMode == ValidationMode.ValidatAndExpiration && connector.CanValidateFile(cacheInfo.FileSpec))
+            if (cacheFileParams.ValidateMode == ValidationMode.Compare && connector.CanValidateFile(cacheInfo.FileSpec))
             {
                 // The connector has to be bound to this cache entry before FileGetInfo, which
                 // takes no arguments.
@@ -71,7 +71,7 @@ namespace WelvoNor.CacheSystem
                 {
                     // A difference within 1.0 second counts as equal, so time rounding on the
                     // server is not seen as a change.
-                    if (Utility.TimesAreEqual(connector.RemoteFileInfo.LastModifiedTime, cacheInfo.ServerModTimeWhenCached, 1.0) == false)
+                    if (Utility.TimesAreEqual(connector.RemoteFileInfo.LastModifiedTime, cacheInfo.ServerModTimeWhenCached, 1) == false)
                     {
                         Log.Info($"Cached file '{cacheInfo.FileSpec}' Modified='{Utility.FormatDateTime(cacheInfo.ServerModTimeWhenCached.ToLocalTime())}' Size: {Utility.FormatBytes(cacheInfo.FileInfo.FileLength)} is out of date with server copy Modified='{Utility.FormatDateTime(connector.RemoteFileInfo.LastModifiedTime.ToLocalTime())}' Size: {Utility.FormatBytes(connector.RemoteFileInfo.FileLength)}");
                         // For a foreground refresh of a file, the server's time and size are

@@ -10,25 +10,6 @@ using WelvoNor.Properties;
 
 namespace WelvoNor.Connectors
 {
-    public class ConnectorAction
-    {
-        public ConnectorActionType Type { get; set; }
-        public ConnectorFileInfo RemoteFileInfo { get; set; }
-        public string DestinationFileSpec { get; set; }
-
-        public ConnectorAction()
-        {
-        }
-
-    }
-
-    public class BucketInfo
-    {
-        public string Name { get; set; }
-        public string Region { get; set; }
-        public BucketInfo() { }
-    }
-
     public class ConnectorAmazonS3 : ConnectorS3Base
     {
 

@@ -19,7 +19,7 @@ namespace WelvoNor.Connectors
     /// OneDriveServerId strings that carry a drive id, an item id and, for sites, the sub-site, so
     /// one connector can work across several drives.
     /// </summary>
-    public class ConnectorOneDrive : Connector
+    public partial class ConnectorOneDrive : Connector
     {
        
         private IContainer components = null;
@@ -2182,17 +2182,6 @@ namespace WelvoNor.Connectors
             return success;
         }
 
-        public class SiteListResponse
-        {
-            public List<SubSiteInfo> Sites { get; set; }
-            public string RawResponse { get; set; }
-        }
-
-        public class SubSiteInfo
-        {
-            public string SiteName { get; set; }
-            public string Id { get; set; }
-        }
 
         
 

@@ -3,7 +3,6 @@ using ZalneTec;
 using System.Diagnostics;
 using System.Net.Http.Headers;
 using System.Security.Cryptography.X509Certificates;
-using static WelvoNor.ServerPage;
 
 namespace WelvoNor.Connectors
 {

@@ -1,4 +1,3 @@
-using nsoftware.IPWorksSSH;
 using Microsoft.Data.Sqlite;
 using ZalneTec;
 using System.Security.Policy;

@@ -4,9 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http.Json;
 using System.Security.Policy;
-using static WelvoNor.CacheSystem.GarratroCacheManager;
 using System.Text.Json;
-using static OneDriveModernAPI;
 
 namespace WelvoNor.Connectors
 {

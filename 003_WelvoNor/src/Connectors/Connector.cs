@@ -1,0 +1,510 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using WelvoNor.Properties;
+
+namespace WelvoNor.Connectors
+{
+    /// <summary>
+    /// Base of every connector. The public operations run the connector's On... overridable through
+    /// IssueCommand, which logs, catches errors, lets the connector ask for a retry, and raises the
+    /// transfer, error and remote-file events that ConnectorManager passes on.
+    /// </summary>
+    public abstract class Connector : IDisposable
+    {
+        /// <summary>
+        /// Receives downloaded data: offset of the chunk in the file, the buffer and its used length.
+        /// </summary>
+        public delegate bool DownloadDataCallback(long offset, byte[] array, int length);
+
+        protected const string HTTP_STATUS_CONFLICT = "409";
+
+        /// <summary>
+        /// Shared by every connector, for work that only one connection may do at a time.
+        /// </summary>
+        protected static object AllConnectorsLock = new object();
+
+        public SiteParams siteParams;
+        public UserParams userParams;
+        protected LoggerInstance Log;
+        protected Logger logger;
+
+        protected DirListEventArgs dirListEventArgs = new DirListEventArgs();
+        protected TransferEventArgs transferEventArgs = new TransferEventArgs();
+
+        private bool _initialized = false;
+
+        #region Events
+        public event DirListWriteItem OnDirListWriteItem;
+        public event OnTransferHandler OnTransfer;
+        public event OnTransferStartHandler OnTransferStart;
+        public event OnTransferEndHandler OnTransferEnd;
+        public event DownloadDataCallback OnDownloadData;
+        public event OnErrorHandler OnError;
+        public event OnRemoteFilePreprocessHandler OnRemoteFilePreprocess;
+        public event OnRemoteFileActionHandler OnRemoteFileAction;
+        public event OnRemoteFileErrorHandler OnRemoteFileError;
+        #endregion
+
+        #region State
+        public string ConnectionId { get; protected set; }
+        public bool IsMainConnection { get; set; } = true;
+        public bool ConnectionValid { get; set; }
+        public bool SupportsTransferCallback { get; set; } = true;
+        public bool SupportsChangeList { get; set; }
+        public bool ChangeListHasFileSpec { get; set; }
+
+        public ConnectorFileInfo RemoteFileInfo = new ConnectorFileInfo();
+        public string LocalFile { get; set; }
+        public FileStream LocalFileStream { get; set; }
+        public string DestinationFileSpec { get; set; }
+        public string DestinationFolderId { get; set; }
+        public bool DestinationExists { get; set; }
+        public bool ReplaceExisting { get; set; }
+
+        /// <summary>
+        /// A field, so that OnRemoteFilePreprocess/OnRemoteFileError can take it by ref.
+        /// </summary>
+        public FileCheckoutInfo CheckoutInfo = new FileCheckoutInfo();
+
+        public List<ConnectorChange> Changes { get; set; } = new List<ConnectorChange>();
+        public FileChangeInfo ChangeInfo { get; set; } = new FileChangeInfo();
+
+        public long TotalSpace { get; set; }
+        public long FreeSpace { get; set; }
+
+        public string ErrorMessage { get; set; } = string.Empty;
+        public uint SubErrorCode { get; set; }
+        public int HttpError { get; set; }
+        public HostKeyInfo ServerHostKeyInfo { get; set; }
+
+        public object UserObject { get; set; }
+        public object UserParam { get; set; }
+
+        /// <summary>
+        /// Authorization header value shared with clones.
+        /// </summary>
+        public string Authorization { get; set; }
+
+        /// <summary>
+        /// Runtime licence handed to the components; none exists here.
+        /// </summary>
+        protected string IPWorksRuntimeLicense { get; set; } = string.Empty;
+
+        /// <summary>
+        /// A component Config() setting naming this program as the HTTP user agent.
+        /// </summary>
+        protected string UserAgent { get { return "UserAgent=" + Utility.GetApplicationName() + "/" + Utility.GetAppVersion(); } }
+        #endregion
+
+        protected Connector(SiteParams siteParameters, UserParams userParameters, Logger theLogger, string id)
+        {
+            siteParams = siteParameters;
+            userParams = userParameters;
+            logger = theLogger;
+            ConnectionId = id;
+            Log = new LoggerInstance(theLogger, Logger.SubSystem.Connector);
+        }
+
+        #region Overridables
+        public virtual bool OnOneTimeInitialize() { return true; }
+        public virtual bool OnConnect(bool initialConnect) { return true; }
+        public virtual void OnCloneConnector(Connector cloneObject)
+        {
+            Authorization = cloneObject.Authorization;
+            ChangeInfo = cloneObject.ChangeInfo;
+        }
+        public virtual void OnSetConfig(string command) { }
+        public virtual void OnBeforeCommand() { }
+        public virtual bool OnBeforeIssueCommand() { return true; }
+        public virtual void OnCommandComplete(string command, bool success) { }
+        public virtual void OnCommandError(ref bool retryCommand) { }
+        public virtual void OnResetConnection() { }
+        public virtual bool OnGetQuota() { return false; }
+        public virtual bool OnDirectoryList() { return false; }
+        public virtual bool OnDirectoryCreate() { return false; }
+        public virtual bool OnDirectoryDelete() { return OnFileDelete(); }
+        public virtual bool OnFileUpload(string localFileSpec) { return false; }
+        public virtual bool OnFileDownload(DownloadDataCallback OnDownloadData) { return false; }
+        public virtual bool OnFileDelete() { return false; }
+        public virtual bool OnFileRename() { return false; }
+        public virtual bool OnFileGetInfo() { return false; }
+        public virtual bool OnFileSetInfo() { return false; }
+        public virtual bool OnFileCheckOut() { return false; }
+        public virtual bool OnFileCheckIn() { return false; }
+        public virtual bool OnFileCheckOutInfo() { return false; }
+        public virtual bool CanValidateFile(string fileSpec) { return true; }
+        #endregion
+
+        #region Connection
+        /// <summary>
+        /// Runs OnOneTimeInitialize once per connector, then applies the site's ConnectorConfig
+        /// settings (one name=value per line) through OnSetConfig.
+        /// </summary>
+        protected bool Initialize()
+        {
+            if (_initialized)
+                return true;
+            _initialized = true;
+            if (!OnOneTimeInitialize())
+                return false;
+            if (!string.IsNullOrEmpty(siteParams.ConnectorConfig))
+            {
+                foreach (string setting in siteParams.ConnectorConfig.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    OnSetConfig(setting.Trim());
+                }
+            }
+            return true;
+        }
+
+        public virtual bool Connect()
+        {
+            ConnectionValid = false;
+            bool success = false;
+            try
+            {
+                Log.Info($"Connecting to '{siteParams.ServerUrl}' with {GetType().Name} ({ConnectionId})");
+                success = Initialize() && OnConnect(true);
+            }
+            catch (Exception ex)
+            {
+                SetError("Connect failed: " + ex.Message, ex);
+            }
+            ConnectionValid = success;
+            if (!success)
+                Log.Error($"Connect failed: {ErrorMessage}");
+            return success;
+        }
+
+        public virtual bool Disconnect()
+        {
+            ConnectionValid = false;
+            return true;
+        }
+
+        /// <summary>
+        /// Makes a new connector of the same type that shares this one's session state.
+        /// </summary>
+        public Connector CloneConnector(string id)
+        {
+            Connector clone = (Connector)Activator.CreateInstance(GetType(), siteParams, userParams, logger, id);
+            clone.IsMainConnection = false;
+            clone.Initialize();
+            clone.OnCloneConnector(this);
+            return clone;
+        }
+
+        public void Dispose()
+        {
+            Disconnect();
+        }
+        #endregion
+
+        #region Commands
+        /// <summary>
+        /// Runs one remote command. An exception is logged and kept in ErrorMessage; the connector
+        /// may then ask for one retry, which resets the connection first.
+        /// </summary>
+        protected bool IssueCommand(string commandName, Func<bool> command)
+        {
+            bool success = false;
+            bool retried = false;
+            while (true)
+            {
+                bool retryCommand = false;
+                HttpError = 0;
+                try
+                {
+                    OnBeforeCommand();
+                    if (!OnBeforeIssueCommand())
+                    {
+                        success = false;
+                        break;
+                    }
+                    Log.Debug($"{commandName} '{RemoteFileInfo.FileSpec}'");
+                    success = command();
+                    break;
+                }
+                catch (Exception ex)
+                {
+                    SetError($"{commandName} '{RemoteFileInfo.FileSpec}' failed: {ex.Message}", ex);
+                    retryCommand = !retried;
+                    OnCommandError(ref retryCommand);
+                    if (HttpError != 0)
+                    {
+                        OnRemoteFileError?.Invoke(RemoteFileInfo.FileSpec, ref CheckoutInfo, this, HttpError);
+                    }
+                    if (!retryCommand)
+                    {
+                        success = false;
+                        break;
+                    }
+                    retried = true;
+                    Log.Info($"Retrying {commandName}");
+                    OnResetConnection();
+                }
+            }
+            OnCommandComplete(commandName, success);
+            return success;
+        }
+
+        /// <summary>
+        /// Runs a public operation: its overridable inside IssueCommand's error handling, then the
+        /// remote-file action event when it succeeded.
+        /// </summary>
+        private bool RunAction(Func<bool> operation, ConnectorActionType actionType, bool preprocess)
+        {
+            ErrorMessage = string.Empty;
+            if (preprocess)
+            {
+                OnRemoteFilePreprocess?.Invoke(RemoteFileInfo.FileSpec, ref CheckoutInfo);
+            }
+            bool success = IssueCommand(actionType.ToString(), operation);
+            if (success)
+            {
+                OnRemoteFileAction?.Invoke(new ConnectorAction { Type = actionType, RemoteFileInfo = RemoteFileInfo.Clone(), DestinationFileSpec = DestinationFileSpec });
+            }
+            return success;
+        }
+
+        public virtual bool DirectoryList()
+        {
+            ErrorMessage = string.Empty;
+            dirListEventArgs.FileIndex = 0;
+            return IssueCommand("DirectoryList", OnDirectoryList);
+        }
+
+        public virtual bool DirectoryCreate()
+        {
+            return RunAction(OnDirectoryCreate, ConnectorActionType.DirectoryCreated, false);
+        }
+
+        public virtual bool DirectoryDelete()
+        {
+            return RunAction(OnDirectoryDelete, ConnectorActionType.DirectoryDeleted, true);
+        }
+
+        public virtual bool FileUpload(string localFileSpec)
+        {
+            OnTransferStartHandler(true);
+            bool success = RunAction(() => OnFileUpload(localFileSpec), ConnectorActionType.FileUploaded, true);
+            OnTransferEndHandler(success);
+            LocalFileStream = null;
+            return success;
+        }
+
+        /// <summary>
+        /// A null callback means the data goes to LocalFile (or LocalFileStream); otherwise the
+        /// callback, or the handlers of OnDownloadData, receive it.
+        /// </summary>
+        public virtual bool FileDownload(DownloadDataCallback OnDownloadData)
+        {
+            DownloadDataCallback callback = OnDownloadData ?? this.OnDownloadData;
+            OnTransferStartHandler(false);
+            bool success = RunAction(() => OnFileDownload(callback), ConnectorActionType.FileDownloaded, false);
+            OnTransferEndHandler(success);
+            // Handlers are attached per download on a pooled connector, so they go after it.
+            this.OnDownloadData = null;
+            LocalFileStream = null;
+            return success;
+        }
+
+        public virtual bool FileDelete()
+        {
+            return RunAction(OnFileDelete, ConnectorActionType.FileDeleted, true);
+        }
+
+        public virtual bool FileRename()
+        {
+            return RunAction(OnFileRename, ConnectorActionType.FileRenamed, true);
+        }
+
+        public virtual bool FileGetInfo()
+        {
+            ErrorMessage = string.Empty;
+            return IssueCommand("FileGetInfo", OnFileGetInfo);
+        }
+
+        public virtual bool FileSetInfo()
+        {
+            return RunAction(OnFileSetInfo, ConnectorActionType.FileAttributesChanged, true);
+        }
+
+        public virtual bool FileCheckOut()
+        {
+            return RunAction(OnFileCheckOut, ConnectorActionType.FileCheckedOut, false);
+        }
+
+        public virtual bool FileCheckIn()
+        {
+            return RunAction(OnFileCheckIn, ConnectorActionType.FileCheckedIn, false);
+        }
+
+        public virtual bool FileCheckOutInfo()
+        {
+            ErrorMessage = string.Empty;
+            return IssueCommand("FileCheckOutInfo", OnFileCheckOutInfo);
+        }
+
+        /// <summary>
+        /// Fills Changes with what changed on the server since the last call; only connectors with a
+        /// change list override it.
+        /// </summary>
+        public virtual bool ListChanges()
+        {
+            Changes.Clear();
+            return false;
+        }
+
+        public virtual bool GetQuota()
+        {
+            ErrorMessage = string.Empty;
+            return IssueCommand("GetQuota", OnGetQuota);
+        }
+        #endregion
+
+        #region Helpers for connectors
+        /// <summary>
+        /// Passes one listing entry to the OnDirListWriteItem handlers; false means stop listing.
+        /// </summary>
+        protected bool OnDirListHandler(DirListEventArgs e)
+        {
+            e.UserObject = UserObject;
+            e.UserParam = UserParam;
+            bool proceed = OnDirListWriteItem == null || OnDirListWriteItem(this, e);
+            e.FileIndex++;
+            return proceed;
+        }
+
+        protected void OnTransferHandler(TransferEventArgs e)
+        {
+            e.TimeLastUpdated = DateTime.Now;
+            double seconds = (e.TimeLastUpdated - e.StartTime).TotalSeconds;
+            e.TotalBytes = e.BytesTransferred;
+            if (seconds > 0)
+                e.TransferSpeed = (int)(e.BytesTransferred / seconds);
+            OnTransfer?.Invoke(this, e);
+        }
+
+        protected void OnTransferStartHandler(bool uploading)
+        {
+            transferEventArgs = new TransferEventArgs();
+            transferEventArgs.FileSpec = RemoteFileInfo.FileSpec;
+            transferEventArgs.Uploading = uploading;
+            transferEventArgs.FileLength = RemoteFileInfo.FileLength;
+            transferEventArgs.StartTime = DateTime.Now;
+            transferEventArgs.TimeLastUpdated = transferEventArgs.StartTime;
+            transferEventArgs.TransferInProgress = true;
+            transferEventArgs.ProceedWithTransfer = true;
+            OnTransferStart?.Invoke(this, transferEventArgs);
+        }
+
+        protected void OnTransferEndHandler(bool success)
+        {
+            transferEventArgs.TransferInProgress = false;
+            transferEventArgs.TransferSucceeded = success;
+            transferEventArgs.TimeLastUpdated = DateTime.Now;
+            if (success)
+                transferEventArgs.PercentDone = 100;
+            OnTransferEnd?.Invoke(this, transferEventArgs);
+        }
+
+        protected void OnErrorHandler(string errorTitle, string errorMessage)
+        {
+            Log.Error($"{errorTitle}: {errorMessage}");
+            OnError?.Invoke(errorTitle, errorMessage);
+        }
+
+        protected void SetError(string errorMessage, Exception ex = null)
+        {
+            ErrorMessage = errorMessage;
+            if (ex != null)
+                Log.Error(errorMessage, ex);
+            else
+                Log.Error(errorMessage);
+        }
+
+        /// <summary>
+        /// The stream for a transfer: LocalFileStream when the caller gave one, else the file opened
+        /// for reading (upload) or created (download). It is kept in LocalFileStream.
+        /// </summary>
+        protected FileStream OpenFileStream(string fileSpec)
+        {
+            if (LocalFileStream == null || !LocalFileStream.CanWrite && !LocalFileStream.CanRead)
+            {
+                LocalFileStream = transferEventArgs.Uploading
+                    ? new FileStream(fileSpec, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)
+                    : new FileStream(fileSpec, FileMode.Create, FileAccess.ReadWrite, FileShare.Read);
+            }
+            return LocalFileStream;
+        }
+
+        /// <summary>
+        /// Sets rootDir to the site's root folder, in forward-slash form, when one is enabled.
+        /// </summary>
+        protected void GetRootFolder(ref string rootDir)
+        {
+            if (siteParams.RootFolderEnable && !string.IsNullOrEmpty(siteParams.RootFolder))
+            {
+                rootDir = Utility.UnixStylePath(siteParams.RootFolder);
+                Log.Info("Rooting drive in folder '" + rootDir + "'");
+            }
+        }
+
+        protected bool IsRootFolder()
+        {
+            return Utility.IsRootFolder(RemoteFileInfo.FileSpec);
+        }
+
+        protected bool IsFolder()
+        {
+            return RemoteFileInfo.IsDirectory;
+        }
+
+        /// <summary>
+        /// Adds the "Shared with me" folder to a listing of the root when the site asks for it.
+        /// </summary>
+        protected void AddSharedWithMe()
+        {
+            if (!IsRootFolder() || !siteParams.IncludeSharedWithMe)
+                return;
+            dirListEventArgs.FileInfo.Initialize();
+            dirListEventArgs.FileInfo.FileSpec = Resources.SharedWithMe;
+            dirListEventArgs.FileInfo.SetDirectory(true);
+            dirListEventArgs.FileInfo.Flags = ConnectorFileFlags.IsSharedWithMe;
+            dirListEventArgs.FileInfo.LastModifiedTime = DateTime.UtcNow;
+            dirListEventArgs.FileInfo.CreationTime = dirListEventArgs.FileInfo.LastModifiedTime;
+            dirListEventArgs.FileInfo.LastAccessTime = dirListEventArgs.FileInfo.LastModifiedTime;
+            OnDirListHandler(dirListEventArgs);
+        }
+
+        /// <summary>
+        /// The status code from an HTTP status line, e.g. "409" from "HTTP/1.1 409 Conflict".
+        /// </summary>
+        protected string GetHttpErrorCode(string statusLine)
+        {
+            if (string.IsNullOrEmpty(statusLine))
+                return string.Empty;
+            string[] parts = statusLine.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            return parts.Length > 1 ? parts[1] : string.Empty;
+        }
+
+        /// <summary>
+        /// The components' Config() setting for their log level: 3 with component debugging on,
+        /// 2 when asked for verbose output, else 1.
+        /// </summary>
+        protected string GetIpworksLoggingLevel(bool verbose = false)
+        {
+            int level = userParams.LogIpworksDebug ? 3 : (verbose ? 2 : 1);
+            return "LogLevel=" + level;
+        }
+
+        protected void LogIPWorks(int logLevel, string logType, string message)
+        {
+            if (userParams.LogIpworksDebug)
+                Log.Debug($"[{logType}:{logLevel}] {message}");
+        }
+        #endregion
+    }
+}
