@@ -7,24 +7,28 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Text;
+using System.Net;
 
 using Microsoft.Win32;
 
 using Newtonsoft.Json;
 
+using Bradeto.Common;
+using Bradeto.Common.Extensions;
+
 using nsoftware.IPWorks;
 
 namespace DalleVel
 {
-    public class GarratroLicenseInfo : GarratroErrorHandler
+    public class GarratroLicenseInfo : SrxErrorHandler
     {
         private int _ProductId;
         private string _licenseFile;
         private string _metaDataFile;
         private GarratroLicenseMetadata _metadata;
 
-        private List<GarratroRegCodeInfo> _RegCodesPoco = new();
-        public List<GarratroRegCodeInfo> RegCodeList
+        private List<SrxRegCodeInfo> _RegCodesPoco = new();
+        public List<SrxRegCodeInfo> RegCodeList
         {
             get
             {
@@ -32,7 +36,7 @@ namespace DalleVel
             }
         }
 
-        public GarratroLicenseInfo(GarratroLogger logger = null, int productId = 0, string regCode = "", string licenseFile = "") : base(logger)
+        public GarratroLicenseInfo(SrxLogger logger = null, int productId = 0, string regCode = "", string licenseFile = "") : base(logger)
         {
             _ProductId = productId;
             _licenseFile = licenseFile;
@@ -58,7 +62,7 @@ namespace DalleVel
 
         }
 
-        public GarratroRegCodeInfo GetTrialRegCode()
+        public SrxRegCodeInfo GetTrialRegCode()
         {
             return _RegCodesPoco.Find(x => x.IsTrial == true);
         }
@@ -75,7 +79,7 @@ namespace DalleVel
             //  Create our record
             if (_RegCodesPoco.Find(x => x.RegCode.ToUpper() == regCode.ToUpper()) == null)
             {
-                _RegCodesPoco.Add(new GarratroRegCodeInfo(regCode));
+                _RegCodesPoco.Add(new SrxRegCodeInfo(regCode));
                 ret = true;
             }
 
@@ -88,21 +92,21 @@ namespace DalleVel
             bool ret = false;
 
 
-            GarratroRegCodeInfo ri = _RegCodesPoco.Find(x => x.RegCode.ToUpper() == regCode.ToUpper());
+            SrxRegCodeInfo ri = _RegCodesPoco.Find(x => x.RegCode.ToUpper() == regCode.ToUpper());
             if (ri == null)
             {
-                ri = new GarratroRegCodeInfo(regCode);
+                ri = new SrxRegCodeInfo(regCode);
             }
 
             if (!ri.IsValid)
             {
-                SetLastError(GarratroErrorCodes.SR_E_INVALID_LICENSE);
+                SetLastError(GarratroErrorCodes.SR_E_LICENSE_REGCODE_INVALID);
                 return false;
             }
 
             if (IsRegCodeExpired(ri))
             {
-                SetLastError(GarratroErrorCodes.SR_E_LICENSE_EXPIRED);
+                SetLastError(GarratroErrorCodes.SR_E_LICENSE_REGCODE_EXPIRED);
                 return false;
             }
 
@@ -129,7 +133,7 @@ namespace DalleVel
 
             bool ret = false;
 
-            GarratroRegCodeInfo ti = GetTrialRegCode();
+            SrxRegCodeInfo ti = GetTrialRegCode();
             if (ti != null)
             {
                 if (ti.IsValid && !ti.LicenseIsExpired)
@@ -139,18 +143,18 @@ namespace DalleVel
             }
 
 
-            GarratroRegCodeInfo ri = _RegCodesPoco.Find(x => x.ProductId == 5 && !x.IsTrial);
+            SrxRegCodeInfo ri = _RegCodesPoco.Find(x => x.ProductId == 5 && !x.IsTrial);
             if (ri != null)
             {
                 if (!ri.IsValid)
                 {
-                    SetLastError(GarratroErrorCodes.SR_E_INVALID_LICENSE);
+                    SetLastError(GarratroErrorCodes.SR_E_LICENSE_REGCODE_INVALID);
                     return ret;
                 }
 
                 if (IsRegCodeExpired(ri))
                 {
-                    SetLastError(GarratroErrorCodes.SR_E_LICENSE_EXPIRED);
+                    SetLastError(GarratroErrorCodes.SR_E_LICENSE_REGCODE_EXPIRED);
                     return ret;
                 }
 
@@ -160,13 +164,13 @@ namespace DalleVel
 
                     if (key == null)
                     {
-                        SetLastError(GarratroErrorCodes.SR_E_INVALID_LICENSE);
+                        SetLastError(GarratroErrorCodes.SR_E_LICENSE_REGCODE_INVALID);
                         return false;
                     }
                     string wdinfoVers = GarratroString.Reverse(key.GetValue("Version", "").ToString());
                     if (ri.RegCode.Substring(10, 8) != wdinfoVers)
                     {
-                        SetLastError(GarratroErrorCodes.SR_E_INVALID_LICENSE);
+                        SetLastError(GarratroErrorCodes.SR_E_LICENSE_REGCODE_INVALID);
                         return false;
                     }
                 }
@@ -182,7 +186,7 @@ namespace DalleVel
                         {
                             if ((DateTime.Now - _metadata.ph).TotalDays >= 20d)
                             {
-                                GarratroRegCodeInfo newri = ri.Clone();
+                                SrxRegCodeInfo newri = ri.Clone();
                                 Activate(newri);
                                 _metadata.ph = DateTime.Now;
                                 SaveMetadata();
@@ -201,26 +205,26 @@ namespace DalleVel
 
             if (ti == null)
             {
-                SetLastError(GarratroErrorCodes.SR_E_LICENSE_NOT_REGISTERED);
+                SetLastError(GarratroErrorCodes.SR_E_LICENSE_MISSING);
                 return false;
             }
             else if (ti.LicenseIsExpired == true)
             {
-                SetLastError(GarratroErrorCodes.SR_E_TRIAL_EXPIRED);
+                SetLastError(GarratroErrorCodes.SR_E_LICENSE_TRIAL_EXPIRED);
                 return false;
             }
 
             return ret;
         }
 
-        public bool IsRegCodeExpired(GarratroRegCodeInfo ri)
+        public bool IsRegCodeExpired(SrxRegCodeInfo ri)
         {
             // for all other License Info objects, compare expiration against product release date
             DateTime dtRelease = GetVersionReleaseDate(ri.ProductId);
             return ri.ExpirationDate < dtRelease;
         }
 
-        public void ProcessRegCode(GarratroRegCodeInfo ri)
+        public void ProcessRegCode(SrxRegCodeInfo ri)
         {
             if (ri.IsTrial)
             {
@@ -228,7 +232,7 @@ namespace DalleVel
                 if (ri.RegistrationDate < DateTime.Now)
                 {
                     TimeSpan ts = DateTime.Now - ri.RegistrationDate;
-                    ri.TrialDaysRemaining = GarratroRegCodeInfo.GetTrialLength(ri.ProductId) - ts.Days;
+                    ri.TrialDaysRemaining = SrxRegCodeInfo.GetTrialLength(ri.ProductId) - ts.Days;
                 }
 
                 if (ri.TrialDaysRemaining < 0)
@@ -265,17 +269,17 @@ namespace DalleVel
         }
 
 
-        public bool Activate(GarratroRegCodeInfo regCodeInfo)
+        public bool Activate(SrxRegCodeInfo regCodeInfo)
         {
             if (IsRegCodeExpired(regCodeInfo))
             {
-                SetLastError(GarratroErrorCodes.SR_E_LICENSE_EXPIRED);
+                SetLastError(GarratroErrorCodes.SR_E_LICENSE_REGCODE_EXPIRED);
                 return false;
             }
 
             if (!regCodeInfo.IsValid)
             {
-                SetLastError(GarratroErrorCodes.SR_E_INVALID_LICENSE);
+                SetLastError(GarratroErrorCodes.SR_E_LICENSE_REGCODE_INVALID);
                 return false;
             }
 
@@ -287,7 +291,7 @@ namespace DalleVel
             try
             {
                 SetLastError(GarratroErrorCodes.SR_SUCCESS);
-                GarratroRegCodeInfo ri = RegCodeList.Find(x => x.RegCode.ToUpper() == regCode.ToUpper());
+                SrxRegCodeInfo ri = RegCodeList.Find(x => x.RegCode.ToUpper() == regCode.ToUpper());
                 if (ri != null)
                 {
                     ret = Activate(ri);
@@ -304,7 +308,7 @@ namespace DalleVel
             return ret;
         }
 
-        public bool SendActivationRequest(GarratroRegCodeInfo regCodeInfo, bool activate)
+        public bool SendActivationRequest(SrxRegCodeInfo regCodeInfo, bool activate)
         {
             bool ret = false;
             try
@@ -312,11 +316,11 @@ namespace DalleVel
                 SetLastError(GarratroErrorCodes.SR_SUCCESS);
                 // Custom format, to be sent as custom header
 
-                GarratroActivationRequest ar = new GarratroActivationRequest
+                SrxActivationRequest ar = new SrxActivationRequest
                 {
                     RegCode = regCodeInfo.RegCode,
 
-                    IpAddress = SRIPAddress.GetMyIPAddress(),
+                    IpAddress = IPAddress.None.NxMyIPAddress(),
 
                     Arc = regCodeInfo.Arc,
                     Activate = activate ? 1 : 0
@@ -344,7 +348,7 @@ namespace DalleVel
                     int erc = int.Parse(ercParam);
                     if (erc != 0)
                     {
-                        SetErrors(GarratroActivationResult.MapActivationResultToSRError(erc), (uint)erc);
+                        SetErrors(GarratroActivationResult.MapActivationResultToSRError(erc), (uint)erc, "");
                         return ret = false;
                     }
                 }
@@ -352,7 +356,7 @@ namespace DalleVel
             }
             catch (Exception ex)
             {
-                SetErrors(GarratroErrorCodes.SR_E_ACTIVATE_FAILED, ex);
+                SetErrors(GarratroErrorCodes.SR_E_LICENSE_ACTIVATION_FAILED, ex);
                 if (Logger != null)
                     Logger.LogMsgTrap("Error activating registration code " + regCodeInfo.RegCode, ex);
 
@@ -365,7 +369,7 @@ namespace DalleVel
             return ret;
         }
 
-        public bool Deactivate(GarratroRegCodeInfo regCodeInfo)
+        public bool Deactivate(SrxRegCodeInfo regCodeInfo)
         {
             return SendActivationRequest(regCodeInfo, false);
         }
@@ -376,7 +380,7 @@ namespace DalleVel
 
             try
             {
-                GarratroRegCodeInfo ri = RegCodeList.Find(x => x.RegCode.ToUpper() == regCode.ToUpper());
+                SrxRegCodeInfo ri = RegCodeList.Find(x => x.RegCode.ToUpper() == regCode.ToUpper());
                 if (ri != null)
                 {
                     ret = SendActivationRequest(ri, false);
@@ -385,7 +389,7 @@ namespace DalleVel
                 else
                 {
                     // this may be a call just to deactivate a license that is not loaded into this tool
-                    GarratroRegCodeInfo tri = new GarratroRegCodeInfo(regCode);
+                    SrxRegCodeInfo tri = new SrxRegCodeInfo(regCode);
                     ret = SendActivationRequest(tri, false);
                 }
             }
@@ -412,9 +416,9 @@ namespace DalleVel
             }
         }
 
-        public GarratroResult<List<GarratroRegCodeInfo>> LoadLicenseInfo(string appFolder = "")
+        public SrxResult<List<SrxRegCodeInfo>> LoadLicenseInfo(string appFolder = "")
         {
-            GarratroResult<List<GarratroRegCodeInfo>> ret = new()
+            SrxResult<List<SrxRegCodeInfo>> ret = new()
             {
                 ErrorCode = GarratroErrorCodes.SR_E_OTHER
             };
@@ -425,13 +429,13 @@ namespace DalleVel
                 if (File.Exists(licenseFilePath))
                 {
                     var licenseData = File.ReadAllText(licenseFilePath);
-                    _RegCodesPoco = JsonConvert.DeserializeObject<List<GarratroRegCodeInfo>>(licenseData, GarratroGlobals.JSON_DESERIALIZER_SETTINGS)
-                        ?? new List<GarratroRegCodeInfo>();
+                    _RegCodesPoco = JsonConvert.DeserializeObject<List<SrxRegCodeInfo>>(licenseData, SrxConst.JSON_DESERIALIZER_SETTINGS)
+                        ?? new List<SrxRegCodeInfo>();
                 }
                 else
                 {
                     LogMsgWarn("Missing License Information file [" + licenseFilePath + "], defaulting to trial license");
-                    _RegCodesPoco.Add(new GarratroRegCodeInfo(GarratroRegCodeInfo.GenTrial(_ProductId)));
+                    _RegCodesPoco.Add(new SrxRegCodeInfo(SrxRegCodeInfo.GenTrial(_ProductId)));
                     SaveLicenseInfo();
                 }
 
@@ -441,11 +445,11 @@ namespace DalleVel
 
                 if (_RegCodesPoco == null)
                 {
-                    _RegCodesPoco = new List<GarratroRegCodeInfo>();
+                    _RegCodesPoco = new List<SrxRegCodeInfo>();
                 }
                 if (_RegCodesPoco.Count == 0)
                 {
-                    _RegCodesPoco.Add(new GarratroRegCodeInfo(GarratroRegCodeInfo.GenTrial(_ProductId)));
+                    _RegCodesPoco.Add(new SrxRegCodeInfo(SrxRegCodeInfo.GenTrial(_ProductId)));
                     SaveLicenseInfo();
                     ProcessRegCodes();
                 }
@@ -473,7 +477,7 @@ namespace DalleVel
                 {
                     var licenseFilePath = _licenseFile;
                     LogMsgDebug("Saving License Information to " + licenseFilePath + "...");
-                    string str2 = JsonConvert.SerializeObject(JsonConvert.DeserializeObject<List<GarratroRegCodePoco>>(JsonConvert.SerializeObject(_RegCodesPoco, GarratroGlobals.JSON_SERIALIZER_SETTING)), Newtonsoft.Json.Formatting.Indented, GarratroGlobals.JSON_SERIALIZER_SETTING);
+                    string str2 = JsonConvert.SerializeObject(JsonConvert.DeserializeObject<List<GarratroRegCodePoco>>(JsonConvert.SerializeObject(_RegCodesPoco, SrxConst.JSON_SERIALIZER_SETTING)), Newtonsoft.Json.Formatting.Indented, SrxConst.JSON_SERIALIZER_SETTING);
 
                     using (var fs = new FileStream(licenseFilePath, FileMode.OpenOrCreate))
                     {
@@ -497,9 +501,9 @@ namespace DalleVel
             return ret;
         }
 
-        public GarratroResult<GarratroLicenseMetadata> LoadMetadata(string appFolder = "")
+        public SrxResult<GarratroLicenseMetadata> LoadMetadata(string appFolder = "")
         {
-            GarratroResult<GarratroLicenseMetadata> ret = new()
+            SrxResult<GarratroLicenseMetadata> ret = new()
             {
                 ErrorCode = GarratroErrorCodes.SR_E_OTHER
             };
@@ -510,7 +514,7 @@ namespace DalleVel
                 if (File.Exists(metaFilePath))
                 {
                     var licenseData = File.ReadAllText(metaFilePath);
-                    _metadata = JsonConvert.DeserializeObject<GarratroLicenseMetadata>(licenseData, GarratroGlobals.JSON_DESERIALIZER_SETTINGS);
+                    _metadata = JsonConvert.DeserializeObject<GarratroLicenseMetadata>(licenseData, SrxConst.JSON_DESERIALIZER_SETTINGS);
                 }
                 else
                 {
@@ -540,7 +544,7 @@ namespace DalleVel
                 {
                     var metaFilePath = _metaDataFile;
                     LogMsgDebug("Saving License Metadata to " + metaFilePath + "...");
-                    string str2 = JsonConvert.SerializeObject(JsonConvert.DeserializeObject<GarratroLicenseMetadata>(JsonConvert.SerializeObject(_metadata, GarratroGlobals.JSON_SERIALIZER_SETTING)), Newtonsoft.Json.Formatting.Indented, GarratroGlobals.JSON_SERIALIZER_SETTING);
+                    string str2 = JsonConvert.SerializeObject(JsonConvert.DeserializeObject<GarratroLicenseMetadata>(JsonConvert.SerializeObject(_metadata, SrxConst.JSON_SERIALIZER_SETTING)), Newtonsoft.Json.Formatting.Indented, SrxConst.JSON_SERIALIZER_SETTING);
 
                     using (var fs = new FileStream(metaFilePath, FileMode.OpenOrCreate))
                     {

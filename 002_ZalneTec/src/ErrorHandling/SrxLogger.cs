@@ -103,7 +103,7 @@ namespace ZalneTec.ErrorHandling
 
         /// <summary>
         /// Unicode writes UTF-16 with a BOM. Otherwise ASCII is used, and characters outside it are
-        /// not kept. Disabling syslog clears its port and server instead of removing the target.
+        /// not kept. Disabling syslog clears its address instead of removing the target.
         /// </summary>
         public void Config(bool unicodeFormat, bool sysLogEnabled, string sysLogHost = "localhost", ushort sysLogPort = 514)
         {
@@ -125,13 +125,11 @@ namespace ZalneTec.ErrorHandling
 
                     if (sysLogEnabled)
                     {
-                        // TEMP(003 worktree) sysTarget.MessageSend.Udp.Port = sysLogPort;
-                        // TEMP(003 worktree) sysTarget.MessageSend.Udp.Server = sysLogHost;
+                        sysTarget.Address = $"udp://{sysLogHost}:{sysLogPort}";
                     }
                     else
                     {
-                        // TEMP(003 worktree) sysTarget.MessageSend.Udp.Port = 0;
-                        // TEMP(003 worktree) sysTarget.MessageSend.Udp.Server = string.Empty;
+                        sysTarget.Address = string.Empty;
                     }
                 }
             }
@@ -163,9 +161,8 @@ namespace ZalneTec.ErrorHandling
                     debuggerTarget.Layout = "${message}";
 
                     var sysLogTarget = new SyslogTarget();
-                    sysLogTarget.Layout = "${message}";
-                    // TEMP(003 worktree) sysLogTarget.MessageSend.Udp.Port = 514;
-                    // TEMP(003 worktree) sysLogTarget.MessageSend.Udp.Server = "127.0.0.1";
+                    sysLogTarget.SyslogMessage = "${message}";
+                    sysLogTarget.Address = "udp://127.0.0.1:514";
 
                     var fileTarget = new FileTarget();
                     fileTarget.FileName = Path.Combine(System.IO.Path.GetTempPath(), "srxLogger_" + dtStr + ".log") ;

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using Microsoft.Win32;
+using Bradeto.Common.Extensions;
 using ZalneTec.Utility;
 
 namespace ZalneTec.LicenseManagement
@@ -13,7 +14,7 @@ namespace ZalneTec.LicenseManagement
     /// To parse a registration code, pass the code into the constructor and call the
     /// Decode() method.
     /// </summary>
-    public class SrxRegCodeInfo : SrxRegCodePoco
+    public class SrxRegCodeInfo : GarratroRegCodePoco
     {
         public int ProductId { get; set; }
 
@@ -99,7 +100,7 @@ namespace ZalneTec.LicenseManagement
             var regCodeInfo = new SrxRegCodeInfo(); // --defaults, RegCode is blank, Commplimentary
             regCodeInfo.Defaults();
             regCodeInfo.ProductId = iProductId;
-            regCodeInfo.ProductName = SrxSchema.ProductNames[regCodeInfo.ProductId];
+            regCodeInfo.ProductName = Bradeto.Common.LicenseManagement.Products.Product_Catelog[regCodeInfo.ProductId].Name;
             switch (regCodeInfo.ProductId)
             {
                 case 2: // Classic
@@ -114,7 +115,7 @@ namespace ZalneTec.LicenseManagement
                     regCodeInfo.LicenseId = 1; // Complimentary (trial handled in sales type 'T')
                     break;
             }
-            regCodeInfo.LicenseName = SrxSchema.LicenseNames[regCodeInfo.ProductId][regCodeInfo.LicenseId];
+            regCodeInfo.LicenseName = Bradeto.Common.LicenseManagement.GarratroLicensePoco.LicenseNames[regCodeInfo.ProductId][regCodeInfo.LicenseId];
             regCodeInfo.RegistrationDate = GetInstallDate(iProductId);
             regCodeInfo.ExpirationDate = regCodeInfo.RegistrationDate.Add(new TimeSpan(GetTrialLength(iProductId), 0, 0, 0));
             regCodeInfo.MonthsValid = 1;
@@ -144,7 +145,7 @@ namespace ZalneTec.LicenseManagement
                 {
                     if (key != null && int.TryParse(key.GetValue("Version", "").ToString(), out int unixSecondsSinceEpoch))
                     {
-                        installDate = DalleVel.SRTime.FromUnixTimeSeconds(unixSecondsSinceEpoch);
+                        installDate = ((ulong)unixSecondsSinceEpoch).NxUnixToDateTime();
                     }
                 }
             }
@@ -183,7 +184,7 @@ namespace ZalneTec.LicenseManagement
 
                 //-- Product ID validation
                 ProductId = Convert.ToInt16(prod);
-                ProductName = SrxSchema.ProductNames[ProductId];
+                ProductName = Bradeto.Common.LicenseManagement.Products.Product_Catelog[ProductId].Name;
 
 
                 //-- version is stored two bytes, byte 0 is number BEFORE the decimal, byte 1 is numbers AFTER the decimal
@@ -231,7 +232,7 @@ namespace ZalneTec.LicenseManagement
 
                 try
                 {
-                    LicenseName = SrxSchema.LicenseNames[ProductId][LicenseId];
+                    LicenseName = Bradeto.Common.LicenseManagement.GarratroLicensePoco.LicenseNames[ProductId][LicenseId];
                 }
                 catch (Exception)
                 {
@@ -306,7 +307,7 @@ namespace ZalneTec.LicenseManagement
 
                 //--STEP 5: verify seq number
                 //--we have to reverse it for some stupid reason
-                seq = SrxString.Reverse(seq);
+                seq = GarratroString.Reverse(seq);
 
                 SequenceNum = int.Parse(seq, NumberStyles.AllowHexSpecifier); // Convert Hex to decimal
 
@@ -353,7 +354,7 @@ namespace ZalneTec.LicenseManagement
                 //--get seconds since midnight
                 var seconds = tNow.Second + tNow.Minute * 60 + tNow.Hour * 60 * 60 + iTicks;
                 string seqNum = string.Format("{0:x5}", seconds).Substring(0, 5);
-                seqNum = SrxString.Reverse(seqNum);
+                seqNum = GarratroString.Reverse(seqNum);
 
                 var regData = $"{tRegistrationDate.Day:d2}{wMonthsValid:d2}{tRegistrationDate.Month:d2}{(tRegistrationDate.Year < 2000 ? tRegistrationDate.Year - 1900 : tRegistrationDate.Year - 2000):d2}";
                 string s = $"5{productId:d}{ver.Major * 100 + ver.Minor:X3}{orderType}{licenseType:X3}{int.Parse(regData):X7}{wChannelId:X5}{seqNum}";

@@ -28,11 +28,11 @@ public class GarratroProductDownloadUrls
 /// <summary>
 /// Utility to fetch product information for the product
 /// </summary>
-public class GarratroProductInfo : GarratroErrorHandler
+public class GarratroProductInfo : SrxErrorHandler
 {
     public GarratroProductInfoPoco Poco { get; set; } = new GarratroProductInfoPoco();
 
-    public GarratroProductInfo(GarratroLogger? logger = null) : base(logger) { }
+    public GarratroProductInfo(SrxLogger? logger = null) : base(logger) { }
 
     
 
@@ -41,11 +41,11 @@ public class GarratroProductInfo : GarratroErrorHandler
     /// cached. If the call throws after the reset, Poco is left as a fresh default instance and
     /// Result is not set.
     /// </summary>
-    public GarratroResult<GarratroProductInfoPoco> LoadProductInfo()
+    public Bradeto.Common.SrxResult<GarratroProductInfoPoco> LoadProductInfo()
     {
         // The result starts as a failure, so only a try block that runs to the end reports
         // success.
-        GarratroResult<GarratroProductInfoPoco> ret = new()
+        Bradeto.Common.SrxResult<GarratroProductInfoPoco> ret = new()
         {
             ErrorCode = GarratroErrorCodes.SR_E_OTHER,
         };
@@ -79,21 +79,21 @@ public class GarratroProductInfo : GarratroErrorHandler
     /// </summary>
     /// <param name="regCode"></param>
     /// <returns></returns>
-    public GarratroResult<List<GarratroProductReleasePoco>> CheckForUpdates(string regCode)
+    public Bradeto.Common.SrxResult<List<SrxProductReleasePoco>> CheckForUpdates(string regCode)
     {
         // The returned list always holds exactly one hard-coded release, whatever regCode is
         // passed. The Mac and Linux URLs are left empty.
-        GarratroResult<List<GarratroProductReleasePoco>> ret = new()
+        Bradeto.Common.SrxResult<List<SrxProductReleasePoco>> ret = new()
         {
             ErrorCode = GarratroErrorCodes.SR_E_OTHER,
         };
         try
         {
-            ret.Result = new List<GarratroProductReleasePoco>();
+            ret.Result = new List<SrxProductReleasePoco>();
             ret.ErrorCode = GarratroErrorCodes.SR_SUCCESS;
 
             // 2020.0.4000
-            GarratroProductReleasePoco rel = new()
+            SrxProductReleasePoco rel = new()
             {
                 VerMaj = 2020,
                 VerMin = 0,
@@ -129,21 +129,21 @@ public class GarratroProductInfo : GarratroErrorHandler
     /// </summary>
     /// <param name="regCode"></param>
     /// <returns></returns>
-    public GarratroResult<List<GarratroProductReleasePoco>> CheckForReleases(string regCode)
+    public Bradeto.Common.SrxResult<List<SrxProductReleasePoco>> CheckForReleases(string regCode)
     {
         // Follows the same pattern as CheckForUpdates: one hard-coded entry that differs only in
         // IsBeta and the URLs.
-        GarratroResult<List<GarratroProductReleasePoco>> ret = new()
+        Bradeto.Common.SrxResult<List<SrxProductReleasePoco>> ret = new()
         {
             ErrorCode = GarratroErrorCodes.SR_E_OTHER,
         };
         try
         {
-            ret.Result = new List<GarratroProductReleasePoco>();
+            ret.Result = new List<SrxProductReleasePoco>();
             ret.ErrorCode = GarratroErrorCodes.SR_SUCCESS;
 
             // 2020.0.4000
-            GarratroProductReleasePoco rel = new()
+            SrxProductReleasePoco rel = new()
             {
                 VerMaj = 2020,
                 VerMin = 0,

@@ -16,7 +16,7 @@ namespace ZalneTec.Products
         public string ProductNameShort { get; set; }
         public string ProductDisplayName { get; set; }
 
-        public GarratroProductReleasePoco CurrentRelease { get; set; } = new GarratroProductReleasePoco();
+        public SrxProductReleasePoco CurrentRelease { get; set; } = new SrxProductReleasePoco();
 
         public GarratroProductInfoPoco() {
             Defaults();
@@ -32,7 +32,7 @@ namespace ZalneTec.Products
             ProductNameLong = String.Empty;
             ProductNameShort = String.Empty;
             ProductDisplayName = String.Empty;
-            CurrentRelease = new GarratroProductReleasePoco();
+            CurrentRelease = new SrxProductReleasePoco();
             // The constructor has already run Defaults, so this second call changes nothing.
             CurrentRelease.Defaults();
             return this;

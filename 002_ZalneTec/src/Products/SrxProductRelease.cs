@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Bradeto.Common;
 using nsoftware.IPWorks;
 using ZalneTec.ErrorHandling;
 
@@ -18,11 +19,11 @@ namespace ZalneTec.Products
         /// </summary>
         public SrxResult<List<SrxProductReleasePoco>?> CheckForUpdate(string regCode)
         {
-            var rr = new SrxResult<List<SrxProductReleasePoco>?>() { ErrorCode = SrxErrorCodes.SR_E_OTHER };
+            var rr = new SrxResult<List<SrxProductReleasePoco>?>() { ErrorCode = GarratroErrorCodes.SR_E_OTHER };
 
             try
             {
-                var postData = new SrxProductReleasePostData() { RegCode = regCode };
+                var postData = new GarratroProductReleasePostData() { RegCode = regCode };
                 var data = JsonConvert.SerializeObject(postData);
 
                 var req = new Http
@@ -47,7 +48,7 @@ namespace ZalneTec.Products
                 _pocoRowSet.Add(new SrxProductReleasePoco() { VerMaj = 1900, VerMin = 0, VerBuild = 3500 });
 
                 rr.Result = _pocoRowSet;
-                rr.ErrorCode = SrxErrorCodes.SR_SUCCESS;
+                rr.ErrorCode = GarratroErrorCodes.SR_SUCCESS;
             }
             catch (Exception ex)
             {

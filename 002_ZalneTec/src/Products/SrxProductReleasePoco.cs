@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 
 namespace ZalneTec.Products
 {
-    public class SrxProductReleasePoco : SrxProductReleasePocoData
+    public class SrxProductReleasePoco : GarratroProductReleasePocoData
     {
         /// <summary>
         /// Built on every read, e.g. 1900, 0 and 3500 give "1900.0.3500".
