@@ -3,7 +3,6 @@ using System.Threading;
 using System.Diagnostics;
 using System.Management;
 using System.IO;
-using ZalneTec.GarratroDateTime;
 using Microsoft.Win32;
 using WelvoNor;
 using WelvoNor.Connectors;
@@ -444,6 +443,7 @@ namespace WebDrive.API
         /// </summary>
         private static void ListBuckets(CommandLineParser CmdLine)
         {
+#if CONNECTOR_AMAZONS3 // ApiExports comes into the build with the S3 connectors
             AmazonS3Commands AmazonCommands = new AmazonS3Commands();
             string BucketList,accessKey,secretKey,url,refreshToken,connector,projectid;
 
@@ -461,6 +461,7 @@ namespace WebDrive.API
             AmazonCommands.ProjectId = projectid;
             AmazonCommands.GetBucketList(out BucketList);
             PrintString(BucketList);
+#endif
         }
 
         /// <summary>
@@ -469,6 +470,7 @@ namespace WebDrive.API
         /// </summary>
         private static void ListSites(CommandLineParser CmdLine)
         {
+#if CONNECTOR_ONEDRIVE // ConnectorOneDrive comes into the build with the Onedrive component
             WDAPIResult result = new();
 
             try
@@ -519,6 +521,7 @@ namespace WebDrive.API
             {
                 PrintString(result.GetJson());
             }
+#endif
         }
 
         /// <summary>
@@ -527,6 +530,7 @@ namespace WebDrive.API
         /// </summary>
         private static void SharePointUrl(CommandLineParser CmdLine)
         {
+#if CONNECTOR_ONEDRIVE // ConnectorOneDrive comes into the build with the Onedrive component
             WDAPIResult result = new();
 
             try
@@ -579,6 +583,7 @@ namespace WebDrive.API
             {
                 PrintString(result.GetJson());
             }
+#endif
         }
 
         /// <summary>
@@ -738,7 +743,7 @@ namespace WebDrive.API
 
             Logger logger = new Logger(logFileSpec, subSystems, theUserParams.LogArchiveOnStartup)
             {
-                Level = theUserParams.LoggingLevel,
+                Level = (Logger.LogLevel)theUserParams.LoggingLevel,
                 LogToFile = theUserParams.LoggingEnable
             };
             LoggerInstance log = new LoggerInstance(logger, Logger.SubSystem.Volume);

@@ -9,7 +9,8 @@ namespace WelvoNor
     {
         sslNone,
         sslExplicit,
-        sslImplicit
+        sslImplicit,
+        None = sslNone, ExplicitTls = sslExplicit, ImplicitTls = sslImplicit
     }
 
     /// <summary>
@@ -43,6 +44,7 @@ namespace WelvoNor
         Schedule,
         Onstartup,
         OnLogon,
+        AtStartup = Onstartup, AtLogon = OnLogon
     }
 
     /// <summary>
@@ -62,7 +64,8 @@ namespace WelvoNor
     public enum JobScheduleMonthlyType
     {
         Days,
-        OnFirstSecond
+        OnFirstSecond,
+        DayOfMonth = Days, NthDayOfWeek = OnFirstSecond
     }
     
     /// <summary>

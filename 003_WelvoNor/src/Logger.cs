@@ -25,6 +25,7 @@ namespace WelvoNor
             Info,
             Verbose,
             Debug,
+            Debugging = Debug
         }
 
         /// <summary>
@@ -32,6 +33,7 @@ namespace WelvoNor
         /// </summary>
         public enum SubSystem : UInt32
         {
+            None = 0,
             All = 0xFFFFFFFF,
             CacheManager = 0x00000001,
             Database = 0x00000002,

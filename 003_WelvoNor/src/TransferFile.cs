@@ -934,5 +934,6 @@ namespace WelvoNor
         public static string AppSetupJsonFile = "appsetup.json";        
         public static string AppSetupIniFile =  "appsetup.ini";
         public static string DefaultSettingsFolderName = "defaults";
+        public static string RegEntry_WebDriveLocation = @"Software\IxveNex\WebDrive";
     }  
 }

@@ -29,6 +29,9 @@ public enum WDErrorCode
     HostKeyDoesNotMatch = 20018,
     AuthenticationFailed = 20019,
     FilesAreOpen = 20020,
+    WD_E_INVALID_PARAM = InvalidParameter,
+    WD_E_PIPE_OPERATION_FAILED = PipeConnectFailed,
+    WD_E_DIR_ALREADY_MOUNTED = DriveAlreadyExists,
 }
 
 /// <summary>

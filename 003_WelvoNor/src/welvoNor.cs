@@ -26,6 +26,7 @@ namespace WelvoNor
 		public string Command { get; set; }
 		public bool Wait { get; set; }
 		public bool FailIfOpenFiles { get; set; }
+		public bool SharedAccess { get; set; }
 
 		public string FileSpec { get; set; }
 		public bool FlushFiles { get; set; } = true;
