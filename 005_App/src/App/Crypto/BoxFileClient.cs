@@ -2283,7 +2283,7 @@ namespace App.Crypto {
 
         private void BuildRequestUrl(string e, TextBuffer o) {
             o.Set(e);
-            o.Normalize();
+            o.Trim();
 
             // Session and upload endpoints ignore the user query parameters; each such call sets
             // omitQueryParameters, and ClearSession resets it afterwards.

@@ -10,7 +10,7 @@ namespace App.Crypto
 
 {
 
-  class CryptoHelper {
+  partial class CryptoHelper {
     public const int CertificateLoadFailed = 101;
 
 
@@ -395,16 +395,6 @@ namespace App.Crypto
 
     
 
-    public static void AppendEncodedDigest(byte[] data, int length, TextBuffer output)
-
-    {
-
-      output._8tc(ByteArrayHelper._YZ(ByteArrayHelper._AB(8, data, 0, length, true)));
-
-    }
-
-    
-
     public static void AppendSignedString(byte[] data, int length, string value, TextBuffer output)
 
     {
@@ -452,23 +442,6 @@ namespace App.Crypto
     }
 
 
-
-    public static void AppendHexBytes(string hex, TextBuffer output)
-
-    {
-
-      // Hex input with an odd length is silently ignored and nothing is appended.
-      if ((hex.Length % 2) != 0) {
-
-        return;
-
-      }
-
-      output._ZXB(ByteArrayHelper._pwc(8, ByteArrayHelper._epA(hex)));
-
-    }
-
-    
 
     public static bool IsHexString(string text)
 
@@ -747,18 +720,6 @@ namespace App.Crypto
     }
 
 
-
-    public static long GetStreamLength(string path)
-
-    {
-
-      FileHandle file = new FileHandle(path);
-
-      return file._e4c;
-
-    }
-
-    
 
     public static void CopyStream(StreamAdapter stream, TextBuffer output)
 

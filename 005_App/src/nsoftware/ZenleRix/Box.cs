@@ -172,7 +172,7 @@ namespace nsoftware.ZenleRix {
           // into the engine.
           App.Crypto.EngineException iex = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the EndTransfer event handler: " + ex.Message);
           ReportEventError(iex);
-          obj.FireException(iex);
+          obj.RaiseEventError(iex);
         }
       }
     }
@@ -198,7 +198,7 @@ namespace nsoftware.ZenleRix {
           // Exceptions from the Error handler itself skip ReportEventError, so a failing error
           // handler cannot call itself again.
           App.Crypto.EngineException iex = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the Error event handler: " + ex.Message);
-          obj.FireException(iex);
+          obj.RaiseEventError(iex);
         }
       }
     }
@@ -226,7 +226,7 @@ namespace nsoftware.ZenleRix {
         } catch (Exception ex) {
           App.Crypto.EngineException iex = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the FragmentComplete event handler: " + ex.Message);
           ReportEventError(iex);
-          obj.FireException(iex);
+          obj.RaiseEventError(iex);
         }
         // The handler's choice is copied back even when the handler threw, so a value set before
         // the exception still takes effect.
@@ -254,7 +254,7 @@ namespace nsoftware.ZenleRix {
         } catch (Exception ex) {
           App.Crypto.EngineException iex = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the Header event handler: " + ex.Message);
           ReportEventError(iex);
-          obj.FireException(iex);
+          obj.RaiseEventError(iex);
         }
       }
     }
@@ -280,7 +280,7 @@ namespace nsoftware.ZenleRix {
         } catch (Exception ex) {
           App.Crypto.EngineException iex = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the Log event handler: " + ex.Message);
           ReportEventError(iex);
-          obj.FireException(iex);
+          obj.RaiseEventError(iex);
         }
       }
     }
@@ -309,7 +309,7 @@ namespace nsoftware.ZenleRix {
         } catch (Exception ex) {
           App.Crypto.EngineException iex = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the MetadataList event handler: " + ex.Message);
           ReportEventError(iex);
-          obj.FireException(iex);
+          obj.RaiseEventError(iex);
         }
       }
     }
@@ -335,7 +335,7 @@ namespace nsoftware.ZenleRix {
         } catch (Exception ex) {
           App.Crypto.EngineException iex = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the Progress event handler: " + ex.Message);
           ReportEventError(iex);
-          obj.FireException(iex);
+          obj.RaiseEventError(iex);
         }
       }
     }
@@ -371,7 +371,7 @@ namespace nsoftware.ZenleRix {
         } catch (Exception ex) {
           App.Crypto.EngineException iex = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the ResourceList event handler: " + ex.Message);
           ReportEventError(iex);
-          obj.FireException(iex);
+          obj.RaiseEventError(iex);
         }
       }
     }
@@ -408,7 +408,7 @@ namespace nsoftware.ZenleRix {
         } catch (Exception ex) {
           App.Crypto.EngineException iex = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the SSLServerAuthentication event handler: " + ex.Message);
           ReportEventError(iex);
-          obj.FireException(iex);
+          obj.RaiseEventError(iex);
         }
         // The handler's Accept value is written back even after a handler exception. Without a
         // handler the array is left untouched.
@@ -435,7 +435,7 @@ namespace nsoftware.ZenleRix {
         } catch (Exception ex) {
           App.Crypto.EngineException iex = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the SSLStatus event handler: " + ex.Message);
           ReportEventError(iex);
-          obj.FireException(iex);
+          obj.RaiseEventError(iex);
         }
       }
     }
@@ -463,7 +463,7 @@ namespace nsoftware.ZenleRix {
         } catch (Exception ex) {
           App.Crypto.EngineException iex = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the StartTransfer event handler: " + ex.Message);
           ReportEventError(iex);
-          obj.FireException(iex);
+          obj.RaiseEventError(iex);
         }
       }
     }
@@ -490,7 +490,7 @@ namespace nsoftware.ZenleRix {
         } catch (Exception ex) {
           App.Crypto.EngineException iex = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the Transfer event handler: " + ex.Message);
           ReportEventError(iex);
-          obj.FireException(iex);
+          obj.RaiseEventError(iex);
         }
       }
     }

@@ -42,7 +42,7 @@ namespace nsoftware.ZenleRix {
       try {
         // Engine errors are converted to ZenleRixDropboxException, so callers only ever see
         // the component's own exception type. Every wrapper in this class does the same.
-        this.obj.AddQueryParam(name, value);
+        this.obj.AddCustomHeader(name, value);
       }
       catch (App.Crypto.EngineException __ex) {
         throw new ZenleRixDropboxException(__ex);
@@ -79,7 +79,7 @@ namespace nsoftware.ZenleRix {
         // even when the call failed. Other exception types are not caught and do fault the task.
         App.Crypto.EngineException __ex = null;
         try {
-          obj.AddQueryParam(name, value);
+          obj.AddCustomHeader(name, value);
         }
         catch (App.Crypto.EngineException e) {
           __ex = e;
@@ -682,7 +682,7 @@ namespace nsoftware.ZenleRix {
         rtk_pass = true;
       }
       try {
-        this.obj.ListChanges(folderResource);
+        this.obj.ListResources(folderResource);
       }
       catch (App.Crypto.EngineException __ex) {
         throw new ZenleRixDropboxException(__ex);
@@ -707,7 +707,7 @@ namespace nsoftware.ZenleRix {
       return System.Threading.Tasks.Task.Run(() => {
         App.Crypto.EngineException __ex = null;
         try {
-          obj.ListChanges(folderResource);
+          obj.ListResources(folderResource);
         }
         catch (App.Crypto.EngineException e) {
           __ex = e;
@@ -1501,14 +1501,14 @@ namespace nsoftware.ZenleRix {
     public string ChangeMarker
     {
       get { try {
-        return obj.GetChangeMarker();
+        return obj.GetResourceMarker();
       }
       catch (App.Crypto.EngineException __ex) {
         throw new ZenleRixDropboxException(__ex);
       }
  }
       set { try {
-        obj.SetChangeMarker(value);
+        obj.SetResourceMarker(value);
       }
       catch (App.Crypto.EngineException __ex) {
         throw new ZenleRixDropboxException(__ex);
@@ -1854,7 +1854,7 @@ namespace nsoftware.ZenleRix {
     {
       get { try {
         // A new list is built on every read over the engine's own parameter collection.
-        return new QueryParamList(this.obj.GetQueryParams(), false);
+        return new QueryParamList(this.obj.GetCustomHeaders(), false);
       }
       catch (App.Crypto.EngineException __ex) {
         throw new ZenleRixDropboxException(__ex);
@@ -2019,14 +2019,14 @@ namespace nsoftware.ZenleRix {
     public string SearchFileExtensions
     {
       get { try {
-        return obj.GetSearchFileExtensions();
+        return obj.GetSearchExtensions();
       }
       catch (App.Crypto.EngineException __ex) {
         throw new ZenleRixDropboxException(__ex);
       }
  }
       set { try {
-        obj.SetSearchFileExtensions(value);
+        obj.SetSearchExtensions(value);
       }
       catch (App.Crypto.EngineException __ex) {
         throw new ZenleRixDropboxException(__ex);
@@ -2043,14 +2043,14 @@ namespace nsoftware.ZenleRix {
     public DropboxSearchKinds SearchKind
     {
       get { try {
-        return (DropboxSearchKinds) obj.GetSearchKind();
+        return (DropboxSearchKinds) obj.GetSearchMode();
       }
       catch (App.Crypto.EngineException __ex) {
         throw new ZenleRixDropboxException(__ex);
       }
  }
       set { try {
-        obj.SetSearchKind((int) value);
+        obj.SetSearchMode((int) value);
       }
       catch (App.Crypto.EngineException __ex) {
         throw new ZenleRixDropboxException(__ex);
@@ -2091,14 +2091,14 @@ namespace nsoftware.ZenleRix {
     public bool SearchNamesOnly
     {
       get { try {
-        return obj.GetSearchNamesOnly();
+        return obj.GetSearchFilenameOnly();
       }
       catch (App.Crypto.EngineException __ex) {
         throw new ZenleRixDropboxException(__ex);
       }
  }
       set { try {
-        obj.SetSearchNamesOnly(value);
+        obj.SetSearchFilenameOnly(value);
       }
       catch (App.Crypto.EngineException __ex) {
         throw new ZenleRixDropboxException(__ex);
@@ -2115,14 +2115,14 @@ namespace nsoftware.ZenleRix {
     public string SharedLinkMarker
     {
       get { try {
-        return obj.GetSharedLinkMarker();
+        return obj.GetSharedLinksMarker();
       }
       catch (App.Crypto.EngineException __ex) {
         throw new ZenleRixDropboxException(__ex);
       }
  }
       set { try {
-        obj.SetSharedLinkMarker(value);
+        obj.SetSharedLinksMarker(value);
       }
       catch (App.Crypto.EngineException __ex) {
         throw new ZenleRixDropboxException(__ex);

@@ -27,6 +27,11 @@ namespace App.Crypto {
 		private int length;
 
 		public int Length() { return length; }
+		public int Count() { return length; }
+		public byte[] _fgB() { return ToArray(); }
+		public void _y0A(byte[] value) { Set(value); }
+		public void _5vc() { Clear(); }
+		public byte[] GetBytes() { return ToArray(); }
 		public void Clear() { length = 0; }
 		public void SetLength(int value) { if (value > data.Length) Array.Resize(ref data, value); length = value; }
 		public byte[] GetBuffer() { return data; }
@@ -98,6 +103,8 @@ namespace App.Crypto {
 	internal class StringList {
 		private System.Collections.Generic.List<string> items = new System.Collections.Generic.List<string>();
 		public void Add(string s) { items.Add(s); }
+		public void Append(string s) { items.Add(s); }
+		public int Count() { return items.Count; }
 		public void Clear() { items.Clear(); }
 		public int Size() { return items.Count; }
 		public int GetCount() { return items.Count; }
@@ -119,7 +126,7 @@ namespace App.Crypto {
 		public int Length() { return path.Length; }
 		public int TextLength() { return path.Length; }
 		/// <summary>The size of the file, or -1 when there is no such file.</summary>
-		public long Size() { System.IO.FileInfo f = new System.IO.FileInfo(path.ToString()); return (path.Length > 0 && f.Exists) ? f.Length : -1; }
+		public long Size() { if (path.Length == 0) return -1; System.IO.FileInfo f = new System.IO.FileInfo(path.ToString()); return f.Exists ? f.Length : -1; }
 	}
 
 	/// <summary>Byte-array and string conversions used by the engines.</summary>
@@ -146,6 +153,23 @@ namespace App.Crypto {
 		/// <summary>The characters from start up to (not including) end.</summary>
 		public static string _f9A(string s, int start, int end) { return s.Substring(start, end - start); }
 		/// <summary>Encodes the UTF-8 of the text; kind 1 is base64.</summary>
+		/// <summary>Text as bytes, one byte a character (Latin-1).</summary>
+		public static byte[] _epA(string s) { return Encoding.Latin1.GetBytes(s ?? ""); }
+		/// <summary>Bytes as text, one character a byte (Latin-1).</summary>
+		public static string _YZ(byte[] data) { return Encoding.Latin1.GetString(data ?? new byte[0]); }
+		/// <summary>Encodes the bytes; kind 8 is hexadecimal (lower case when lowerCase).</summary>
+		public static byte[] _AB(int kind, byte[] data, int offset, int length, bool lowerCase) {
+			if (kind != 8) throw new EngineException(202, "Unsupported encoding.");
+			string hex = Convert.ToHexString(data, offset, length);
+			return Encoding.ASCII.GetBytes(lowerCase ? hex.ToLowerInvariant() : hex);
+		}
+		/// <summary>Decodes the bytes; kind 8 is hexadecimal.</summary>
+		public static byte[] _pwc(int kind, byte[] data) {
+			if (kind != 8) throw new EngineException(202, "Unsupported encoding.");
+			return Convert.FromHexString(Encoding.ASCII.GetString(data));
+		}
+		/// <summary>The User-Agent the engines send when none is configured.</summary>
+		public static string GetUserAgent() { return "App.Crypto/" + typeof(ByteArrayHelper).Assembly.GetName().Version + " (" + Platform._jsB() + ")"; }
 		public static string _GHb(int kind, string s) {
 			if (kind != 1) throw new EngineException(202, "Unsupported encoding.");
 			return Convert.ToBase64String(Encoding.UTF8.GetBytes(s ?? ""));
@@ -158,7 +182,8 @@ namespace SharedCore {
 	internal class ObjectList : System.Collections.ArrayList {
 		public object ItemAt(int i) { return this[i]; }
 		public object Get(int i) { return this[i]; }
-		public int Size() { return Count; }
+		public int Size() { return base.Count; }
+		public new int Count() { return base.Count; }
 		public void DeleteAt(int i) { RemoveAt(i); }
 	}
 

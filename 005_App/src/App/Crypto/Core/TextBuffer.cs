@@ -126,6 +126,8 @@ namespace App.Crypto {
 		public string SubstringFrom(int start) { return Substring(start); }
 		public bool Contains(string s) { return ToText().Contains(s); }
 		public bool ContainsText(string s) { return Contains(s); }
+		public bool EndsWith(string s) { return ToText().EndsWith(s, StringComparison.Ordinal); }
+		public void Trim() { Set(ToText().Trim()); }
 		public bool StartsWith(string s) { return ToText().StartsWith(s, StringComparison.Ordinal); }
 		public bool _Rgb(string s) { return StartsWith(s); }
 		public bool IsEqual(string s) { return ToText() == s; }

@@ -1,0 +1,47 @@
+using System;
+
+using SharedCore;
+
+
+
+namespace App.Crypto
+
+{
+
+  // The digest text conversions and the file length of CryptoHelper, which HashStream uses (moved here from CryptoHelper.cs,
+  // whose other members nothing in the program calls).
+  partial class CryptoHelper {
+    public static void AppendEncodedDigest(byte[] data, int length, TextBuffer output)
+
+    {
+
+      output._8tc(ByteArrayHelper._YZ(ByteArrayHelper._AB(8, data, 0, length, true)));
+
+    }
+
+    public static void AppendHexBytes(string hex, TextBuffer output)
+
+    {
+
+      // Hex input with an odd length is silently ignored and nothing is appended.
+      if ((hex.Length % 2) != 0) {
+
+        return;
+
+      }
+
+      output._ZXB(ByteArrayHelper._pwc(8, ByteArrayHelper._epA(hex)));
+
+    }
+
+    public static long GetStreamLength(string path)
+
+    {
+
+      FileHandle file = new FileHandle(path);
+
+      return file._e4c;
+
+    }
+  }
+}
