@@ -77,7 +77,7 @@ namespace WelvoNor
 
       public override bool Init()
       {
-         string DriveLetter = cacheManager.SiteParams.DriveLetter;
+         string DriveLetter = cacheManager.SiteParams.DriveLetterUsed;
          uint Flags = 0;
 
          string ServerName = Utility.GetUNCServerName(cacheManager.SiteParams, cacheManager.UserParams);

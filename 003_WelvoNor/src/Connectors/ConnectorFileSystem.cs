@@ -81,10 +81,18 @@ namespace WelvoNor.Connectors
         #endregion
 
         #region File Methods
-        public override bool FileDownload(DownloadDataCallback OnDownloadData)
+        public override bool OnFileDownload(DownloadDataCallback OnDownloadData)
         {
             using (Stream inStream = File.OpenRead(GetLocalFileSpec()))
             {
+                // With no callback the data goes to LocalFile (or LocalFileStream).
+                if (OnDownloadData == null)
+                {
+                    using (Stream outStream = OpenFileStream(LocalFile))
+                        inStream.CopyTo(outStream);
+                    return true;
+                }
+
                 long transferByteCount = 0;
                 byte[] buffer = new byte[65536];
                 int bytesRead = 0;

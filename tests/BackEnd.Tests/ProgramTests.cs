@@ -1,0 +1,238 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>
+    /// Runs the built program (001_WebDriveAPI) as a user does, with its user data in a temp HOME.
+    /// The built executable is run, not "dotnet WebDriveAPI.dll": --nowait and --job start the
+    /// program's own executable again.
+    /// </summary>
+    public class ProgramTests : IDisposable
+    {
+        static readonly string Repo = FindRepo();
+        static readonly string Exe = Path.Combine(Repo, "001_WebDriveAPI", "bin",
+            new DirectoryInfo(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory)).Parent.Name, "net10.0", "WebDriveAPI");
+
+        readonly string _root = Path.Combine(Path.GetTempPath(), "prog-" + Guid.NewGuid().ToString("N"));
+        string Home => Path.Combine(_root, "home");
+        string Data => Path.Combine(Home, ".local", "share", "WebDrive");
+
+        public ProgramTests()
+        {
+            Directory.CreateDirectory(Path.Combine(_root, "tmp"));
+            Directory.CreateDirectory(Path.Combine(Data, "Sites"));
+            Directory.CreateDirectory(Path.Combine(Data, "TransferJobs"));
+        }
+
+        public void Dispose()
+        {
+            foreach (var site in Directory.GetFiles(Path.Combine(Data, "Sites")))
+                if (Directory.Exists(Path.Combine(Home, "Volumes", Path.GetFileNameWithoutExtension(site))))
+                    Run(null, "--command", "dismount", "--sitename", Path.GetFileNameWithoutExtension(site));
+            try { Directory.Delete(_root, true); } catch (IOException) { }
+        }
+
+        static string FindRepo()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "BackEnd.sln")))
+                dir = dir.Parent;
+            return dir.FullName;
+        }
+
+        (int Code, string Out) Run(string stdin, params string[] args)
+        {
+            var psi = new ProcessStartInfo(Exe) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true, WorkingDirectory = _root };
+            foreach (var a in args)
+                psi.ArgumentList.Add(a);
+            psi.Environment["HOME"] = Home;
+            psi.Environment["XDG_CONFIG_HOME"] = Path.Combine(Home, ".config");
+            psi.Environment["XDG_DATA_HOME"] = Path.Combine(Home, ".local", "share");
+            psi.Environment["TMPDIR"] = Path.Combine(_root, "tmp");
+            psi.Environment["PATH"] = Path.Combine(Repo, "stubs", "schtasks") + ":" + Environment.GetEnvironmentVariable("PATH");
+            psi.Environment["SCHTASKS_FILE"] = Path.Combine(_root, "tasks.json");
+            using var p = Process.Start(psi);
+            p.StandardInput.Write(stdin ?? "");
+            p.StandardInput.Close();
+            var output = p.StandardOutput.ReadToEndAsync();
+            Assert.True(p.WaitForExit(60000), "program did not exit: " + string.Join(" ", args));
+            return (p.ExitCode, output.Result);
+        }
+
+        static void WaitUntil(Func<bool> condition)
+        {
+            var sw = Stopwatch.StartNew();
+            while (!condition() && sw.Elapsed.TotalSeconds < 20)
+                Thread.Sleep(100);
+            Assert.True(condition());
+        }
+
+        /// <summary>A site profile in its plainest form (README), over a local folder holding a.txt.</summary>
+        string Site(string name)
+        {
+            string remote = Path.Combine(_root, "remote-" + name);
+            Directory.CreateDirectory(Path.Combine(remote, "sub"));
+            File.WriteAllText(Path.Combine(remote, "a.txt"), "hello\n");
+            File.WriteAllText(Path.Combine(Data, "Sites", name + ".json"),
+                $"{{ \"Guid\": \"{Guid.NewGuid()}\", \"SiteName\": \"{name}\", \"ConnectorName\": \"FileSystem\", \"ServerUrl\": \"{remote}\" }}");
+            return remote;
+        }
+
+        [Fact]
+        public void Usage_showinfo_and_encoded_outfile()
+        {
+            var usage = Run(null);
+            Assert.Contains("Usage: WebDriveCLI <options>", usage.Out);
+            Assert.Contains("Version: ", usage.Out);
+
+            Assert.Contains("WebDrive Version: ", Run(null, "--showinfo").Out);
+
+            string outFile = Path.Combine(_root, "out.b64");
+            Run(null, "--command", "openfiles", "--encode", "--outfile", outFile);
+            string json = Encoding.UTF8.GetString(Convert.FromBase64String(File.ReadAllText(outFile)));
+            Assert.Contains("--sitename option not specified for command 'openfiles'", json);
+        }
+
+        [Fact]
+        public void Licence_trial_is_created_and_activation_is_refused()
+        {
+            var info = Run(null, "--licenseinfo");
+            Assert.True(File.Exists(Path.Combine(Home, ".config", "WebDrive", "wdlic.json")));
+            Assert.Contains("\"TrialIsValid\": true", info.Out);
+
+            foreach (var option in new[] { "--activate", "--deactivate" })
+            {
+                var result = Run(null, option, "WD26-TEST-0000-0000");
+                Assert.Contains("\"RegCodeInfo\": null", result.Out);
+                Assert.Contains("\"TrialIsValid\": true", result.Out);
+            }
+        }
+
+        [Fact]
+        public void Keycreate_writes_the_key_pair()
+        {
+            string key = Path.Combine(_root, "key");
+            Assert.Contains("\"ErrorCode\": 0", Run(null, "--keycreate", key, "rsa", "2048", "secret").Out);
+            Assert.StartsWith("PuTTY-User-Key-File", File.ReadAllText(key));
+            Assert.StartsWith("---- BEGIN SSH2 PUBLIC KEY ----", File.ReadAllText(key + ".pub"));
+        }
+
+        [Fact]
+        public void Cli_runs_every_typed_command_on_a_FileSystem_site()
+        {
+            string remote = Site("clisite");
+            File.WriteAllText(Path.Combine(_root, "up.txt"), "local\n");
+            string script = "pwd\ndir\ncd sub\npwd\ncd ..\nmkdir newdir\nls\nrmdir newdir\nput up.txt\ndir\n"
+                + "get a.txt got.txt\nrename up.txt up2.txt\ngetinfo a.txt\nsetinfo a.txt\ndir\ndelete up2.txt\n"
+                + "checkout a.txt\ncheckin a.txt\nchanges\nloglevel 3\nbogus\nquit\n";
+
+            var cli = Run(script, "--cli", "--sitename", "clisite");
+
+            Assert.Equal(0, cli.Code);
+            Assert.Contains("WebDriveCLI: /sub", cli.Out);
+            Assert.Contains("newdir", cli.Out);
+            Assert.Contains("up2.txt", cli.Out);
+            Assert.Contains("File attributes are", cli.Out);
+            Assert.Contains("Failed to check out file", cli.Out);
+            Assert.Contains("Failed to check in file", cli.Out);
+            Assert.Contains("Unrecognized command.", cli.Out);
+            Assert.Equal("hello\n", File.ReadAllText(Path.Combine(_root, "got.txt")));
+            Assert.Equal(new[] { "a.txt" }, Directory.GetFiles(remote).Select(Path.GetFileName));
+            Assert.Equal(new[] { "sub" }, Directory.GetDirectories(remote).Select(Path.GetFileName));
+        }
+
+        [Fact]
+        public void Mount_nowait_then_commands_over_the_pipe_and_dismount()
+        {
+            Site("mnt");
+            string profile = Path.Combine(_root, "mnt.json");
+            File.Copy(Path.Combine(Data, "Sites", "mnt.json"), profile);
+            string mountPoint = Path.Combine(Home, "Volumes", "mnt");
+
+            var mount = Run(null, "--mount", profile, "--byprofile", "--saveprofile", "--nowait");
+            Assert.Equal(0, mount.Code);
+            Assert.True(Directory.Exists(mountPoint));
+            Assert.Contains("\"CacheParams\"", File.ReadAllText(profile));
+            Assert.Contains("\"ErrorCode\": 0", Run(null, "--mount", profile, "--byprofile", "--skipconnected").Out);
+
+            Assert.Contains("\"OpenFileCount\": 0", Run(null, "--command", "openfiles", "--sitename", "mnt").Out);
+            Assert.Contains("\"ErrorCode\": 0", Run(null, "--command", "flushcache", "--sitename", "mnt").Out);
+            Assert.Contains("\"ErrorCode\": 0", Run(null, "--offline", "mnt", "refresh", "/a.txt").Out);
+            var info = Run(null, "--fileinfo", "mnt", "/a.txt").Out;
+            Assert.Contains("\"FileName\": \"a.txt\"", info);
+            Assert.Contains("\"FileLength\": 6", info);
+
+            string encoded = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"SiteName\":\"mnt\"}"));
+            Assert.Contains("\"ErrorCode\": 0", Run(null, "--command", "dismount", "--sitename", encoded, "--byprofiledata", "--wait").Out);
+            WaitUntil(() => !Directory.Exists(mountPoint));
+        }
+
+        [Fact]
+        public void Job_mounts_both_FileSystem_sites_runs_and_dismounts_them()
+        {
+            Site("src");
+            Site("dst");
+            string Id(string site) => File.ReadAllText(Path.Combine(Data, "Sites", site + ".json")).Split('"')[3];
+            File.WriteAllText(Path.Combine(Data, "TransferJobs", "job1.json"),
+                "{ \"JobName\": \"job1\", \"Id\": \"job-0001\", \"JobType\": \"CopyMove\", \"TransferMode\": \"Always\","
+                + $" \"Source\": {{ \"Type\": \"Connection\", \"ConnectionName\": \"src\", \"ConnectionId\": \"{Id("src")}\" }},"
+                + $" \"Destination\": {{ \"Type\": \"Connection\", \"ConnectionName\": \"dst\", \"ConnectionId\": \"{Id("dst")}\" }},"
+                + " \"SourceFiles\": [ { \"FileSpec\": \"a.txt\", \"IsFolder\": false } ], \"DestinationPath\": \"in\" }");
+
+            Assert.Equal(0, Run(null, "--job", "job1").Code);
+
+            string log = File.ReadAllText(Path.Combine(Data, "Logs", "TransferLogs", "job1.txt"));
+            Assert.Contains("Mounted volume 'src'", log);
+            Assert.Contains("Mounted volume 'dst'", log);
+            Assert.Contains("Dismounting connection 'dst'", log);
+            Assert.Contains("Job completed", log);
+            WaitUntil(() => !Directory.Exists(Path.Combine(Home, "Volumes", "src")) && !Directory.Exists(Path.Combine(Home, "Volumes", "dst")));
+        }
+
+        [Fact]
+        public void Connect_at_startup_and_job_schedule_through_schtasks()
+        {
+            Site("boot");
+            File.WriteAllText(Path.Combine(Data, "TransferJobs", "nightly.json"),
+                "{ \"JobName\": \"nightly\", \"Id\": \"job-0002\", \"Schedule\": { \"Type\": \"Schedule\", \"Run\": \"Daily\", \"EveryDays\": 2, \"StartTime\": \"02:00\" } }");
+            string tasks = Path.Combine(_root, "tasks.json");
+
+            foreach (var (args, task, command) in new[] {
+                (new[] { "--setconnectatstartup", "--sitename", "boot" }, "WebDrive-Startup-boot", "--mount"),
+                (new[] { "--setjobschedule", "--job", "nightly", "--jobid", "job-0002" }, "WebDrive-Job-job-0002", "--job 'nightly'") })
+            {
+                string[] With(string action) => args.Take(1).Append(action).Concat(args.Skip(1)).ToArray();
+
+                Assert.Contains("successfully been created", Run(null, With("on")).Out);
+                Assert.Contains(command, File.ReadAllText(tasks));
+                Assert.Contains("Task To Run", Run(null, With("query")).Out);
+                Assert.Contains("successfully deleted", Run(null, With("off")).Out);
+                Assert.DoesNotContain(task, File.ReadAllText(tasks));
+            }
+        }
+
+        [Fact]
+        public void Appsetup_copies_the_defaults_and_leaves_the_trial()
+        {
+            string defaults = Path.Combine(_root, "setup", "defaults");
+            Directory.CreateDirectory(defaults);
+            File.WriteAllText(Path.Combine(defaults, "appsetup.json"), "{ \"RegCode\": \"WD26-TEST-0000-0000\", \"LicenseActivate\": true }");
+            string marker = "marker-" + Guid.NewGuid().ToString("N") + ".txt";
+            File.WriteAllText(Path.Combine(defaults, marker), "x");
+
+            Assert.Equal(0, Run(null, "--appsetup", "--setupdir", Path.Combine(_root, "setup")).Code);
+
+            // the code's common settings folder off Windows is /Library/WebDrive
+            string copied = Path.Combine("/Library", "WebDrive", "defaults", marker);
+            Assert.True(File.Exists(copied));
+            File.Delete(copied);
+            Assert.Contains("\"RegCodeInfo\": null", Run(null, "--licenseinfo").Out);
+        }
+    }
+}
