@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 
 using Rebex.Net;
+using ZalneTec.Utils;
 
 namespace WelvoNor
 {

@@ -192,6 +192,7 @@ namespace WelvoNor
            var localInfo = new FileInfo(localFileSpec1);
            _connector.RemoteFileInfo.LastModifiedTime = localInfo.LastWriteTimeUtc;
            _connector.RemoteFileInfo.CreationTime = localInfo.CreationTimeUtc;
+           _connector.RemoteFileInfo.FileAttributes = localInfo.Attributes;
 
 
            _connector.FileUpload(localFileSpec1);
@@ -222,6 +223,7 @@ namespace WelvoNor
                 // The server id from the listing selects the file; the combined path is passed
                 // alongside it.
                 _connector.RemoteFileInfo.ServerFileId = fileInfo.ServerFileId;
+                _connector.RemoteFileInfo.FileAttributes = fileInfo.FileAttributes;
                 _connector.RemoteFileInfo.FileSpec = remoteFileSpec1;
                 _connector.LocalFile = localFileSpec;
                 _connector.FileDownload(null);

@@ -113,6 +113,12 @@ namespace nsoftware.IPWorks
             }
         }
 
+        /// <summary>A certificate from its DER encoding.</summary>
+        public Certificate(byte[] encoded)
+        {
+            X509 = X509CertificateLoader.LoadCertificate(encoded);
+        }
+
         internal X509Certificate2 X509 { get; }
         internal AsymmetricAlgorithm Key { get; }
         internal string KeyName { get; }

@@ -73,7 +73,7 @@ CONF
 
 # --- FTP: pyftpdlib with one user whose root is the FTP data folder
 chown "$WD_TEST_USER:" "$WD_FTP_ROOT"
-nohup /usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p "$WD_FTP_PORT" -w -d "$WD_FTP_ROOT" \
+nohup setsid /usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p "$WD_FTP_PORT" -w -d "$WD_FTP_ROOT" \
   -u "$WD_TEST_USER" -P "$WD_TEST_PASSWORD" -r "$WD_FTP_PASSIVE_PORTS" >"$state/ftp.log" 2>&1 &
 echo $! > "$state/ftp.pid"
 

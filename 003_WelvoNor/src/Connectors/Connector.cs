@@ -506,5 +506,106 @@ namespace WelvoNor.Connectors
                 Log.Debug($"[{logType}:{logLevel}] {message}");
         }
         #endregion
+
+        #region Proxy and certificates
+        /// <summary>
+        /// The user's proxy, as the components take it: null when the site bypasses it or none is
+        /// set (ProxyType 0, no auto-detection). ProxyType 1 to 3 are an HTTP tunnel, SOCKS4 and
+        /// SOCKS5; 4 is an HTTP proxy, used as a tunnel by the components that have no proxy setting.
+        /// </summary>
+        protected nsoftware.IPWorks.Firewall ProxyServer
+        {
+            get
+            {
+                if (siteParams.BypassProxyServer || (userParams.ProxyType == 0 && !userParams.ProxyAutoDetect))
+                    return null;
+                int.TryParse(userParams.ProxyPort, out int port);
+                return new nsoftware.IPWorks.Firewall
+                {
+                    AutoDetect = userParams.ProxyAutoDetect,
+                    FirewallType = userParams.ProxyType == 4 ? nsoftware.IPWorks.FirewallTypes.fwTunnel : (nsoftware.IPWorks.FirewallTypes)userParams.ProxyType,
+                    Host = userParams.ProxyHost ?? string.Empty,
+                    Port = port,
+                    User = userParams.ProxyUserName ?? string.Empty,
+                    Password = userParams.ProxyPassWord ?? string.Empty,
+                };
+            }
+        }
+
+        /// <summary>
+        /// ProxyServer for the Sftp client; null when there is none.
+        /// </summary>
+        protected Rebex.Net.Proxy ProxyRebex
+        {
+            get
+            {
+                nsoftware.IPWorks.Firewall firewall = ProxyServer;
+                if (firewall == null)
+                    return null;
+                Rebex.Net.ProxyType proxyType = firewall.FirewallType switch
+                {
+                    nsoftware.IPWorks.FirewallTypes.fwTunnel => Rebex.Net.ProxyType.HttpConnect,
+                    nsoftware.IPWorks.FirewallTypes.fwSOCKS4 => Rebex.Net.ProxyType.Socks4,
+                    nsoftware.IPWorks.FirewallTypes.fwSOCKS5 => Rebex.Net.ProxyType.Socks5,
+                    _ => Rebex.Net.ProxyType.None,
+                };
+                return new Rebex.Net.Proxy(proxyType, firewall.Host, firewall.Port,
+                    string.IsNullOrEmpty(firewall.User) ? null : new System.Net.NetworkCredential(firewall.User, firewall.Password));
+            }
+        }
+
+        /// <summary>
+        /// ProxyServer for the Ftp client, which takes the same proxy types as the Sftp client.
+        /// </summary>
+        protected Rebex.Net.Proxy ProxyFtp { get { return ProxyRebex; } }
+
+        /// <summary>
+        /// The server certificate that the user accepted (CertificateToAcceptFromServer), and the
+        /// client certificate of the site with its chain; set by LoadCertificates.
+        /// </summary>
+        protected nsoftware.IPWorks.Certificate ServerCertificate { get; set; }
+        protected nsoftware.IPWorks.Certificate UserCertificate { get; set; }
+        protected System.Security.Cryptography.X509Certificates.X509Certificate2Collection _certificateChain;
+
+        /// <summary>
+        /// Loads the client certificate (CertificateFile, a PFX holding the key and its chain) when
+        /// the site enables it, and the accepted server certificate (base64 of its DER encoding).
+        /// </summary>
+        protected void LoadCertificates()
+        {
+            UserCertificate = null;
+            _certificateChain = null;
+            ServerCertificate = null;
+            if (siteParams.CertificateEnable && !string.IsNullOrEmpty(siteParams.CertificateFile))
+            {
+                Log.Info($"Loading client certificate '{siteParams.CertificateFile}'");
+                UserCertificate = new nsoftware.IPWorks.Certificate(nsoftware.IPWorks.CertStoreTypes.cstAuto, siteParams.CertificateFile, siteParams.CertificatePassword ?? string.Empty, "*");
+                _certificateChain = System.Security.Cryptography.X509Certificates.X509CertificateLoader.LoadPkcs12CollectionFromFile(siteParams.CertificateFile, siteParams.CertificatePassword);
+            }
+            if (!string.IsNullOrEmpty(siteParams.CertificateToAcceptFromServer))
+            {
+                ServerCertificate = new nsoftware.IPWorks.Certificate(Convert.FromBase64String(siteParams.CertificateToAcceptFromServer));
+            }
+        }
+
+        /// <summary>
+        /// A server certificate is accepted when the platform finds it valid (status "OK"), when the
+        /// site accepts any certificate, or when it is the one the user accepted (its base64 DER).
+        /// </summary>
+        protected bool CertificateValidate(string subject, string issuer, string encoded, string status)
+        {
+            bool accept = status == "OK" || siteParams.CertificateAutoAccept ||
+                          (!string.IsNullOrEmpty(siteParams.CertificateToAcceptFromServer) && siteParams.CertificateToAcceptFromServer == encoded);
+            if (!accept)
+                Log.Error($"Server certificate '{subject}' issued by '{issuer}' refused: {status}");
+            return accept;
+        }
+
+        protected bool CertificateValidate(System.Security.Cryptography.X509Certificates.X509Certificate2 certificate)
+        {
+            return CertificateValidate(certificate.Subject, certificate.Issuer, Convert.ToBase64String(certificate.RawData),
+                                       certificate.Verify() ? "OK" : "certificate chain is not trusted");
+        }
+        #endregion
     }
 }

@@ -1,7 +1,6 @@
 using NLog;
 using Rebex.IO;
 using Rebex.Net;
-using Bradeto.Common.Models;
 using ZalneTec.Utils;
 using WelvoNor.Utilitiy;
 using System;
@@ -95,7 +94,7 @@ namespace WelvoNor.Connectors
 
     private void Ftp_TransferProgressChanged(object sender, FtpTransferProgressChangedEventArgs e)
     {
-      if(e.Action == TransferAction.Downloading || e.Action == TransferAction.Uploading)
+      if(e.Action == Rebex.IO.TransferAction.Downloading || e.Action == Rebex.IO.TransferAction.Uploading)
       {
         transferEventArgs.PercentDone = (int)e.CurrentFileProgressPercentage;
         transferEventArgs.BytesTransferred = e.CurrentFileBytesTransferred; 
