@@ -44,7 +44,7 @@ fi
 
 # Host names fixed in the engines -> this machine (lines are only added, never changed).
 for h in $(dotnet "$dll" --hosts); do
-  grep -qE "^127\.0\.0\.1[[:space:]].*[[:space:]]$h([[:space:]]|$)" /etc/hosts || echo "127.0.0.1 $h # cloud stand-in" >>/etc/hosts
+  grep -qE "^127\.0\.0\.1[[:space:]](.*[[:space:]])?$h([[:space:]]|$)" /etc/hosts || echo "127.0.0.1 $h # cloud stand-in" >>/etc/hosts
 done
 
 nohup dotnet "$dll" "$CLOUD_STANDIN_DATA" >>"$logfile" 2>&1 &
