@@ -7,7 +7,7 @@ using nsoftware.ZenleRix;
 
 namespace nsoftware.ZenleRix {
 	/// <summary>
-	/// Wraps an internal list that holds OneDriveDriveImpl records; callers see OneDriveDrive
+	/// Wraps an internal list that holds OneDriveDriveCore records; callers see OneDriveDrive
 	/// wrappers, which are built fresh on each read and unwrapped on each write.
 	/// </summary>
 	public sealed class OneDriveDriveList: System.ICloneable, IList<OneDriveDrive>, ICollection<OneDriveDrive>, IEnumerable<OneDriveDrive>, IEnumerable, IList, ICollection {
@@ -102,7 +102,7 @@ namespace nsoftware.ZenleRix {
 		/// <param name="value">an OneDriveDrive</param>
 		public int Add(Object value) {
 			if (readOnly) throw new NotSupportedException("Operation prohibited: list is read-only.");
-			// The value must be a OneDriveDrive, a OneDriveDriveImpl or null; any other type fails
+			// The value must be a OneDriveDrive, a OneDriveDriveCore or null; any other type fails
 			// the cast in Unwrap.
 			return m_List.Add(UnwrapHelper(value));
 		}
@@ -305,7 +305,7 @@ namespace nsoftware.ZenleRix {
 		/// </summary>
 		private static object Wrap(object o) {
 			if (o is OneDriveDrive) return o;
-			return new OneDriveDrive((OneDriveDriveImpl) o);
+			return new OneDriveDrive((OneDriveDriveCore) o);
 		}
 	
 		/// <summary>
@@ -313,7 +313,7 @@ namespace nsoftware.ZenleRix {
 		/// unwrapped.
 		/// </summary>
 		private static object Unwrap(object o) {
-			if (o is OneDriveDriveImpl) return o;
+			if (o is OneDriveDriveCore) return o;
 			return ((OneDriveDrive) o).Unwrap();
 		}
 	

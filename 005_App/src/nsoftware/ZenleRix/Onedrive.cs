@@ -138,7 +138,7 @@ namespace nsoftware.ZenleRix
 				{
 					EngineException cex = new EngineException(te, -1, "An unhandled error occurred in the DriveList event handler: " + te.Message);
 					ReportEventError(cex);
-					obj.SetEventException(cex);
+					obj.RaiseEventError(cex);
 				}
 			}
 		}
@@ -163,7 +163,7 @@ namespace nsoftware.ZenleRix
 				{
 					EngineException cex = new EngineException(te, -1, "An unhandled error occurred in the EndTransfer event handler: " + te.Message);
 					ReportEventError(cex);
-					obj.SetEventException(cex);
+					obj.RaiseEventError(cex);
 				}
 			}
 		}
@@ -193,7 +193,7 @@ namespace nsoftware.ZenleRix
 				{
 					EngineException cex = new EngineException(te, -1, "An unhandled error occurred in the Error event handler: " + te.Message);
 					// Only stored on the engine; nothing is sent back through OnError.
-					obj.SetEventException(cex);
+					obj.RaiseEventError(cex);
 				}
 			}
 		}
@@ -224,7 +224,7 @@ namespace nsoftware.ZenleRix
 				{
 					EngineException cex = new EngineException(te, -1, "An unhandled error occurred in the FragmentComplete event handler: " + te.Message);
 					ReportEventError(cex);
-					obj.SetEventException(cex);
+					obj.RaiseEventError(cex);
 				}
 				// Runs after the catch, so a handler that set Interrupt before throwing still has
 				// its choice passed back.
@@ -253,7 +253,7 @@ namespace nsoftware.ZenleRix
 				{
 					EngineException cex = new EngineException(te, -1, "An unhandled error occurred in the Header event handler: " + te.Message);
 					ReportEventError(cex);
-					obj.SetEventException(cex);
+					obj.RaiseEventError(cex);
 				}
 			}
 		}
@@ -280,7 +280,7 @@ namespace nsoftware.ZenleRix
 				{
 					EngineException cex = new EngineException(te, -1, "An unhandled error occurred in the Log event handler: " + te.Message);
 					ReportEventError(cex);
-					obj.SetEventException(cex);
+					obj.RaiseEventError(cex);
 				}
 			}
 		}
@@ -308,7 +308,7 @@ namespace nsoftware.ZenleRix
 				{
 					EngineException cex = new EngineException(te, -1, "An unhandled error occurred in the Progress event handler: " + te.Message);
 					ReportEventError(cex);
-					obj.SetEventException(cex);
+					obj.RaiseEventError(cex);
 				}
 			}
 		}
@@ -342,7 +342,7 @@ namespace nsoftware.ZenleRix
 				{
 					EngineException cex = new EngineException(te, -1, "An unhandled error occurred in the ResourceList event handler: " + te.Message);
 					ReportEventError(cex);
-					obj.SetEventException(cex);
+					obj.RaiseEventError(cex);
 				}
 			}
 		}
@@ -375,7 +375,7 @@ namespace nsoftware.ZenleRix
 				{
 					EngineException cex = new EngineException(te, -1, "An unhandled error occurred in the SSLServerAuthentication event handler: " + te.Message);
 					ReportEventError(cex);
-					obj.SetEventException(cex);
+					obj.RaiseEventError(cex);
 				}
 				// Copied back even when the handler threw, so whatever Accept held at that point
 				// is what the engine sees.
@@ -403,7 +403,7 @@ namespace nsoftware.ZenleRix
 				{
 					EngineException cex = new EngineException(te, -1, "An unhandled error occurred in the SSLStatus event handler: " + te.Message);
 					ReportEventError(cex);
-					obj.SetEventException(cex);
+					obj.RaiseEventError(cex);
 				}
 			}
 		}
@@ -428,7 +428,7 @@ namespace nsoftware.ZenleRix
 				{
 					EngineException cex = new EngineException(te, -1, "An unhandled error occurred in the StartTransfer event handler: " + te.Message);
 					ReportEventError(cex);
-					obj.SetEventException(cex);
+					obj.RaiseEventError(cex);
 				}
 			}
 		}
@@ -460,7 +460,7 @@ namespace nsoftware.ZenleRix
 				{
 					EngineException cex = new EngineException(te, -1, "An unhandled error occurred in the Transfer event handler: " + te.Message);
 					ReportEventError(cex);
-					obj.SetEventException(cex);
+					obj.RaiseEventError(cex);
 				}
 			}
 		}
@@ -515,7 +515,7 @@ namespace nsoftware.ZenleRix
 				obj = new CloudEngine(this, syncObj);
 				obj.SetAuthorization((String) "");
 				obj.SetEncryptionAlgorithm((Int32) 0);
-				obj.SetLocalFile((String) "");
+				obj.SetLocalFilePath((String) "");
 				obj.SetOverwrite((Boolean) false);
 				obj.SetTimeout((Int32) 60);
 
@@ -564,9 +564,9 @@ namespace nsoftware.ZenleRix
 		{
 			try
 			{
-				LicenseManager.CheckLicense((Int32) 57, (Type) typeof (Onedrive), (String) rtk);
+				App.Crypto.LicenseManager.CheckLicense((Int32) 57, (Type) typeof (Onedrive), (String) rtk);
 			}
-			catch (LicenseException e)
+			catch (App.Crypto.LicenseException e)
 			{
 				String title = "ZenleRix 2020 (Onedrive)";
 				String error = e.Message;
@@ -600,7 +600,7 @@ namespace nsoftware.ZenleRix
 				try
 				{
 					Int32 lret = 0;
-					rtk = LicenseManager.GetRuntimeLicense((Int32) 57, (Type) typeof (Onedrive), ref lret);
+					rtk = App.Crypto.LicenseManager.GetRuntimeLicense((Int32) 57, (Type) typeof (Onedrive), ref lret);
 				}
 				catch (System.Exception)
 				{
@@ -900,7 +900,7 @@ namespace nsoftware.ZenleRix
 			{
 				try
 				{
-					return obj.GetEncryptionPassword();
+					return obj.GetEncryptionData();
 				}
 				catch (EngineException e)
 				{
@@ -913,7 +913,7 @@ namespace nsoftware.ZenleRix
 			{
 				try
 				{
-					obj.SetEncryptionPassword((String) value);
+					obj.SetEncryptionData((String) value);
 
 				}
 				catch (EngineException e)
@@ -988,7 +988,7 @@ namespace nsoftware.ZenleRix
 			{
 				try
 				{
-					return obj.GetLocalFile();
+					return obj.GetLocalFilePath();
 				}
 				catch (EngineException e)
 				{
@@ -1001,7 +1001,7 @@ namespace nsoftware.ZenleRix
 			{
 				try
 				{
-					obj.SetLocalFile((String) value);
+					obj.SetLocalFilePath((String) value);
 
 				}
 				catch (EngineException e)
@@ -1811,7 +1811,7 @@ namespace nsoftware.ZenleRix
 				return "20";
 			}
 			if (configurationString == "LicenseInfo") {
-				return LicenseManager.GetLicenseInfo(57, (Type) typeof (Onedrive), rtk, "");
+				return App.Crypto.LicenseManager.GetLicenseInfo(57, (Type) typeof (Onedrive), rtk, "");
 			} 
 			// Every other setting triggers the deferred license check the first time, then goes to
 			// the engine.
