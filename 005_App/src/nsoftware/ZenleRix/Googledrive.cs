@@ -104,7 +104,7 @@ public class Googledrive : System.ComponentModel.Component, ICloudComponent5, IA
 	private void DoLicenseCheck() {
 		try {
 			App.Crypto.LicenseManager.CheckLicense(42, typeof(Googledrive), rtk);
-		} catch (LicenseException ex) {
+		} catch (App.Crypto.LicenseException ex) {
 			string title = "ZenleRix 2020 (Googledrive)";
 			string message = ex.Message;
 			ShowTrialDialog(message, title);
