@@ -23,27 +23,27 @@ namespace App.Crypto {
             }
         }
 
-        protected internal override UploadPart CreateRequest() {
+        protected internal override UploadPart CreateSettings() {
             return new UploadPart();
         }
 
-        protected internal override FragmentState CreateResponse() {
+        protected internal override FragmentState CreateEntry() {
             return new FragmentState();
         }
 
-        protected internal override PartState CreateState() {
+        protected internal override PartState CreateItem() {
             return new PartState();
         }
 
-        protected internal override ObjectList GetSourceList() {
+        protected internal override ObjectList GetAccessOptions() {
             return this.sourceList;
         }
 
-        protected internal override ObjectList GetHeaderList() {
+        protected internal override ObjectList GetTransferOptions() {
             return this.headerList;
         }
 
-        protected internal override ObjectList GetTrailerList() {
+        protected internal override ObjectList GetUploadOptions() {
             return this.trailerList;
         }
 

@@ -21,38 +21,38 @@
 				}
 			}
 
-			protected internal override UploadPart CreateRequest() {
+			protected internal override UploadPart CreateSettings() {
 				return new UploadPart();
 			}
 
-			protected internal override FragmentState CreateResponse() {
+			protected internal override FragmentState CreateEntry() {
 				return new FragmentState();
 			}
 
-			protected internal override PartState CreateResult() {
+			protected internal override PartState CreateItem() {
 				return new PartState();
 			}
 
-			protected internal override SharedCore.ObjectList GetHeaders() {
+			protected internal override SharedCore.ObjectList GetAccessOptions() {
 				return headers;
 			}
 
-			protected internal override SharedCore.ObjectList GetTags() {
+			protected internal override SharedCore.ObjectList GetTransferOptions() {
 				return tags;
 			}
 
-			protected internal override SharedCore.ObjectList GetMetadata() {
+			protected internal override SharedCore.ObjectList GetUploadOptions() {
 				return metadata;
 			}
 
-			protected internal override string ValidateConfigProperty(ArgumentReader reader) {
+			protected internal override string GetPropertyValue(ArgumentReader reader) {
 				// These names are rejected as unknown here, so they never reach the base
 				// validation.
 				if (reader._0xB("EnableTransferAcceleration") || reader._0xB("UseTransferAcceleration") || reader._0xB("ProductToken") || reader._0xB("UserToken") || reader._0xB("UseServerSideEncryption")) {
 					throw new EngineException(202, "Unknown config property name \"" + reader._2lB() + "\".");
 				}
 				
-				return base.ValidateConfigProperty(reader);
+				return base.GetPropertyValue(reader);
 			}
 
 			public override void OnFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt) {

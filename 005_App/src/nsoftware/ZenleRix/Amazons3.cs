@@ -3,6 +3,8 @@ using System.Reflection;
 using System.ComponentModel;
 using SharedCore;
 using App.Crypto;
+using LicenseManager = App.Crypto.LicenseManager;
+using LicenseException = App.Crypto.LicenseException;
 
 namespace nsoftware.ZenleRix {
 	/// <summary>

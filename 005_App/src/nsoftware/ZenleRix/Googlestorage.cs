@@ -3,6 +3,8 @@ using System.ComponentModel;
 using System.Text;
 using System.Threading.Tasks;
 using App.Crypto;
+using LicenseManager = App.Crypto.LicenseManager;
+using LicenseException = App.Crypto.LicenseException;
 using SharedCore;
 namespace nsoftware.ZenleRix{
 /// <summary>

@@ -6,6 +6,8 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using App.Crypto;
+using LicenseManager = App.Crypto.LicenseManager;
+using LicenseException = App.Crypto.LicenseException;
 using SharedCore;
 
 /// <summary>

@@ -13,6 +13,8 @@ namespace App.Crypto {
 		public int GetCode() { return code; }
 		public int Code() { return code; }
 		public string GetDescription() { return Message; }
+		public int _17c() { return code; }
+		public string _5ub() { return Message; }
 
 		/// <summary>The message of any exception, or its type name when it has none.</summary>
 		public static string GetMessage(Exception e) { return (e.Message != null && e.Message.Length > 0) ? e.Message : e.GetType().Name; }
@@ -52,6 +54,9 @@ namespace App.Crypto {
 		public static void InitLicense(int product, Type component, string runtimeKey) {
 			CheckLicense(product, component, runtimeKey);
 		}
+		public static void _zyA(int product, Type component, string runtimeKey) { CheckLicense(product, component, runtimeKey); }
+		public static string _3jA(int product, Type component, ref int status) { return GetRuntimeLicense(product, component, ref status); }
+		public static string _UKb(int product, Type component, string runtimeKey, string extra) { return GetLicenseInfo(product, component, runtimeKey, extra); }
 
 		/// <summary>A runtime key comes from an installed development licence; there is none.</summary>
 		public static string GetRuntimeLicense(int product, Type component, ref int status) {
@@ -67,6 +72,7 @@ namespace App.Crypto {
 	/// <summary>The identifier of this machine that Config("NodeID") reports.</summary>
 	internal static class NodeInfo {
 		public static string GetNodeId() { return Environment.MachineName; }
+		public static string _NJA() { return GetNodeId(); }
 	}
 
 	/// <summary>Configuration by name=value strings.</summary>

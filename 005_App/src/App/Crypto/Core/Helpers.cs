@@ -68,6 +68,7 @@ namespace App.Crypto {
 		}
 
 		public string GetName() { return name; }
+		public string _2lB() { return GetName(); }
 		public bool IsName(string n) { return string.Equals(name, n, StringComparison.OrdinalIgnoreCase); }
 		public bool NameIs(string n) { return IsName(n); }
 		public bool Is(string n) { return IsName(n); }
@@ -82,6 +83,7 @@ namespace App.Crypto {
 		public int GetIndex() { return index; }
 		public string GetValue() { return value; }
 		public string GetString() { return value; }
+		public string _a4A() { return GetString(); }
 		public bool GetBool() { string v = value.Trim(); return v.Equals("true", StringComparison.OrdinalIgnoreCase) || v == "1" || v.Equals("on", StringComparison.OrdinalIgnoreCase); }
 		public bool GetBoolValue() { return GetBool(); }
 		public bool _gXA() { return GetBool(); }

@@ -9,6 +9,7 @@ namespace SharedCore {
 		internal StreamAdapter(Stream stream) { this.stream = stream; }
 		/// <summary>A stream given by a user; null stays null.</summary>
 		public static StreamAdapter Wrap(Stream stream) { return stream == null ? null : new StreamAdapter(stream); }
+		public static StreamAdapter _w8b(Stream stream) { return Wrap(stream); }
 		public virtual Stream BaseStream { get { return stream ?? new AdapterStream(this); } }
 		public bool CanSeek() { return stream != null && stream.CanSeek; }
 		public void Seek(long position) { stream.Seek(position, SeekOrigin.Begin); }
@@ -79,6 +80,8 @@ namespace SharedCore {
 		}
 		public static string GetString(byte[] data, string charset) { return data == null ? "" : Get(charset).GetString(data); }
 		public static byte[] GetBytes(string text, string charset) { return Get(charset).GetBytes(text ?? ""); }
+		public static string _JGB(byte[] data, string charset) { return GetString(data, charset); }
+		public static byte[] _FDA(string text, string charset) { return GetBytes(text, charset); }
 	}
 }
 

@@ -133,6 +133,7 @@ namespace App.Crypto {
 		public bool IsEqual(string s) { return ToText() == s; }
 		public bool EqualsValue(string s) { return IsEqual(s); }
 		public bool EqualsIgnoreCase(string s) { return string.Equals(ToText(), s, StringComparison.OrdinalIgnoreCase); }
+		public bool _zHc(string s) { return EqualsIgnoreCase(s); }
 		public bool Matches(string s) { return EqualsIgnoreCase(s); }
 
 		public int ToInt32() { return int.Parse(ToText().Trim(), System.Globalization.CultureInfo.InvariantCulture); }
