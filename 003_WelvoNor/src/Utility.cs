@@ -282,14 +282,19 @@ namespace WelvoNor
         }
 
         //format of at least yyyy-MM-dd'T'HH:mm:ss.SSSX for access as UTC/GMT time
-        public static string FormatDateTimeISO8601(DateTime time, bool noMilliseconds = false)
+        /// <summary>
+        /// forBox: whole seconds with the zone written "+00:00", the RFC 3339 form that Box takes.
+        /// </summary>
+        public static string FormatDateTimeISO8601(DateTime time, bool noMilliseconds = false, bool forBox = false)
         {
             // Only the Kind is relabelled and the ticks are not converted, so the input must
             // already hold UTC. A local time would be written with its local clock followed by Z.
             var dt = new DateTime(time.Ticks, DateTimeKind.Utc);
 
             string rc;
-            if (noMilliseconds)
+            if (forBox)
+                rc = dt.ToString("yyyy-MM-ddTHH:mm:ss") + "+00:00";
+            else if (noMilliseconds)
                 rc = dt.ToString("yyyy-MM-ddTHH:mm:ssZ");
             else
                 rc = dt.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");

@@ -15,13 +15,15 @@ public static class Certs
         "api.dropboxapi.com", "content.dropboxapi.com", "notify.dropboxapi.com", "api.dropbox.com", "www.dropbox.com",
         "graph.microsoft.com", "graph.microsoft.us", "login.microsoftonline.com", "login.microsoftonline.us",
         "www.googleapis.com", "oauth2.googleapis.com", "accounts.google.com", "storage.googleapis.com",
+        "devstoreaccount1.blob.core.windows.net",
         "localhost"
     };
 
     public static void Ensure(string dir)
     {
         string crt = Path.Combine(dir, "server.crt"), key = Path.Combine(dir, "server.key"), ca = Path.Combine(dir, "ca.crt");
-        if (File.Exists(crt) && File.Exists(key) && File.Exists(ca)) return;
+        // kept while it is there and names every served host (a host added since gets a new certificate)
+        if (File.Exists(crt) && File.Exists(key) && File.Exists(ca) && Hosts.All(h => X509Certificate2.CreateFromPem(File.ReadAllText(crt)).MatchesHostname(h))) return;
         Directory.CreateDirectory(dir);
         var now = DateTimeOffset.UtcNow;
 

@@ -1,7 +1,8 @@
 // Stand-in server for the cloud services the connectors reach at fixed host names: Box (api.box.com,
 // upload.box.com), Dropbox (api/content/notify.dropboxapi.com), Microsoft Graph (graph.microsoft.com), Google Drive
 // (www.googleapis.com) and the OAuth servers (api.box.com/oauth2, api.dropbox.com, login.microsoftonline.com,
-// oauth2.googleapis.com, accounts.google.com). One process serves them all on 127.0.0.1, over TLS on the HTTPS port
+// oauth2.googleapis.com, accounts.google.com), and Azure Blob storage (<account>.blob.core.windows.net, handed on to
+// azurite). One process serves them all on 127.0.0.1, over TLS on the HTTPS port
 // and in plain HTTP on the HTTP port, routing each request by its Host header. Files are kept in the data folder.
 //
 //   CloudStandIn [data-folder]            serve (data folder also from CLOUD_STANDIN_DATA, default /tmp/cloud-standin)
@@ -9,7 +10,8 @@
 //   CloudStandIn --hosts                  print the host names it serves (for the hosts file)
 // Environment: CLOUD_STANDIN_HTTPS_PORT (443, 0 = none), CLOUD_STANDIN_HTTP_PORT (8089, 0 = none),
 //   CLOUD_STANDIN_CERTS (<data>/certs), CLOUD_STANDIN_REFRESH_TOKENS (comma list accepted as refresh tokens),
-//   CLOUD_STANDIN_TOKEN_LIFETIME (seconds, 3600), CLOUD_STANDIN_QUOTA (bytes per service, 10 GiB).
+//   CLOUD_STANDIN_TOKEN_LIFETIME (seconds, 3600), CLOUD_STANDIN_QUOTA (bytes per service, 10 GiB),
+//   CLOUD_STANDIN_AZURITE (the azurite server that Azure Blob requests go to, http://127.0.0.1:10000).
 using System.Net;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;

@@ -14,6 +14,7 @@ public sealed class Services
     private readonly Dropbox dropbox;
     private readonly Graph graph;
     private readonly GoogleDrive google;
+    private readonly AzureBlob azureBlob = new();
 
     public Services(string dataDir)
     {
@@ -46,6 +47,7 @@ public sealed class Services
             "api.dropboxapi.com" or "content.dropboxapi.com" or "notify.dropboxapi.com" => await dropbox.Handle(ctx, host, path),
             "graph.microsoft.com" or "graph.microsoft.us" => await graph.Handle(ctx, path),
             "www.googleapis.com" => await google.Handle(ctx, path),
+            _ when host.EndsWith(".blob.core.windows.net") => await azureBlob.Handle(ctx),
             _ => false
         };
         if (!handled)

@@ -533,6 +533,28 @@ namespace WelvoNor.Connectors
         }
 
         /// <summary>
+        /// ProxyServer for the cloud components (ZenleRix), which take the same firewall types.
+        /// </summary>
+        protected nsoftware.ZenleRix.Firewall ProxyServerCloud
+        {
+            get
+            {
+                nsoftware.IPWorks.Firewall firewall = ProxyServer;
+                if (firewall == null)
+                    return null;
+                return new nsoftware.ZenleRix.Firewall
+                {
+                    AutoDetect = firewall.AutoDetect,
+                    FirewallType = (nsoftware.ZenleRix.FirewallTypes)(int)firewall.FirewallType,
+                    Host = firewall.Host,
+                    Port = firewall.Port,
+                    User = firewall.User,
+                    Password = firewall.Password,
+                };
+            }
+        }
+
+        /// <summary>
         /// ProxyServer for the Sftp client; null when there is none.
         /// </summary>
         protected Rebex.Net.Proxy ProxyRebex

@@ -281,7 +281,7 @@ namespace WelvoNor.Connectors
 
         public override bool Connect()
         {
-            ConnectionValid = Authenticate();
+            ConnectionValid = Initialize() && Authenticate();
 
             return ConnectionValid;
         }
@@ -1797,4 +1797,10 @@ namespace WelvoNor.Connectors
 
         #endregion
     }
+
+    /// <summary>
+    /// Which storage accounts the connector lists: the one of the site, those named in the root
+    /// folder setting, or every account of the signed-in user.
+    /// </summary>
+    internal enum AzureAccountListMode { SingleAccount, SpecificAccountList, AllAccounts }
 }

@@ -230,7 +230,7 @@ public class ConnectorBox : Connector
     public void MyDirList(object sender, BoxResourceListEventArgs e)
     {
         FileAttributes fileAttributes = FileAttributes.None;
-        bool isDir = e.ResourceType == (int)BoxResourceTypes.rtFolder;
+        bool isDir = e.ResourceType == (int)BoxResourceTypes.brtFolder;
         // Trashed items are never reported.
         if (e.Trashed)
         {
@@ -504,7 +504,7 @@ public class ConnectorBox : Connector
         RemoteFileInfo.ServerParentFileId = resource.ParentId;
         RemoteFileInfo.FileSpec = resource.Name;
         RemoteFileInfo.FileLength = resource.Size;
-        if (resource.Type == BoxResourceTypes.rtFolder)
+        if (resource.Type == BoxResourceTypes.brtFolder)
         {
             fileAttributes |= FileAttributes.Directory;
         }

@@ -5,6 +5,7 @@ namespace WelvoNor.Connectors;
 /// </summary>
 public enum ConnectorFileFlags
 {
+    None = 0,
     IsSubSite = 1,
     IsSharedWithMe = 2,
     IsOneDriveDrive = 4,
