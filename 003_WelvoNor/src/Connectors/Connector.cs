@@ -532,6 +532,13 @@ namespace WelvoNor.Connectors
             }
         }
 
+        // the Google application that the Google Drive and Google Storage connectors sign in with;
+        // placeholders like the other connectors' client ids
+        protected const string GOOGLE_CLIENT_ID = "YOUR_GOOGLE_CLIENT_ID";
+        protected const string GOOGLE_CLIENT_SECRET = "YOUR_GOOGLE_CLIENT_SECRET";
+        protected const string GOOGLE_AUTHORIZATION_URL = "https://accounts.google.com/o/oauth2/auth";
+        protected const string GOOGLE_TOKEN_URL = "https://oauth2.googleapis.com/token";
+
         /// <summary>
         /// ProxyServer for the cloud components (ZenleRix), which take the same firewall types.
         /// </summary>
