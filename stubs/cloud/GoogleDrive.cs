@@ -3,7 +3,7 @@
 // "sharedWithMe"; paging), files.get (metadata or alt=media), files.create (folders and metadata), uploads
 // (uploadType=media, multipart and resumable, new files and new content), files.update (rename, move with
 // addParents/removeParents, trash, times), files.copy, files.delete, changes.getStartPageToken and changes.list
-// (page tokens are the store's change sequence), drives.list (no shared drives). Files in <data>/google/.
+// (page tokens are the store's change sequence), drives.list (no shared drives); files carry a webViewLink. Files in <data>/google/.
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -48,7 +48,8 @@ public sealed class GoogleDrive
             ["parents"] = it.Id == store.RootId ? new JsonArray() : new JsonArray(it.ParentId),
             ["createdTime"] = Http.IsoMs(it.ClientCreated ?? it.Created), ["modifiedTime"] = Http.IsoMs(it.ClientModified ?? it.Modified),
             ["trashed"] = it.Trashed, ["explicitlyTrashed"] = it.Trashed, ["version"] = it.Seq.ToString(), ["ownedByMe"] = true,
-            ["owners"] = new JsonArray(User()), ["description"] = it.Description
+            ["owners"] = new JsonArray(User()), ["description"] = it.Description,
+            ["webViewLink"] = it.Folder ? $"https://drive.google.com/drive/folders/{it.Id}" : $"https://drive.google.com/file/d/{it.Id}/view?usp=drivesdk"
         };
         if (!it.Folder)
         {

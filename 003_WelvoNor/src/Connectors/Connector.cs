@@ -204,9 +204,9 @@ namespace WelvoNor.Connectors
         #region Commands
         /// <summary>
         /// Runs one remote command. An exception is logged and kept in ErrorMessage; the connector
-        /// may then ask for one retry, which resets the connection first.
+        /// may then ask for one retry (unless retry is false), which resets the connection first.
         /// </summary>
-        protected bool IssueCommand(string commandName, Func<bool> command)
+        protected bool IssueCommand(string commandName, Func<bool> command, bool retry = true)
         {
             bool success = false;
             bool retried = false;
@@ -229,7 +229,7 @@ namespace WelvoNor.Connectors
                 catch (Exception ex)
                 {
                     SetError($"{commandName} '{RemoteFileInfo.FileSpec}' failed: {ex.Message}", ex);
-                    retryCommand = !retried;
+                    retryCommand = retry && !retried;
                     OnCommandError(ref retryCommand);
                     if (HttpError != 0)
                     {

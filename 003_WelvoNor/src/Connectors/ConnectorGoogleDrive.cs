@@ -855,7 +855,9 @@ namespace WelvoNor.Connectors
                 googleDrive.SetUploadStream(null);
 
                 // The current resource is fetched first so the update sends back its other fields
-                // unchanged and only the two timestamps change.
+                // unchanged and only the two timestamps change; its list event must not overwrite
+                // the times to set in RemoteFileInfo.
+                _listMode = ListMode.Search;
                 googleDrive.GetResourceInfo(RemoteFileInfo.ServerFileId);
                 googleDrive.Resources[0].ModifiedTime = Utility.FormatDateTimeISO8601(RemoteFileInfo.LastModifiedTime, false);
                 googleDrive.Resources[0].CreatedTime = Utility.FormatDateTimeISO8601(RemoteFileInfo.CreationTime, false);
