@@ -443,7 +443,6 @@ namespace WebDrive.API
         /// </summary>
         private static void ListBuckets(CommandLineParser CmdLine)
         {
-#if CONNECTOR_AMAZONS3 // ApiExports comes into the build with the S3 connectors
             AmazonS3Commands AmazonCommands = new AmazonS3Commands();
             string BucketList,accessKey,secretKey,url,refreshToken,connector,projectid;
 
@@ -461,7 +460,6 @@ namespace WebDrive.API
             AmazonCommands.ProjectId = projectid;
             AmazonCommands.GetBucketList(out BucketList);
             PrintString(BucketList);
-#endif
         }
 
         /// <summary>

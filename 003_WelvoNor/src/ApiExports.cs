@@ -39,7 +39,7 @@ namespace WelvoNor
             if (ConnectorType.Equals("GoogleStorage"))
             {
                 // Google uses OAuth2 when a refresh token is given, otherwise HMAC keys.
-                siteParams.StorageAuthMode = String.IsNullOrEmpty(RefreshToken) ? StorageLoginMode.HMAC : StorageLoginMode.OAuth2;
+                siteParams.StorageAuthMode = String.IsNullOrEmpty(RefreshToken) ? StorageLoginMode.AccessKey : StorageLoginMode.OAuth;
                 WelvoNor.Connectors.ConnectorGoogleStorage connector = new WelvoNor.Connectors.ConnectorGoogleStorage(siteParams,
                     userParams, null, string.Empty);
                 if (connector.Connect())

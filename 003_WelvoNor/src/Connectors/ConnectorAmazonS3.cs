@@ -212,6 +212,8 @@ namespace WelvoNor.Connectors
 
         public override bool Connect()
         {
+            if (!Initialize())
+                return false;
             bool success = false;
             string bucketName = null;
             string region = null;

@@ -221,6 +221,7 @@ namespace WelvoNor.Connectors
             this.Buckets = source.Buckets;
             Client.Bucket = source.Client.Bucket;
             Client.Region = source.Client.Region;
+            Client.Authorization = this.Authorization;
             // The clone reuses the source bucket and region, so it is marked valid without
             // connecting again.
             this.ConnectionValid = true;
@@ -235,7 +236,7 @@ namespace WelvoNor.Connectors
         {
             // Only web login needs a token. With access keys the keys set in OnOneTimeInitialize
             // sign requests, and this method always returns true.
-            if (this.siteParams.StorageAuthMode == StorageLoginMode.WebLogin)
+            if (this.siteParams.StorageAuthMode == StorageLoginMode.OAuth)
             {
                 this.oauth.RefreshToken = this.siteParams.RefreshToken;
                 this.oauth.ClientId = GOOGLE_CLIENT_ID;

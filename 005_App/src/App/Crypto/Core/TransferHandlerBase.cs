@@ -165,8 +165,11 @@ namespace App.Crypto {
 
 		public override void Interrupt() { interrupted = true; base.Interrupt(); }
 
+		/// <summary>Clears the per-request settings, the added query parameters too: the connectors add
+		/// one (e.g. "acl") for a request and rely on ResetHeaders to stop it going with the next.</summary>
 		public void ResetHeaders() {
 			userContentType = contentDisposition = userOtherHeaders = range = "";
+			queryParams.Clear();
 		}
 
 		public override void Reset() {
