@@ -468,7 +468,6 @@ namespace WebDrive.API
         /// </summary>
         private static void ListSites(CommandLineParser CmdLine)
         {
-#if CONNECTOR_ONEDRIVE // ConnectorOneDrive comes into the build with the Onedrive component
             WDAPIResult result = new();
 
             try
@@ -519,7 +518,6 @@ namespace WebDrive.API
             {
                 PrintString(result.GetJson());
             }
-#endif
         }
 
         /// <summary>
@@ -528,7 +526,6 @@ namespace WebDrive.API
         /// </summary>
         private static void SharePointUrl(CommandLineParser CmdLine)
         {
-#if CONNECTOR_ONEDRIVE // ConnectorOneDrive comes into the build with the Onedrive component
             WDAPIResult result = new();
 
             try
@@ -581,7 +578,6 @@ namespace WebDrive.API
             {
                 PrintString(result.GetJson());
             }
-#endif
         }
 
         /// <summary>

@@ -24,74 +24,52 @@ namespace WelvoNor
                 {
                     connector = new ConnectorFileSystem(siteParams, userParams, logger, connectorId);
                 }
-#if CONNECTOR_SFTP
                 else if (siteParams.ConnectorName == "SFTP")
                 {
                     connector = new ConnectorSftp(siteParams, userParams, logger, connectorId);
                 }
-#endif
-#if CONNECTOR_GOOGLEDRIVE
                 else if (siteParams.ConnectorName == "GoogleDrive")
                 {
                     connector = new ConnectorGoogleDrive(siteParams, userParams, logger, connectorId);
                 }
-#endif
-#if CONNECTOR_WEBDAV
                 else if (siteParams.ConnectorName == "WebDAV")
                 {
                     connector = new ConnectorWebDAV(siteParams, userParams, logger, connectorId);
                 }
-#endif
-#if CONNECTOR_ONEDRIVE
                 else if ((siteParams.ConnectorName == "OneDrive") ||
                          (siteParams.ConnectorName == "OneDriveBusiness") ||                         
                          (siteParams.ConnectorName == "SharePointOnline"))
                 {
                     connector = new ConnectorOneDrive(siteParams, userParams, logger, connectorId);
                 }
-#endif
-#if CONNECTOR_AMAZONS3
                 else if (siteParams.ConnectorName == "AmazonS3")
                 {
                     connector = new ConnectorAmazonS3(siteParams, userParams, logger, connectorId);
                 }
-#endif
-#if CONNECTOR_DROPBOX
                 else if (siteParams.ConnectorName == "Dropbox")
                 {
                     connector = new ConnectorDropbox(siteParams, userParams, logger, connectorId);
                 }
-#endif
-#if CONNECTOR_FTP
                 else if (siteParams.ConnectorName == "FTP")
                 {
                     connector = new ConnectorFTP(siteParams, userParams, logger, connectorId);
                 }
-#endif
-#if CONNECTOR_BOX
                 else if (siteParams.ConnectorName == "Box")
                 {
                   connector = new ConnectorBox(siteParams, userParams, logger, connectorId);
                 }
-#endif
-#if CONNECTOR_GOOGLESTORAGE
                 else if (siteParams.ConnectorName == "GoogleStorage")
                 {
                   connector = new ConnectorGoogleStorage(siteParams, userParams, logger, connectorId);
                 }
-#endif
-#if CONNECTOR_IBMSTORAGE
                 else if (siteParams.ConnectorName == "IBMStorage")
                 {
                   connector = new ConnectorIBMStorage(siteParams, userParams, logger, connectorId);
                 }                
-#endif
-#if CONNECTOR_AZUREBLOB
                 else if (siteParams.ConnectorName == "AzureBlob")
                 {
                     connector = new ConnectorAzureBlob(siteParams, userParams, logger, connectorId);
                 }
-#endif
                 else
                 {
                     throw new ArgumentException(string.Format("Invalid connector type {0}", siteParams.ConnectorName), "ConnectorName");

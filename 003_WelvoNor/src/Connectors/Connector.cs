@@ -636,5 +636,35 @@ namespace WelvoNor.Connectors
                                        certificate.Verify() ? "OK" : "certificate chain is not trusted");
         }
         #endregion
+
+        #region OneDrive connector
+        /// <summary>
+        /// The value of the named response header (case-insensitive), the first one when it repeats;
+        /// false and an empty string when the response has none.
+        /// </summary>
+        protected bool GetHeader(nsoftware.ZenleRix.HeaderList headers, string name, out string value)
+        {
+            value = string.Empty;
+            if (headers == null)
+                return false;
+            foreach (nsoftware.ZenleRix.Header header in headers)
+            {
+                if (string.Equals(header.Field, name, StringComparison.OrdinalIgnoreCase))
+                {
+                    value = header.Value;
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// SubErrorCode values, from the program's error codes.
+        /// </summary>
+        protected static class ERRSubError
+        {
+            public const uint ERROR_OAUTH_FAILED = (uint)WDErrorCode.AuthenticationFailed;
+        }
+        #endregion
     }
 }

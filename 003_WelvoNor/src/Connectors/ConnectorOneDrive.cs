@@ -124,7 +124,7 @@ namespace WelvoNor.Connectors
             oauth = new nsoftware.ZenleRix.Oauth(components)
             {
                 RuntimeLicense = IPWorksRuntimeLicense,
-                ClientProfile = OauthClientProfiles.cocpDevice,
+                ClientProfile = OauthClientProfiles.cpDevice,
              
             };
 
@@ -191,7 +191,7 @@ namespace WelvoNor.Connectors
 
         public override bool Connect()
         {
-            this.ConnectionValid = Authenticate();
+            this.ConnectionValid = Initialize() && Authenticate();
             // A custom connection stops after sign-in and skips the site and root folder lookups.
             if (this.CustomRequest)
             {
