@@ -1,8 +1,8 @@
 // Stand-in server for the cloud services the connectors reach at fixed host names: Box (api.box.com,
 // upload.box.com), Dropbox (api/content/notify.dropboxapi.com), Microsoft Graph (graph.microsoft.com), Google Drive
-// (www.googleapis.com) and the OAuth servers (api.box.com/oauth2, api.dropbox.com, login.microsoftonline.com,
-// oauth2.googleapis.com, accounts.google.com), and Azure Blob storage (<account>.blob.core.windows.net, handed on to
-// azurite). One process serves them all on 127.0.0.1, over TLS on the HTTPS port
+// (www.googleapis.com), Google Cloud Storage's XML API (storage.googleapis.com) and the OAuth servers
+// (api.box.com/oauth2, api.dropbox.com, login.microsoftonline.com, oauth2.googleapis.com, accounts.google.com), and
+// Azure Blob storage (<account>.blob.core.windows.net, handed on to azurite). One process serves them all on 127.0.0.1, over TLS on the HTTPS port
 // and in plain HTTP on the HTTP port, routing each request by its Host header. Files are kept in the data folder.
 //
 //   CloudStandIn [data-folder]            serve (data folder also from CLOUD_STANDIN_DATA, default /tmp/cloud-standin)

@@ -14,6 +14,7 @@ public sealed class Services
     private readonly Dropbox dropbox;
     private readonly Graph graph;
     private readonly GoogleDrive google;
+    private readonly GoogleStorage storage;
     private readonly AzureBlob azureBlob = new();
 
     public Services(string dataDir)
@@ -26,6 +27,7 @@ public sealed class Services
         dropbox = new Dropbox(this);
         graph = new Graph(this);
         google = new GoogleDrive(this);
+        storage = new GoogleStorage(this);
     }
 
     // The account a service's files belong to: <data>/<service>/account.json, made on first use.
@@ -47,6 +49,7 @@ public sealed class Services
             "api.dropboxapi.com" or "content.dropboxapi.com" or "notify.dropboxapi.com" => await dropbox.Handle(ctx, host, path),
             "graph.microsoft.com" or "graph.microsoft.us" => await graph.Handle(ctx, path),
             "www.googleapis.com" => await google.Handle(ctx, path),
+            "storage.googleapis.com" => await storage.Handle(ctx),
             _ when host.EndsWith(".blob.core.windows.net") => await azureBlob.Handle(ctx),
             _ => false
         };

@@ -1,5 +1,6 @@
 #!/usr/bin/env bash
-# Starts the cloud services' stand-in server (Box, Dropbox, Microsoft Graph, Google Drive and their OAuth servers)
+# Starts the cloud services' stand-in server (Box, Dropbox, Microsoft Graph, Google Drive,
+# Google Cloud Storage and their OAuth servers)
 # in the background: builds it, makes its certificate if missing, has this machine trust the certificate's CA,
 # maps the services' host names to 127.0.0.1 in /etc/hosts (only adding lines) and waits until it answers.
 #   stubs/cloud/start.sh          start (does nothing if it is already answering)

@@ -13,8 +13,9 @@ namespace BackEnd.Tests
 {
     /// <summary>
     /// The S3 family of connectors (AmazonS3, IBMStorage, GoogleStorage with keys or with a refresh token),
-    /// made by ConnectorManager from a site's settings and pointed at moto_server by the site's ServerUrl;
-    /// Google's token comes from the cloud stand-in. Also --lists3buckets run by the program itself.
+    /// made by ConnectorManager from a site's settings and pointed by the site's ServerUrl at moto_server, or for
+    /// GoogleStorage at the cloud stand-in (storage.googleapis.com), which gives Google's token too. Also
+    /// --lists3buckets run by the program itself.
     /// </summary>
     [Collection("s3")]
     public class S3ConnectorTests : IDisposable, IClassFixture<CloudStandInFixture>
@@ -23,6 +24,8 @@ namespace BackEnd.Tests
         private readonly CloudStandInFixture standIn;
         private readonly string _local = Path.Combine(Path.GetTempPath(), "wn-s3-" + Guid.NewGuid().ToString("N"));
         private readonly string _bucket = "wd-conn-" + Guid.NewGuid().ToString("N").Substring(0, 12);
+        private const string GoogleUrl = "https://storage.googleapis.com";
+        private string[] _googleKey;
 
         public S3ConnectorTests(MotoFixture moto, CloudStandInFixture standIn)
         {
@@ -51,16 +54,33 @@ namespace BackEnd.Tests
             return refresh;
         }
 
+        /// <summary>The HMAC key pair for the stand-in's Google Cloud Storage, with _bucket made there in project wd-project.</summary>
+        private string[] GoogleBucket()
+        {
+            if (_googleKey != null)
+                return _googleKey;
+            _googleKey = S3Tests.GoogleHmacKey(standIn);
+            using var gcs = new Googlestorage();
+            gcs.Config("URL=" + GoogleUrl);
+            gcs.Config("AccessKey=" + _googleKey[0]);
+            gcs.Config("SecretKey=" + _googleKey[1]);
+            gcs.ProjectId = "wd-project";
+            gcs.Bucket = _bucket;
+            gcs.CreateBucket();
+            return _googleKey;
+        }
+
         private SiteParams Site(string connectorName, bool oauth = false, string bucket = null)
         {
-            var site = new SiteParams { SiteName = "t-" + connectorName, ConnectorName = connectorName, ServerUrl = moto.Url, BucketName = bucket, ProjectId = "wd-project", ConnectionTimeout = 20 };
+            string[] googleKey = connectorName == "GoogleStorage" ? GoogleBucket() : null;
+            var site = new SiteParams { SiteName = "t-" + connectorName, ConnectorName = connectorName, ServerUrl = googleKey != null ? GoogleUrl : moto.Url, BucketName = bucket, ProjectId = "wd-project", ConnectionTimeout = 20 };
             site.StorageAuthMode = oauth ? StorageLoginMode.OAuth : StorageLoginMode.AccessKey;
             if (oauth)
                 site.RefreshToken = SeedRefreshToken();
             else
             {
-                site.AccessKey = "testing";
-                site.SecretKey = "testing-secret";
+                site.AccessKey = googleKey != null ? googleKey[0] : "testing";
+                site.SecretKey = googleKey != null ? googleKey[1] : "testing-secret";
             }
             return site;
         }
@@ -205,10 +225,12 @@ namespace BackEnd.Tests
         [InlineData("GoogleStorage", true)]
         public void Program_lists3buckets_prints_the_buckets(string connectorName, bool oauth)
         {
-            var args = new List<string> { "--url", moto.Url, "--projectid", "wd-project" };
+            string[] googleKey = connectorName == "GoogleStorage" ? GoogleBucket() : null;
+            var args = new List<string> { "--url", googleKey != null ? GoogleUrl : moto.Url, "--projectid", "wd-project" };
             if (connectorName != null)
                 args.AddRange(new[] { "--connector", connectorName });
-            args.AddRange(oauth ? new[] { "--refreshtoken", SeedRefreshToken() } : new[] { "--accesskey", "testing", "--secretkey", "testing-secret" });
+            args.AddRange(oauth ? new[] { "--refreshtoken", SeedRefreshToken() }
+                : new[] { "--accesskey", googleKey != null ? googleKey[0] : "testing", "--secretkey", googleKey != null ? googleKey[1] : "testing-secret" });
 
             JObject result = RunListBuckets("--lists3buckets", args.ToArray());
             Assert.Equal(0, (int)result["ErrorCode"]);

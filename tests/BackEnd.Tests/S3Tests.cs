@@ -53,12 +53,36 @@ namespace BackEnd.Tests
     [CollectionDefinition("s3")]
     public class S3Collection : ICollectionFixture<MotoFixture> { }
 
-    /// <summary>The S3-style components (Amazons3, Ibmstorage, Googlestorage) against moto_server, pointed there by Config("URL=...").</summary>
+    /// <summary>
+    /// The S3-style components: Amazons3 and Ibmstorage against moto_server, pointed there by Config("URL=..."),
+    /// and Googlestorage against the cloud stand-in at its own host (storage.googleapis.com).
+    /// </summary>
     [Collection("s3")]
-    public class S3Tests
+    public class S3Tests : IClassFixture<CloudStandInFixture>
     {
         private readonly MotoFixture moto;
-        public S3Tests(MotoFixture moto) { this.moto = moto; }
+        private readonly CloudStandInFixture standIn;
+        public S3Tests(MotoFixture moto, CloudStandInFixture standIn) { this.moto = moto; this.standIn = standIn; }
+
+        /// <summary>A new HMAC key pair (access, secret) that the stand-in's Google Cloud Storage accepts.</summary>
+        internal static string[] GoogleHmacKey(CloudStandInFixture standIn)
+        {
+            string access = "GOOG1EWD" + Guid.NewGuid().ToString("N").ToUpperInvariant();
+            string secret = Convert.ToBase64String(Guid.NewGuid().ToByteArray().Concat(Guid.NewGuid().ToByteArray()).ToArray());
+            string dir = Path.Combine(standIn.DataDir, "gcs");
+            Directory.CreateDirectory(dir);
+            File.AppendAllText(Path.Combine(dir, "hmac_keys.txt"), access + " " + secret + "\n");
+            return new[] { access, secret };
+        }
+
+        private Googlestorage NewGcs()
+        {
+            var gcs = new Googlestorage();
+            string[] key = GoogleHmacKey(standIn);
+            gcs.Config("AccessKey=" + key[0]);
+            gcs.Config("SecretKey=" + key[1]);
+            return gcs;
+        }
 
         private Amazons3 NewS3()
         {
@@ -243,18 +267,26 @@ namespace BackEnd.Tests
         public void Googlestorage_ListsObjectsOverTheXmlApi()
         {
             string bucket = NewBucketName("gcs");
-            using (var s3 = NewS3()) { s3.Bucket = bucket; s3.CreateBucket(); s3.ObjectData = "gcs"; s3.CreateObject("g/one.txt"); }
+            using (var g = NewGcs()) { g.Bucket = bucket; g.CreateBucket(); g.ObjectData = "gcs"; g.CreateObject("g/one.txt"); }
 
-            using var gcs = new Googlestorage();
-            gcs.Config("URL=" + moto.Url);
-            gcs.Config("AccessKey=GOOGTESTKEY");
-            gcs.Config("SecretKey=secret");
+            using var gcs = NewGcs();
             gcs.Bucket = bucket;
             gcs.ObjectPrefix = "g/";
             gcs.ListObjects();
             Assert.Equal(new[] { "g/one.txt" }, gcs.Objects.Select(o => o.Name).ToArray());
             gcs.GetObject("g/one.txt");
             Assert.Equal("gcs", gcs.ObjectData);
+        }
+
+        [Fact]
+        public void Googlestorage_AWrongHmacSecretIsRefused()
+        {
+            using var gcs = NewGcs();
+            gcs.ListBuckets();
+            gcs.Config("SecretKey=not-the-secret");
+            var e = Assert.Throws<ZenleRixGooglestorageException>(() => gcs.ListBuckets());
+            Assert.Equal(403, e.Code);
+            Assert.Contains("SignatureDoesNotMatch", e.Message);
         }
     }
 }

@@ -46,6 +46,8 @@ namespace App.Crypto {
 
 		protected TransferHandlerBase(object owner, object context, int provider) : base(owner, context) {
 			this.provider = provider;
+			// Google Storage addresses buckets by path unless told otherwise; the others by host name
+			useVirtualHosting = provider != ProviderGoogleStorage;
 			events = owner as IGooglestorageEvents;
 		}
 
