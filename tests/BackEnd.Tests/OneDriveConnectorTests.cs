@@ -269,28 +269,14 @@ namespace BackEnd.Tests
             Assert.False(manager.GetConnector(out _));
         }
 
-        /// <summary>The built program run with its user data in a temp HOME (as ProgramTests does).</summary>
+        /// <summary>The built program run with its user data in a temp HOME.</summary>
         private string RunProgram(params string[] args)
         {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "BackEnd.sln")))
-                dir = dir.Parent;
-            string exe = Path.Combine(dir.FullName, "001_WebDriveAPI", "bin",
-                new DirectoryInfo(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory)).Parent.Name, "net10.0", "WebDriveAPI");
             string home = Path.Combine(_local, "home");
             // the user's settings, which --listsites and --sharepointurl load
             Directory.CreateDirectory(Path.Combine(home, ".local", "share", "WebDrive"));
             File.WriteAllText(Path.Combine(home, ".local", "share", "WebDrive", "UserParams.json"), "{}");
-            var psi = new ProcessStartInfo(exe) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = _local };
-            foreach (var a in args)
-                psi.ArgumentList.Add(a);
-            psi.Environment["HOME"] = home;
-            psi.Environment["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
-            psi.Environment["XDG_DATA_HOME"] = Path.Combine(home, ".local", "share");
-            using var p = Process.Start(psi);
-            var output = p.StandardOutput.ReadToEndAsync();
-            Assert.True(p.WaitForExit(60000), "program did not exit: " + string.Join(" ", args));
-            return output.Result;
+            return ProgramRunner.Run(home, _local, null, null, args).Out;
         }
 
         private static (string[] Names, JsonElement Result) Sites(string output)

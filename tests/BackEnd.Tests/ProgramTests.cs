@@ -9,15 +9,46 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// Runs the built program (001_WebDriveAPI) as a user does, with its user data in a temp HOME.
+    /// Runs the built program (001_WebDriveAPI) as a user does, with its user data in the given HOME.
     /// The built executable is run, not "dotnet WebDriveAPI.dll": --nowait and --job start the
     /// program's own executable again.
     /// </summary>
-    public class ProgramTests : IDisposable
+    internal static class ProgramRunner
     {
-        static readonly string Repo = FindRepo();
+        internal static readonly string Repo = FindRepo();
         static readonly string Exe = Path.Combine(Repo, "001_WebDriveAPI", "bin",
             new DirectoryInfo(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory)).Parent.Name, "net10.0", "WebDriveAPI");
+
+        static string FindRepo()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "BackEnd.sln")))
+                dir = dir.Parent;
+            return dir.FullName;
+        }
+
+        internal static (int Code, string Out) Run(string home, string workDir, string stdin, (string Name, string Value)[] env, params string[] args)
+        {
+            var psi = new ProcessStartInfo(Exe) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true, WorkingDirectory = workDir };
+            foreach (var a in args)
+                psi.ArgumentList.Add(a);
+            psi.Environment["HOME"] = home;
+            psi.Environment["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
+            psi.Environment["XDG_DATA_HOME"] = Path.Combine(home, ".local", "share");
+            foreach (var (name, value) in env ?? new (string, string)[0])
+                psi.Environment[name] = value;
+            using var p = Process.Start(psi);
+            p.StandardInput.Write(stdin ?? "");
+            p.StandardInput.Close();
+            var output = p.StandardOutput.ReadToEndAsync();
+            Assert.True(p.WaitForExit(60000), "program did not exit: " + string.Join(" ", args));
+            return (p.ExitCode, output.Result);
+        }
+    }
+
+    public class ProgramTests : IDisposable
+    {
+        static readonly string Repo = ProgramRunner.Repo;
 
         readonly string _root = Path.Combine(Path.GetTempPath(), "prog-" + Guid.NewGuid().ToString("N"));
         string Home => Path.Combine(_root, "home");
@@ -38,31 +69,12 @@ namespace BackEnd.Tests
             try { Directory.Delete(_root, true); } catch (IOException) { }
         }
 
-        static string FindRepo()
-        {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "BackEnd.sln")))
-                dir = dir.Parent;
-            return dir.FullName;
-        }
-
         (int Code, string Out) Run(string stdin, params string[] args)
         {
-            var psi = new ProcessStartInfo(Exe) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true, WorkingDirectory = _root };
-            foreach (var a in args)
-                psi.ArgumentList.Add(a);
-            psi.Environment["HOME"] = Home;
-            psi.Environment["XDG_CONFIG_HOME"] = Path.Combine(Home, ".config");
-            psi.Environment["XDG_DATA_HOME"] = Path.Combine(Home, ".local", "share");
-            psi.Environment["TMPDIR"] = Path.Combine(_root, "tmp");
-            psi.Environment["PATH"] = Path.Combine(Repo, "stubs", "schtasks") + ":" + Environment.GetEnvironmentVariable("PATH");
-            psi.Environment["SCHTASKS_FILE"] = Path.Combine(_root, "tasks.json");
-            using var p = Process.Start(psi);
-            p.StandardInput.Write(stdin ?? "");
-            p.StandardInput.Close();
-            var output = p.StandardOutput.ReadToEndAsync();
-            Assert.True(p.WaitForExit(60000), "program did not exit: " + string.Join(" ", args));
-            return (p.ExitCode, output.Result);
+            return ProgramRunner.Run(Home, _root, stdin, new[] {
+                ("TMPDIR", Path.Combine(_root, "tmp")),
+                ("PATH", Path.Combine(Repo, "stubs", "schtasks") + ":" + Environment.GetEnvironmentVariable("PATH")),
+                ("SCHTASKS_FILE", Path.Combine(_root, "tasks.json")) }, args);
         }
 
         static void WaitUntil(Func<bool> condition)

@@ -193,27 +193,14 @@ namespace BackEnd.Tests
         /// <summary>Runs the built program with its user data in a temp HOME holding the user's settings file.</summary>
         private static JObject RunListBuckets(string option, params string[] args)
         {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "BackEnd.sln")))
-                dir = dir.Parent;
-            string exe = Path.Combine(dir.FullName, "001_WebDriveAPI", "bin",
-                new DirectoryInfo(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory)).Parent.Name, "net10.0", "WebDriveAPI");
             string home = Path.Combine(Path.GetTempPath(), "prog-s3-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(home, ".local", "share", "WebDrive"));
             File.WriteAllText(Path.Combine(home, ".local", "share", "WebDrive", "UserParams.json"), "{}");
             try
             {
-                var psi = new ProcessStartInfo(exe) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = home };
-                foreach (var a in new[] { option }.Concat(args))
-                    psi.ArgumentList.Add(a);
-                psi.Environment["HOME"] = home;
-                psi.Environment["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
-                psi.Environment["XDG_DATA_HOME"] = Path.Combine(home, ".local", "share");
-                using var p = Process.Start(psi);
-                var output = p.StandardOutput.ReadToEndAsync();
-                Assert.True(p.WaitForExit(60000), "program did not exit");
-                Assert.Equal(0, p.ExitCode);
-                return JObject.Parse(output.Result);
+                var (code, output) = ProgramRunner.Run(home, home, null, null, new[] { option }.Concat(args).ToArray());
+                Assert.Equal(0, code);
+                return JObject.Parse(output);
             }
             finally { try { Directory.Delete(home, true); } catch (IOException) { } }
         }
