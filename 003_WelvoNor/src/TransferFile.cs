@@ -55,7 +55,7 @@ namespace WelvoNor
                 userParams = new UserParams();
             }
 
-            string logFileSpec = Utility.Combine(userParams.LogFolder, "TransferLogs", job.JobName + ".txt");
+            string logFileSpec = Utility.Combine(Utility.MacroSubstitute(userParams.LogFolder), "TransferLogs", job.JobName + ".txt");
 
             // create logger instance to log messages
             Logger.SubSystem subSystems = 0;
@@ -191,6 +191,11 @@ namespace WelvoNor
                 {
                     Log.Info($"Found folder reverse {destinationItem.FromReverseScan}: '{destinationItem.Source.FileSpec}'");
 
+                    // Sync makes a folder on the other side only when the one-side option copies there.
+                    if (job.JobType == JobType.Sync && (destinationItem.FromReverseScan ? job.SyncIfExistsDestOnly != SyncOptionsIfExistsDestOnly.CopyFromDestToSource : job.SyncIfExistsSourceOnly != SyncOptionsIfExistsSourceOnly.CopyFromSourceToDest))
+                    {
+                        destinationItem.Action = TransferAction.Nothing;
+                    }
                 }
                 else
                 {
@@ -274,7 +279,7 @@ namespace WelvoNor
                                 destinationItem.Action = TransferAction.Upload;
                             }
                         }
-                        else
+                        else if (job.TransferMode == JobTransferMode.Always || !destinationItem.Destination.Exists)
                         {
                             destinationItem.Action = TransferAction.Upload;
                         }
@@ -317,6 +322,11 @@ namespace WelvoNor
                             System.IO.Directory.CreateDirectory(fileInfo.Destination.FileSpec);
                         }
 
+                    }
+                    // A plain file item has no folder item, so its target folder is made here.
+                    else if (fileInfo.Action == TransferAction.Upload)
+                    {
+                        System.IO.Directory.CreateDirectory(Utility.GetParentDirectory(fileInfo.Destination.FileSpec));
                     }
                 }
                 catch (Exception ex)
@@ -695,9 +705,9 @@ namespace WelvoNor
             TransferItems.Add(item);
         }
         /// <summary>
-        /// Recursive scan. A folder adds a CreateFolder item, then one item per file, then recurses
-        /// into each subfolder with the same root, so relative paths stay anchored to the top
-        /// folder. IncludeSubDirectories is not read, so subfolders are always scanned. A missing
+        /// Recursive scan. A folder adds a CreateFolder item, then one item per file, then, when
+        /// IncludeSubDirectories is set, recurses into each subfolder with the same root, so relative
+        /// paths stay anchored to the top folder. A missing
         /// path logs a message, adds nothing and returns false.
         /// </summary>
         bool ScanFile(JobSourceFileItem fileInfo, string rootFileSpec)
@@ -748,7 +758,7 @@ namespace WelvoNor
                     AddTransferItem(titem);
                 }
 
-                foreach (DirectoryInfo di in dirInfo.EnumerateDirectories())
+                foreach (DirectoryInfo di in fileInfo.IncludeSubDirectories ? dirInfo.EnumerateDirectories() : new DirectoryInfo[0])
                 {
                     // add a directory item
                     JobTransferItem titem = new JobTransferItem();
@@ -767,6 +777,7 @@ namespace WelvoNor
                     JobSourceFileItem sfi = new JobSourceFileItem();
                     sfi.FileSpec = tsourceItem.FileSpec;
                     sfi.IsFolder = true;
+                    sfi.IncludeSubDirectories = true;
 
                     ScanFile(sfi, rootFileSpec);
                 }

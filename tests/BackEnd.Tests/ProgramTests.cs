@@ -205,6 +205,31 @@ namespace BackEnd.Tests
             Assert.Contains("Dismounting connection 'dst'", log);
             Assert.Contains("Job completed", log);
             WaitUntil(() => !Directory.Exists(Path.Combine(Home, "Volumes", "src")) && !Directory.Exists(Path.Combine(Home, "Volumes", "dst")));
+
+            // Local ends, log folder with a macro: a plain file into a new DestinationPath, kept by
+            // CopyIfDoesntExist on a second run; a folder without IncludeSubDirectories; a Sync whose
+            // one-side options make no folders.
+            string l = Path.Combine(_root, "l"), o = Path.Combine(_root, "o");
+            Directory.CreateDirectory(Path.Combine(l, "sub"));
+            File.WriteAllText(Path.Combine(l, "a.txt"), "new\n");
+            File.WriteAllText(Path.Combine(Data, "UserParams.json"), $"{{ \"LogFolder\": \"{_root}/logs-%username%\" }}");
+            void Job(string name, string rest)
+            {
+                File.WriteAllText(Path.Combine(Data, "TransferJobs", name + ".json"), $"{{ \"JobName\": \"{name}\", \"Id\": \"{name}\", {rest},"
+                    + " \"Source\": { \"Type\": \"Local\" }, \"Destination\": { \"Type\": \"Local\" } }");
+                Assert.Equal(0, Run(null, "--job", name).Code);
+            }
+            string files = $"\"JobType\": \"CopyMove\", \"TransferMode\": \"CopyIfDoesntExist\", \"DestinationPath\": \"{o}/new\", \"SourceFiles\": [ {{ \"FileSpec\": \"{l}/a.txt\" }} ]";
+            Job("files", files);
+            File.WriteAllText(Path.Combine(l, "a.txt"), "newer\n");
+            Job("files", files);
+            Assert.Equal("new\n", File.ReadAllText(Path.Combine(o, "new", "a.txt")));
+            Job("folder", $"\"JobType\": \"CopyMove\", \"DestinationPath\": \"{o}\", \"SourceFiles\": [ {{ \"FileSpec\": \"{l}\", \"IsFolder\": true }} ]");
+            Assert.Equal(new[] { "a.txt" }, Directory.GetFileSystemEntries(Path.Combine(o, "l")).Select(Path.GetFileName));
+            Job("sync", $"\"JobType\": \"Sync\", \"SourcePath\": \"{l}\", \"DestinationPath\": \"{o}\", \"SyncIfExistsSourceOnly\": \"DoNothing\", \"SyncIfExistsDestOnly\": \"DeleteFromDest\"");
+            Assert.Equal(new[] { "a.txt", "sub" }, Directory.GetFileSystemEntries(l).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.False(Directory.Exists(Path.Combine(o, "sub")));
+            Assert.True(File.Exists(Path.Combine(_root, "logs-" + Environment.UserName, "TransferLogs", "sync.txt")));
         }
 
         [Fact]
