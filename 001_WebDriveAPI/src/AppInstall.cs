@@ -26,6 +26,7 @@ namespace WebDrive.API
             var logfile = Utility.Combine(Utility.GetCommonAppDataFolder(), Constants.DefaultSettingsFolderName, "appsetup-log.txt");
             // use all subsystem logging 
             Log = new Logger(logfile, Logger.SubSystem.All, false);
+            Log.LogToFile = true;
             // Debug level is forced on so each install step is logged.
             Log.Level = Logger.LogLevel.Debugging;
             Log.Info($"Command Line: '{commandLine}'");
@@ -135,9 +136,7 @@ namespace WebDrive.API
         public AppSetup LoadIniFile()
         {
             AppSetup setup = null;
-            // This path nests the settings folder name a second time under pathForAppSetup, unlike
-            // the JSON path.
-            var fileSpec = Utility.Combine(pathForAppSetup, Constants.DefaultSettingsFolderName, Constants.AppSetupIniFile);
+            var fileSpec = Utility.Combine(pathForAppSetup, Constants.AppSetupIniFile, false);
             if (!File.Exists(fileSpec))
             {
                 Log.Info($"appsetup ini file {fileSpec} not found");
@@ -151,9 +150,7 @@ namespace WebDrive.API
                 {
                     if (!line.Contains('='))
                         continue;
-                    // Splitting on every '=' keeps only the text between the first and second '='.
-                    // For "RegCode=AB=CD", the value becomes "AB".
-                    var parms = line.Split('=');
+                    var parms = line.Split('=', 2);
                     var key = parms[0].Trim();
                     var value = parms[1].Trim();
                     if (key.Equals("RegCode", StringComparison.OrdinalIgnoreCase))

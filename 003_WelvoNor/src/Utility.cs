@@ -656,6 +656,8 @@ namespace WelvoNor
 
         public static UserParams LoadUserParams(string fileSpec)
         {
+            if (!File.Exists(fileSpec))
+                return new UserParams();
             var jsonStr = File.ReadAllText(fileSpec);
             var settings = JsonConvert.DeserializeObject<UserParams>(jsonStr);
             return settings;

@@ -366,7 +366,7 @@ namespace WelvoNor
 
             if (trialRegCode != null)
             {
-                status.TrialIsValid = true;
+                status.TrialIsValid = trialRegCode.IsValid && !trialRegCode.LicenseIsExpired();
                 status.TrialDaysRemaining = trialRegCode.TrialDaysRemaining;
             }
 

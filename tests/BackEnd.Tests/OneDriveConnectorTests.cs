@@ -273,9 +273,8 @@ namespace BackEnd.Tests
         private string RunProgram(params string[] args)
         {
             string home = Path.Combine(_local, "home");
-            // the user's settings, which --listsites and --sharepointurl load
+            // no user's settings file: --listsites and --sharepointurl take the defaults
             Directory.CreateDirectory(Path.Combine(home, ".local", "share", "WebDrive"));
-            File.WriteAllText(Path.Combine(home, ".local", "share", "WebDrive", "UserParams.json"), "{}");
             return ProgramRunner.Run(home, _local, null, null, args).Out;
         }
 

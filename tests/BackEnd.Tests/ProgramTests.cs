@@ -114,6 +114,12 @@ namespace BackEnd.Tests
         [Fact]
         public void Licence_trial_is_created_and_activation_is_refused()
         {
+            // a trial made with the clock 15 days back (libfaketime) has expired today: not valid, no mount
+            string faketime = "/usr/lib/x86_64-linux-gnu/faketime/libfaketime.so.1", expired = Path.Combine(_root, "expired");
+            ProgramRunner.Run(expired, _root, null, new[] { ("LD_PRELOAD", faketime), ("FAKETIME", "-15d"), ("FAKETIME_DONT_FAKE_MONOTONIC", "1") }, "--licenseinfo");
+            Assert.Contains("\"TrialIsValid\": false", ProgramRunner.Run(expired, _root, null, null, "--licenseinfo").Out);
+            Assert.Contains("\"ErrorCode\": 7000", ProgramRunner.Run(expired, _root, null, null, "--mount", "expired").Out);
+
             var info = Run(null, "--licenseinfo");
             Assert.True(File.Exists(Path.Combine(Home, ".config", "WebDrive", "wdlic.json")));
             Assert.Contains("\"TrialIsValid\": true", info.Out);
@@ -245,6 +251,15 @@ namespace BackEnd.Tests
             Assert.True(File.Exists(copied));
             File.Delete(copied);
             Assert.Contains("\"RegCodeInfo\": null", Run(null, "--licenseinfo").Out);
+
+            // without the JSON, the ini file beside it is read whole, and the run's steps are logged
+            File.Delete(Path.Combine(defaults, "appsetup.json"));
+            File.Delete(Path.Combine(defaults, marker));
+            string list = "a=" + Guid.NewGuid().ToString("N");
+            File.WriteAllText(Path.Combine(defaults, "appsetup.ini"), $"UIDisableList={list}\n");
+            Assert.Equal(0, Run(null, "--appsetup", "--setupdir", Path.Combine(_root, "setup")).Code);
+            File.Delete(Path.Combine("/Library", "WebDrive", "defaults", "appsetup.ini"));
+            Assert.Contains($"UIDisableList={list}", File.ReadAllText(Path.Combine("/Library", "WebDrive", "defaults", "appsetup-log.txt")));
         }
     }
 }

@@ -190,12 +190,11 @@ namespace BackEnd.Tests
             Assert.Contains("SignatureDoesNotMatch", refused.Error);
         }
 
-        /// <summary>Runs the built program with its user data in a temp HOME holding the user's settings file.</summary>
+        /// <summary>Runs the built program with its user data in a temp HOME without the user's settings file.</summary>
         private static JObject RunListBuckets(string option, params string[] args)
         {
             string home = Path.Combine(Path.GetTempPath(), "prog-s3-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(home, ".local", "share", "WebDrive"));
-            File.WriteAllText(Path.Combine(home, ".local", "share", "WebDrive", "UserParams.json"), "{}");
             try
             {
                 var (code, output) = ProgramRunner.Run(home, home, null, null, new[] { option }.Concat(args).ToArray());
