@@ -1,6 +1,7 @@
 // Stand-in for the WinFsp .NET layer's Fsp.FileSystemHost (WinFsp is a Windows file-system driver that
 // can't be had here). Mount runs the file system's Init and creates the mount-point folder; Unmount
-// removes it. No driver sends file requests through it.
+// removes it with whatever was put in it, as the mount point goes away with a real unmount. No driver
+// sends file requests through it.
 using System;
 using System.IO;
 
@@ -80,7 +81,7 @@ namespace Fsp
             {
                 try
                 {
-                    Directory.Delete(_mountPoint, false);
+                    Directory.Delete(_mountPoint, true);
                 }
                 catch (IOException)
                 {

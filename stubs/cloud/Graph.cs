@@ -2,7 +2,8 @@
 // shapes: /me/drive, /me/drives, /drives/{id}, /sites/root, /sites?search=, /sites/{host}:/{path}, /sites/{id}[/sites,
 // /drive, /drives], and on a drive's items (root, items/{id}, root:/path:, items/{id}:/path:): get, children (list,
 // create folder), content (download, simple upload), createUploadSession (+ the upload URL it returns), PATCH
-// (rename/move), copy (with its monitor URL), DELETE, delta (token = the drive's change sequence), checkout/checkin.
+// (rename/move), copy (with its monitor URL), DELETE, delta (token = the drive's change sequence), checkout/checkin (a
+// checked-out item refuses another checkout, and one not checked out refuses checkin, with 409).
 // Each drive's files live in <data>/graph/drives/<driveId>/; the SharePoint sites are <data>/graph/sites.json, made
 // on first start from CLOUD_STANDIN_SHAREPOINT_SITES (comma list of site names; "Parent/Sub" makes a subsite).
 using System.Collections.Concurrent;
@@ -406,7 +407,9 @@ public sealed class Graph
                 await Delta(ctx, driveId, store, Need());
                 return true;
             case "/checkout" or "/checkin" when m == "POST":
-                Need();
+                if (Need().CheckedOut == (action == "/checkout"))
+                    throw new GraphError(409, it.CheckedOut ? "resourceLocked" : "invalidRequest", it.CheckedOut ? $"The file {it.Name} is checked out for editing." : $"The file {it.Name} is not checked out.");
+                store.Update(it.Id, x => x.CheckedOut = action == "/checkout");
                 Http.Empty(ctx, 204);
                 return true;
         }

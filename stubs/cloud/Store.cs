@@ -30,6 +30,7 @@ public sealed class Item
     public string MimeType { get; set; }
     public string Description { get; set; }
     public bool Trashed { get; set; }
+    public bool CheckedOut { get; set; }
 }
 
 public sealed class StoreException : Exception
@@ -118,9 +119,10 @@ public sealed class Store
         lock (gate) return items.Values.Where(i => !i.Deleted && i.Id != RootId).OrderBy(i => i.Seq).ToList();
     }
 
+    // The live item of that name in the folder; trashed items hold no name.
     public Item Child(string parentId, string name)
     {
-        lock (gate) return items.Values.FirstOrDefault(i => !i.Deleted && i.ParentId == parentId && string.Equals(i.Name, name, Cmp));
+        lock (gate) return items.Values.FirstOrDefault(i => !i.Deleted && !i.Trashed && i.ParentId == parentId && string.Equals(i.Name, name, Cmp));
     }
 
     // "/a/b" (or "a/b"; "" and "/" are the root) to the item, or null.

@@ -143,8 +143,13 @@ namespace BackEnd.Tests
             onedrive.SendCustomRequest("GET", "/me/drive/root", "");
             onedrive.Config("XPath=/json/parentReference/driveId");
             string driveId = onedrive.Config("XText");
+            // A new file each run: a checked-out file stays so until it is checked in.
+            onedrive.SendCustomRequest("PUT", $"me/drive/root:/{folderName}.txt:/content", "x");
             onedrive.Config("XPath=/json/id");
-            onedrive.SendCustomRequest("POST", $"me/drive/items/{onedrive.Config("XText")}/checkout", "{}");
+            string fileId = onedrive.Config("XText");
+            onedrive.SendCustomRequest("POST", $"me/drive/items/{fileId}/checkout", "{}");
+            Assert.Contains(" 204 ", onedrive.Config("StatusLine"));
+            onedrive.SendCustomRequest("POST", $"me/drive/items/{fileId}/checkin", "{}");
             Assert.Contains(" 204 ", onedrive.Config("StatusLine"));
             onedrive.GetDriveInfo();
             Assert.Equal(driveId, onedrive.Drives[0].Id);
