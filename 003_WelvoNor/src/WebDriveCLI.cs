@@ -21,6 +21,7 @@ namespace WelvoNor
             /// folder's id, and the bottom entry is an empty string standing for the root.
             /// </summary>
             Stack<string> _parentFolderIds = new Stack<string>();
+            Stack<ConnectorFileInfo> _parentFolderInfos = new Stack<ConnectorFileInfo>();
             CommandLineParser cmdLine = new CommandLineParser();
             ConnectorFileInfo _currentFolderInfo = new ConnectorFileInfo();
 
@@ -184,6 +185,7 @@ namespace WelvoNor
 
             //2. Upload it, ignore errors for now
            _connector.RemoteFileInfo.ServerParentFileId = GetParentFolderId();
+           _connector.RemoteFileInfo.ServerFileId = string.Empty;
            _connector.RemoteFileInfo.FileSpec = remoteFileSpec1;
            _connector.LocalFile = localFileSpec1;
 
@@ -350,6 +352,7 @@ namespace WelvoNor
                 if (_parentFolderIds.Count > 1)
                 {
                     _parentFolderIds.Pop();
+                    _currentFolderInfo = _parentFolderInfos.Pop();
                     _currentFolder = Utility.GetParentDirectory(_currentFolder);
                 }
                 Console.WriteLine(_currentFolder);
@@ -367,6 +370,7 @@ namespace WelvoNor
             }
 
             // Kept so the next listing can pass this folder's Flags to the connector.
+            _parentFolderInfos.Push(_currentFolderInfo);
             _currentFolderInfo = folderInfo;
             _parentFolderIds.Push(folderInfo.ServerFileId);
 
@@ -432,6 +436,10 @@ namespace WelvoNor
            _connector.RemoteFileInfo.FileSpec = Utility.Combine(_currentFolder, fileSpec, false);
            _connector.RemoteFileInfo.ServerFileId = fileInfo.ServerFileId;
            _connector.RemoteFileInfo.ServerParentFileId = _parentFolderIds.Peek();
+           _connector.RemoteFileInfo.FileAttributes = fileInfo.FileAttributes;
+           _connector.RemoteFileInfo.FileLength = fileInfo.FileLength;
+           _connector.RemoteFileInfo.ETag = fileInfo.ETag;
+           _connector.RemoteFileInfo.CreationTime = fileInfo.CreationTime;
 
             if (! getInfo)
                _connector.RemoteFileInfo.LastModifiedTime = Utility.GetCurrentTime();
@@ -484,7 +492,7 @@ namespace WelvoNor
 
             //1. Load site param file
             string SiteParamsFile = Utility.GetSiteParamsFileSpec(siteName);
-            siteParams = Utility.LoadSiteParams(SiteParamsFile);
+            siteParams = File.Exists(SiteParamsFile) ? Utility.LoadSiteParams(SiteParamsFile) : null;
             if (siteParams == null)
             {
                Console.WriteLine($"Error loading site profile {SiteParamsFile}");
@@ -496,6 +504,12 @@ namespace WelvoNor
                Utility.SaveSiteParams(siteParams, SiteParamsFile);
 
             _connector = ConnectorUtils.AllocateConnector(siteParams , userParams, Log, "");
+            _currentFolder = Path.DirectorySeparatorChar.ToString();
+            _parentFolderIds.Clear();
+            _parentFolderIds.Push("");
+            _parentFolderInfos.Clear();
+            _currentFolderInfo = new ConnectorFileInfo();
+            listing.Clear();
             // Handlers go on before Connect so events raised during connection are not missed.
             _connector.OnDirListWriteItem += _connector_OnDirListWriteItem;
             _connector.OnTransfer += OnFileTransfer;

@@ -176,6 +176,34 @@ namespace BackEnd.Tests
             }
         }
 
+        /// <summary>
+        /// The shell from the program's start: put on Box makes a new file each time, and getinfo on SFTP (a second
+        /// site opened in the same session) shows the listed file's own size after an rmdir.
+        /// </summary>
+        [Fact]
+        public void Cli_put_on_Box_then_getinfo_on_SFTP()
+        {
+            string home = Path.Combine(_local, "home"), sites = Path.Combine(home, ".local", "share", "WebDrive", "Sites");
+            Directory.CreateDirectory(sites);
+            File.WriteAllText(Path.Combine(sites, "box.json"), $"{{ \"SiteName\": \"box\", \"ConnectorName\": \"Box\", \"RefreshToken\": \"{SeedRefreshToken("box")}\" }}");
+            string sftp = $"{{ \"SiteName\": \"sftp\", \"ConnectorName\": \"SFTP\", \"ServerUrl\": \"127.0.0.1\", \"ServerPortEnable\": true, \"ServerPortNumber\": \"{Environment.GetEnvironmentVariable("WD_SFTP_PORT")}\", "
+                + $"\"UserName\": \"{Environment.GetEnvironmentVariable("WD_TEST_USER")}\", \"PassWord\": \"{Environment.GetEnvironmentVariable("WD_TEST_PASSWORD")}\", \"RootFolderEnable\": true, \"RootFolder\": \"{Environment.GetEnvironmentVariable("WD_SFTP_ROOT")}\", \"ServerHostKeyAutoAccept\": true }}";
+            File.WriteAllText(Path.Combine(sites, "sftp.json"), sftp);
+            File.WriteAllText(Path.Combine(_local, "a.txt"), "twenty-two bytes: abc\n");
+            byte[] b = new byte[5000];
+            new Random(5).NextBytes(b);
+            File.WriteAllBytes(Path.Combine(_local, "b.bin"), b);
+            string d = _dirName;
+
+            var cli = ProgramRunner.Run(home, _local, $"dir\nmkdir {d}\ndir\ncd {d}\ndir\nput a.txt\nput b.bin\ndir\nget a.txt a.got\nget b.bin b.got\n"
+                + $"open sftp\nmkdir {d}\ndir\ncd {d}\nput a.txt\nmkdir d2\ndir\nrmdir d2\ngetinfo a.txt\ndelete a.txt\ncd ..\ndir\nrmdir {d}\nquit\n", null, "--cli", "--sitename", "box");
+
+            Assert.Equal(0, cli.Code);
+            Assert.Equal("twenty-two bytes: abc\n", File.ReadAllText(Path.Combine(_local, "a.got")));
+            Assert.Equal(b, File.ReadAllBytes(Path.Combine(_local, "b.got")));
+            Assert.Contains($"File: /{d}/a.txt\nSize: 22\n", cli.Out);
+        }
+
         [Fact]
         public void Dropbox_connector_creates_uploads_downloads_renames_deletes_and_lists_changes()
         {
@@ -198,6 +226,8 @@ namespace BackEnd.Tests
                 c.RemoteFileInfo.LastModifiedTime = modified;
                 Assert.True(c.FileUpload(upload), c.ErrorMessage);
                 Assert.False(string.IsNullOrEmpty(c.RemoteFileInfo.ServerFileId));
+                Assert.Equal(new Dictionary<string, long> { ["a.bin"] = 300_000 }, List(c, dir));
+                // a second listing lists the whole folder again, not what changed since the first
                 Assert.Equal(new Dictionary<string, long> { ["a.bin"] = 300_000 }, List(c, dir));
 
                 // what changed since the first call: the new folder and the uploaded file

@@ -198,7 +198,8 @@ namespace BackEnd.Tests
             Select(other, fileSpec);
             Assert.True(other.FileCheckOutInfo(), other.ErrorMessage);
             Assert.Equal(string.Empty, other.CheckoutInfo.Token);
-            Assert.True(other.FileDelete(), other.ErrorMessage);
+            // the owner's later requests carry no stale lock token
+            Assert.True(owner.FileDelete(), owner.ErrorMessage);
         }
     }
 }

@@ -139,10 +139,12 @@ namespace BackEnd.Tests
         public void Cli_runs_every_typed_command_on_a_FileSystem_site()
         {
             string remote = Site("clisite");
+            string remote2 = Site("clisite2");
             File.WriteAllText(Path.Combine(_root, "up.txt"), "local\n");
-            string script = "pwd\ndir\ncd sub\npwd\ncd ..\nmkdir newdir\nls\nrmdir newdir\nput up.txt\ndir\n"
+            File.WriteAllText(Path.Combine(_root, "a.txt"), "local a\n");
+            string script = "open nosuch\npwd\ndir\ncd sub\npwd\ncd ..\nmkdir newdir\nls\nrmdir newdir\nput up.txt\ndir\n"
                 + "get a.txt got.txt\nrename up.txt up2.txt\ngetinfo a.txt\nsetinfo a.txt\ndir\ndelete up2.txt\n"
-                + "checkout a.txt\ncheckin a.txt\nchanges\nloglevel 3\nbogus\nquit\n";
+                + "checkout a.txt\ncheckin a.txt\nchanges\nloglevel 3\nbogus\ncd sub\nopen clisite2\nput a.txt\nquit\n";
 
             var cli = Run(script, "--cli", "--sitename", "clisite");
 
@@ -154,6 +156,10 @@ namespace BackEnd.Tests
             Assert.Contains("Failed to check out file", cli.Out);
             Assert.Contains("Failed to check in file", cli.Out);
             Assert.Contains("Unrecognized command.", cli.Out);
+            Assert.Contains("Error loading site profile", cli.Out);
+            // a second site opens at its root, and put replaces the file there
+            Assert.Equal("local a\n", File.ReadAllText(Path.Combine(remote2, "a.txt")));
+            Assert.Empty(Directory.GetFiles(Path.Combine(remote2, "sub")));
             Assert.Equal("hello\n", File.ReadAllText(Path.Combine(_root, "got.txt")));
             Assert.Equal(new[] { "a.txt" }, Directory.GetFiles(remote).Select(Path.GetFileName));
             Assert.Equal(new[] { "sub" }, Directory.GetDirectories(remote).Select(Path.GetFileName));

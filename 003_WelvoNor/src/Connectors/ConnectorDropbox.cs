@@ -384,6 +384,8 @@ namespace WelvoNor.Connectors
 				// Change listing must cover the whole tree, unlike directory listing, which turns
 				// recursion off.
 				client.Config("RecurseSubfolders=true");
+				// Each batch is read from Resources below, so pages must not be appended to the last list.
+				client.Config("AccumulatePages=false");
 				// With no saved token, this only takes the current marker, so changes made before
 				// this point are not reported.
 				if (String.IsNullOrEmpty(ChangeInfo.User.ChangeToken))

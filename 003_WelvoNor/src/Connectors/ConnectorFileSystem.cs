@@ -113,9 +113,9 @@ namespace WelvoNor.Connectors
         {
             string fileRemote = GetLocalFileSpec();
             
-            // File.Copy without overwrite throws if the target exists. Unlike the other file
-            // methods this has no catch, so the exception reaches the caller.
-            File.Copy(localFileSpec, fileRemote);
+            // An existing target is replaced. Unlike the other file methods this has no catch,
+            // so an exception reaches the caller.
+            File.Copy(localFileSpec, fileRemote, true);
 
             return true;
         }

@@ -845,6 +845,7 @@ namespace WelvoNor.Connectors
             {
                 dav.LockTokens = CheckoutInfo.Token;
                 dav.UnLockResource(GetUrl());
+                CheckoutInfo.Token = string.Empty;
                 return true;
             });
         }

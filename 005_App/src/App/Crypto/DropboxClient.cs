@@ -1347,10 +1347,11 @@ namespace App.Crypto {
         }
         else {
           @do = resourceMarker.Length() > 0;
-          // In resource mode a paging marker takes precedence. Without one, a stored change marker
-          // is sent as the cursor, so the call returns changes since that marker and not a fresh
-          // listing. @do stays false in that case, so the list is rebuilt.
-          id.CopyFrom(@do ? resourceMarker : nextChangeMarker);
+          // In resource mode a paging marker takes precedence. Without one, only a recursive
+          // (change) listing sends the stored change marker as the cursor, so it returns changes
+          // since that marker; a folder listing lists the folder. @do stays false, so the list is
+          // rebuilt.
+          id.CopyFrom(@do || ! recurseSubfolders ? resourceMarker : nextChangeMarker);
         }
 
         by.Assign(ListFolderUrl);
