@@ -468,6 +468,7 @@ namespace WelvoNor
 
                     Log.Info($"OnFileGetInfo '{RemoteFileInfo.FileSpec}' Modified: {dateTime}");
                     RemoteFileInfo.LastModifiedTime = dateTime;
+                    RemoteFileInfo.FileLength = sftp.GetInfo(GetRemoteFile(RemoteFileInfo.FileSpec)).Length;
                     return true;
                 });
             }

@@ -108,6 +108,8 @@ namespace BackEnd.Tests
 
                 Select(c, _remoteDir + "/a.bin");
                 Assert.True(c.FileGetInfo(), c.ErrorMessage);
+                if (connectorName == "SFTP")
+                    Assert.Equal(content.Length, c.RemoteFileInfo.FileLength);
                 if (keepsModifiedTime)
                     Assert.Equal(modified, c.RemoteFileInfo.LastModifiedTime.ToUniversalTime());
                 else

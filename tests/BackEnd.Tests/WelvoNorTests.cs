@@ -118,5 +118,16 @@ namespace BackEnd.Tests
             var gone = new CacheInfo();
             Assert.False(db.FileFind("doc.txt", ref gone));
         }
+
+        [Fact]
+        public void CacheValidate_expires_a_folder_by_its_expiry_unit()
+        {
+            var validate = new CacheValidate(FileSystemSite(_root), new LoggerInstance(null));
+            var info = new CacheInfo { FileSpec = "/sub", DownloadedTime = DateTime.UtcNow.AddSeconds(-10) };
+            var hour = new CacheFileParams { ValidateMode = ValidationMode.Expiration, ExpireTime = 1, ExpireTimeUnit = ExpireTimeUnits.expireHours };
+            var seconds = new CacheFileParams { ValidateMode = ValidationMode.Expiration, ExpireTime = 5, ExpireTimeUnit = ExpireTimeUnits.expireSeconds };
+            Assert.False(validate.IsStale(info, null, hour));
+            Assert.True(validate.IsStale(info, null, seconds));
+        }
     }
 }

@@ -99,6 +99,7 @@ namespace WelvoNor.CacheSystem
                     cacheInfo.DownloadedTime = Utility.GetCurrentTime();
 
                     cacheInfo.ServerModTimeWhenCached = ServerModifiedTime;
+                    cacheInfo.FileInfo.LastModifiedTime = ServerModifiedTime;
 
                     cacheInfo.FileInfo.FileLength = cacheFileStream.Length;
 

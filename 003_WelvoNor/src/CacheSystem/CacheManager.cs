@@ -391,6 +391,14 @@ namespace WelvoNor.CacheSystem
                     Log.Info($"Marking cached file stale '{cacheFile.CacheInfo.FileSpec}' Update={updateFile} Modified Time When Cached: {cacheFile.CacheInfo.ServerModTimeWhenCached.ToLocalTime()} Server Modified(change): {remoteFileInfo.LastModifiedTimeLocal}");
                 else
                     Log.Info($"Marking cached file stale '{cacheFile.CacheInfo.FileSpec}' Update={updateFile}");
+                // The change's time and length (-1: unknown) are kept, so the next refresh of the
+                // row and listing writes them, not the cached ones.
+                if (remoteFileInfo != null && cacheFile.IsFile)
+                {
+                    cacheFile.CacheInfo.FileInfo.LastModifiedTime = remoteFileInfo.LastModifiedTime;
+                    if (remoteFileInfo.FileLength != -1)
+                        cacheFile.CacheInfo.FileInfo.FileLength = remoteFileInfo.FileLength;
+                }
                 cacheFile.SetStale();
                 if (updateFile)
                     cacheFile.UpdateFileInBackground();
@@ -585,6 +593,7 @@ namespace WelvoNor.CacheSystem
                             file2.DoValidationCheck();
                             Log.Debug($"After DoValidationCheck file Length: { file2.CacheInfo.FileInfo.FileLength }");
                             info.FileInfo.FileLength = file2.CacheInfo.FileInfo.FileLength;
+                            info.FileInfo.LastModifiedTime = file2.CacheInfo.FileInfo.LastModifiedTime;
                             FileClose(file2);
                         }
                     }

@@ -45,12 +45,11 @@ namespace WelvoNor.CacheSystem
                 return false;
             }
             // Falls back to pure expiry when the connector cannot validate this file, even in
-            // validate-and-expire mode. This branch reads ExpireTime, while the shared branch
-            // above reads ExpireTimeInSeconds.
+            // validate-and-expire mode.
             if (cacheFileParams.ValidateMode == ValidationMode.Expiration || (cacheFileParams.ValidateMode == ValidationMode.Compare && connector.CanValidateFile(cacheInfo.FileSpec) == false))
             {
                 TimeSpan ageTs = DateTime.UtcNow.Subtract(cacheInfo.DownloadedTime);
-                if (ageTs.TotalSeconds > cacheFileParams.ExpireTime)
+                if (ageTs.TotalSeconds > cacheFileParams.ExpireTimeInSeconds)
                 {
                     Log.Info(String.Format("File '{0}' has expired after being in cache for {1} seconds", cacheInfo.FileSpec, ageTs.TotalSeconds));
                     return true;

@@ -730,7 +730,7 @@ namespace WelvoNor.Connectors
                    googleDrive.SendCustomRequest("GET",
                        "changes?pageToken=" + nextPageToken +
                        "&supportsAllDrives=true&includeItemsFromAllDrives=true&pageSize=100" +
-                       "&fields=newStartPageToken,nextPageToken,changes(fileId,removed),changes/file(name,parents,modifiedTime,originalFilename)",
+                       "&fields=newStartPageToken,nextPageToken,changes(fileId,removed),changes/file(name,parents,modifiedTime,originalFilename,size)",
                        string.Empty);
 
                    GoogleDriveChanges changeData = GoogleDriveChanges.FromJson(googleDrive.ResourceData);
@@ -746,6 +746,7 @@ namespace WelvoNor.Connectors
                            {
                                connectorChange.TimeOfChange = Utility.ParseTimeISO8601(changeItem.file.modifiedTime, false);
                                connectorChange.FileSpec = changeItem.file.name;
+                               connectorChange.FileLength = changeItem.file.size;
                                if (changeItem.file.parents != null)
                                {
                                    if (changeItem.file.parents.Count > 0)
@@ -1071,6 +1072,7 @@ namespace WelvoNor.Connectors
 		public string name { get; set; }
 		public string modifiedTime { get; set; }
 		public string originalFilename { get; set; }
+		public long size { get; set; } = -1;
 		public List<string> parents { get; set; }
 	}
 
