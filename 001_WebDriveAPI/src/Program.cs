@@ -1281,7 +1281,7 @@ namespace WebDrive.API
 
             // see if -r or -recurse is specified apply to subdirectories
 
-            pipeCommand.Offline.ApplySubdirectories = cmdLine.HasOption("-r") || cmdLine.HasOption("-recurse");
+            pipeCommand.Offline.ApplySubdirectories = cmdLine.GetArguments().Contains("-r") || cmdLine.GetArguments().Contains("-recurse");
 
             SendIPCCommand(sitename, pipeCommand);
             return;
@@ -1391,9 +1391,8 @@ namespace WebDrive.API
             bool bExited = false;
 
             // Wait up to 60 s for the child to bring the mount point up, polling every 250 ms, and
-            // stop early if the child exits. Elapsed.Seconds is the seconds component only (0-59),
-            // so the 60 s bound is never reached by that test; the loop ends on mount or exit.
-            while (!bExists && (sw.Elapsed.Seconds < 60) && !bExited)
+            // stop early if the child exits.
+            while (!bExists && (sw.Elapsed.TotalSeconds < 60) && !bExited)
             { 
                 bExists = Directory.Exists(mountPoint);
                 if (!bExists)
@@ -1419,9 +1418,8 @@ namespace WebDrive.API
                 process.WaitForExit();      // otherwise can get exception
                 PrintString(process.StandardOutput.ReadToEnd());
 
-                // this is set just as a precaution, since we are exiting this process we really want to
-                // make sure the error code was setup correctly by the exited process
-                System.Environment.ExitCode = 1;
+                // the child's error is printed above; the failed result gives exit code 1
+                result.SetError(WDErrorCode.ServerConnectFailed, "Mount process exited before the drive was mounted");
             }
 
             return result;

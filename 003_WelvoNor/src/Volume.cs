@@ -483,12 +483,20 @@ namespace WelvoNor
                 }
                 else if (cmd.Command == "offline")
                 {
-                    // Any offline option other than "refresh" is accepted, does nothing and
-                    // returns Ok.
-                    if (cmd.Offline.Option == "refresh")
+                    // "add" and "remove" change the OfflineFiles table; they and "refresh" then
+                    // reload it and fetch the offline files. Any other option does nothing.
+                    if (cmd.Offline.Option == "add")
                     {
-                        cacheManager.OfflineFilesInitialize(false);
+                        var offlineInfo = new OfflineFileInfo { FileSpec = cmd.Offline.FileSpec, IncludeSubdirectories = cmd.Offline.ApplySubdirectories };
+                        offlineInfo.IsDirectory = cacheManager.FileGetInfo(cmd.Offline.FileSpec, out var info).Success && info.IsDirectory;
+                        cacheManager.CacheDatabase.OfflineFileAdd(offlineInfo.FileSpec, ref offlineInfo);
                     }
+                    else if (cmd.Offline.Option == "remove")
+                    {
+                        cacheManager.CacheDatabase.OfflineFileDelete(cmd.Offline.FileSpec);
+                    }
+                    if (cmd.Offline.Option is "add" or "remove" or "refresh")
+                        cacheManager.OfflineFilesInitialize(false);
                 }
                 else if (cmd.Command == "fileinfo")
                 {

@@ -267,6 +267,12 @@ namespace BackEnd.Tests
                 Assert.True(c.FileDownload(null), c.ErrorMessage);
                 Assert.Equal(File.ReadAllBytes(upload), File.ReadAllBytes(c.LocalFile));
 
+                // handed a data callback (as the cache does), it still writes the local file
+                Select(c, "/sub/a.bin");
+                c.LocalFile = Path.Combine(_local, "down2.bin");
+                Assert.True(c.FileDownload((offset, data, length) => true), c.ErrorMessage);
+                Assert.Equal(File.ReadAllBytes(upload), File.ReadAllBytes(c.LocalFile));
+
                 Select(c, "/sub/a.bin");
                 c.DestinationFileSpec = "/sub/b.bin";
                 Assert.True(c.FileRename(), c.ErrorMessage);

@@ -183,6 +183,42 @@ namespace BackEnd.Tests
             string encoded = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"SiteName\":\"mnt\"}"));
             Assert.Contains("\"ErrorCode\": 0", Run(null, "--command", "dismount", "--sitename", encoded, "--byprofiledata", "--wait").Out);
             WaitUntil(() => !Directory.Exists(mountPoint));
+
+            // a --nowait mount whose mount process fails (nothing listens on port 1) exits 1
+            File.WriteAllText(Path.Combine(Data, "Sites", "bad.json"), "{ \"SiteName\": \"bad\", \"ConnectorName\": \"FTP\", \"ServerUrl\": \"127.0.0.1\", \"ServerPortEnable\": true, \"ServerPortNumber\": \"1\" }");
+            var failed = Run(null, "--mount", "bad", "--nowait");
+            Assert.Equal(1, failed.Code);
+            Assert.Contains("\"ErrorCode\": 20012", failed.Out);
+        }
+
+        [Fact]
+        public void Offline_add_remove_flushcache_and_fileinfo_on_a_mounted_site()
+        {
+            string remote = Site("ofl");
+            Directory.CreateDirectory(Path.Combine(remote, "sub", "deep"));
+            File.WriteAllText(Path.Combine(remote, "sub", "b.txt"), "bbb\n");
+            File.WriteAllText(Path.Combine(remote, "sub", "deep", "d.txt"), "ddd\n");
+            string site = Path.Combine(Data, "Sites", "ofl.json");
+            File.WriteAllText(site, File.ReadAllText(site).TrimEnd('}') + ", \"CacheParams\": { \"Directory\": { \"ValidateThrottleIntervalSeconds\": 2 } } }");
+            Assert.Equal(0, Run(null, "--mount", "ofl", "--nowait").Code);
+            string[] Cached() => Directory.GetFiles(Path.Combine(Data, "FileCache", "ofl", "Files")).Select(File.ReadAllText).OrderBy(s => s).ToArray();
+
+            // the files are fetched into the cache with the server's bytes; -r fetches the subfolders too
+            Run(null, "--offline", "ofl", "add", "/a.txt");
+            Run(null, "--offline", "ofl", "add", "/sub", "-r");
+            WaitUntil(() => Cached().SequenceEqual(new[] { "bbb\n", "ddd\n", "hello\n" }));
+
+            // flushcache keeps the offline file, not the removed ones, and the next command still answers
+            Run(null, "--offline", "ofl", "remove", "/sub");
+            WaitUntil(() => Run(null, "--command", "flushcache", "--sitename", "ofl").Out.Contains("\"ErrorCode\": 0") && Cached().SequenceEqual(new[] { "hello\n" }));
+            Assert.Contains("\"ParentDir\": \"/sub/deep\"", Run(null, "--fileinfo", "ofl", "/sub/deep/d.txt").Out);
+            Assert.Contains("\"FileSpec\": \"/sub\"", Run(null, "--fileinfo", "ofl", "/sub/").Out);
+
+            // a file added after its folder was listed is found once the folder is checked again
+            File.WriteAllText(Path.Combine(remote, "sub", "new.txt"), "new\n");
+            WaitUntil(() => Run(null, "--fileinfo", "ofl", "/sub/new.txt").Out.Contains("\"FileLength\": 4"));
+            Run(null, "--command", "dismount", "--sitename", "ofl");
+            WaitUntil(() => !Directory.Exists(Path.Combine(Home, "Volumes", "ofl")));
         }
 
         [Fact]

@@ -514,7 +514,8 @@ namespace WelvoNor.CacheSystem
 				Log.Info($"Listing complete for '{CacheInfo.FileSpec}' Files in Folder: {itemCount} return({success})");
 
 				// This always runs, on cancellation and failure too, so that anything waiting on
-				// EventDownloadComplete is released.
+				// eventDownloadStarted or EventDownloadComplete is released.
+				eventDownloadStarted.Set();
 				DirectoryDownloadComplete(success);
 
 				cacheLock.ExitReadLock();

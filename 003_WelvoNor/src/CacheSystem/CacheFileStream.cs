@@ -89,9 +89,8 @@ namespace WelvoNor.CacheSystem
                     // we keep and release the cache file open as a short-term thing
                     CloseLocalCacheFile();
 
-                    // Reopens only for the direct-write path; the length read below needs an open
-                    // stream.
-                    if (success && connector.SupportsTransferCallback == false)
+                    // Reopens for the length read below, which needs an open stream.
+                    if (success)
                         OpenLocalCacheFile();
                 }
                 if (success)
@@ -158,13 +157,12 @@ namespace WelvoNor.CacheSystem
                 return false;
             if (cacheInfo.IsValid)
                 return true;
-            // Nothing here sets _downloadState back to idle, so after the first download this
-            // object never starts another.
             if (Interlocked.CompareExchange(ref _downloadState, DOWNLOADINPROGRESS, DOWNLOADIDLE)
                 == DOWNLOADIDLE)
             {
                 // we won the download race - do the work now
                 success = DownloadFile();
+                _downloadState = DOWNLOADIDLE;
             }
             else {
                 // we lost the download race - wait for winner

@@ -52,10 +52,7 @@ namespace WelvoNor.CacheSystem
         }
         public string ParentDir {
             get {
-                var dirRoot = Path.GetPathRoot(FileSpec);
-                // Appends the separator only when the root is empty, giving the bare separator.
-                if (String.IsNullOrEmpty(dirRoot))
-                    dirRoot = dirRoot + Path.DirectorySeparatorChar;
+                var dirRoot = Utility.GetParentDirectory(FileSpec);
                 return dirRoot;
             }
         }

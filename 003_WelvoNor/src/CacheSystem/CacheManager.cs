@@ -561,7 +561,7 @@ namespace WelvoNor.CacheSystem
                     // the parentId is our parent, it is not the same as the fileId which is our id in the database
                     info.ParentFileId = file.CacheInfo.FileId;
 
-                    var name = Path.GetFileName(fileSpec);
+                    var name = Utility.GetFileName(fileSpec);
                     info.FileSpec = Utility.Combine(file.CacheInfo.FileSpec, name);
                     info.FileInfo.FileName = name;
 
@@ -1547,7 +1547,8 @@ namespace WelvoNor.CacheSystem
                 Log.Info("Ignoring flush for file '" + cacheInfo.FileInfo.FileName + "' synchronization needed");
                 return false;
             }
-            if (cacheInfo.IsAnyTypeOffline)
+            // rows read from the database carry no offline flag, so their path is looked up
+            if (cacheInfo.IsAnyTypeOffline || CacheDatabase.FileGetPathByFileId(cacheInfo.FileId, out var fileSpec) && IsFileOffline(fileSpec, out _, out _))
             {
                 Log.Info("Ignore cache flush on offline file '" + cacheInfo.FileInfo.FileName + "'");
                 return false;
@@ -1614,6 +1615,9 @@ namespace WelvoNor.CacheSystem
                 args.RemovedFromDatabase = removedFromDatabase;
                 OnFileRemovedFromCacheHandler(this, args);
 
+                // pooled SQLite connections still hold a listing database; close them before it goes
+                if (cacheInfo.IsDirectory)
+                    Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
                 Utility.FileDelete(file);
                 // Both the regular and the async cache file for this id are removed, whichever one
                 // exists.

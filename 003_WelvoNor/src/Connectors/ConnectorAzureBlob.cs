@@ -200,8 +200,8 @@ namespace WelvoNor.Connectors
         {
             base.OnOneTimeInitialize();
 
-            // With transfer callbacks off, OnFileDownload is always called without a data callback
-            // and OnFileUpload reads from a whole local file or stream.
+            // With transfer callbacks off, OnFileDownload writes to a whole local file or stream even
+            // when handed a data callback, and OnFileUpload reads from one.
             SupportsTransferCallback = false;   //Disable flushed stream upload and cache support
 
             components = new Container();
@@ -1525,7 +1525,7 @@ namespace WelvoNor.Connectors
                 }
 
                 var blobClient = resolvedContainerClient.GetBlobClient(blobPath);
-                if (onDownloadData == null)
+                if (onDownloadData == null || !SupportsTransferCallback)
                 {
                     if (LocalFileStream != null)
                     {

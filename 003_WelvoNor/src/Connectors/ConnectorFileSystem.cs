@@ -128,7 +128,7 @@ namespace WelvoNor.Connectors
                 Console.WriteLine("connector FileGetInfo " + GetLocalFileSpec() );
                 FileInfo remFileInfo = new FileInfo(GetLocalFileSpec());
                 RemoteFileInfo.FileAttributes = remFileInfo.Attributes;
-                RemoteFileInfo.FileLength = remFileInfo.Length;                
+                RemoteFileInfo.FileLength = remFileInfo.Attributes.HasFlag(FileAttributes.Directory) ? 0 : remFileInfo.Length;
                 RemoteFileInfo.LastModifiedTime = remFileInfo.LastWriteTime;
                 RemoteFileInfo.CreationTime = remFileInfo.CreationTime;
                 RemoteFileInfo.LastAccessTime = remFileInfo.LastAccessTime;
