@@ -30,11 +30,12 @@ public sealed class Box
         await Http.Json(ctx, status, o);
     }
 
-    private Task StoreError(HttpContext ctx, StoreException e, Item conflictWith = null) => e.Kind switch
+    // A clashing file upload answers `conflicts` as the one conflicting file; other clashes answer an array.
+    private Task StoreError(HttpContext ctx, StoreException e, Item conflictWith = null, bool upload = false) => e.Kind switch
     {
         "not_found" => Error(ctx, 404, "not_found", "Not Found"),
         "conflict" => Error(ctx, 409, "item_name_in_use", "Item with the same name already exists",
-            conflictWith == null ? null : new JsonObject { ["conflicts"] = new JsonArray(Mini(conflictWith)) }),
+            conflictWith == null ? null : new JsonObject { ["conflicts"] = upload ? Mini(conflictWith) : new JsonArray(Mini(conflictWith)) }),
         "bad_name" => Error(ctx, 400, "item_name_invalid", e.Message),
         _ => Error(ctx, 400, "bad_request", e.Message)
     };
@@ -301,7 +302,7 @@ public sealed class Box
         {
             Typed(parent, true);
             var clash = store.Child(parent, name);
-            if (clash != null) { await StoreError(ctx, new StoreException("conflict", ""), clash); return; }
+            if (clash != null) { await StoreError(ctx, new StoreException("conflict", ""), clash, true); return; }
         }
         string staged;
         await using (var s = file.OpenReadStream()) staged = (await store.Stage(s)).path;
@@ -335,7 +336,7 @@ public sealed class Box
         {
             Typed(folder, true);
             var clash = store.Child(folder, name);
-            if (clash != null) { await StoreError(ctx, new StoreException("conflict", ""), clash); return; }
+            if (clash != null) { await StoreError(ctx, new StoreException("conflict", ""), clash, true); return; }
         }
         var info = new JsonObject { ["folder_id"] = folder, ["file_name"] = name ?? existing?.Name, ["file_id"] = existing?.Id };
         var s = svc.Sessions.Create("box", size, info);

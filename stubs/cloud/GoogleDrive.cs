@@ -23,7 +23,7 @@ public sealed class GoogleDrive
     {
         this.svc = svc;
         store = new Store(Path.Combine(svc.DataDir, "google"), "0AStandInRootUk9PVA", "My Drive", false,
-            _ => "1" + Convert.ToBase64String(RandomNumberGenerator.GetBytes(24)).Replace('+', '-').Replace('/', '_')[..32]);
+            _ => "1" + Convert.ToBase64String(RandomNumberGenerator.GetBytes(24)).Replace('+', '-').Replace('/', '_')[..32]) { UniqueNames = false };
     }
 
     private sealed class ApiError : Exception

@@ -49,6 +49,8 @@ public sealed class Store
     private long idCounter;
     public string RootId { get; }
     public bool IgnoreCase { get; }
+    // False where the service keeps several items of one name in a folder (Google Drive): creates and moves don't clash.
+    public bool UniqueNames { get; init; } = true;
     public object Gate => gate;
 
     public Store(string dir, string rootId, string rootName, bool ignoreCase, Func<Store, string> idMaker)
@@ -192,7 +194,7 @@ public sealed class Store
         {
             CheckName(name);
             var parent = RequireFolder(parentId);
-            if (Child(parent.Id, name) != null) throw new StoreException("conflict", $"An item named '{name}' already exists.");
+            if (UniqueNames && Child(parent.Id, name) != null) throw new StoreException("conflict", $"An item named '{name}' already exists.");
             var now = DateTime.UtcNow;
             var it = new Item { Id = newId(), ParentId = parent.Id, Name = name, Folder = true, Created = now, Modified = now, ClientCreated = created, Version = 1, Seq = ++seq };
             items[it.Id] = it;
@@ -228,7 +230,7 @@ public sealed class Store
             {
                 CheckName(name);
                 var parent = RequireFolder(parentId);
-                it = Child(parent.Id, name);
+                it = UniqueNames ? Child(parent.Id, name) : null;
                 if (it != null && (!replace || it.Folder)) throw new StoreException("conflict", $"An item named '{name}' already exists.");
                 if (it == null)
                 {
@@ -270,7 +272,7 @@ public sealed class Store
             var parent = RequireFolder(newParentId);
             if (parent.Id == it.Id || IsUnder(parent, it.Id)) throw new StoreException("bad_request", "A folder cannot be moved into itself.");
             var other = Child(parent.Id, newName);
-            if (other != null && other.Id != it.Id)
+            if (UniqueNames && other != null && other.Id != it.Id)
             {
                 if (!replace || other.Folder) throw new StoreException("conflict", $"An item named '{newName}' already exists.");
                 DeleteLocked(other);

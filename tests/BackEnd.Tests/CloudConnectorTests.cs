@@ -177,7 +177,7 @@ namespace BackEnd.Tests
         }
 
         /// <summary>
-        /// The shell from the program's start: put on Box makes a new file each time, and getinfo on SFTP (a second
+        /// The shell from the program's start: put on Box makes a new file or updates the one of that name, and getinfo on SFTP (a second
         /// site opened in the same session) shows the listed file's own size after an rmdir.
         /// </summary>
         [Fact]
@@ -190,16 +190,19 @@ namespace BackEnd.Tests
                 + $"\"UserName\": \"{Environment.GetEnvironmentVariable("WD_TEST_USER")}\", \"PassWord\": \"{Environment.GetEnvironmentVariable("WD_TEST_PASSWORD")}\", \"RootFolderEnable\": true, \"RootFolder\": \"{Environment.GetEnvironmentVariable("WD_SFTP_ROOT")}\", \"ServerHostKeyAutoAccept\": true }}";
             File.WriteAllText(Path.Combine(sites, "sftp.json"), sftp);
             File.WriteAllText(Path.Combine(_local, "a.txt"), "twenty-two bytes: abc\n");
+            Directory.CreateDirectory(Path.Combine(_local, "v2"));
+            File.WriteAllText(Path.Combine(_local, "v2", "a.txt"), "second a\n");
             byte[] b = new byte[5000];
             new Random(5).NextBytes(b);
             File.WriteAllBytes(Path.Combine(_local, "b.bin"), b);
             string d = _dirName;
 
-            var cli = ProgramRunner.Run(home, _local, $"dir\nmkdir {d}\ndir\ncd {d}\ndir\nput a.txt\nput b.bin\ndir\nget a.txt a.got\nget b.bin b.got\n"
+            var cli = ProgramRunner.Run(home, _local, $"dir\nmkdir {d}\ndir\ncd {d}\ndir\nput a.txt\nput v2/a.txt\nput b.bin\ndir\nget a.txt a.got\nget b.bin b.got\n"
                 + $"open sftp\nmkdir {d}\ndir\ncd {d}\nput a.txt\nmkdir d2\ndir\nrmdir d2\ngetinfo a.txt\ndelete a.txt\ncd ..\ndir\nrmdir {d}\nquit\n", null, "--cli", "--sitename", "box");
 
             Assert.Equal(0, cli.Code);
-            Assert.Equal("twenty-two bytes: abc\n", File.ReadAllText(Path.Combine(_local, "a.got")));
+            // the second put of a.txt updates the file that is already there
+            Assert.Equal("second a\n", File.ReadAllText(Path.Combine(_local, "a.got")));
             Assert.Equal(b, File.ReadAllBytes(Path.Combine(_local, "b.got")));
             Assert.Contains($"File: /{d}/a.txt\nSize: 22\n", cli.Out);
         }

@@ -115,7 +115,8 @@ namespace BackEnd.Tests
         public void Licence_trial_is_created_and_activation_is_refused()
         {
             // a trial made with the clock 15 days back (libfaketime) has expired today: not valid, no mount
-            string faketime = "/usr/lib/x86_64-linux-gnu/faketime/libfaketime.so.1", expired = Path.Combine(_root, "expired");
+            string multiarch = System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture == System.Runtime.InteropServices.Architecture.Arm64 ? "aarch64" : "x86_64";
+            string faketime = $"/usr/lib/{multiarch}-linux-gnu/faketime/libfaketime.so.1", expired = Path.Combine(_root, "expired");
             ProgramRunner.Run(expired, _root, null, new[] { ("LD_PRELOAD", faketime), ("FAKETIME", "-15d"), ("FAKETIME_DONT_FAKE_MONOTONIC", "1") }, "--licenseinfo");
             Assert.Contains("\"TrialIsValid\": false", ProgramRunner.Run(expired, _root, null, null, "--licenseinfo").Out);
             Assert.Contains("\"ErrorCode\": 7000", ProgramRunner.Run(expired, _root, null, null, "--mount", "expired").Out);
@@ -148,6 +149,7 @@ namespace BackEnd.Tests
             string remote2 = Site("clisite2");
             File.WriteAllText(Path.Combine(_root, "up.txt"), "local\n");
             File.WriteAllText(Path.Combine(_root, "a.txt"), "local a\n");
+            File.SetLastWriteTimeUtc(Path.Combine(remote, "a.txt"), new DateTime(2021, 3, 4, 0, 0, 0, DateTimeKind.Utc));
             string script = "open nosuch\npwd\ndir\ncd sub\npwd\ncd ..\nmkdir newdir\nls\nrmdir newdir\nput up.txt\ndir\n"
                 + "get a.txt got.txt\nrename up.txt up2.txt\ngetinfo a.txt\nsetinfo a.txt\ndir\ndelete up2.txt\n"
                 + "checkout a.txt\ncheckin a.txt\nchanges\nloglevel 3\nbogus\ncd sub\nopen clisite2\nput a.txt\nquit\n";
@@ -159,6 +161,7 @@ namespace BackEnd.Tests
             Assert.Contains("newdir", cli.Out);
             Assert.Contains("up2.txt", cli.Out);
             Assert.Contains("File attributes are", cli.Out);
+            Assert.True(File.GetLastWriteTimeUtc(Path.Combine(remote, "a.txt")) > DateTime.UtcNow.AddDays(-1));   // setinfo's modified time
             Assert.Contains("Failed to check out file", cli.Out);
             Assert.Contains("Failed to check in file", cli.Out);
             Assert.Contains("Unrecognized command.", cli.Out);

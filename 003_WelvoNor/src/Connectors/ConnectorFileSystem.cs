@@ -149,14 +149,14 @@ namespace WelvoNor.Connectors
                 string localFileSpec = GetLocalFileSpec();
 
                 // Set time fields if provided.
-                if (RemoteFileInfo.LastModifiedTime != DateTime.MinValue)
-                {
-                    File.SetLastWriteTime(localFileSpec, RemoteFileInfo.LastModifiedTime);
-                }
-
                 if (RemoteFileInfo.CreationTime != DateTime.MinValue)
                 {
                     File.SetCreationTime(localFileSpec, RemoteFileInfo.CreationTime);
+                }
+
+                if (RemoteFileInfo.LastModifiedTime != DateTime.MinValue)
+                {
+                    File.SetLastWriteTime(localFileSpec, RemoteFileInfo.LastModifiedTime);
                 }
 
                 if (RemoteFileInfo.LastAccessTime != DateTime.MinValue)

@@ -19,7 +19,8 @@ namespace App.Crypto {
 		internal void WriteTo(Stream output) {
 			byte[] h = System.Text.Encoding.UTF8.GetBytes(headers + (headers.EndsWith("\r\n") || headers.Length == 0 ? "" : "\r\n") + "\r\n");
 			output.Write(h, 0, h.Length);
-			if (stream != null) stream.BaseStream.CopyTo(output);
+			// the upload stream is closed once read, as a transfer closes it (CloseStreamAfterTransfer)
+			if (stream != null) { stream.BaseStream.CopyTo(output); stream.Close(); }
 			else if (fileName.Length > 0) using (FileStream f = File.OpenRead(fileName)) f.CopyTo(output);
 			else if (Data != null) output.Write(Data, 0, Data.Length);
 		}

@@ -116,7 +116,8 @@ namespace App.Crypto {
 		}
 
 		// reading parts
-		public char CharAt(int index) { return Text()[index]; }
+		// '\0' past the end, so that an empty id reads as one without a prefix
+		public char CharAt(int index) { return index >= 0 && index < Text().Length ? Text()[index] : '\0'; }
 		public int IndexOf(char c) { return ToText().IndexOf(c); }
 		public int IndexOfChar(char c) { return IndexOf(c); }
 		public int LastIndexOf(char c) { return ToText().LastIndexOf(c); }
