@@ -238,7 +238,7 @@ namespace WebDrive.API
                     // be sure and include https:// since there is a new Utility connection test module that rejects anything without protocol.
                     // even though the connector still defaults to the 'http' check since its not required.
                     if (!string.IsNullOrEmpty(siteObject.ServerUrl) && !siteObject.ServerUrl.StartsWith("https://"))
-                        siteObject.ServerUrl = "https://" + siteObject.ServerUrl;
+                        siteObject.ServerUrl = "https://" + (siteObject.ServerUrl.StartsWith("http://") ? siteObject.ServerUrl.Substring(7) : siteObject.ServerUrl);
                 }
                 else
                 {
@@ -259,7 +259,14 @@ namespace WebDrive.API
                         chkIdx = siteObject.ServerUrl.IndexOf(':');
                     // does our url already have the port with a colon in it?
                     if (!(chkIdx > 0))
-                        siteObject.ServerUrl = siteObject.ServerUrl + ":" + siteObject.ServerPortNumber.ToString();
+                    {
+                        int schemeIdx = siteObject.ServerUrl.IndexOf("://");
+                        int pathIdx = siteObject.ServerUrl.IndexOf('/', schemeIdx > 0 ? schemeIdx + 3 : 0);
+                        if (pathIdx < 0)
+                            siteObject.ServerUrl = siteObject.ServerUrl + ":" + siteObject.ServerPortNumber.ToString();
+                        else
+                            siteObject.ServerUrl = siteObject.ServerUrl.Insert(pathIdx, ":" + siteObject.ServerPortNumber.ToString());
+                    }
                 }
                 
                 // client-side certificate logic here
