@@ -236,13 +236,14 @@ namespace WelvoNor.API
         #region Disconnect
         /// <summary>
         /// Does not check IsConnected, so it needs a prior Connect that created _volume.
-        /// IsConnected stays true afterwards.
+        /// IsConnected is false afterwards, so a later Connect mounts again.
         /// </summary>
         public WDAPIResult Disconnect(bool waitForTransfers = true)
         {
             WDAPIResult retVal = new WDAPIResult();
             retVal = _volume.UnMount(waitForTransfers);
             _volume.CleanupMount();
+            IsConnected = false;
             return retVal;
         }
         #endregion
