@@ -33,11 +33,12 @@ namespace BRADETO.Shared
         }
 
         /// <summary>
-        /// Disposes pooled items but leaves them in the bag.
+        /// Disposes pooled items and removes them from the bag.
         /// </summary>
         public void RemoveAll()
         {
-            foreach (T t in _objects)
+            T t;
+            while (_objects.TryTake(out t))
             {
                 t.Dispose();
             }
