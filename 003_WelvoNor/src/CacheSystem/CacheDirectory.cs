@@ -221,7 +221,7 @@ namespace WelvoNor.CacheSystem
 						Task.WaitAll(tasks);
 						Log.Verbose($"Listing task complete for '{CacheInfo.FileSpec}'");
 					}
-					catch (TaskCanceledException taskException)
+					catch (AggregateException taskException)
 					{
 						Log.Error("Directory download aborted ", taskException);
 					}
@@ -463,8 +463,7 @@ namespace WelvoNor.CacheSystem
 						if (connector.DirectoryList())
 						{
 							// Success is set before the subscriber hook runs, so if a subscriber
-							// cancels, the method returns false but the finally block still
-							// reports success.
+							// cancels, it is reset before the method returns false.
 							success = true;
 
 							// Tell our writer to write any remaining entries ( not necessary full item count )
@@ -473,6 +472,7 @@ namespace WelvoNor.CacheSystem
 							// Allow client to add items and conditionally cancel too		
 							if (!AddCacheFilesToListing(streamWriter))
 							{
+								success = false;
 								return false;
 							}
 
