@@ -67,7 +67,14 @@ namespace WelvoNor.CacheSystem
 							continue;
 						}
 
-						// Directory is completed -- no more items returned... we are done.
+						// Directory is completed -- pick up any rows written before completion.
+						readItems(itemList, ref _lastRowId, MaxItemsToCache, QuerySpec);
+						if (itemList.Count > 0)
+						{
+							break;
+						}
+
+						// No more items returned... we are done.
 						return null;
 					}
 					break;
