@@ -557,9 +557,9 @@ namespace WelvoNor.CacheSystem
             bool result = false;
 
             cacheLock.EnterReadLock();
-            PreAccessCheck();
             try
             {
+                PreAccessCheck();
                 result = GetFileStream().EnsureFileIsValid(true, true);
             }
             finally
@@ -662,10 +662,10 @@ namespace WelvoNor.CacheSystem
             bool success = false;
 
             cacheLock.EnterReadLock();
-            PreAccessCheck();
 
             try
             {
+                PreAccessCheck();
                 if (UsingLocalStream)
                 {
                     localStream.Seek(offset, SeekOrigin.Begin);
@@ -1140,9 +1140,12 @@ namespace WelvoNor.CacheSystem
                         }
                     }
                 }
-                // Cleared in every path that reaches here, so later closes do not try again.
-                Modified = false;
-                MetadataDirty = false;
+                // Cleared unless the upload failed, so a failed upload stays pending for a later close.
+                if (!_uploadFailed)
+                {
+                    Modified = false;
+                    MetadataDirty = false;
+                }
             }
             finally
             {
