@@ -222,6 +222,8 @@ namespace WelvoNor.CacheSystem
                     // Remove and re-add keep the open-file counter balanced, and the event briefly
                     // signals if this was the only open file.
                     FileRemoved(file);
+                    // A replaced destination that is still open leaves the pool; its own Close ends it.
+                    if (cacheDict.TryRemove(To, out var replaced)) FileRemoved(replaced);
                     var success = cacheDict.TryAdd(To, file);
                     if (success) FileAdded(file);
                     return success;
@@ -259,11 +261,10 @@ namespace WelvoNor.CacheSystem
                         if (file.GetParentDirectory() != null)
                             Close(file.GetParentDirectory());
                         file.Release();
-                        cacheDict.TryRemove(file.CacheInfo.FileSpec, out var theFile);
-                        removed = true;
-                        // Uses the removed instance so the counter matches what actually left the
-                        // dictionary.
-                        FileRemoved(theFile);
+                        // Only this instance is removed, not an entry that a rename put under the same name.
+                        removed = cacheDict.TryRemove(new KeyValuePair<string, CacheFile>(file.CacheInfo.FileSpec, file));
+                        if (removed)
+                            FileRemoved(file);
                     }
                 }
                 else
