@@ -110,9 +110,10 @@ namespace WelvoNor.CacheSystem
             Log.Debug($"Worker thread {workerId} for file validation started");
             while (true)
             {
+                string? fileSpec = null;
                 try
                 { 
-                    var fileSpec = bcValidate.Take(tokenSource.Token);
+                    fileSpec = bcValidate.Take(tokenSource.Token);
                     bool needsFileUpdate = false;
                     // actual validation check must be done by engine instance
                     // because it requires a valid cache file object to lookup the cacheFile in persist cache
@@ -138,9 +139,10 @@ namespace WelvoNor.CacheSystem
                 }
                 catch (Exception ex)
                 {
-                    // Errors are logged and the loop continues, but the spec being handled is
-                    // never removed from filesActivelyValidating and cannot be queued again.
+                    // Errors are logged, the spec being handled is released and the loop continues.
                     Log.Error($"Exception in Stale file worker thread {workerId}", ex);
+                    if (fileSpec != null)
+                        ValidationComplete(fileSpec);
                 }
             }
         }
@@ -149,9 +151,10 @@ namespace WelvoNor.CacheSystem
             Log.Debug($"Worker thread {workerId} for updating file started");
             while (true)
             {
+                string? fileSpec = null;
                 try
                 {
-                    var fileSpec = bcUpdate.Take(tokenSource.Token);
+                    fileSpec = bcUpdate.Take(tokenSource.Token);
                     Log.Info($"Updating stale cache file '{fileSpec}'");
                      if (OnFileUpdate != null) {
                         OnFileUpdate(fileSpec);
@@ -167,6 +170,8 @@ namespace WelvoNor.CacheSystem
                 catch (Exception ex)
                 {
                     Log.Error($"Exception in Update file worker thread {workerId}", ex);
+                    if (fileSpec != null)
+                        ValidationComplete(fileSpec);
                 }
             }
         }
