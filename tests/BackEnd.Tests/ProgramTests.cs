@@ -223,6 +223,9 @@ namespace BackEnd.Tests
             Run(null, "--offline", "ofl", "add", "/sub", "-r");
             WaitUntil(() => Cached().SequenceEqual(new[] { "bbb\n", "ddd\n", "hello\n" }));
 
+            // refreshes sent at once restart the offline sync one after another without locking up
+            System.Threading.Tasks.Parallel.For(0, 8, _ => Run(null, "--offline", "ofl", "refresh", "/sub"));
+
             // flushcache keeps the offline file, not the removed ones, and the next command still answers
             Run(null, "--offline", "ofl", "remove", "/sub");
             WaitUntil(() => Run(null, "--command", "flushcache", "--sitename", "ofl").Out.Contains("\"ErrorCode\": 0") && Cached().SequenceEqual(new[] { "hello\n" }));

@@ -73,9 +73,11 @@ namespace WelvoNor.CacheSystem
 
         public void Shutdown()
         {
+            cancelTokenSource.Cancel();
             filePool.Dispose();
 
             cacheFileValidator.Shutdown();
+            _tokenOfflineSync.Cancel();
             StopOfflineSync();
         }
 
@@ -1046,6 +1048,7 @@ namespace WelvoNor.CacheSystem
         {
             if (!disposedValue)
             {
+                cancelTokenSource.Cancel();
                 disposedValue = true;
             }
         }
@@ -1982,17 +1985,28 @@ namespace WelvoNor.CacheSystem
 
         private void StopOfflineSync()
         {
+            Task task;
             lock(offlineLock)
             {
-                if (_taskOfflineSync != null)
+                task = _taskOfflineSync;
+                if (task != null)
                 {
                     Log.Info($"Stopping offline sync task ...");
                     _tokenOfflineSync.Cancel();
-                    _taskOfflineSync.Wait();
-                    _taskOfflineSync = null;
-                    _tokenOfflineSync = new CancellationTokenSource();
-                    Log.Info($"Offline sync task complete");
                 }
+            }
+            if (task != null)
+            {
+                task.Wait();
+                lock(offlineLock)
+                {
+                    if (_taskOfflineSync == task)
+                    {
+                        _taskOfflineSync = null;
+                        _tokenOfflineSync = new CancellationTokenSource();
+                    }
+                }
+                Log.Info($"Offline sync task complete");
             }
         }
         // starts task asynchronously to load the files marked for offline access 
@@ -2006,11 +2020,11 @@ namespace WelvoNor.CacheSystem
             {
                 if (delayStart)
                     await Task.Delay(15000, _tokenOfflineSync.Token);
+                // StopOfflineSync waits for the old task outside offlineLock, because that task
+                // takes offlineLock itself.
+                StopOfflineSync();
                 lock (offlineLock)
                 {
-                    // offlineLock is taken again inside StopOfflineSync. Monitor locks are
-                    // re-entrant, so this does not deadlock.
-                    StopOfflineSync();
                     _taskOfflineSync = Task.Run(() =>
                     {
                         OfflineFilesLoad();
