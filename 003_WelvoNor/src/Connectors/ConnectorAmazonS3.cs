@@ -14,6 +14,7 @@ namespace WelvoNor.Connectors
     {
 
         Amazons3 Client;
+        bool dirListStopped;
 
         protected override string ClientBucket
         {
@@ -178,6 +179,8 @@ namespace WelvoNor.Connectors
                 if (OnDirListHandler(dirListEventArgs) == false)
                 {
                     Client.Interrupt();
+                    dirListStopped = true;
+                    Client.ObjectMarker = string.Empty;
                     return;
                 }
             }
@@ -368,6 +371,8 @@ namespace WelvoNor.Connectors
                     {
                         Client.QueryParams.Clear();
                     }
+                    if (!success)
+                        return false;
                     // In all-buckets mode the entries come from the client's bucket list, and they
                     // carry creation dates, which the configured-list branch does not have.
                     foreach (S3Bucket bucket in Client.Buckets)
@@ -395,6 +400,7 @@ namespace WelvoNor.Connectors
             try
             {
                 _enableListDirectoryEvent = true;
+                dirListStopped = false;
                 ClearTransferParms();
 
                 // When several or all buckets are exposed and root-folder mode is off, the drive
@@ -432,6 +438,9 @@ namespace WelvoNor.Connectors
                         return true;
                     });
 
+                    if(string.IsNullOrEmpty(prefixpath))
+                        Client.QueryParams.Clear();
+
                     if (!success)
                         return false;
 
@@ -440,6 +449,8 @@ namespace WelvoNor.Connectors
                         // Only add if the object is not the directory itself, to handle public folders
                         if (item.Name != prefixpath)
                             ProcessObject(item);
+                        if (dirListStopped)
+                            break;
                     }
                 } while (!string.IsNullOrEmpty(Client.ObjectMarker));
                 success = true;
@@ -610,6 +621,7 @@ namespace WelvoNor.Connectors
             {
                 // setup the file info for the original file
                 ClearTransferParms();
+                bool allMoved = true;
                 string prefix = GetPrefixForPath(sourceFolder);
                 // The trailing slash is trimmed so the prefix also matches the folder placeholder
                 // object itself and it is moved along with the contents.
@@ -631,6 +643,8 @@ namespace WelvoNor.Connectors
 
                     foreach (S3Object item in Client.Objects)
                     {
+                        if (!item.Name.StartsWith(prefix + "/", StringComparison.Ordinal))
+                            continue;
                         // Replace swaps every occurrence of the source path in the key, not only
                         // the leading one.
                         string destFileSpec = item.Name.Replace(sourceFolder, destFolder);
@@ -661,15 +675,16 @@ namespace WelvoNor.Connectors
                             return true;
                         });
                         // A failure on one object is logged and the loop continues, so a folder
-                        // rename can finish partly done; the returned result reflects only the
-                        // last object.
+                        // rename can finish partly done; any failed object makes the result false.
                         if (!success)
                         {
+                            allMoved = false;
                             Log.Error(string.Format("Unable to rename '{0}' to '{1}'", item.Name, destFileSpec));
                         }
                     }
                     // if the list is truncated we need to get more...
                 } while (!string.IsNullOrEmpty(Client.ObjectMarker));
+                success = success && allMoved;
             }
             catch (ZenleRixException ex)
             {
@@ -800,6 +815,7 @@ namespace WelvoNor.Connectors
             Client.SetUploadStream(null);
             Client.ObjectData = string.Empty;
             Client.Metadata.Clear();
+            Client.QueryParams.Clear();
         }
 
         public override bool OnDirectoryCreate()
