@@ -297,6 +297,8 @@ namespace BackEnd.Tests
 
                 Select(c, "/sub/a.bin");
                 c.LocalFile = Path.Combine(_local, "down.bin");
+                // a larger file already there is replaced whole
+                File.WriteAllBytes(c.LocalFile, new byte[300_000]);
                 Assert.True(c.FileDownload(null), c.ErrorMessage);
                 Assert.Equal(File.ReadAllBytes(upload), File.ReadAllBytes(c.LocalFile));
 

@@ -955,6 +955,17 @@ namespace WelvoNor.Connectors
                 return true;
             }
 
+            if (StorageAccounts != null && StorageAccounts.Count > 0)
+            {
+                accounts = StorageAccounts
+                    .Where(x => x != null && !string.IsNullOrWhiteSpace(x.Name))
+                    .Select(x => x.Name.Trim())
+                    .Distinct(StringComparer.OrdinalIgnoreCase)
+                    .ToList();
+                if (accounts.Count > 0)
+                    return true;
+            }
+
             SetError("Azure Blob: select at least one storage account.");
             return false;
         }
@@ -1533,7 +1544,7 @@ namespace WelvoNor.Connectors
                     }
                     else
                     {
-                        using (var fileStream = File.OpenWrite(LocalFile))
+                        using (var fileStream = File.Create(LocalFile))
                         {
                             blobClient.DownloadTo(fileStream);
                         }
@@ -1581,7 +1592,7 @@ namespace WelvoNor.Connectors
         {
             return IssueCommand("FileGetInfo", () =>
             {
-                if (!ResolvePathContext(RemoteFileInfo.FileSpec, RemoteFileInfo.IsDirectory, false, out var resolvedContainerClient, out var blobPath))
+                if (!ResolvePathContext(RemoteFileInfo.FileSpec, RemoteFileInfo.IsDirectory, true, out var resolvedContainerClient, out var blobPath))
                 {
                     return false;
                 }
@@ -1646,7 +1657,7 @@ namespace WelvoNor.Connectors
         {
             return IssueCommand("FileDelete", () =>
             {
-                if (!ResolvePathContext(RemoteFileInfo.FileSpec, false, false, out var resolvedContainerClient, out var blobPath))
+                if (!ResolvePathContext(RemoteFileInfo.FileSpec, false, true, out var resolvedContainerClient, out var blobPath))
                 {
                     return false;
                 }
