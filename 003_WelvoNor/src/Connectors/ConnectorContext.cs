@@ -24,6 +24,10 @@ public class ConnectorContext : IDisposable
     public void Dispose()
     {
         // Cleared so the next borrower sees no stale object.
+        if (Connector == null)
+        {
+            return;
+        }
         Connector.UserObject = null;
         _connectorManager.PutConnector(Connector);
     }
