@@ -422,8 +422,12 @@ namespace WelvoNor.Connectors
 
 						Changes.Add(change);
 					}
+					if (client.ChangeMarker.Length == 0)
+					{
+						break;
+					}
 					client.ListChanges(String.Empty);
-				} while (client.ChangeMarker.Length > 0);
+				} while (true);
 
 
 				// Save the next change marker.
