@@ -60,7 +60,7 @@ namespace WelvoNor.Connectors
       string serverUrl = siteParams.ServerUrl.StartsWith("ftp:") ? siteParams.ServerUrl : ("ftp://" + siteParams.ServerUrl);
       if (serverUrl.Contains("::"))
       {
-        serverHost = serverUrl;
+        serverHost = serverUrl.Substring(serverUrl.StartsWith("ftp://") ? "ftp://".Length : "ftp:".Length);
       }
       else
       {
@@ -272,9 +272,12 @@ namespace WelvoNor.Connectors
           if (siteParams.FtpSSLMode == FtpSSLMode.sslImplicit)
           {
             sslMode = SslMode.Implicit;
-            // The implicit-TLS default of 990 is set before the user port is read, so an enabled
-            // user port always wins.
-            serverPort = 990;
+            // The implicit-TLS default of 990 replaces only the standard port 21 and is set before
+            // the user port is read, so a URL port is kept and an enabled user port always wins.
+            if (serverPort == 21)
+            {
+              serverPort = 990;
+            }
             client.SecureTransfers = true;
           }
           else if (siteParams.FtpSSLMode == FtpSSLMode.sslExplicit)
