@@ -404,6 +404,7 @@ namespace WelvoNor.Connectors
                         if (!bResult)
                         {
                             // error message already reported
+                            googleDrive.QueryParams.Clear();
                             return false;
                         }
                         currentMarker = (isSharedWithMe)?googleDrive.ResourceMarker:googleDrive.ChildMarker;
@@ -417,6 +418,7 @@ namespace WelvoNor.Connectors
             catch (nsoftware.ZenleRix.ZenleRixException ex)
             {
                 Log.Error("Exception: DirectoryList Code:" + ex.Code + " Message: " + ex.Message + "Trace:" + ex.ToString());
+                googleDrive.QueryParams.Clear();
             }
             return bResult;
         }
