@@ -470,6 +470,10 @@ namespace WelvoNor.Connectors
             {
                 Log.Error("Exception: DirectoryList Code:" + ex.Code + " Message: " + ex.Message + "Trace:" + ex);
             }
+            finally
+            {
+                googleDrive.QueryParams.Clear();
+            }
 
             return result;
         }
@@ -636,7 +640,7 @@ namespace WelvoNor.Connectors
 
             GDriveResource resource = new GDriveResource();
             resource.Id = RemoteFileInfo.ServerFileId;
-            resource.ParentIds = RemoteFileInfo.ServerParentFileId;
+            resource.ParentIds = string.IsNullOrEmpty(resource.Id) ? GetParentId() : RemoteFileInfo.ServerParentFileId;
             resource.Name = Utility.GetFileName(RemoteFileInfo.FileSpec);
             resource.ModifiedTime = Utility.FormatDateTimeISO8601(RemoteFileInfo.LastModifiedTime, false);
 
