@@ -10,6 +10,7 @@ namespace WelvoNor.Connectors
     public class ConnectorGoogleStorage : ConnectorS3Base
     {
         nsoftware.ZenleRix.Googlestorage Client;
+        bool dirListStopped;
         nsoftware.ZenleRix.Oauth oauth;
         System.ComponentModel.IContainer components;
 
@@ -185,6 +186,8 @@ namespace WelvoNor.Connectors
                 if (!this.OnDirListHandler(this.dirListEventArgs))
                 {
                     this.Client.Interrupt();
+                    this.dirListStopped = true;
+                    this.Client.ObjectMarker = string.Empty;
                     return;
                 }
             }
@@ -425,6 +428,8 @@ namespace WelvoNor.Connectors
                         this.Client.ListBuckets();
                         return true;
                     });
+                    if (!result)
+                        return false;
 
                     foreach (var item in this.Client.Buckets)
                         this.HandleBucketDirListEvent(item.Name, null, item.CreationDate);
@@ -452,6 +457,7 @@ namespace WelvoNor.Connectors
             try
             {
                 this._enableListDirectoryEvent = true;
+                this.dirListStopped = false;
                 // When several buckets are shown, the drive root lists the buckets as folders
                 // rather than listing objects.
                 if (this.bucketListMode != BucketListMode.SingleBucket && this.IsRootFolder())
@@ -488,6 +494,8 @@ namespace WelvoNor.Connectors
                             continue;
 
                         this.ProcessObject(item);
+                        if (this.dirListStopped)
+                            break;
                     }
 
                 } while (!string.IsNullOrEmpty(Client.ObjectMarker));
@@ -648,12 +656,12 @@ namespace WelvoNor.Connectors
             try
             {
                 ClearTransferParms();
+                bool allMoved = true;
 
                 string prefix = this.GetPrefixForPath(sourceFolder);
-                prefix = prefix.TrimEnd('/');
-                // The trailing slash is trimmed, so the prefix also matches sibling keys that
-                // start with the same text. With "docs/" the prefix "docs" also lists
-                // "docs2/a.txt"; the Replace below then leaves such names unchanged.
+                prefix = prefix.TrimEnd('/') + "/";
+                // The prefix always ends with a single slash, so only keys inside the folder
+                // match. With "docs/" the sibling "docs2/a.txt" is not listed.
                 Client.ObjectPrefix = prefix;
                 // With no delimiter the listing is flat, so every object at any depth under the
                 // folder is returned in one pass and moved on its own. Folders are only key
@@ -704,13 +712,15 @@ namespace WelvoNor.Connectors
                         });
 
                         // A failed object is logged and the loop carries on, so the whole folder
-                        // is still attempted. The final result reflects only the last object
-                        // handled.
+                        // is still attempted. Any failed object makes the result false.
                         if (!result)
+                        {
+                            allMoved = false;
                             Log.Error(string.Format("Unable to rename '{0}' to '{1}'", item.Name, destFileSpec));
+                        }
                     }
                 } while (!string.IsNullOrEmpty(Client.ObjectMarker));
-                
+                result = result && allMoved;
             }
             catch (nsoftware.ZenleRix.ZenleRixException  Ex)
             {
