@@ -728,8 +728,9 @@ namespace WelvoNor.Connectors
                 {
                     SetupRemoteId(forFolder: true);
 
-                    // Pages are fetched until ResourceMarker is empty; returnValue here is
-                    // overwritten below, so a failed page does not make the listing fail.
+                    // Pages are fetched from the first page until ResourceMarker is empty or a
+                    // page fails, which fails the listing.
+                    client.ResourceMarker = string.Empty;
                     do
                     {
                         Log.Debug(string.Format("Listing directory '{0}' id='{1}' Marker='{2}'",
@@ -742,7 +743,12 @@ namespace WelvoNor.Connectors
                         });
 
                     }
-                    while (!string.IsNullOrEmpty(client.ResourceMarker));
+                    while (returnValue && !string.IsNullOrEmpty(client.ResourceMarker));
+
+                    if (!returnValue)
+                    {
+                        return false;
+                    }
                 }
 
                 // Shared-with-me entries are added after every normal or site listing.
@@ -765,10 +771,11 @@ namespace WelvoNor.Connectors
                 return;
             }
 
-            this.ListSubSites(site);
-
-            // SubSites is replaced by ListSubSites; if that request fails before the list is built
-            // this may walk the previous list or a null one.
+            // SubSites is replaced by ListSubSites; if that request fails nothing is walked.
+            if (!this.ListSubSites(site))
+            {
+                return;
+            }
             foreach (var subSite in SubSites)
             {
                 this.ListDrives(subSite, site?.SiteName);
@@ -1135,9 +1142,14 @@ namespace WelvoNor.Connectors
                 string link = client.Config(@"XText");
 
                 // The token is everything after "?token=" (7 characters) in the delta link; if the
-                // marker is missing IndexOf gives -1 and Substring(6) returns a fragment of the
-                // link instead.
+                // marker is missing the command fails and no token is stored.
                 int index = link.IndexOf("?token=");
+
+                if (index == -1)
+                {
+                    return false;
+                }
+
                 string token = link.Substring(index + 7);
                 source.ChangeToken = token;
 
