@@ -784,7 +784,9 @@ namespace WelvoNor.Connectors
 
                     SetupRemoteId(true);
                     // Repeats ListResources while the server returns a ResourceMarker, so a folder
-                    // with several pages is listed in full.
+                    // with several pages is listed in full. A marker left by a failed listing is
+                    // dropped so the listing starts at the first page.
+                    client.ResourceMarker = string.Empty;
                     do
                     {
                         Log.Debug($"Listing directory '{RemoteFileInfo.FileSpec}' id='{client.RemoteId}' Marker='{client.ResourceMarker}'");
@@ -794,13 +796,13 @@ namespace WelvoNor.Connectors
                             client.ListResources();
                             return true;
                         });
-                    } while (!String.IsNullOrEmpty(client.ResourceMarker));
+                    } while (success && !String.IsNullOrEmpty(client.ResourceMarker));
                 }
 
                 // Runs after every listing path except shared-with-me, which returned earlier.
                 this.AddSharedWithMe();
 
-                success = true;
+                success = success || listRootFolder;
             } catch (ZenleRixException ex)
             {
                 Log.Error("Exception: DirectoryList Code:" + ex.Code + " Message: " + ex.Message + "Trace:" + ex.ToString());
@@ -819,7 +821,10 @@ namespace WelvoNor.Connectors
             {
                 return;
             }
-            this.ListSubSites(site);
+            if (!this.ListSubSites(site))
+            {
+                return;
+            }
             // Sub-site drives are named under the given site's name. For the default site (null)
             // no parent name is added.
             foreach (SubSiteInfo subsite in SubSites)
@@ -1215,6 +1220,10 @@ namespace WelvoNor.Connectors
                 // "?token=" is 7 characters, so a deltaLink ending "delta?token=abc" yields "abc".
                 // Only that value is stored, and the delta path is rebuilt from it on each query.
                 int pos = address.IndexOf("?token=");
+                if (pos == -1)
+                {
+                    return false;
+                }
                 string tokenVal = address.Substring(pos + 7); // we only want the key, that's all we need to pass as an identifier to check for further changes
 
                 src.ChangeToken = tokenVal;
