@@ -735,7 +735,7 @@ namespace WelvoNor.Connectors
 
                 // Infinite depth moves a folder together with all of its contents.
                 dav.Depth = WebdavDepths.dpInfinity;
-                if (!string.IsNullOrEmpty(dav.OtherHeaders))
+                if (!string.IsNullOrEmpty(dav.OtherHeaders) && !dav.OtherHeaders.EndsWith("\r\n"))
                 {
                     dav.OtherHeaders += "\r\n";
                 }
