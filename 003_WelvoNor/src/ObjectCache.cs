@@ -95,6 +95,7 @@ namespace WelvoNor
             obj = default(T);
 
             CacheItem ci;
+            lock (myLock)
             if (dictCache.TryGetValue(key, out ci))
             {
                 // reset the close time so that we keep this object
@@ -130,25 +131,28 @@ namespace WelvoNor
                 if (ci.CloseTime != DateTime.MinValue)
                 {
                     System.TimeSpan diff = DateTime.Now - ci.CloseTime;
-                    if (diff.TotalSeconds > CloseToPurgeInterval)
+                    // taken out of the list under the lock, so a Lookup either reopens it first or
+                    // no longer finds it; the callback runs outside the lock
+                    bool due;
+                    lock (myLock)
+                        due = diff.TotalSeconds > CloseToPurgeInterval && ci.CloseTime != DateTime.MinValue && dictCache.TryRemove(kvp);
+                    if (due)
                     {
                         // time to purge
                         Log.Info($"PurgeCache remove {kvp.Key} closed at: {ci.CloseTime} closed for: {diff}");
 
                         // if there's a callback tell it we're removing it
                         bool ok = true;
-                        // If the callback returns false the entry stays and is offered again on
-                        // the next pass.
+                        // If the callback returns false the entry goes back and is offered again
+                        // on the next pass.
                         if (OnObjectRemoved != null)
                         {
                             ok = OnObjectRemoved(ci.UserObject);
                         }
 
-                        // now remove it from the list
-                        if (ok)
+                        if (!ok)
                         {
-                            CacheItem cri;
-                            dictCache.TryRemove(kvp.Key, out cri);
+                            dictCache.TryAdd(kvp.Key, ci);
                         }
                     }
                 }
