@@ -504,7 +504,10 @@ namespace WelvoNor
             }
             if (index == -1) return false;
 
-            if (int.TryParse(url.Substring(index + 1), out port)) return true;
+            string portStr = url.Substring(index + 1);
+            int slashIndex = portStr.IndexOf('/');
+            if (slashIndex != -1) portStr = portStr.Substring(0, slashIndex);
+            if (int.TryParse(portStr, out port)) return true;
             return false;
         }
 
@@ -644,7 +647,8 @@ namespace WelvoNor
 
         static public long DateTimeToUnixTime(DateTime dt, bool inMilliseconds)
         {
-            long tm = (long)(dt.Subtract(DateTime.UnixEpoch).TotalMilliseconds);
+            long tm = inMilliseconds ? (long)(dt.Subtract(DateTime.UnixEpoch).TotalMilliseconds)
+                                     : (long)(dt.Subtract(DateTime.UnixEpoch).TotalSeconds);
             return tm;
         }
 
