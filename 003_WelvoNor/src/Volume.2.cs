@@ -407,6 +407,7 @@ namespace WelvoNor
             catch (Exception ex)
             {
                 rc.SetError(WDErrorCode.InvalidParameter, "Error parsing command " + Command + " " + ex.Message);
+                Response = rc.GetJson();
             }
         }
 
