@@ -155,6 +155,7 @@ internal class Wdfs : FileSystemBase
         }
         catch (System.Exception)
         {
+            throw;
         }
 
         return STATUS_SUCCESS;
@@ -255,6 +256,17 @@ internal class Wdfs : FileSystemBase
         return fn.ToLower();
     }
 
+    private bool TryOpenExisting (string FileName, out FileDesc FileDesc)
+    {
+        lock (Map)
+        {
+            if (!Map.TryGetValue(FilenameForMap(FileName), out FileDesc))
+                return false;
+            Interlocked.Increment(ref FileDesc.OpenCount);
+            return true;
+        }
+    }
+
     public override int Open (
         string FileName,
         uint CreateOptions,
@@ -281,7 +293,7 @@ internal class Wdfs : FileSystemBase
             // A path that is already open reuses its FileDesc, so all handles share one cache
             // file. Each handle still gets its own FileNode, which carries its own enumeration
             // context.
-            if (Map.TryGetValue(FilenameForMap(FileName), out FileDesc))
+            if (TryOpenExisting(FileName, out FileDesc))
             {
                 FileNode = (FileNode)new FileNode(_fs);
                 FileNode0 = FileNode;
@@ -291,7 +303,6 @@ internal class Wdfs : FileSystemBase
     
                 // The count is raised before the open hook runs, and lowered again if the hook
                 // rejects the open. This keeps OpenCount equal to the number of successful opens.
-                int count = Interlocked.Increment(ref FileDesc.OpenCount);
 
                 // check open filter error
                 if(_fs.OnOpenFileFilter != null)
@@ -429,7 +440,12 @@ internal class Wdfs : FileSystemBase
 
             // Every Close is paired with one increment made in Create or Open. Only the close that
             // brings the count to zero tears the FileDesc down.
-            openCount = Interlocked.Decrement(ref FileDesc.OpenCount);
+            lock (Map)
+            {
+                openCount = Interlocked.Decrement(ref FileDesc.OpenCount);
+                if (openCount == 0)
+                    Map.TryRemove(FilenameForMap(FileDesc.FileSpec), out _);
+            }
             // The enumeration context belongs to this handle's FileNode, not to the shared
             // FileDesc, so it is released on every close.
             FileNode.EnumContext?.Dispose();
@@ -437,8 +453,6 @@ internal class Wdfs : FileSystemBase
             if (openCount == 0)
             {
                 Log.Debug($"fs: Close '{FileDesc.FileSpec}' CLOSEFINAL openCount: {openCount} FileId: {FileDesc?.FileId}");
-                FileDesc _FileDesc;
-                Map.TryRemove(FilenameForMap(FileDesc.FileSpec), out _FileDesc);
 
                 // The close hook runs while the cache file is still open, before the stream is
                 // disposed and before FileClose.
@@ -651,6 +665,16 @@ internal class Wdfs : FileSystemBase
         if (!_cacheManager.FileRename(FileName, NewFileName, ReplaceIfExists).IsSuccess)
             ThrowIoExceptionWithNtStatus(STATUS_ACCESS_DENIED);
 
+        lock (Map)
+        {
+            FileDesc RenamedDesc;
+            if (Map.TryRemove(FilenameForMap(FileName), out RenamedDesc))
+            {
+                RenamedDesc.FileSpec = NewFileName;
+                Map[FilenameForMap(NewFileName)] = RenamedDesc;
+            }
+        }
+
         return STATUS_SUCCESS;
     }
 
@@ -707,10 +731,9 @@ internal class Wdfs : FileSystemBase
                 Pattern = "*";
             }
 
-            // The sorted listing is built once per FileDesc and reused for every later call.
-            // Because the FileDesc is shared through Map, every open handle on the same path sees
-            // the same snapshot until the final close.
-            if (null == FileDesc.FileSystemInfos)
+            // The sorted listing is built once per handle and reused for every later call on that
+            // handle, so each handle keeps the listing for its own search pattern.
+            if (null == FileNode.WebDriveFileInfos)
             {
                 if (Pattern != null)
                 {
@@ -751,8 +774,8 @@ internal class Wdfs : FileSystemBase
                 }
 
                 Log.Debug("fs: ReadDirectoryEntry '" + FileDesc.FileSpec + "' enumeration read " + Result.Count + " entries");
-                FileDesc.FileSystemInfos = new DictionaryEntry[Result.Count];
-                Result.CopyTo(FileDesc.FileSystemInfos, 0);
+                FileNode.WebDriveFileInfos = new DictionaryEntry[Result.Count];
+                Result.CopyTo(FileNode.WebDriveFileInfos, 0);
             }
 
             if (null == Context)
@@ -766,7 +789,7 @@ internal class Wdfs : FileSystemBase
                     // order. If the marker is found, listing resumes at the entry after it. If it
                     // is not found, ~i is the insertion point. For example, with [a, c, e], marker
                     // "c" resumes at index 2 ("e"), and marker "d" also resumes at 2.
-                    i = Array.BinarySearch(FileDesc.FileSystemInfos,
+                    i = Array.BinarySearch(FileNode.WebDriveFileInfos,
                         new DictionaryEntry(Marker, null), _DirectoryEntryComparer);
                     if (0 <= i)
                         i++;
@@ -774,25 +797,25 @@ internal class Wdfs : FileSystemBase
                         i = ~i;
                 }
 
-                if (FileDesc.FileSystemInfos.Length > i)
+                if (FileNode.WebDriveFileInfos.Length > i)
                 {
                     // Context holds the index of the next entry to return. The first call stores i
                     // + 1, and later calls continue from that value until the cached array runs
                     // out.
                     Context = i + 1;
-                    fn = FileName = (String)FileDesc.FileSystemInfos[i].Key;
-                    FileDesc.GetFileInfoFromWebDriveFileInfo((WebDriveFileInfo)FileDesc.FileSystemInfos[i].Value, out FileInfo);
+                    fn = FileName = (String)FileNode.WebDriveFileInfos[i].Key;
+                    FileDesc.GetFileInfoFromWebDriveFileInfo((WebDriveFileInfo)FileNode.WebDriveFileInfos[i].Value, out FileInfo);
                     return true;
                 }
             }
             else
             {
                 int i = (int)Context;
-                if (FileDesc.FileSystemInfos.Length > i)
+                if (FileNode.WebDriveFileInfos.Length > i)
                 {
                     Context = i + 1;
-                    fn = FileName = (String)FileDesc.FileSystemInfos[i].Key;
-                    FileDesc.GetFileInfoFromWebDriveFileInfo((WebDriveFileInfo)FileDesc.FileSystemInfos[i].Value, out FileInfo);
+                    fn = FileName = (String)FileNode.WebDriveFileInfos[i].Key;
+                    FileDesc.GetFileInfoFromWebDriveFileInfo((WebDriveFileInfo)FileNode.WebDriveFileInfos[i].Value, out FileInfo);
                     return true;
                 }
             }
