@@ -83,12 +83,19 @@ namespace WelvoNor
                 else if (aCommand.Equals("loglevel", StringComparison.CurrentCultureIgnoreCase))
                 {
                     // Takes the level as a raw integer cast to the enum; a non-numeric argument
-                    // makes int.Parse throw.
-                    Log.Level = (Logger.LogLevel)int.Parse(cmdLine.GetArg(1));
+                    // is refused with a message.
+                    if (int.TryParse(cmdLine.GetArg(1), out var level))
+                        Log.Level = (Logger.LogLevel)level;
+                    else
+                        Console.WriteLine("Log level must be a number.");
                 }
                 else if (aCommand.Equals("open", StringComparison.CurrentCultureIgnoreCase))
                 {
                     Connect(cmdLine.GetArg(1), cmdLine);
+                }
+                else if (!_connected && !aCommand.Equals("pwd", StringComparison.CurrentCultureIgnoreCase))
+                {
+                    Console.WriteLine("Not connected. Use \"open\" first.");
                 }
                 else if (aCommand.Equals("getinfo", StringComparison.CurrentCultureIgnoreCase))
                 {
@@ -503,6 +510,7 @@ namespace WelvoNor
             if (cmdLine.HasOption("--saveprofile"))
                Utility.SaveSiteParams(siteParams, SiteParamsFile);
 
+            _connected = false;
             _connector = ConnectorUtils.AllocateConnector(siteParams , userParams, Log, "");
             _currentFolder = Path.DirectorySeparatorChar.ToString();
             _parentFolderIds.Clear();

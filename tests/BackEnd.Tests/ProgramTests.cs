@@ -172,6 +172,12 @@ namespace BackEnd.Tests
             Assert.Equal("hello\n", File.ReadAllText(Path.Combine(_root, "got.txt")));
             Assert.Equal(new[] { "a.txt" }, Directory.GetFiles(remote).Select(Path.GetFileName));
             Assert.Equal(new[] { "sub" }, Directory.GetDirectories(remote).Select(Path.GetFileName));
+
+            // without --sitename, a command before "open" and a level name are refused and the session goes on
+            var unopened = Run("dir\nloglevel debug\nopen clisite2\ndir\nquit\n", "--cli");
+            Assert.Equal(0, unopened.Code);
+            Assert.Contains("Not connected", unopened.Out);
+            Assert.Contains("a.txt", unopened.Out);
         }
 
         [Fact]
