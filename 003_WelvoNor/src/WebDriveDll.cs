@@ -95,12 +95,12 @@ namespace WelvoNor
         }
 
         /// <summary>
-        /// The low half is a signed int, so when its top bit is set it is sign-extended before the
-        /// add; for example a low half of 0x80000000 is added as a negative number, not 2147483648.
+        /// The low half is a signed int, so it is read as unsigned before the add; for example a
+        /// low half of 0x80000000 is added as 2147483648, not as a negative number.
         /// </summary>
         public static DateTime DateTimeFromFileTime(FILETIME ft)
         {
-            return DateTime.FromFileTime(((long)ft.dwHighDateTime << 32) + ft.dwLowDateTime);
+            return DateTime.FromFileTime(((long)ft.dwHighDateTime << 32) + (uint)ft.dwLowDateTime);
         }
         #endregion
     }
