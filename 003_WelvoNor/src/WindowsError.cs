@@ -14,10 +14,12 @@ namespace WelvoNor
     /// </summary>
     /// <param name="err"></param>
     public static int FromWDError(WDErrorCode err) {
-        // Any code not listed below, including Success, maps to file-not-found rather than
-        // ERROR_SUCCESS.
+        // Any code not listed below maps to file-not-found.
         int windowsError = ERROR_FILE_NOT_FOUND;
         switch (err) {
+        case WDErrorCode.Success:
+            windowsError = ERROR_SUCCESS;
+            break;
         case WDErrorCode.DirectoryNotEmpty:
             windowsError = ERROR_DIR_NOT_EMPTY;
             break;
