@@ -214,8 +214,14 @@ namespace WelvoNor
 		public string ReadString()
 		{
 			int len = 0;
-			len = this.ioStream.ReadByte() * 256;
-			len += this.ioStream.ReadByte();
+			int hi = this.ioStream.ReadByte();
+			int lo = this.ioStream.ReadByte();
+			if (hi < 0 || lo < 0)
+			{
+				throw new EndOfStreamException();
+			}
+			len = hi * 256;
+			len += lo;
 			var inBuffer = new byte[len];
 			this.ioStream.Read(inBuffer, 0, len);
 
