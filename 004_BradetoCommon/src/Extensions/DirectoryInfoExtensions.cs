@@ -14,7 +14,7 @@ namespace Bradeto.Common.Extensions
             {
                 EnumerationOptions ropt = new EnumerationOptions()
                 {
-                    IgnoreInaccessible = false,
+                    IgnoreInaccessible = true,
                     MatchCasing = MatchCasing.CaseInsensitive,
                     MatchType = MatchType.Simple,
                     RecurseSubdirectories = true,
