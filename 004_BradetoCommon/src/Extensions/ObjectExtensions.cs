@@ -106,7 +106,7 @@ public static class ObjectExtensions
                         {
                             // if we are assigning a child class to a property which is 
                             // the factory ... then just make a straight-up assignment
-                            if (valType1.IsSubclassOf(valType2) || valType2.FullName?.NxContains(valType1.FullName) == true)
+                            if (valType2.IsAssignableFrom(valType1) || valType2.FullName?.NxContains(valType1.FullName) == true)
                             {
                                 methodInfo.Invoke(o, new[] { propertyValue });
                             }
@@ -217,7 +217,7 @@ public static class ObjectExtensions
 
                 // Any value type counts as a leaf, including enums and DateTime. Only long and int
                 // go through the default-zero parsers. For other types, the raw string set fails
-                // and they fall back to Convert.ChangeType.
+                // and they fall back to Enum.Parse or Convert.ChangeType on the underlying type.
                 if (property.PropertyType.IsPrimitive || property.PropertyType.IsValueType || property.PropertyType == typeof(string))
                 {
                     var oProp = o?.GetType()?.GetProperty(property.Name);
@@ -236,7 +236,8 @@ public static class ObjectExtensions
                         }
                         catch (Exception)
                         {
-                            oProp.SetValue(o, Convert.ChangeType(val, oProp.PropertyType), null);
+                            var tTarget = Nullable.GetUnderlyingType(oProp.PropertyType) ?? oProp.PropertyType;
+                            oProp.SetValue(o, tTarget.IsEnum ? Enum.Parse(tTarget, val, true) : Convert.ChangeType(val, tTarget), null);
                         }
 
                         if (oProp != null)
@@ -276,10 +277,10 @@ public static class ObjectExtensions
                                 var oPropVal = oProp.GetValue(o, null);
                                 if (oPropVal == null)
                                 {
-                                    // The type is looked up again by FullName. For a type outside
-                                    // this assembly or the core library, Type.GetType may return
-                                    // null, and CreateInstance then throws into the catch below.
-                                    oProp.SetValue(o, Activator.CreateInstance(Type.GetType(oProp.PropertyType.FullName)));
+                                    // The instance is created from the property's declared type. A
+                                    // type without a public parameterless constructor makes
+                                    // CreateInstance throw into the catch below.
+                                    oProp.SetValue(o, Activator.CreateInstance(oProp.PropertyType));
                                     oPropVal = oProp.GetValue(o, null);
                                 }
 
