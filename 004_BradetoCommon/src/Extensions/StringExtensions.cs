@@ -119,7 +119,7 @@ namespace Bradeto.Common.Extensions
             List<string> stuffToRemove = new List<string> { ":", "#", "/", "?", "'", "\"" };
             // Only digits and dots survive the regex, e.g. "+1 (555) 010-0100" becomes
             // "15550100100".
-            return Regex.Replace(s?.NxScrub(stuffToRemove), @"[^.0-9]", "");
+            return s == null ? s : Regex.Replace(s.NxScrub(stuffToRemove), @"[^.0-9]", "");
 
 
         }
@@ -298,9 +298,9 @@ namespace Bradeto.Common.Extensions
                     // case as well.
                     rm.IgnoreCase = true;
 
-                    s2 = rm.GetString(s1, ci);
-                    if (s2 != null)
-                        return s2;
+                    var s3 = rm.GetString(s1, ci);
+                    if (s3 != null)
+                        return s3;
                 }
                 catch (Exception)
                 {
@@ -411,8 +411,13 @@ namespace Bradeto.Common.Extensions
         {
             var startTag = "<" + tag + ">";
             // Returns the text between the first <tag> and the next </tag>.
-            int startIndex = s.IndexOf(startTag) + startTag.Length;
+            int startIndex = s.IndexOf(startTag);
+            if (startIndex < 0)
+                return string.Empty;
+            startIndex += startTag.Length;
             int endIndex = s.IndexOf("</" + tag + ">", startIndex);
+            if (endIndex < 0)
+                return string.Empty;
             return s.Substring(startIndex, endIndex - startIndex);
         }
 
@@ -530,7 +535,7 @@ namespace Bradeto.Common.Extensions
                     HashSet<char> charList = _nxCharListToSet(pattern.Substring(pi, iRightBracket - pi));
                     pi = iRightBracket + 1;
 
-                    if (charList.Contains(s[si]) == isNegative)
+                    if (si >= s.Length || charList.Contains(s[si]) == isNegative)
                         return false;
                     si++;
                 }
@@ -540,7 +545,7 @@ namespace Bradeto.Common.Extensions
                 }
                 else if (pc == '#')
                 {
-                    if (!char.IsDigit(s[si]))
+                    if (si >= s.Length || !char.IsDigit(s[si]))
                         return false;
                     si++;
                 }
@@ -783,7 +788,7 @@ namespace Bradeto.Common.Extensions
             {
                 // Null or empty returns iDefault.
                 if (!string.IsNullOrEmpty(s))
-                    ushort.TryParse(s, out iDefault);
+                    iDefault = ushort.TryParse(s, out var v) ? v : iDefault;
             }
             catch (Exception)
             {
@@ -797,7 +802,7 @@ namespace Bradeto.Common.Extensions
             try
             {
                 if (!string.IsNullOrEmpty(s))
-                    uint.TryParse(s, out iDefault);
+                    iDefault = uint.TryParse(s, out var v) ? v : iDefault;
             }
             catch (Exception)
             {
@@ -811,7 +816,7 @@ namespace Bradeto.Common.Extensions
             try
             {
                 if (!string.IsNullOrEmpty(s))
-                    int.TryParse(s, out iDefault);
+                    iDefault = int.TryParse(s, out var v) ? v : iDefault;
             }
             catch (Exception)
             {
@@ -825,7 +830,7 @@ namespace Bradeto.Common.Extensions
             try
             {
                 if (!string.IsNullOrEmpty(s))
-                    long.TryParse(s, out iDefault);
+                    iDefault = long.TryParse(s, out var v) ? v : iDefault;
             }
             catch (Exception)
             {
@@ -839,7 +844,7 @@ namespace Bradeto.Common.Extensions
             try
             {
                 if (!string.IsNullOrEmpty(s))
-                    decimal.TryParse(s, out iDefault);
+                    iDefault = decimal.TryParse(s, out var v) ? v : iDefault;
             }
             catch (Exception)
             {
