@@ -54,10 +54,9 @@ namespace Bradeto.Common
     };
 
     /// <summary>
-    /// Per-instance lock, but the caches are static, so separate instances do not exclude each
-    /// other.
+    /// Shared lock, since the caches are static and all instances must exclude each other.
     /// </summary>
-    private object _lock = new object();
+    private static object _lock = new object();
 
     /// <summary>
     /// Takes a string representing a vaild dot notated path to a string resource and returns the value.
@@ -81,7 +80,7 @@ namespace Bradeto.Common
       // Result defaults to the input path, which is what an unsupported language returns.
       string result = str;
       //  WARNING: Don't lock unnecessarily, causes performance problems.
-      lock (this._lock)
+      lock (_lock)
       {
         // Null or blank paths are normalized so they can serve as a dictionary key.
         if (string.IsNullOrWhiteSpace(str))
