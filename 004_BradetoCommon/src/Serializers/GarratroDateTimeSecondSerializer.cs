@@ -75,8 +75,13 @@ namespace Bradeto.Common.Serializers
       }
       catch (System.Exception)
       {
-        var d = System.DateTimeOffset.FromUnixTimeMilliseconds(serializer.Deserialize<long>(reader));
-        return d.UtcDateTime;
+        var v = serializer.Deserialize<long>(reader);
+        var ms = (long)(ulong)((ulong)Math.Abs(v)).NxUnixToMilliseconds();
+        var d = System.DateTimeOffset.FromUnixTimeMilliseconds(v < 0 ? -ms : ms);
+        if (typeof(DateTime) == objectType)
+          return d.UtcDateTime;
+
+        return d.ToUnixTimeSeconds();
       }
     }
 
