@@ -52,7 +52,7 @@ namespace Bradeto.Common.Serializers
         if (value.GetType() == typeof(DateTime))
         {
           // DateTime, DateOnly and TimeOnly are written as formatted strings, not numbers.
-          serializer.Serialize(writer, DateTime.Parse(v).ToString(serializer.DateFormatString));
+          serializer.Serialize(writer, ((DateTime)value).ToString(serializer.DateFormatString));
           return;
         }
 
@@ -66,7 +66,7 @@ namespace Bradeto.Common.Serializers
         // Return only a time without date data
         if (value.GetType() == typeof(TimeOnly))
         {
-          serializer.Serialize(writer, (DateTime.Parse(v)).NxTimeOnly().ToString(serializer.DateFormatString));
+          serializer.Serialize(writer, ((TimeOnly)value).ToString("O"));
           return;
         }
 
@@ -156,6 +156,10 @@ namespace Bradeto.Common.Serializers
           var dt = (DateTime)reader.Value;
           if (objectType == typeof(DateTime) || (objectType?.FullName?.NxContains("DateTime") ?? false))
             return dt;
+          else if (objectType == typeof(DateOnly) || (objectType?.FullName?.NxContains("DateOnly") ?? false))
+            return dt.NxDateOnly();
+          else if (objectType == typeof(TimeOnly) || (objectType?.FullName?.NxContains("TimeOnly") ?? false))
+            return dt.NxTimeOnly();
 
           // Convert DateTime to unix datetime, force all invalid dates to unix datetime start
           if (dt < DateTime.UnixEpoch)
@@ -175,6 +179,8 @@ namespace Bradeto.Common.Serializers
           return d1.UtcDateTime;
         else if (objectType == typeof(DateOnly) || (objectType?.FullName?.NxContains("DateOnly") ?? false))
           return d1.UtcDateTime.NxDateOnly();
+        else if (objectType == typeof(TimeOnly) || (objectType?.FullName?.NxContains("TimeOnly") ?? false))
+          return d1.UtcDateTime.NxTimeOnly();
 
         // ...if all else fails, just return the unixDateTime
         //    IE this should be a unix time in milliseconds.
