@@ -63,11 +63,11 @@ namespace Bradeto.Common.Serializers
           // String tokens are parsed as TimeSpan text; numeric targets get milliseconds back.
           if (NumericTypes.Contains(objectType))
           {
-            var t = serializer.Deserialize<TimeSpan>(reader);
+            var t = TimeSpan.Parse((string)reader.Value, System.Globalization.CultureInfo.InvariantCulture);
             return (long)t.TotalMilliseconds;
           }
 
-          return serializer.Deserialize<TimeSpan>(reader);
+          return TimeSpan.Parse((string)reader.Value, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         // Plain numbers are milliseconds.
