@@ -87,11 +87,11 @@ namespace Bradeto.Common
         public static string TLS_DEFAULT_CERTIFICATE_NAME = "TLS_DEFAULT_CERTIFICATE_NAME".NxLoadString();
 
         /// <summary>
-        /// hh is the 12-hour clock with no AM/PM marker, so 09:00 and 21:00 format identically.
+        /// HH is the 24-hour clock, so 09:00 and 21:00 format differently.
         /// </summary>
-        public static string DATEFORMAT_UTC = "yyyy-MMM-dd hh:mm:ss \"GMT\"";
-        public static string DATEFORMAT_LOCAL = "yyyy-MMM-dd hh:mm:ss zzz";
-        public static string DATEFORMAT_LOCAL2 = "yyyy-MMM-dd hh:mm:ss";
+        public static string DATEFORMAT_UTC = "yyyy-MMM-dd HH:mm:ss \"GMT\"";
+        public static string DATEFORMAT_LOCAL = "yyyy-MMM-dd HH:mm:ss zzz";
+        public static string DATEFORMAT_LOCAL2 = "yyyy-MMM-dd HH:mm:ss";
         public static string DATEONLYFORMAT = "MMM dd, yyyy";
 
         public static string DEF_FOLDER_DATABASE = "database";
