@@ -8,6 +8,9 @@ namespace Bradeto.Common
 {
     public static class SrxCopy
     {
+        [ThreadStatic]
+        private static HashSet<object>? xCopyActive;
+
         private static bool IsNullableType(Type type)
         {
             return type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Nullable<>);
@@ -74,7 +77,8 @@ namespace Bradeto.Common
         public static void AppendTo<T1, T2>(T1 src, T2 dst)
         {
             var serializedText = JsonConvert.SerializeObject(src);
-            dst = JsonConvert.DeserializeObject<T2>(serializedText) ?? dst;
+            if (dst == null) return;
+            JsonConvert.PopulateObject(serializedText, dst);
         }
 
         /// <summary>
@@ -90,6 +94,7 @@ namespace Bradeto.Common
 
             foreach (var item in props)
             {
+                if (!item.CanRead || !item.CanWrite || item.GetIndexParameters().Length > 0) continue;
                 var value = item.GetValue(source);
                 item.SetValue(target, value);
             }
@@ -105,6 +110,7 @@ namespace Bradeto.Common
             const BindingFlags copyFlags =
                 BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic |
                 BindingFlags.FlattenHierarchy | BindingFlags.IgnoreCase | BindingFlags.GetProperty;
+            bool entered = false;
 
             try
             {
@@ -114,6 +120,9 @@ namespace Bradeto.Common
                 }
 
                 BindingFlags publicFlags = BindingFlags.Instance | BindingFlags.Public;
+                xCopyActive ??= new HashSet<object>(ReferenceEqualityComparer.Instance);
+                if (!xCopyActive.Add((object)source)) return;
+                entered = true;
                 // Source properties
                 PropertyInfo[] propertiesTarget = source.GetType().GetProperties(publicFlags);
                 // Target properties
@@ -199,7 +208,7 @@ namespace Bradeto.Common
                                 // If is null, instantiate
                                 if ((targetValue != null) && (sourceValue == null))
                                 {
-                                    sourceValue = Activator.CreateInstance(sourceProperty.PropertyType);
+                                    sourceValue = Activator.CreateInstance(sourceProp.PropertyType);
                                     setMethod.Invoke(target, new object?[] { sourceValue });
                                 }
 
@@ -227,6 +236,10 @@ namespace Bradeto.Common
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+            }
+            finally
+            {
+                if (entered) xCopyActive!.Remove((object)source);
             }
         }
 
