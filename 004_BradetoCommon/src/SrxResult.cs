@@ -98,7 +98,7 @@ namespace Bradeto.Common
             this.Result = convertResult.Invoke(result.Result);
         }
 
-        public string ToString()
+        public override string ToString()
         {
             return JsonConvert.SerializeObject(this);
         }
