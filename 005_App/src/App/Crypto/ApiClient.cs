@@ -424,6 +424,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         this.shareSubject._8tc(subject);
         this.shareBody._8tc(body);
         this.ExtractPathSegments(ids, ListSeparator, this.itemIds);
+        this.emails._pDb();
         this.ExtractPathSegments(emailList, ListSeparator, this.emails);
         try {
             this.Execute(OpSendShareWithEmails);
@@ -449,6 +450,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         this.targetId._8tc(folderId);
         this.shareSubject._8tc(subject);
         this.shareBody._8tc(body);
+        this.emails._pDb();
         this.ExtractPathSegments(emailList, ListSeparator, this.emails);
         this.Execute(OpRequestShareWithEmails);
         return this.shareUri._21B();
@@ -500,7 +502,11 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         this.RequireNonEmpty(ids, "Item ids must be set before calling this method.");
         this.ExtractPathSegments(ids, ListSeparator, this.itemIds);
         this.itemId._8tc(parentId);
-        this.Execute(OpBulkDelete);
+        try {
+            this.Execute(OpBulkDelete);
+        } finally {
+            this.itemIds._pDb();
+        }
         return;
     }
 
@@ -586,6 +592,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
       // Any value containing "@" is looked up as an email address. The email is cleared afterwards
       // so a later id lookup does not take the email branch.
       if (idOrEmail.IndexOf('@') == -1) {
+         this.userEmail._4Kc();
          this.userId._8tc(idOrEmail);
       } else {
          this.userEmail._8tc(idOrEmail);
@@ -1366,9 +1373,9 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
 
     protected internal override void OnChunk(ByteBuffer chunk, long totalLength) {
         // The chunk index is the start offset divided by the fragment size, so with a fragment
-        // size of 65536 and StartByte 131072 the index is 2. The cast to int happens before the
-        // division, so offsets above int.MaxValue do not give a correct index.
-        this.chunkIndex=((int)this.StartByte / FragmentSize);
+        // size of 65536 and StartByte 131072 the index is 2. The cast to int happens after the
+        // division, so offsets above int.MaxValue still give a correct index.
+        this.chunkIndex=((int)(this.StartByte / FragmentSize));
         // A chunk is marked last once no more than one fragment remains. With a total of 200000
         // bytes, a fragment size of 65536 and StartByte 196608, 3392 bytes remain, so isLastChunk
         // becomes true. It is never set back to false here; Upload clears it when the upload ends.
