@@ -702,8 +702,17 @@ namespace App.Crypto
 
 		public void CopyTo(XmlNamespaceContext context)
 		{
-			context.CopyPrefixes(elementPrefixes);
-			context.AddMissingUris(elementUris);
+			StringList contextPrefixes = new StringList();
+			context.CopyPrefixes(contextPrefixes);
+			TextBuffer uri = new TextBuffer();
+			for(int i = 0; i < contextPrefixes.GetCount(); i++)
+			{
+				if(elementPrefixes.IndexOf(contextPrefixes.GetItem(i)) == -1 && context.TryGetPrefixUri(contextPrefixes.GetItem(i), uri))
+				{
+					elementPrefixes.Add(contextPrefixes.GetItem(i));
+					elementUris.Add(uri.GetText());
+				}
+			}
 		}
 
 		public bool TryGetElementNamespace(string qk, TextBuffer qv)
@@ -1256,7 +1265,7 @@ namespace App.Crypto
 						return true;
 					}
 				}
-				else
+				else if(state.GetStepNumber() < steps.GetCount())
 				{
 					PathStep step = (PathStep)steps.GetItem(state.GetStepNumber());
 					// On a match of an inner step a new state is pushed for the next step,
@@ -1322,9 +1331,9 @@ namespace App.Crypto
 					state.SetStepNumber(1);
 					added = true;
 				}
-				if(steps.GetCount() > 1)
+				if(added && steps.GetCount() > state.GetStepNumber())
 				{
-					PathStep nextStep = (PathStep)steps.GetItem(1);
+					PathStep nextStep = (PathStep)steps.GetItem(state.GetStepNumber());
 					state.SetExpectedName(nextStep.GetLocalName());
 				}
 				if(added)
