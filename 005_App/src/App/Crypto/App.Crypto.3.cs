@@ -490,6 +490,10 @@ namespace App.Crypto
                         if (field._yVb("A") || field._yVb("AM"))
                         {
                             isAm = true;
+                            if (hour == 12)
+                            {
+                                hour = 0;
+                            }
                             break;
                         }
                         if (!field._yVb("P") && !field._yVb("PM"))
@@ -537,12 +541,12 @@ namespace App.Crypto
                         break;
                     case 'Z':
                         field._8tc(input._m8b(position));
-                        // Entries that hold a blank or a trailing space may match input before the
-                        // intended name does, because the scan stops at the first index that
-                        // matches.
+                        // Blank entries are passed over. Entries that hold a trailing space may
+                        // match input before the intended name does, because the scan stops at the
+                        // first index that matches.
                         for (index = 0; index < 25; index++)
                         {
-                            if (field._Rgb(zoneNames[index]))
+                            if (GetLength(zoneNames[index]) > 0 && field._Rgb(zoneNames[index]))
                             {
                                 // The matched index is turned back into an hour offset by
                                 // subtracting 12; for example, index 7 gives -5.
@@ -623,7 +627,7 @@ namespace App.Crypto
         }
         public System.DateTime ToLocalDateTime()
         {
-            System.DateTime value = new System.DateTime(year, month, day, hour, minute, second, millisecond);
+            System.DateTime value = new System.DateTime(year, month, day, hour, minute, second, millisecond, System.DateTimeKind.Utc);
             System.TimeZoneInfo local = System.TimeZoneInfo.Local;
             // The stored fields are wall-clock time at utcOffset. Subtracting the offset gives
             // UTC, which is then converted to local time.
@@ -874,8 +878,8 @@ namespace App.Crypto
         {
             // While the skip is armed, a chunk starting with bytes 20,0,0,12 is dropped without
             // being passed on. Any chunk clears the flag, so only the first chunk can be skipped.
-            // The chunk needs at least four bytes before this check is reached.
-            if (pendingSkip > 0 && data[0] == 20 && data[1] == 0 && data[2] == 0 && data[3] == 12)
+            // A chunk shorter than four bytes is never skipped.
+            if (pendingSkip > 0 && data.Length >= 4 && data[0] == 20 && data[1] == 0 && data[2] == 0 && data[3] == 12)
             {
                 pendingSkip = 0;
                 return;
