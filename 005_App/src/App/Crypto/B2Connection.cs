@@ -1770,7 +1770,7 @@ namespace App.Crypto
 				}
 				if (ExistsAtSuffix(path.GetString(), "/contentLength"))
 				{
-					part.SetCreatedTime(ReadLong());
+					part.SetSize(ReadLong());
 				}
 				target.Add(part);
 				if (fireEvents)
