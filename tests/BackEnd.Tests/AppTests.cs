@@ -192,8 +192,11 @@ namespace BackEnd.Tests
             try
             {
                 box.LocalFile = local;
+                box.OtherHeaders = "X-Apptests: 1\r\n";
                 box.DownloadFile(fileId);
                 Assert.Equal(text, File.ReadAllText(local));
+                // the user's headers are still set after a download from the start
+                Assert.Equal("X-Apptests: 1\r\n", box.OtherHeaders);
             }
             finally { File.Delete(local); }
         }

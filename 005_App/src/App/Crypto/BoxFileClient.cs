@@ -633,7 +633,7 @@ namespace App.Crypto {
             SendMethodRequest(url.ToText(), 1, "");
 
             AppendPath("/json/expiring_embed_link/url");
-            return GetPath();
+            return GetText();
         }
 
         // Deletes the metadata instance with the given scope and template from the resource.
@@ -1161,12 +1161,12 @@ namespace App.Crypto {
         private void DownloadContent(string e, bool o, long @as) {
             TextBuffer headers = new TextBuffer();
             TextBuffer savedHeaders = new TextBuffer();
+            savedHeaders.Set(GetOtherHeaders());
 
             try {
                 ResumeOrRestart(o);
                 if (StartByte > 0) {
                     headers.Set(GetOtherHeaders());
-                    savedHeaders.Set(GetOtherHeaders());
                     // The Range header is added after any user headers, with a line break inserted
                     // so the two do not run together. The saved headers are put back in the
                     // finally block.
@@ -2010,12 +2010,12 @@ namespace App.Crypto {
                     }
 
                     SetOtherHeaders(commitHeaders.ToText());
-                    SetRequestContentType(JsonMimeType);
 
                     // This replaces the digest text in hashText with the list of uploaded parts.
                     // The digest has already been copied into commitHeaders, so the order of these
                     // steps matters.
                     GetUploadedParts(hashText);
+                    SetRequestContentType(JsonMimeType);
 
                     BeginRoot();
                     bodyWriter.StartObject();
