@@ -121,11 +121,27 @@ namespace App.Crypto {
         }
 
         /// <summary>
-        /// MemberwiseClone copies the field references, so the clone shares the same TextBuffer
-        /// instances as the original and a later SetBucket on either one is seen by both.
+        /// The clone gets its own TextBuffer instances holding copies of the original's values,
+        /// so a later SetBucket on either one is not seen by the other.
         /// </summary>
         public object Clone() {
-            return this.MemberwiseClone();
+            ClientConfig copy = (ClientConfig) this.MemberwiseClone();
+            copy.endpoint = CopyBuffer(this.endpoint);
+            copy.region = CopyBuffer(this.region);
+            copy.bucket = CopyBuffer(this.bucket);
+            copy.objectKey = CopyBuffer(this.objectKey);
+            copy.proxyHost = CopyBuffer(this.proxyHost);
+            copy.proxyUser = CopyBuffer(this.proxyUser);
+            copy.proxyPassword = CopyBuffer(this.proxyPassword);
+            copy.userAgent = CopyBuffer(this.userAgent);
+            copy.sessionToken = CopyBuffer(this.sessionToken);
+            return copy;
+        }
+
+        private static TextBuffer CopyBuffer(TextBuffer source) {
+            TextBuffer copy = new TextBuffer();
+            copy.SetValue(source.GetValue());
+            return copy;
         }
     }
 }
