@@ -269,6 +269,7 @@ namespace App.Crypto {
             SetHomePhone(other.GetHomePhone());
             SetWorkPhone(other.GetWorkPhone());
             SetMobilePhone(other.GetMobilePhone());
+            SetFaxNumber(other.GetFaxNumber());
             SetStampValue(other.GetStampValue());
             SetWebsiteUrl(other.GetWebsiteUrl());
             SetIsBlocked(other.GetIsBlocked());
