@@ -560,13 +560,26 @@ namespace App.Crypto
 
     {
       byte[] bytes = ByteArrayHelper._epA(text);
-      TransformBase64(bytes, 0, bytes.Length, 14, output);
+      DecodeWithFormat(bytes, 0, bytes.Length, 14, output);
     }
     
 
     public static void DecodeBase64UrlBytes(byte[] data, int offset, int length, TextBuffer output)
     {
-      TransformBase64(data, offset, length, 14, output);
+      DecodeWithFormat(data, offset, length, 14, output);
+    }
+
+    private static void DecodeWithFormat(byte[] data, int offset, int length, int format, TextBuffer output)
+    {
+      Md5Hasher codec = new Md5Hasher(null, new Object());
+      codec._mGb(data, offset, length);
+      codec._asB(format);
+      try {
+        codec._gtb();
+      }
+      catch (EngineException) {
+      }
+      output._ZXB(codec._pHb());
     }
     
 
@@ -588,7 +601,7 @@ namespace App.Crypto
 
       byte[] bytes = ByteArrayHelper._epA(text);
 
-      TransformBase64(bytes, 0, bytes.Length, 1, output);
+      DecodeWithFormat(bytes, 0, bytes.Length, 1, output);
 
     }
 
