@@ -241,6 +241,9 @@ namespace App.Crypto {
             if (includePrivate) {
                 this.SetXBytes(parameters.X);
             }
+            else {
+                this.x.Clear();
+            }
 
             CryptoHelper.TrimLeadingZeros(this.p);
             CryptoHelper.TrimLeadingZeros(this.q);
