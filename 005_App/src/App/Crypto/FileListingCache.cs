@@ -113,7 +113,7 @@ namespace App.Crypto {
 						}
 						// The failure is raised only after the last page, because a match found
 						// earlier breaks the inner loop and the next page is not fetched.
-						if (this.GetLength(this.GetNextMarker()) <= 0) {
+						if (flag || this.GetLength(this.GetNextMarker()) <= 0) {
 							if (flag) {
 								break;
 							}
