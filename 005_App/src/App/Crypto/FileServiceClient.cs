@@ -837,7 +837,9 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
             // and gets no size.
             resourceType = (this._fEA("" + "File", this.GetElementName()) == 0) ? 0 : 1;
             path._8tc(directory);
-            path._HGC('/');
+            if (!path._ElA("" + "/")) {
+                path._HGC('/');
+            }
             this.SelectIndexedPath("" + "/EnumerationResults/Entries", i, "" + "/Name");
             path._e2A(this.GetText());
             NativeFileResource resource = new NativeFileResource();
