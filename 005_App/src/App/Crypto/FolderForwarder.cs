@@ -29,8 +29,8 @@ namespace App.Crypto {
 		{
 			if (sink != null)
 			{
-				// modifiedTime is numeric, so the provider turns it into text before reporting.
-				sink.ReportDirListing(name, resourceType == 1, size, provider.FormatTimestamp(modifiedTime), "");
+				// modifiedTime is numeric, so it is turned into text before reporting, by the provider when one is set.
+				sink.ReportDirListing(name, resourceType == 1, size, provider != null ? provider.FormatTimestamp(modifiedTime) : modifiedTime.ToString(), "");
 			}
 		}
 	}
