@@ -59,6 +59,8 @@ namespace App.Crypto
 		private int partSizeMb = 0;
 
 		private long archiveSize = 0;
+		private long pendingPartSize = 0;
+		private TextBuffer pendingPartHash = new TextBuffer();
 
 		private bool useHttps    = false;
 
@@ -714,6 +716,13 @@ namespace App.Crypto
 			ExecuteRequest();
 		}
 
+		private string EscapeJsonText(string value) {
+			if(value == null) {
+				return "";
+			}
+			return value.Replace("\\", "\\\\").Replace("\"", "\\\"");
+		}
+
 		private string EncodePathPart(string value) {
 			ScratchBuffer.Clear();
 			RequestSigner.UrlEncode(value, ScratchBuffer);
@@ -1123,6 +1132,7 @@ namespace App.Crypto
 			int count = CountChildren(path);
 			for(int i = 1; i <= count; i++) {
 				itemPath.SetText(path);
+				itemPath.AppendChar('/');
 				itemPath.AppendChar('[');
 				itemPath.AppendInt(i);
 				itemPath.AppendChar(']');
@@ -1186,8 +1196,8 @@ namespace App.Crypto
 			ReadValue("/json/VaultARN", vaultArn);
 
 			// The listed part size replaces the configured PartSize, so later part uploads use the
-			// upload's own size. int parsing limits this to sizes that fit in int.
-			partSizeMb = partSize.ToInt() / 1024 / 1024;
+			// upload's own size.
+			partSizeMb = (int) (partSize.ToLong() / 1024 / 1024);
 
 			int count = CountChildren("/json/Parts");
 			for(int i = 0; i < count; i++) {
@@ -1319,7 +1329,7 @@ namespace App.Crypto
 			else if(operation == OpInitiateUpload) {
 				// The part size is sent in bytes, as partSizeMb * 1024 * 1024. Example: 4 gives
 				// 4194304.
-				text.AppendInt(partSizeMb * 1024 * 1024);
+				text.AppendLong((long)partSizeMb * 1024 * 1024);
 				SetRequestHeader("x-amz-archive-description", archiveDescription.GetText());
 				SetRequestHeader("x-amz-part-size", text.GetText());
 			} 
@@ -1465,9 +1475,9 @@ namespace App.Crypto
 					content.Append("{\r\n");
 					content.Append("\"Type\":\"archive-retrieval\",\r\n");
 					content.Append("\"ArchiveId\":\"");
-					content.Append(archiveId.GetText());
+					content.Append(EscapeJsonText(archiveId.GetText()));
 					content.Append("\",\r\n\"Description\":\"");
-					content.Append(jobDescription.GetText());
+					content.Append(EscapeJsonText(jobDescription.GetText()));
 					content.Append("\",\r\n");
 					if(retrievalByteRange.Length() > 0) {
 						content.Append("\"RetrievalByteRange\":\"");
@@ -1482,7 +1492,7 @@ namespace App.Crypto
 					content.Append("{\r\n");
 					content.Append("\"Type\":\"inventory-retrieval\",\r\n");
 					content.Append("\"Description\":\"");
-					content.Append(jobDescription.GetText());
+					content.Append(EscapeJsonText(jobDescription.GetText()));
 					content.Append("\",\r\n\"Format\":\"");
 					content.Append(GetInventoryFormatText());
 					content.Append("\",\r\n\"SNSTopic\":\"");
@@ -1492,21 +1502,21 @@ namespace App.Crypto
 				break;
 			case OpUploadPart:
 				LoadUploadData(content);
-				// Both the part size and the range start are computed in int before being widened
-				// to long. Example: with partSizeMb 1 and part 2, rangeStart is 2097152 and a
+				// Both the part size and the range start are computed in long. Example: with
+				// partSizeMb 1 and part 2, rangeStart is 2097152 and a
 				// 1048576-byte body ends at 3145727. partNumber is used as a zero-based index
 				// here.
-				long partSize = partSizeMb * 1024 * 1024;
+				long partSize = (long)partSizeMb * 1024 * 1024;
 				long rangeStart = partNumber * partSize;
 				long rangeEnd = content.Length() + rangeStart - 1;
-				// Added on every part so the completion header carries the total size.
-				// InitiateMultipartUpload resets it, and so does CollectPartHashes.
-				archiveSize += content.Length();
+				// Added to archiveSize once the part is sent, so the completion header carries the
+				// total size. InitiateMultipartUpload resets it, and so does CollectPartHashes.
+				pendingPartSize = content.Length();
 
-				// The raw hash is kept for the archive tree hash; only the hex form goes into the
-				// header.
+				// The raw hash is kept for the archive tree hash once the part is sent; only the
+				// hex form goes into the header.
 				ComputeTreeHash(content, partHash, false);
-				partHashes.AddRange(partHash.GetText(), partHash.Length());
+				pendingPartHash.SetRange(partHash.GetText(), partHash.Length());
 				RequestSigner.ToHex(partHash, hash);
 				SetRequestHeader("x-amz-sha256-tree-hash", hash.GetText());
 
@@ -1856,6 +1866,8 @@ namespace App.Crypto
 			case OpUploadPart:
 				// header contains the file tree hash
 				treeHash.SetText(FindHeaderValue("x-amz-sha256-tree-hash"));
+				archiveSize += pendingPartSize;
+				partHashes.AddRange(pendingPartHash.GetText(), pendingPartHash.Length());
 				break;
 			}
 		}
