@@ -181,6 +181,7 @@ namespace App.Crypto {
 				this.ResolveId(path, id, false);
 			}
 			catch (EngineException) {
+				id.Clear();
 			}
 			return id.Length() > 0;
 		}
