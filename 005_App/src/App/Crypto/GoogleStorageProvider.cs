@@ -115,11 +115,17 @@ namespace App.Crypto {
 			TransferSession.SplitLastSegment(path, bucket, objectName, true);
 			this.ApplyBucket(bucket);
 			if (objectName.Length() == 0) {
-				// Only one listing page is fetched here before the objects are deleted and then
-				// the bucket.
-				this.ListObjects();
-				for (int i = 0; i < this.GetTransferOptions().Size(); i++) {
-					this.DeleteObject(((FragmentState)this.GetTransferOptions().ItemAt(i)).GetName());
+				// Every listing page is fetched and its objects deleted before the bucket is deleted.
+				try {
+					do {
+						this.ListObjects();
+						for (int i = 0; i < this.GetTransferOptions().Size(); i++) {
+							this.DeleteObject(((FragmentState)this.GetTransferOptions().ItemAt(i)).GetName());
+						}
+					} while (this.GetLength(this.GetObjectMarker()) > 0);
+				}
+				finally {
+					this.SetMarker("");
 				}
 				this.DeleteBucket();
 				return;
