@@ -120,10 +120,17 @@ namespace App.Crypto {
 			TransferSession.SplitLastSegment(path, bucket, objectName, true);
 			this.ApplyBucket(bucket);
 			if (objectName.Length() == 0) {
-				// Deletes only what one listing page returns before removing the bucket.
-				this.ListObjects();
-				for (int i = 0; i < this.GetTransferOptions().Size(); i++) {
-					this.DeleteObject(((FragmentState)this.GetTransferOptions().ItemAt(i)).GetName());
+				// Deletes what every listing page returns before removing the bucket.
+				try {
+					do {
+						this.ListObjects();
+						for (int i = 0; i < this.GetTransferOptions().Size(); i++) {
+							this.DeleteObject(((FragmentState)this.GetTransferOptions().ItemAt(i)).GetName());
+						}
+					} while (this.GetLength(this.GetObjectMarker()) > 0);
+				}
+				finally {
+					this.SetMarker("");
 				}
 				this.DeleteBucket();
 				return;
