@@ -60,7 +60,7 @@ namespace App.Crypto
 			}
 
 			/** Id **/
-			ReadAttributeText(navigator, (FormatTwo("{0}{1}", basePath, "/KeyInfo")), "id", KeyInfoId);
+			ReadAttributeText(navigator, (FormatTwo("{0}{1}", basePath, "/KeyInfo")), "Id", KeyInfoId);
 
 			/** KeyName **/
 			ReadAttributeValue(navigator, (FormatTwo("{0}{1}", basePath, "/KeyInfo/KeyName")), KeyName);
