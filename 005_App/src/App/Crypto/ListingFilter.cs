@@ -137,12 +137,26 @@ namespace App.Crypto {
 		}
 
 		/// <summary>
-		/// The copy shares the TextBuffer objects with this instance, so changing a filter's text
-		/// on one changes it on both.
+		/// The copy has its own TextBuffer objects, so changing a filter's text
+		/// on one does not change the other.
 		/// </summary>
 		virtual public System.Object Clone()
 		{
-			return MemberwiseClone();
+			ListingFilter copy = (ListingFilter) MemberwiseClone();
+			copy.secondaryFilter = CopyBuffer(secondaryFilter);
+			copy.tertiaryFilter = CopyBuffer(tertiaryFilter);
+			copy.parentFilter = CopyBuffer(parentFilter);
+			copy.primaryFilter = CopyBuffer(primaryFilter);
+			copy.ownerFilter = CopyBuffer(ownerFilter);
+			copy.suffixFilter = CopyBuffer(suffixFilter);
+			return copy;
+		}
+
+		private static TextBuffer CopyBuffer(TextBuffer source)
+		{
+			TextBuffer copy = new TextBuffer();
+			copy.SetValue(source.GetValue());
+			return copy;
 		}
 }
 }
