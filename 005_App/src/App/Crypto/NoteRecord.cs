@@ -69,10 +69,17 @@ namespace App.Crypto {
         }
 
         /// <summary>
-        /// This is a shallow MemberwiseClone, so the TextBuffer fields are copied by reference.
+        /// This is a MemberwiseClone whose TextBuffer fields are replaced by new buffers holding the same text.
         /// </summary>
         public virtual object Clone() {
-            return MemberwiseClone();
+            NoteRecord copy = (NoteRecord)MemberwiseClone();
+            copy._subjectText = new TextBuffer();
+            copy._subjectText._8tc(_subjectText._21B());
+            copy._contentText = new TextBuffer();
+            copy._contentText._8tc(_contentText._21B());
+            copy._signatureText = new TextBuffer();
+            copy._signatureText._8tc(_signatureText._21B());
+            return copy;
         }
     }
 
