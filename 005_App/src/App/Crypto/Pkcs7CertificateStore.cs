@@ -132,9 +132,9 @@ namespace App.Crypto
                 current = issuer;
                 chain.Insert(current, 0);
             }
-            // Moves back to the chain's head so the forward walk starts at the topmost issuer
-            // found.
-            current = (CertEntry)chain.Get(0);
+            // Moves to the chain's tail so the forward walk starts at the first entry taken from
+            // the list.
+            current = (CertEntry)chain.Get(chain.Count() - 1);
             while (true)
             {
                 CertEntry issued = FindLinked(current, list, false);
@@ -218,6 +218,7 @@ namespace App.Crypto
                 if (ByteArrayHelper.BytesEqual(encoded, GetEncoded(candidate.Certificate)))
                 {
                     found = candidate;
+                    break;
                 }
             }
             info = new CertInfo();
@@ -315,8 +316,8 @@ namespace App.Crypto
                     issuers[i] = GetIssuer(((CertEntry)CertificateList.Get(i)).Certificate);
                     subjects[i] = PkcsHandlerBase.GetSubject(((CertEntry)CertificateList.Get(i)).Certificate);
                 }
-                // Names are compared exactly. The first entry that has an issuer in the list and
-                // issued none of the others is returned.
+                // Names are compared exactly. The first entry that has no issuer in the list and
+                // issued one of the others is returned.
                 for (int i = 0; i < CertificateList.Count(); i++)
                 {
                     bool hasIssuer = false;
@@ -335,7 +336,7 @@ namespace App.Crypto
                             }
                         }
                     }
-                    if (hasIssuer && !isIssuer)
+                    if (!hasIssuer && isIssuer)
                     {
                         return GetEncoded(((CertEntry)CertificateList.Get(i)).Certificate);
                     }
