@@ -192,12 +192,31 @@ namespace App.Crypto {
         }
 
         /// <summary>
-        /// MemberwiseClone is shallow, so each TextBuffer reference is copied as-is rather than
-        /// rebuilt through _8tc. Unlike OrderRecord.Clone, this does not produce fresh buffers, and
-        /// the clone and the original can end up sharing text state.
+        /// MemberwiseClone is shallow, so each TextBuffer is then replaced by a fresh buffer
+        /// rebuilt through _8tc. Like OrderRecord.Clone, this produces fresh buffers, so the
+        /// clone and the original do not share text state.
         /// </summary>
         public virtual object Clone() {
-            return MemberwiseClone();
+            ProfileRecord copy = (ProfileRecord)MemberwiseClone();
+            copy._name = CopyBuffer(_name);
+            copy._email = CopyBuffer(_email);
+            copy._phone = CopyBuffer(_phone);
+            copy._address = CopyBuffer(_address);
+            copy._city = CopyBuffer(_city);
+            copy._region = CopyBuffer(_region);
+            copy._postal = CopyBuffer(_postal);
+            copy._country = CopyBuffer(_country);
+            copy._title = CopyBuffer(_title);
+            copy._note = CopyBuffer(_note);
+            copy._tag = CopyBuffer(_tag);
+            copy._url = CopyBuffer(_url);
+            return copy;
+        }
+
+        private static TextBuffer CopyBuffer(TextBuffer source) {
+            TextBuffer buffer = new TextBuffer();
+            buffer._8tc(source._21B());
+            return buffer;
         }
     }
 
