@@ -32,7 +32,7 @@ namespace App.Crypto {
 		public void FireResourceList(System.String id, System.String name, System.String description, int resourceType, System.String createdTime, System.String modifiedTime, long size, System.String versionId, System.String eTag, System.String hash, bool trashed, System.String sharedLink)
 		{
 			// No listing events are forwarded while the cache is refreshing.
-			if (sink != null && !provider.IsRefreshing)
+			if (sink != null && (provider == null || !provider.IsRefreshing))
 			{
 				sink.ReportDirListing(name, resourceType == 1, size, modifiedTime, "");
 			}
