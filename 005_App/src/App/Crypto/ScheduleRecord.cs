@@ -97,11 +97,18 @@ namespace App.Crypto {
         }
 
         /// <summary>
-        /// This is a shallow copy, so the header, body and footer buffers are the same references
-        /// in the clone.
+        /// The header, body and footer buffers are copied, so the clone does not share them
+        /// with this record.
         /// </summary>
         public virtual object Clone() {
-            return MemberwiseClone();
+            ScheduleRecord copy = (ScheduleRecord)MemberwiseClone();
+            copy._headerText = new TextBuffer();
+            copy._headerText._8tc(_headerText._21B());
+            copy._bodyText = new TextBuffer();
+            copy._bodyText._8tc(_bodyText._21B());
+            copy._footerText = new TextBuffer();
+            copy._footerText._8tc(_footerText._21B());
+            return copy;
         }
     }
 
