@@ -27,7 +27,7 @@ namespace App.Crypto {
 
 		public void FireResourceList(System.String name, System.String path, System.String share, int resourceType, System.String modifiedTime, long size, System.String eTag)
 		{
-			if (sink != null && !provider.IsProbing)
+			if (sink != null && (provider == null || !provider.IsProbing))
 			{
 				sink.ReportDirListing(name, resourceType == 1, size, "", "");
 			}
@@ -35,7 +35,7 @@ namespace App.Crypto {
 
 		public void FireShareList(System.String name, System.String modifiedTime, System.String eTag, int quota)
 		{
-			if (sink != null && !provider.IsProbing)
+			if (sink != null && (provider == null || !provider.IsProbing))
 			{
 				// Shares are always reported as folders with no size or time.
 				sink.ReportDirListing(name, true, 0, "", "");
