@@ -201,7 +201,7 @@ namespace App.Crypto {
 							byte[] imageData = GetImage(i).GetPayload();
 							if(imageData != null && imageData.Length > 0) {
 								body._2tB(partIndex, ((EncodedText)_images._B6(i)).GetPayload());
-								body._TrB(partIndex, "image/bmp");
+								body._TrB(partIndex, ((MimeResource)_images._B6(i)).GetContentType());
 							} else {
 								EnsureFileExists(imagePath);
 								body._O0A(partIndex, imagePath);
@@ -464,7 +464,7 @@ namespace App.Crypto {
 						reader = BlockCopier._hvc(_sourceStream, EncodingHelper._lqb());
 					}
 				    while((count = reader.Read(buffer, 0, buffer.Length)) > 0) {
-						if (_htmlPassThrough) {
+						if (!_htmlPassThrough) {
 							_parser._eHB(buffer, 0, count);
 						} else {
 							_htmlText._E8B(buffer, 0, count);
@@ -477,7 +477,7 @@ namespace App.Crypto {
 						fileStream = SharedCore.StreamAdapter._w8b(new SharedCore.CachedStreamSource(SharedCore.StreamAdapter._jhc(new SharedCore.FileDataSource(_sourceFilePath))));
 						reader = BlockCopier._hvc(fileStream, EncodingHelper._lqb());
 						while((count = reader.Read(buffer, 0, buffer.Length)) > 0) {
-							if (_htmlPassThrough) {
+							if (!_htmlPassThrough) {
 								_parser._eHB(buffer, 0, count);
 							} else {
 								_htmlText._E8B(buffer, 0, count);
@@ -511,7 +511,7 @@ namespace App.Crypto {
 			return _images;
 		}
 		public string GetPlainText() {
-			return _htmlText._iuB();
+			return _plainText._iuB();
 		}
 		public void SetSourceHtml(string html) {
 			_sourceHtml = html;
