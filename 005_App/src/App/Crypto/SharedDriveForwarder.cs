@@ -35,7 +35,7 @@ namespace App.Crypto {
 
 		public void FireResourceList(System.String id, System.String name, System.String extension, System.String description, int resourceType, System.String sharedDriveId, System.String createdTime, System.String modifiedTime, long size, bool trashed)
 		{
-			if (sink != null && !provider.IsRefreshing)
+			if (sink != null && provider != null && !provider.IsRefreshing)
 			{
 				// Reads the normalized name of the last entry in the provider's resource list. For
 				// example, with 5 resources it reads "NormalizedFileName[4]", so this relies on
