@@ -68,7 +68,7 @@ namespace App.Crypto
 			navigator.LoadXml(SignatureXml.GetText());
 
 			/** ID **/
-			ReadAttributeText(navigator, "/Signature", "id", SignatureId);
+			ReadAttributeText(navigator, "/Signature", "Id", SignatureId);
 
 			/** CanonicalizationMethod **/
 			ReadAttributeText(navigator, "/Signature/SignedInfo/CanonicalizationMethod", "Algorithm", CanonicalizationMethod);
