@@ -843,7 +843,11 @@ namespace App.Crypto {
 				int remaining = size;
 				while (remaining > 0) {
 					try {
-						remaining -= source.Read(chunk.GetBuffer(), size - remaining, remaining);
+						int read = source.Read(chunk.GetBuffer(), size - remaining, remaining);
+						if (read <= 0) {
+							throw new System.IO.EndOfStreamException("Unexpected end of data.");
+						}
+						remaining -= read;
 					} catch (System.IO.IOException ex) {
 						chunk.Clear();
 						if (fromFile) {
