@@ -204,7 +204,7 @@ namespace App.Crypto
           rootPath._x0(0, rootPath._12() - 1);
 
         if (!rootPath._KO(ApiPathPrefix))
-          rootPath._e2A(ApiPathPrefix);
+          rootPath._8tc(ApiPathPrefix + rootPath._21B());
       }
     }
 
