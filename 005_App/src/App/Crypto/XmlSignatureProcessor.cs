@@ -21,6 +21,7 @@ namespace App.Crypto
     private int state;
     private int signatureRelationship;
     private CertificateData signerCertificate;
+    private bool signerFromKeyInfo;
     private CertificateData certificate;
     private bool pending;
     private SignatureListener listener;
@@ -62,6 +63,7 @@ namespace App.Crypto
     public void SetSignerInfo(CertificateData value)
     {
       signerCertificate = value;
+      signerFromKeyInfo = false;
     }
 
 
@@ -556,11 +558,12 @@ namespace App.Crypto
 
       int rangeEnd = GetCursorLength();
 
-      // A caller-supplied signer certificate is used unless KeyInfo itself carries certificate
-      // data, in which case the parsed certificate replaces it.
-      if (signerCertificate == null) {
+      // A caller-supplied signer certificate holding key material is used. Otherwise certificate
+      // data carried by KeyInfo is used for this signature only.
+      if (signerCertificate == null || signerFromKeyInfo) {
 
         signerCertificate = new CertificateData();
+        signerFromKeyInfo = false;
 
       }
 
@@ -578,8 +581,9 @@ namespace App.Crypto
 
       RecordStep(30, 0);
 
-      if (signature.KeyInfo._r7) {
+      if (signature.KeyInfo._r7 && ! HasAnyAlgorithmInfo(signerCertificate)) {
         signerCertificate = keyCertificate;
+        signerFromKeyInfo = true;
 
       }
 
