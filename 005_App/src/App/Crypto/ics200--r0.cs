@@ -544,7 +544,7 @@ namespace App.Crypto {
 		totalBytes = processedBytes = 0L;
 		// Refuses to overwrite an existing output file unless overwriting is allowed. This check
 		// only runs when no output stream was given.
-		if (outputStream == null && outputPath._12() > 0 && !allowOverwrite && App.Crypto.CryptoHelper.IsSupportedAlgorithm(outputPath._21B())) {
+		if (outputStream == null && outputPath._12() > 0 && !allowOverwrite && File.Exists(outputPath._21B())) {
 			throw new App.Crypto.EngineException(111, "OutputFile already exists and Overwrite is False.");
 		}
 		closeInput = closeOutput = false;
