@@ -450,7 +450,9 @@ namespace App.Crypto {
 							} 
 							 matched.AddInt(i);
 							if (IsExclusiveCanonicalization()) {
-								 usage.MarkNamespaceUsed(name.GetText());
+								if (usage  !=  null) {
+									 usage.MarkNamespaceUsed(name.GetText());
+								} 
 								 // Clears later usage records that rely on the same binding, so
 								 // descendants do not declare it again.
 								 ReleaseNamespace(name.GetText(), uri.GetText());
@@ -653,9 +655,8 @@ namespace App.Crypto {
 			 output.Append(">");
 		}
 		private  bool IsControlChar( char c){
-			int value = c & 255;
-			// Only the low byte is tested, so a character whose low byte is 0 to 31 or 127 also
-			// counts as a control character.
+			int value = c;
+			// Characters 0 to 31 and 127 count as control characters.
 			return value  ==  127 || (value >= 0 && value <= 31);
 		}
 		/// <summary>
