@@ -83,7 +83,7 @@ namespace App.Crypto {
             }
             return new BigNumberValue(new byte[1]) {
                 _dXc = words,
-                _B1 = value.IsPositive ? 1 : 0
+                _B1 = value.IsPositive ? 1 : -1
             };
         }
         /// <summary>
@@ -281,8 +281,7 @@ namespace App.Crypto {
             }
         }
         /// <summary>
-        /// Shifts right in place. A word shift larger than Length gives zero, but one exactly equal
-        /// to Length falls through to the loops below.
+        /// Shifts right in place. A word shift equal to or larger than Length gives zero.
         /// </summary>
         public static void ShiftRight(BigUInt value, int bits) {
             if (bits == 0) {
@@ -293,7 +292,7 @@ namespace App.Crypto {
             }
             int wordShift = bits >> 5;
             int bitShift = bits & 31;
-            if (wordShift > value.Length) {
+            if (wordShift >= value.Length) {
                 value.Length = 1;
                 value.Digits[0] = 0u;
                 return;
