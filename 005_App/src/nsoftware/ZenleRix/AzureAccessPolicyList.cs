@@ -62,9 +62,8 @@ namespace nsoftware.ZenleRix
     {
       if (this.readOnly)
         throw new System.NotSupportedException("Operation prohibited: list is read-only.");
-      // Tests the wrapped value against stored native items while removal uses the unwrapped one,
-      // so the result may not match whether anything was removed.
-      bool exists = m_List.Contains(value);
+      // Tests the unwrapped value against stored native items, the same value used for removal.
+      bool exists = m_List.Contains(UnwrapHelper(value));
       m_List.Remove(UnwrapHelper(value));
       return exists;
     }
@@ -269,7 +268,7 @@ namespace nsoftware.ZenleRix
     {
       ObjectList nl = new ObjectList();
       for (int i = 0; i < this.Count; ++i)
-        nl.Add(((AzureAccessPolicy)this[i]).Clone());
+        nl.Add(UnwrapHelper(((AzureAccessPolicy)this[i]).Clone()));
       return new AzureAccessPolicyList(nl, this.readOnly);
     }
   }
