@@ -61,9 +61,9 @@ namespace nsoftware.ZenleRix
     {
       if (this.readOnly)
         throw new System.NotSupportedException("Operation prohibited: list is read-only.");
-      // Compares the wrapped value with stored native items while removal uses the unwrapped one,
-      // so the returned flag may not reflect an actual removal.
-      bool exists = m_List.Contains(value);
+      // Checks presence with the same unwrapped value that removal uses, so the returned flag
+      // reflects an actual removal.
+      bool exists = m_List.Contains(UnwrapHelper(value));
       m_List.Remove(UnwrapHelper(value));
       return exists;
     }
@@ -267,7 +267,7 @@ namespace nsoftware.ZenleRix
     {
       ObjectList nl = new ObjectList();
       for (int i = 0; i < this.Count; ++i)
-        nl.Add(((AzureBlobBlob)this[i]).Clone());
+        nl.Add(UnwrapHelper(((AzureBlobBlob)this[i]).Clone()));
       return new AzureBlobBlobList(nl, this.readOnly);
     }
   }
