@@ -352,10 +352,10 @@ public sealed class BoxResourceList : System.ICloneable, System.Collections.Gene
     // carried over to the copy.
     SharedCore.ObjectList al = new SharedCore.ObjectList();
     for (int i = 0; i < Count; i++) {
-      // this[i] wraps before cloning, so the clone holds wrapped objects. Later reads are
-      // unaffected because Wrap passes BoxResource instances through. A null item would throw
+      // this[i] wraps before cloning, and each clone is unwrapped again so the new inner list
+      // holds only the unwrapped form, like this one. A null item would throw
       // here.
-      al.Add(this[i].Clone());
+      al.Add(UnwrapHelper(this[i].Clone()));
     }
     return new BoxResourceList(al, readOnly);
   }
