@@ -344,9 +344,9 @@ public sealed class CSDirEntryList : System.ICloneable, System.Collections.Gener
     // Performs a deep copy: each item is cloned, and the copy keeps the same read-only flag.
     SharedCore.ObjectList al = new SharedCore.ObjectList();
     for (int i = 0; i < Count; i++) {
-      // The clone stores wrapped entries rather than raw PartInfo2 objects. Reads still work
-      // because Wrap passes them through. A null item throws here.
-      al.Add(this[i].Clone());
+      // The clone stores unwrapped PartInfo2 objects, like the original list. A null item throws
+      // here.
+      al.Add(UnwrapHelper(this[i].Clone()));
     }
     return new CSDirEntryList(al, readOnly);
   }
