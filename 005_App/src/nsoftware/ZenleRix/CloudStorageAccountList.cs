@@ -345,9 +345,9 @@ public sealed class CloudStorageAccountList : System.ICloneable, System.Collecti
     // Performs a deep copy: each item is cloned, and the copy keeps the same read-only flag.
     SharedCore.ObjectList al = new SharedCore.ObjectList();
     for (int i = 0; i < Count; i++) {
-      // The clone stores wrapped objects rather than raw configs. Reads still work because Wrap
-      // passes them through. A null item throws here.
-      al.Add(this[i].Clone());
+      // The clone stores the unwrapped form of each cloned account, like the original list. A
+      // null item throws here.
+      al.Add(UnwrapHelper(this[i].Clone()));
     }
     return new CloudStorageAccountList(al, readOnly);
   }
