@@ -64,9 +64,9 @@ namespace nsoftware.ZenleRix
     {
       if (this.readOnly)
         throw new System.NotSupportedException("Operation prohibited: list is read-only.");
-      // This tests the wrapped value against stored items, while the removal below uses the
-      // unwrapped one, so the returned flag can differ from whether an item was actually removed.
-      bool exists = m_List.Contains(value);
+      // This tests the unwrapped value against stored items, as the removal below does, so the
+      // returned flag reports whether an item was actually removed.
+      bool exists = m_List.Contains(UnwrapHelper(value));
       m_List.Remove(UnwrapHelper(value));
       return exists;
     }
@@ -272,7 +272,7 @@ namespace nsoftware.ZenleRix
     {
       ObjectList nl = new ObjectList();
       for (int i = 0; i < this.Count; ++i)
-        nl.Add(((QueryParam)this[i]).Clone());
+        nl.Add(UnwrapHelper(((QueryParam)this[i]).Clone()));
       return new QueryParamList(nl, this.readOnly);
     }
   }
