@@ -215,7 +215,7 @@ namespace nsoftware.ZenleRix {
             // flag, so cloning a read-only list yields a read-only list.
             ObjectList fieldOutCopy = new ObjectList();
             for (int ii = 0; ii < Count; ii++) {
-                fieldOutCopy.Add(((AzureRange)(this[ii])).Clone());
+                fieldOutCopy.Add(UnwrapHelper(((AzureRange)(this[ii])).Clone()));
             }
             return new AzureRangeList(fieldOutCopy, readOnly);
         }
