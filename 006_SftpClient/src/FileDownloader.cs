@@ -186,6 +186,8 @@ namespace SftpClient
                             freeSpace = freeBlocks * blockSize;
                             totalSpace = totalBlocks * blockSize;
 
+                            state.RemoveRequestId();
+                            state.DequeuePacket();
                             state.RequestCounter = 11;
                             step = 11;
                         }
@@ -254,6 +256,7 @@ namespace SftpClient
 
                             freeSpace = freeBytes > 0 ? freeBytes : freeAvailable;
                             totalSpace = totalBytes > 0 ? totalBytes : totalAvailable;
+                            state.LastException = null;
                         }
                         catch (SftpException ex)
                         {
