@@ -38,7 +38,7 @@ namespace SftpClient
 			int offset = buffer.GetSendableLength(data.Length, maxPacketSize);
 			await SendChannelDataAsync(buffer, data, 0, offset);
 			if (offset < data.Length)
-				buffer.StorePending(buffer.GetPendingData(), offset, data.Length - offset);
+				buffer.StorePending(data, offset, data.Length - offset);
 		}
 
 		private async Task FlushPacketAsync(PacketBuffer packet)
@@ -60,7 +60,7 @@ namespace SftpClient
 			// The lock is released before every wait and taken again after, so other tasks can
 			// clear isSending or finish key exchange while this one yields.
 			await sendLock.WaitAsync();
-			if (isSending)
+			while (isSending)
 			{
 				sendLock.Release();
 				while (isSending)
@@ -71,7 +71,7 @@ namespace SftpClient
 			}
 			if (!isHandshake)
 			{
-				if (!IsKeyExchangeComplete() || rekeyPending)
+				while (!IsKeyExchangeComplete() || rekeyPending || isSending)
 				{
 					sendLock.Release();
 					while (!IsKeyExchangeComplete() || rekeyPending)
@@ -84,6 +84,10 @@ namespace SftpClient
 							OnConnectionLost();
 							return;
 						}
+					}
+					while (isSending)
+					{
+						await DoEventsAsync();
 					}
 					await sendLock.WaitAsync();
 				}
