@@ -328,7 +328,7 @@ namespace SftpClient {
 				}
 				ChannelDictionary.p(((GlobalSettings)this.Session).Y);
 				if (this.Session.eje.Count > 0 && this.Session.elm.Equals("zlib@openssh.com") && KeyExchangeAlgorithm.qj(this.packet) == 52) {
-					if (this.remaining > 0) this.Session.emy.l(this.Buffer, this.offset, this.Buffer.Length);
+					if (this.remaining > 0) this.Session.emy.l(this.Buffer, this.offset, this.remaining);
 					TaskAwaiter flushAwaiter = this.Session.WA(false).GetAwaiter();
 					if (!flushAwaiter.IsCompleted) {
 						this.State = 1;
