@@ -612,7 +612,7 @@ private async System.Threading.Tasks.Task AuthenticateUserAsync()
 			string[] allowedMethods = FileHelper.VV(methods[0], ",");
 			bool requestFlag = false;
 			if (!FileHelper.Vy(allowedMethods, method)) {
-				await this.SendAuthFailureAsync(methods, false);
+				this.qS("Client requested an authentication method that is not allowed: " + method);
 			}
 			else if (FileHelper.Vk(method, "password")) {
 				requestFlag = request.l();
@@ -663,8 +663,17 @@ private async System.Threading.Tasks.Task AuthenticateUserAsync()
 						requestFlag = request.l();
 						algorithm = request.od();
 						keyBlob = request.oK();
+						if (qb(algorithm)) {
+							encodedKey = FileHelper.Em(FileHelper.w(keyBlob, "CERTIFICATE", 4));
+						} else {
+							encodedKey = FileHelper.Em(FileHelper.w(keyBlob, "SSH2 PUBLIC KEY", 4));
+						}
+						success[0] = false;
+						if (FileHelper.Vk(method, "publickey") && (enabledAlgorithms.Length == 0 || FileHelper.Vy(enabledAlgorithms, algorithm))) {
+							await this.AuthorizeAsync(userName, serviceName, method, encodedKey, success, partial, methods, algorithm);
+						}
 					}
-					if (requestFlag) {
+					if (requestFlag && success[0]) {
 						PublicKeyInfo publicKey = null;
 						if (qb(algorithm)) {
 							publicKey = new PublicKeyInfo(keyBlob);
