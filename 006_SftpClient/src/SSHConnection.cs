@@ -611,7 +611,7 @@ private async System.Threading.Tasks.Task AuthenticateUserAsync()
 			string[] allowedMethods = FileHelper.VV(methods[0], ",");
 			bool requestFlag = false;
 			if (!FileHelper.Vy(allowedMethods, method)) {
-				await this.SendAuthFailureAsync(methods, false);
+				this.qS("Client requested authentication method \"" + method + "\" that is not allowed.");
 			}
 			else if (FileHelper.Vk(method, "password")) {
 				requestFlag = request.l();
@@ -648,6 +648,10 @@ private async System.Threading.Tasks.Task AuthenticateUserAsync()
 				}
 				if (success[0]) {
 					if (!requestFlag) {
+						string queriedUser = userName;
+						string queriedService = serviceName;
+						string queriedAlgorithm = algorithm;
+						byte[] queriedKey = keyBlob;
 						PacketBuffer keyOk = fW(60);
 						keyOk.RC(algorithm);
 						keyOk.Rv(keyBlob);
@@ -662,6 +666,9 @@ private async System.Threading.Tasks.Task AuthenticateUserAsync()
 						requestFlag = request.l();
 						algorithm = request.od();
 						keyBlob = request.oK();
+						if (!string.Equals(queriedUser, userName) || !string.Equals(queriedService, serviceName) || !string.Equals(queriedAlgorithm, algorithm) || !System.Linq.Enumerable.SequenceEqual(queriedKey, keyBlob)) {
+							requestFlag = false;
+						}
 					}
 					if (requestFlag) {
 						PublicKeyInfo publicKey = null;
