@@ -537,7 +537,7 @@ internal sealed class SftpChannel : SSHConnection, ISftpChannel
       ReadDirectory(sHandle, sResult, entries[i], iError);
       names[i] = sResult[0];
       longNames[i] = lastPath;
-      if(iError[0] == 1)
+      if(iError[0] == 1 || iError[0] == 9)
       {
         count = i;
         break;
@@ -752,7 +752,7 @@ internal sealed class SftpChannel : SSHConnection, ISftpChannel
       }
       else
       {
-        sPath = ResolveLocalPath(sTarget);
+        sPath = ResolveLocalPath(ResolveRemotePath(sTarget));
         PathInfo oPath = new PathInfo(sPath);
         if(oPath.Z())
         {
@@ -1035,6 +1035,7 @@ internal sealed class SftpChannel : SSHConnection, ISftpChannel
     {
       sPath = PathUtil.h(BuildPromptString(), sPath, true);
     }
+    sPath = PathUtil.e(sPath);
     if(restricted && PathUtil.C(sPath, BuildPromptString()))
     { sPath = BuildPromptString(); }
 
@@ -1434,6 +1435,8 @@ internal sealed class SftpChannel : SSHConnection, ISftpChannel
       {
         string errMsg= "Can't read from file \""+ oInfo.h() +"\": " + SftpException.V(err);
         c(305, errMsg);
+        iError[0] = 4;
+        SetLastErrorMessage(errMsg);
       }
     }
 
