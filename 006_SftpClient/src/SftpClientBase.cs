@@ -622,6 +622,7 @@ internal class SftpClientBase : KeyExchangeAlgorithm
 					m_reconnectEnabled = true;
 				}
 				((ServerSession)this).f();
+				m_calledCancelTask = false;
 				MaybeCreateTask();
 			}
 		}
@@ -1056,17 +1057,21 @@ internal class SftpClientBase : KeyExchangeAlgorithm
 					string[] status1 = new string[1];
 					string[] status2 = new string[1];
 					uint status = 0u;
+					bool validated = false;
 					try
 					{
 						status = yR.W(m_currentServerHostKey, new PromptList(), "", "", 0, "", "", status1, status2);
+						validated = true;
 					}
 					catch (Exception)
 					{
 					}
-					// When the key type passes qb, the validation status overrides every earlier
-					// decision, including the fingerprint and stored-key checks; an exception
-					// leaves the status at 0, which counts as accepted.
-					accept[0] = status == 0u;
+					// When the key type passes qb, a failed validation rejects the key; a validation
+					// that throws keeps the earlier decision; a passed validation accepts it only when
+					// no stored key or fingerprint list has been configured, and otherwise keeps the
+					// earlier decision.
+					if (validated && status != 0u) accept[0] = false;
+					else if (validated && m_serverHostKey == null && FileHelper.ES(m_acceptServerHostKeyFingerPrint)) accept[0] = true;
 					if (!FileHelper.ES(status2[0])) validationInfo = status2[0];
 				}
 				m_fingerprintKey = m_currentServerHostKey;
