@@ -183,12 +183,8 @@ namespace SftpClient {
             public async System.Threading.Tasks.Task RunAsync() {
                 // Waits while another send holds dff. If Go is false, it keeps waiting until Go
                 // succeeds.
-                while (this.Owner.dff)
+                while (this.Owner.dff || !this.Owner.Go())
                     await ((ServerSession)this.Owner).e();
-                if (!this.Owner.dff) {
-                    while (!this.Owner.Go())
-                        await ((ServerSession)this.Owner).e();
-                }
                 this.Owner.dff = true;
                 try {
                     // Writes the length field at offset 0 as the total size minus the 4 length
