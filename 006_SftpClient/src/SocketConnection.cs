@@ -305,7 +305,14 @@ namespace SftpClient {
         /// </summary>
         public void SetBufferSize(int size) {
             if (size >= buffer.Length) {
-                buffer = new byte[size + 1];
+                int unread = WrapIndex(writePosition, -readPosition);
+                int scanned = WrapIndex(scanPosition, -readPosition);
+                byte[] grown = new byte[size + 1];
+                CopyFromBuffer(grown, unread);
+                buffer = grown;
+                readPosition = 0;
+                scanPosition = scanned;
+                writePosition = unread;
             }
             bufferSize = size;
             if (autoFlush) {
