@@ -128,7 +128,7 @@ namespace SftpClient {
                             // size 100000, offset 0, RetryAttempt 32768 and ChunkSize 4 give
                             // requests of 32768, 32768, 32768 and 1696 bytes.
                             while ((job.RequestIdCount() < job.ChunkSize && job.WriteOffset < job.BytesSent) || job.BytesSent == 0) {
-                                int chunkSize = (int)(job.RetryAttempt < job.BytesSent - job.WriteOffset ? job.RetryAttempt : job.BytesSent - job.WriteOffset);
+                                int chunkSize = (int)(job.BytesSent == 0 || job.RetryAttempt < job.BytesSent - job.WriteOffset ? job.RetryAttempt : job.BytesSent - job.WriteOffset);
                                 PacketBuffer chunkRequest = PathUtil.y(job.PrivateKey, job.WriteOffset, chunkSize);
                                 int chunkId = await NM(chunkRequest);
                                 job.WriteOffset += chunkSize;
@@ -176,6 +176,7 @@ namespace SftpClient {
                                         else
                                             sink.UQ(data);
                                     } catch (System.IO.IOException) {
+                                        throw;
                                     }
                                 }
                                 // Progress is a percentage of the reported size, or -1 when the
@@ -241,7 +242,7 @@ namespace SftpClient {
                 cleanupFile.d();
             }
             drp.k(job.Owner, 1, job.Fingerprint, job.UserName, job.HostName);
-            if (job.IsAuthenticated)
+            if (job.IsAuthenticated && job.Logger != null)
                 V(job.Fingerprint, job.Logger.J, job.Logger.F, job.Logger.U);
             if (!FileHelper.ES(job.Owner)) {
                 int errorCode = job.LastException == null ? 0 : job.LastException.m();
