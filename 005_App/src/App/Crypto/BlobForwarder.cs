@@ -32,7 +32,7 @@ namespace App.Crypto {
 
 		public void FireBlobList(System.String name, System.String container, int blobType, System.String snapshot, long contentLength, System.String contentType, System.String createdTime, System.String modifiedTime, System.String eTag, bool softDeleted, bool isLeased, int leaseState)
 		{
-			if (sink != null && !provider.IsProbing)
+			if (sink != null && provider != null && !provider.IsProbing)
 			{
 				TextBuffer basePrefix = new TextBuffer();
 				basePrefix.SetValue(provider.GetPrefix());
@@ -80,7 +80,7 @@ namespace App.Crypto {
 
 		public void FirePrefixList(System.String prefix)
 		{
-			if (sink != null && !provider.IsProbing)
+			if (sink != null && provider != null && !provider.IsProbing)
 			{
 				TextBuffer basePrefix = new TextBuffer();
 				basePrefix.SetValue(provider.GetPrefix());

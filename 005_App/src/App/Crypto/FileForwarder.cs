@@ -32,7 +32,7 @@ namespace App.Crypto {
 
 		public void FireBucketList(System.String id, System.String name, System.String kind, long revision)
 		{
-			if (sink != null && !provider.IsListing)
+			if (sink != null && (provider == null || !provider.IsListing))
 			{
 				sink.ReportDirListing(name, true, 0, "", "");
 			}
@@ -40,7 +40,7 @@ namespace App.Crypto {
 
 		public void FireFileList(System.String id, System.String name, System.String bucketId, long size, System.String contentType, long createdTime, long modifiedTime, System.String kind, System.String sha1Hash)
 		{
-			if (sink != null && !provider.IsListing)
+			if (sink != null && provider != null && !provider.IsListing)
 			{
 				TextBuffer basePrefix = new TextBuffer();
 				basePrefix.SetValue(provider.GetPrefix());

@@ -295,7 +295,7 @@ namespace nsoftware.ZenleRix {
 			// clone is cut off from the inner list.
 			SharedCore.ObjectList result = new SharedCore.ObjectList();
 			// The loop clones items one by one; a null entry would throw here.
-			for (int i = 0; i < Count; i++) result.Add(this[i].Clone());
+			for (int i = 0; i < Count; i++) result.Add(UnwrapHelper(this[i].Clone()));
 			return new OAuthParamList(result, readOnly);
 		}
 	

@@ -220,7 +220,7 @@ namespace nsoftware.ZenleRix {
 		public object Clone() {
             SharedCore.ObjectList newList = new SharedCore.ObjectList();
 			for (int i = 0; i < this.Count; i++)
-				newList.Add(this[i].Clone());
+				newList.Add(UnwrapHelper(this[i].Clone()));
 
 			return new ShareFileItemList(newList, this.readOnly);
 		}

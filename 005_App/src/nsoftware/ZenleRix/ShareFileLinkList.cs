@@ -193,7 +193,7 @@ namespace nsoftware.ZenleRix{
 		/// </summary>
 		public object Clone() {
 			IList a = new SharedCore.ObjectList();
-			for (int i=0; i<Count; i++) a.Add(this[i].Clone());
+			for (int i=0; i<Count; i++) a.Add(UnwrapHelper(this[i].Clone()));
 			return new ShareFileLinkList(a, readOnly);
 		}
     }

@@ -255,7 +255,7 @@ namespace nsoftware.ZenleRix {
     public object Clone() {
       ArrayList temp = new ArrayList();
       for (int i = 0; i < Count; i++)
-        temp.Add(this[i].Clone());
+        temp.Add(UnwrapHelper(this[i].Clone()));
       return new AzureBlobContainerList(temp, readOnly);
     }
   }

@@ -214,7 +214,7 @@ namespace nsoftware.ZenleRix {
             // carries over to the copy.
             ObjectList fieldOutCopy = new ObjectList();
             for (int ii = 0; ii < Count; ii++) {
-                fieldOutCopy.Add(((AzureFileResource)(this[ii])).Clone());
+                fieldOutCopy.Add(UnwrapHelper(((AzureFileResource)(this[ii])).Clone()));
             }
             return new AzureFileResourceList(fieldOutCopy, readOnly);
         }

@@ -211,7 +211,7 @@ namespace nsoftware.ZenleRix {
             // Each share is cloned into a new list, and the copy inherits the read-only flag.
             ObjectList fieldOutCopy = new ObjectList();
             for (int ii = 0; ii < Count; ii++) {
-                fieldOutCopy.Add(((AzureFileShare)(this[ii])).Clone());
+                fieldOutCopy.Add(UnwrapHelper(((AzureFileShare)(this[ii])).Clone()));
             }
             return new AzureFileShareList(fieldOutCopy, readOnly);
         }

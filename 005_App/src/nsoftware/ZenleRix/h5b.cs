@@ -327,7 +327,7 @@ m_List[index] = UnwrapHelper(value);
       // must be non-null, because Clone is called on each one.
       SharedCore.ObjectList l = new SharedCore.ObjectList();
       for (int i = 0; i < Count; i++)
-        l.Add((object)this[i].Clone());
+        l.Add((object)UnwrapHelper(this[i].Clone()));
       return new BoxAccountList(l, readOnly);
     }
   }
@@ -682,7 +682,7 @@ m_List[index] = UnwrapHelper(value);
       // must be non-null.
       SharedCore.ObjectList l = new SharedCore.ObjectList();
       for (int i = 0; i < Count; i++)
-        l.Add((object)this[i].Clone());
+        l.Add((object)UnwrapHelper(this[i].Clone()));
       return new BoxMetadataList(l, readOnly);
     }
   }
