@@ -71,7 +71,7 @@ namespace WelvoNor
                 // Keep VMS "host::device:[dir]" form intact and don't mangle with Uri
                 if (serverUrl.Contains("::"))
                 {
-                    hostName = serverUrl;
+                    hostName = serverUrl.Substring(serverUrl.StartsWith("sftp://") ? "sftp://".Length : "sftp:".Length);
                 }
                 else
                 {

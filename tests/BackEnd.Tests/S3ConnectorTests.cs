@@ -147,13 +147,23 @@ namespace BackEnd.Tests
             Assert.True(c.FileRename(), c.ErrorMessage);
             Assert.Equal(new[] { "b.bin" }, List(c, dir).Keys);
 
+            // a folder rename moves that folder only: the sibling "d2" keeps its file
+            Select(c, dir + "2/s.bin");
+            Assert.True(c.FileUpload(upload), c.ErrorMessage);
+            Select(c, dir, true);
+            c.DestinationFileSpec = root + "/e";
+            Assert.True(c.FileRename(), c.ErrorMessage);
+            Assert.Equal(new[] { "s.bin" }, List(c, dir + "2").Keys);
+            dir = root + "/e";
+            Assert.Equal(new[] { "b.bin" }, List(c, dir).Keys);
+
             Select(c, dir + "/b.bin");
             Assert.True(c.FileDelete(), c.ErrorMessage);
             Assert.Empty(List(c, dir));
 
             Select(c, dir, true);
             Assert.True(c.DirectoryDelete(), c.ErrorMessage);
-            Assert.DoesNotContain("d", List(c, root == "" ? "/" : root).Keys);
+            Assert.DoesNotContain("e", List(c, root == "" ? "/" : root).Keys);
         }
 
         [Fact]

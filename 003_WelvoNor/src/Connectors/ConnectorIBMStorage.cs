@@ -14,6 +14,7 @@ namespace WelvoNor.Connectors
     public class ConnectorIBMStorage : ConnectorS3Base
     {
         Ibmstorage Client;
+        bool dirListStopped;
 
         protected override string ClientBucket
         {
@@ -127,6 +128,8 @@ namespace WelvoNor.Connectors
             if (OnDirListHandler(dirListEventArgs) == false)
             {
                 Client.Interrupt();
+                dirListStopped = true;
+                Client.ObjectMarker = string.Empty;
             }
         }
 
@@ -271,6 +274,7 @@ namespace WelvoNor.Connectors
         public override bool OnDirectoryList()
         {
             _enableListDirectoryEvent = true;
+            dirListStopped = false;
             ClearTransferParms();
             if (bucketListMode != BucketListMode.SingleBucket && IsRootFolder() && !siteParams.RootFolderEnable)
                 return ListRootFolder();
@@ -290,6 +294,8 @@ namespace WelvoNor.Connectors
                     {
                         if (item.Name != prefixpath)
                             ProcessObject(item);
+                        if (dirListStopped)
+                            break;
                     }
                 } while (!string.IsNullOrEmpty(Client.ObjectMarker));
                 return true;
@@ -372,7 +378,9 @@ namespace WelvoNor.Connectors
             try
             {
                 ClearTransferParms();
-                Client.ObjectPrefix = GetPrefixForPath(sourceFolder).TrimEnd('/');
+                bool allMoved = true;
+                string prefix = GetPrefixForPath(sourceFolder).TrimEnd('/');
+                Client.ObjectPrefix = prefix;
                 Client.ObjectDelimiter = null;
                 do
                 {
@@ -380,6 +388,8 @@ namespace WelvoNor.Connectors
                         return false;
                     foreach (S3Object item in Client.Objects)
                     {
+                        if (!item.Name.StartsWith(prefix + "/", StringComparison.Ordinal))
+                            continue;
                         string destFileSpec = item.Name.Replace(sourceFolder, destFolder);
                         success = IssueCommand("Renaming Folder", () =>
                         {
@@ -388,9 +398,13 @@ namespace WelvoNor.Connectors
                             return true;
                         });
                         if (!success)
+                        {
+                            allMoved = false;
                             Log.Error(string.Format("Unable to rename '{0}' to '{1}'", item.Name, destFileSpec));
+                        }
                     }
                 } while (!string.IsNullOrEmpty(Client.ObjectMarker));
+                success = success && allMoved;
             }
             finally
             {
