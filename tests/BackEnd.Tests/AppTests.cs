@@ -105,8 +105,11 @@ namespace BackEnd.Tests
             try
             {
                 dropbox.LocalFile = local;
+                dropbox.OtherHeaders = "X-Apptests: 1\r\n";
                 dropbox.DownloadFile(folder + "/hello.txt");
                 Assert.Equal(content, File.ReadAllBytes(local));
+                // the user's headers are still set after a download from the start
+                Assert.Equal("X-Apptests: 1\r\n", dropbox.OtherHeaders);
             }
             finally { File.Delete(local); }
         }

@@ -1084,13 +1084,13 @@ namespace App.Crypto {
     private void DownloadFrom(string e, bool o) {
       TextBuffer @as = new TextBuffer();
       TextBuffer by = new TextBuffer();
+      by.Assign(GetOtherHeaders());
 
       try {
         ResumeOrRestart(o);
 
         if (StartByte > 0) {
           @as.Assign(GetOtherHeaders());
-          by.Assign(GetOtherHeaders());
 
           if (@as.Length() > 0 && ! @as.EndsWith(HeaderLineEnd))
             @as.Append(HeaderLineEnd);
