@@ -100,11 +100,21 @@ namespace App.Crypto {
         }
 
         /// <summary>
-        /// This is a shallow MemberwiseClone, so the clone carries the same TextBuffer references
-        /// as the original.
+        /// The text buffers are copied, so the clone does not share them with this record.
         /// </summary>
         public virtual object Clone() {
-            return MemberwiseClone();
+            ListingRecord copy = (ListingRecord)MemberwiseClone();
+            copy._titleLine = new TextBuffer();
+            copy._titleLine._8tc(_titleLine._21B());
+            copy._summaryLine = new TextBuffer();
+            copy._summaryLine._8tc(_summaryLine._21B());
+            copy._detailLine = new TextBuffer();
+            copy._detailLine._8tc(_detailLine._21B());
+            copy._sourceLine = new TextBuffer();
+            copy._sourceLine._8tc(_sourceLine._21B());
+            copy._remarkLine = new TextBuffer();
+            copy._remarkLine._8tc(_remarkLine._21B());
+            return copy;
         }
     }
 

@@ -90,10 +90,17 @@ namespace App.Crypto {
         }
 
         /// <summary>
-        /// This is a shallow copy, so the clone holds the same buffer references as the original.
+        /// The text buffers are copied, so the clone does not share them with this record.
         /// </summary>
         public virtual object Clone() {
-            return MemberwiseClone();
+            MeasureRecord copy = (MeasureRecord)MemberwiseClone();
+            copy._unitText = new TextBuffer();
+            copy._unitText._8tc(_unitText._21B());
+            copy._formatText = new TextBuffer();
+            copy._formatText._8tc(_formatText._21B());
+            copy._captionText = new TextBuffer();
+            copy._captionText._8tc(_captionText._21B());
+            return copy;
         }
     }
 

@@ -79,11 +79,17 @@ namespace App.Crypto {
         }
 
         /// <summary>
-        /// This is a shallow copy: the label, detail and short buffers are shared by reference with
-        /// the clone.
+        /// The text buffers are copied, so the clone does not share them with this record.
         /// </summary>
         public virtual object Clone() {
-            return MemberwiseClone();
+            SummaryRecord copy = (SummaryRecord)MemberwiseClone();
+            copy._labelText = new TextBuffer();
+            copy._labelText._8tc(_labelText._21B());
+            copy._detailText = new TextBuffer();
+            copy._detailText._8tc(_detailText._21B());
+            copy._shortText = new TextBuffer();
+            copy._shortText._8tc(_shortText._21B());
+            return copy;
         }
     }
 
