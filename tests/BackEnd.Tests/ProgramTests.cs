@@ -172,6 +172,12 @@ namespace BackEnd.Tests
             Assert.Equal("hello\n", File.ReadAllText(Path.Combine(_root, "got.txt")));
             Assert.Equal(new[] { "a.txt" }, Directory.GetFiles(remote).Select(Path.GetFileName));
             Assert.Equal(new[] { "sub" }, Directory.GetDirectories(remote).Select(Path.GetFileName));
+
+            // without --sitename, a command before "open" and a level name are refused and the session goes on
+            var unopened = Run("dir\nloglevel debug\nopen clisite2\ndir\nquit\n", "--cli");
+            Assert.Equal(0, unopened.Code);
+            Assert.Contains("Not connected", unopened.Out);
+            Assert.Contains("a.txt", unopened.Out);
         }
 
         [Fact]
@@ -222,6 +228,9 @@ namespace BackEnd.Tests
             Run(null, "--offline", "ofl", "add", "/a.txt");
             Run(null, "--offline", "ofl", "add", "/sub", "-r");
             WaitUntil(() => Cached().SequenceEqual(new[] { "bbb\n", "ddd\n", "hello\n" }));
+
+            // refreshes sent at once restart the offline sync one after another without locking up
+            System.Threading.Tasks.Parallel.For(0, 8, _ => Run(null, "--offline", "ofl", "refresh", "/sub"));
 
             // flushcache keeps the offline file, not the removed ones, and the next command still answers
             Run(null, "--offline", "ofl", "remove", "/sub");
