@@ -27,7 +27,7 @@ namespace App.Crypto {
         }
 
         /// <summary>
-        /// This sets every number to 0, sets _isActive to false and calls _4Kc on all ten label
+        /// This sets every number to 0, sets _isActive to false and calls Clear on all ten label
         /// buffers. When adding a field, clear it here and copy it in CopyFrom as well.
         /// </summary>
         public void ResetAccount() {
@@ -35,16 +35,16 @@ namespace App.Crypto {
             _isActive = false;
             _createdStamp = 0;
             _revision = 0;
-            _firstLabel._4Kc();
-            _lastLabel._4Kc();
-            _middleLabel._4Kc();
-            _shortLabel._4Kc();
-            _longLabel._4Kc();
-            _codeLabel._4Kc();
-            _altLabel._4Kc();
-            _keyLabel._4Kc();
-            _groupLabel._4Kc();
-            _ownerLabel._4Kc();
+            _firstLabel.Clear();
+            _lastLabel.Clear();
+            _middleLabel.Clear();
+            _shortLabel.Clear();
+            _longLabel.Clear();
+            _codeLabel.Clear();
+            _altLabel.Clear();
+            _keyLabel.Clear();
+            _groupLabel.Clear();
+            _ownerLabel.Clear();
         }
 
         public int GetOrderIndex() {
@@ -56,11 +56,11 @@ namespace App.Crypto {
         }
 
         public string GetFirstLabel() {
-            return _firstLabel._21B();
+            return _firstLabel.ToText();
         }
 
         public void SetFirstLabel(string value) {
-            _firstLabel._8tc(value);
+            _firstLabel.Set(value);
         }
 
         public bool GetIsActive() {
@@ -72,75 +72,75 @@ namespace App.Crypto {
         }
 
         public string GetLastLabel() {
-            return _lastLabel._21B();
+            return _lastLabel.ToText();
         }
 
         public void SetLastLabel(string value) {
-            _lastLabel._8tc(value);
+            _lastLabel.Set(value);
         }
 
         public string GetMiddleLabel() {
-            return _middleLabel._21B();
+            return _middleLabel.ToText();
         }
 
         public void SetMiddleLabel(string value) {
-            _middleLabel._8tc(value);
+            _middleLabel.Set(value);
         }
 
         public string GetShortLabel() {
-            return _shortLabel._21B();
+            return _shortLabel.ToText();
         }
 
         public void SetShortLabel(string value) {
-            _shortLabel._8tc(value);
+            _shortLabel.Set(value);
         }
 
         public string GetLongLabel() {
-            return _longLabel._21B();
+            return _longLabel.ToText();
         }
 
         public void SetLongLabel(string value) {
-            _longLabel._8tc(value);
+            _longLabel.Set(value);
         }
 
         public string GetCodeLabel() {
-            return _codeLabel._21B();
+            return _codeLabel.ToText();
         }
 
         public void SetCodeLabel(string value) {
-            _codeLabel._8tc(value);
+            _codeLabel.Set(value);
         }
 
         public string GetAltLabel() {
-            return _altLabel._21B();
+            return _altLabel.ToText();
         }
 
         public void SetAltLabel(string value) {
-            _altLabel._8tc(value);
+            _altLabel.Set(value);
         }
 
         public string GetKeyLabel() {
-            return _keyLabel._21B();
+            return _keyLabel.ToText();
         }
 
         public void SetKeyLabel(string value) {
-            _keyLabel._8tc(value);
+            _keyLabel.Set(value);
         }
 
         public string GetGroupLabel() {
-            return _groupLabel._21B();
+            return _groupLabel.ToText();
         }
 
         public void SetGroupLabel(string value) {
-            _groupLabel._8tc(value);
+            _groupLabel.Set(value);
         }
 
         public string GetOwnerLabel() {
-            return _ownerLabel._21B();
+            return _ownerLabel.ToText();
         }
 
         public void SetOwnerLabel(string value) {
-            _ownerLabel._8tc(value);
+            _ownerLabel.Set(value);
         }
 
         public long GetCreatedStamp() {
@@ -169,7 +169,7 @@ namespace App.Crypto {
 
         /// <summary>
         /// Copies all fourteen values through the public getters and setters, so each text value is
-        /// written into this record's own buffers by _8tc. The order has no effect because every
+        /// written into this record's own buffers by Set. The order has no effect because every
         /// setter touches only one field. A null other throws NullReferenceException on the first
         /// getter.
         /// </summary>

@@ -143,42 +143,42 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         this._xLA(1);
         this._OA(JsonMimeType);
         this.shareDraft._IAc();
-        this.notifyMessage._4Kc();
+        this.notifyMessage.Clear();
         this.permissionDraft._p9();
         this.userDraft._UYB();
-        this.accountSubdomain._4Kc();
+        this.accountSubdomain.Clear();
         this.itemResults.Clear();
         this.shareResults.Clear();
-        this.listUsersType._4Kc();
+        this.listUsersType.Clear();
         this.permissionResults.Clear();
-        this.chunkUri._4Kc();
+        this.chunkUri.Clear();
         this.userResults.Clear();
         this.hashStream.Reset();
-        this.userCompany._4Kc();
-        this.userEmail._4Kc();
-        this.shareSubject._4Kc();
-        this.shareBody._4Kc();
-        this.userFirstName._4Kc();
-        this.itemId._4Kc();
-        this.targetId._4Kc();
-        this.userLastName._4Kc();
-        this.linkId._4Kc();
-        this.shareUri._4Kc();
-        this.userId._4Kc();
-        this.resultId._4Kc();
-        this.uploadUri._4Kc();
-        this.folderName._4Kc();
-        this.fileName._4Kc();
+        this.userCompany.Clear();
+        this.userEmail.Clear();
+        this.shareSubject.Clear();
+        this.shareBody.Clear();
+        this.userFirstName.Clear();
+        this.itemId.Clear();
+        this.targetId.Clear();
+        this.userLastName.Clear();
+        this.linkId.Clear();
+        this.shareUri.Clear();
+        this.userId.Clear();
+        this.resultId.Clear();
+        this.uploadUri.Clear();
+        this.folderName.Clear();
+        this.fileName.Clear();
         this.requestBody._5vc();
         this.fileData._5vc();
         this.chunkData._5vc();
-        this.chunkHash._4Kc();
-        this.fileHash._4Kc();
-        this.httpMethod._4Kc();
-        this.itemPath._4Kc();
-        this.searchQuery._4Kc();
-        this.requestPath._4Kc();
-        this.tempFilePath._4Kc();
+        this.chunkHash.Clear();
+        this.fileHash.Clear();
+        this.httpMethod.Clear();
+        this.itemPath.Clear();
+        this.searchQuery.Clear();
+        this.requestPath.Clear();
+        this.tempFilePath.Clear();
         this.itemIds._pDb();
         this.emails._pDb();
    }
@@ -200,11 +200,11 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
    }
 
    public String GetAccountSubdomain() { 
-      return this.accountSubdomain._21B(); 
+      return this.accountSubdomain.ToText(); 
    }
 
    public void SetAccountSubdomain(String value) { 
-      this.accountSubdomain._8tc(value); 
+      this.accountSubdomain.Set(value); 
    }
 
     /// <summary>
@@ -213,9 +213,9 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
     /// </summary>
     public void ApplyAccountSubdomain(String value) {
         TextBuffer buffer = new TextBuffer();
-        buffer._8tc(value);
+        buffer.Set(value);
         buffer._AvB();
-        this._6dA(buffer._21B());
+        this._6dA(buffer.ToText());
     }
 
     public SharedCore.ObjectList GetItemResults() {
@@ -239,11 +239,11 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
     }
 
    public String GetChunkUri() { 
-      return this.chunkUri._21B(); 
+      return this.chunkUri.ToText(); 
    }
 
    public void SetChunkUri(String value) { 
-      this.chunkUri._8tc(value); 
+      this.chunkUri.Set(value); 
    }
 
    public int GetSkipCount() { 
@@ -319,9 +319,9 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
       }
       if (setting._0xB("ListUsersType")) {
          if (setting._bVb()) {
-            return this.listUsersType._21B();
+            return this.listUsersType.ToText();
          } else {
-            this.listUsersType._8tc(setting._a4A());
+            this.listUsersType.Set(setting._a4A());
             return "";
          }
       }
@@ -338,9 +338,9 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
        }
       if (setting._0xB("CreatePermissionNotifyMessage")) {
          if (setting._bVb()) {
-            return this.notifyMessage._21B();
+            return this.notifyMessage.ToText();
          } else {
-            this.notifyMessage._8tc(setting._a4A());
+            this.notifyMessage.Set(setting._a4A());
             return "";
          }
       }
@@ -384,10 +384,10 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
    public String CopyItem(String id, String targetFolderId) {
       this.RequireSubdomain(); 
       this.RequireNonEmpty(id, "Item id must be set before calling this method.");
-      this.itemId._8tc(id);
-      this.targetId._8tc(targetFolderId);
+      this.itemId.Set(id);
+      this.targetId.Set(targetFolderId);
       this.Execute(1);
-      return this.resultId._21B();
+      return this.resultId.ToText();
    }
 
     public String CreateFolder(String name, String parentId) {
@@ -396,10 +396,10 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         if (parentId == null) {
             throw new EngineException(202, "Parent id can not be null when calling this method.");
         }
-        this.folderName._8tc(name);
-        this.itemId._8tc(parentId);
+        this.folderName.Set(name);
+        this.itemId.Set(parentId);
         this.Execute(2);
-        return this.resultId._21B();
+        return this.resultId.ToText();
     }
 
     public String CreateSendShare(String ids) {
@@ -413,7 +413,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         } finally {
             this.itemIds._pDb();
         }
-        return this.shareUri._21B();
+        return this.shareUri.ToText();
     }
 
     public String CreateSendShareWithEmails(String ids, String emailList, String subject, String body) {
@@ -421,8 +421,8 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         this.RequireNonEmpty(ids, "ItemIds must be set before calling this method.");
         this.RequireNonEmpty(emailList, "Emails must be set before calling this method.");
         this.RequireNonEmpty(subject, "Subject must be set before calling this method.");
-        this.shareSubject._8tc(subject);
-        this.shareBody._8tc(body);
+        this.shareSubject.Set(subject);
+        this.shareBody.Set(body);
         this.ExtractPathSegments(ids, ListSeparator, this.itemIds);
         this.emails._pDb();
         this.ExtractPathSegments(emailList, ListSeparator, this.emails);
@@ -431,15 +431,15 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         } finally {
             this.itemIds._pDb();
         }
-        return this.shareUri._21B();
+        return this.shareUri.ToText();
     }
 
     public String ShareFolder(String folderId) {
         this.RequireSubdomain();
         this.RequireNonEmpty(folderId, "FolderId must be set before calling this method.");
-        this.targetId._8tc(folderId);
+        this.targetId.Set(folderId);
         this.Execute(OpCreateRequestShare);
-        return this.shareUri._21B();
+        return this.shareUri.ToText();
     }
 
     public String ShareFolderWithEmails(String folderId, String emailList, String subject, String body) {
@@ -447,13 +447,13 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         this.RequireNonEmpty(folderId, "FolderId must be set before calling this method.");
         this.RequireNonEmpty(emailList, "Emails must be set before calling this method.");
         this.RequireNonEmpty(subject, "Subject must be set before calling this method.");
-        this.targetId._8tc(folderId);
-        this.shareSubject._8tc(subject);
-        this.shareBody._8tc(body);
+        this.targetId.Set(folderId);
+        this.shareSubject.Set(subject);
+        this.shareBody.Set(body);
         this.emails._pDb();
         this.ExtractPathSegments(emailList, ListSeparator, this.emails);
         this.Execute(OpRequestShareWithEmails);
-        return this.shareUri._21B();
+        return this.shareUri.ToText();
     }
 
     public String CreateUser(String firstName, String lastName, String email, String company) {
@@ -474,15 +474,15 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         } finally {
             this.userDraft._UYB();
         }
-        return this.resultId._21B();
+        return this.resultId.ToText();
     }
 
     public void CreatePermission(String folderId, String user, bool isRecursive) {
         this.RequireSubdomain();
         this.RequireNonEmpty(folderId, "Folder id must be set before calling this method.");
         this.RequireNonEmpty(user, "User id must be set before calling this method.");
-        this.itemId._8tc(folderId);
-        this.userId._8tc(user);
+        this.itemId.Set(folderId);
+        this.userId.Set(user);
         this.recursive=isRecursive;
         this.Execute(OpCreatePermission);
         return;
@@ -491,7 +491,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
    public void DeleteItem(String id) {
       this.RequireSubdomain(); 
       this.RequireNonEmpty(id, "Item id must be set before calling this method.");
-      this.itemId._8tc(id);
+      this.itemId.Set(id);
       this.Execute(3);
       return;
    }
@@ -501,7 +501,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         this.RequireNonEmpty(parentId, "Parent Id must be set before calling this method.");
         this.RequireNonEmpty(ids, "Item ids must be set before calling this method.");
         this.ExtractPathSegments(ids, ListSeparator, this.itemIds);
-        this.itemId._8tc(parentId);
+        this.itemId.Set(parentId);
         try {
             this.Execute(OpBulkDelete);
         } finally {
@@ -513,7 +513,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
    public void DeleteLink(String id) {
       this.RequireSubdomain(); 
       this.RequireNonEmpty(id, "Link id must be set before calling this method.");
-      this.linkId._8tc(id);
+      this.linkId.Set(id);
       this.Execute(OpDeleteLink);
       return;
    }
@@ -522,8 +522,8 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
       this.RequireSubdomain(); 
       this.RequireNonEmpty(folderId, "Folder id must be set before calling this method.");
       this.RequireNonEmpty(user, "User id must be set before calling this method.");
-      this.itemId._8tc(folderId);
-      this.userId._8tc(user);
+      this.itemId.Set(folderId);
+      this.userId.Set(user);
       this.Execute(OpDeletePermission);
       return;
    }
@@ -531,7 +531,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
     public void DeleteUser(String id) {
         this.RequireSubdomain();
         this.RequireNonEmpty(id, "Item id must be set before calling this method.");
-        this.userId._8tc(id);
+        this.userId.Set(id);
         this.Execute(OpDeleteUser);
         return;
     }
@@ -539,7 +539,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
    public void DownloadItem(String id) {
       this.RequireSubdomain(); 
       this.RequireNonEmpty(id, "Item id must be set before calling this method.");
-      this.itemId._8tc(id);
+      this.itemId.Set(id);
       // The file size is fetched before the download starts so the transfer can begin with the
       // expected length.
       this.Execute(OpGetFileSize);
@@ -563,14 +563,14 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
       if (idOrPath == null) {
          throw new EngineException(202, "Item id can not be null when calling this method.");
       }
-      this.itemId._4Kc();
-      this.itemPath._4Kc();
+      this.itemId.Clear();
+      this.itemPath.Clear();
       // Any value containing "/" is treated as a path and looked up with Items/ByPath. Otherwise
       // the value is treated as an id.
       if (idOrPath.IndexOf('/') == -1) {
-         this.itemId._8tc(idOrPath);
+         this.itemId.Set(idOrPath);
       } else {
-         this.itemPath._8tc(idOrPath);
+         this.itemPath.Set(idOrPath);
       }
       this.Execute(5);
       return;
@@ -579,7 +579,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
     public void GetLink(String id) {
         this.RequireSubdomain();
         this.RequireNonEmpty(id, "Link id must be set before calling this method.");
-        this.linkId._8tc(id);
+        this.linkId.Set(id);
         this.Execute(13);
         return;
     }
@@ -592,15 +592,15 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
       // Any value containing "@" is looked up as an email address. The email is cleared afterwards
       // so a later id lookup does not take the email branch.
       if (idOrEmail.IndexOf('@') == -1) {
-         this.userEmail._4Kc();
-         this.userId._8tc(idOrEmail);
+         this.userEmail.Clear();
+         this.userId.Set(idOrEmail);
       } else {
-         this.userEmail._8tc(idOrEmail);
+         this.userEmail.Set(idOrEmail);
       }
       try {
          this.Execute(OpFindUser);
       } finally {
-         this.userEmail._4Kc();
+         this.userEmail.Clear();
       }
       return;
    }
@@ -609,15 +609,15 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
       this.RequireSubdomain(); 
       this.RequireNonEmpty(folderId, "Folder id must be set before calling this method.");
       this.RequireNonEmpty(user, "User id must be set before calling this method.");
-      this.itemId._8tc(folderId);
-      this.userId._8tc(user);
+      this.itemId.Set(folderId);
+      this.userId.Set(user);
       this.Execute(OpGetPermission);
       return;
    }
 
    public void ListChildren(String folderId) {
       this.RequireSubdomain(); 
-      this.itemId._8tc(folderId);
+      this.itemId.Set(folderId);
       this.Execute(6);
       return;
    }
@@ -631,7 +631,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
    public void ListLinkItems(String id) {
       this.RequireSubdomain(); 
       this.RequireNonEmpty(id, "Link id must be set before calling this method.");
-      this.linkId._8tc(id);
+      this.linkId.Set(id);
       this.Execute(OpListLinkItems);
       return;
    }
@@ -641,7 +641,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
       if (folderId == null) {
          throw new EngineException(202, "Folder id can not be null when calling this method.");
       }
-      this.itemId._8tc(folderId);
+      this.itemId.Set(folderId);
       this.Execute(OpListPermissions);
       return;
    }
@@ -658,16 +658,16 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
       if (parentId == null) {
          throw new EngineException(202, "Parent id can not be null when calling this method.");
       }
-      this.itemId._8tc(id);
-      this.targetId._8tc(parentId);
-      this.fileName._8tc(name);
+      this.itemId.Set(id);
+      this.targetId.Set(parentId);
+      this.fileName.Set(name);
       this.Execute(OpUpdateItem);
       return;
    }
 
     public void SearchItems(String query) {
         this.RequireSubdomain();
-        this.searchQuery._8tc(query);
+        this.searchQuery.Set(query);
         this.Execute(OpSearch);
         return;
     }
@@ -680,16 +680,16 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
       // The method comparisons use _fEA. An empty method defaults to GET, and any other value is
       // rejected.
       if ((this._fEA(method, "GET") == 0) || (this._fEA(method, "POST") == 0) || (this._fEA(method, "HEAD") == 0) || (this._fEA(method, "PUT") == 0) || (this._fEA(method, "DELETE") == 0) || (this._fEA(method, "PATCH") == 0)) {
-         this.httpMethod._8tc(method);
+         this.httpMethod.Set(method);
       } else if (this._fEA(method, "") == 0) {
-         this.httpMethod._8tc("GET");
+         this.httpMethod.Set("GET");
       } else {
          throw new EngineException(202, "Invalid HTTP Method.");
       }
       if (this._44A(path) == 0) {
          throw new EngineException(202, "RequestPath must not be empty.");
       }
-      this.requestPath._8tc(path);
+      this.requestPath.Set(path);
       this.requestBody._i1c(body);
       this.StartTransferInternal(false, -1L, false);
       this.Execute(OpRawRequest);
@@ -707,7 +707,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
     public void RenameItem(String id) {
         this.RequireSubdomain();
         this.EnsureCached(id, 4);
-        this.itemId._8tc(id);
+        this.itemId.Set(id);
         this.Execute(4);
         return;
     }
@@ -715,7 +715,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
    public void UpdateLink(String id) {
       this.RequireSubdomain(); 
       this.EnsureCached(id, OpUpdateLink);
-      this.linkId._8tc(id);
+      this.linkId.Set(id);
       this.Execute(OpUpdateLink);
       return;
    }
@@ -736,11 +736,11 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
     public void UpdateUser(String id, String firstName, String lastName, String email, String company) {
         this.RequireSubdomain();
         this.RequireNonEmpty(id, "User id must be set before calling this method.");
-        this.userId._8tc(id);
-        this.userFirstName._8tc(firstName);
-        this.userLastName._8tc(lastName);
-        this.userEmail._8tc(email);
-        this.userCompany._8tc(company);
+        this.userId.Set(id);
+        this.userFirstName.Set(firstName);
+        this.userLastName.Set(lastName);
+        this.userEmail.Set(email);
+        this.userCompany.Set(company);
         this.Execute(OpUpdateUser);
         return;
     }
@@ -751,10 +751,10 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         if (parentId == null) {
             throw new EngineException(202, "Parent id can not be null when calling this method.");
         }
-        this.fileName._8tc(name);
-        this.itemId._8tc(parentId);
+        this.fileName.Set(name);
+        this.itemId.Set(parentId);
         this.Upload();
-        return this.resultId._21B();
+        return this.resultId.ToText();
     }
 
     private void AddItem(String path) {
@@ -805,7 +805,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
     }
 
     private void RequireSubdomain() {
-        this.RequireNonEmpty(this.accountSubdomain._21B(), "AccountSubdomain must be specified before performing this operation.");
+        this.RequireNonEmpty(this.accountSubdomain.ToText(), "AccountSubdomain must be specified before performing this operation.");
         return;
     }
 
@@ -839,7 +839,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
 
         }
         message._sN("Can't find id: \"%s\" in the list.", id);
-        throw new EngineException(202, message._21B());
+        throw new EngineException(202, message.ToText());
     }
 
     private ItemInfo2 FindItem(String id) {
@@ -983,7 +983,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
             this.SeekUploadStream(streamPosition);
         }
 
-        output._ccc(this.hashStream.GetOutputBytes());
+        output.SetBytes(this.hashStream.GetOutputBytes());
         output._vlA();
         return;
     }
@@ -1032,9 +1032,9 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         }
 
         // The parent id is read from the nested "Parent/Id" under the entry path.
-        parentPath._8tc(path);
-        parentPath._e2A("Parent/");
-        if (this.ExistsAtSuffix(parentPath._21B(), "Id")) {
+        parentPath.Set(path);
+        parentPath.Append("Parent/");
+        if (this.ExistsAtSuffix(parentPath.ToText(), "Id")) {
             item._2Jb(this.GetText());
         }
 
@@ -1127,15 +1127,15 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         }
 
         this.ReadValueAt(path, "Id", rawId);
-        itemPart._8tc(rawId._21B());
-        principalPart._8tc(rawId._21B());
+        itemPart.Set(rawId.ToText());
+        principalPart.Set(rawId.ToText());
         // The id has the form "principalid=P,itemid=I". The principal is the text between the
         // first "=" and the first ",", and the item is the text after the last "=". For
         // "principalid=u1,itemid=f9" this gives u1 and f9.
         principalPart._x0(rawId._ntB('=') + 1, rawId._ntB(','));
         itemPart._7fb(rawId._BFA('=') + 1);
-        permission._nRB(itemPart._21B());
-        permission._IS(principalPart._21B());
+        permission._nRB(itemPart.ToText());
+        permission._IS(principalPart.ToText());
         return;
     }
 
@@ -1216,11 +1216,11 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         // odata.count drives the loop, and result entries use one-based paths. For example, the
         // third entry is read from "value/[3]/".
         for (int i = 0; i < count._XtB(); i++) {
-            entryPath._8tc(path);
-            entryPath._e2A("value/[");
-            entryPath._uzA((i + 1));
-            entryPath._e2A("]/");
-            this.AddItem(entryPath._21B());
+            entryPath.Set(path);
+            entryPath.Append("value/[");
+            entryPath.AppendNumber((i + 1));
+            entryPath.Append("]/");
+            this.AddItem(entryPath.ToText());
         }
 
         return;
@@ -1233,11 +1233,11 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         this.shareResults.Clear();
         this.ReadValueAt(path, "odata.count", count);
         for (int i = 0; i < count._XtB(); i++) {
-            entryPath._8tc(path);
-            entryPath._e2A("value/[");
-            entryPath._uzA((i + 1));
-            entryPath._e2A("]/");
-            this.AddShare(entryPath._21B(), true);
+            entryPath.Set(path);
+            entryPath.Append("value/[");
+            entryPath.AppendNumber((i + 1));
+            entryPath.Append("]/");
+            this.AddShare(entryPath.ToText(), true);
         }
 
         return;
@@ -1250,11 +1250,11 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         this.permissionResults.Clear();
         this.ReadValueAt(path, "odata.count", count);
         for (int i = 0; i < count._XtB(); i++) {
-            entryPath._8tc(path);
-            entryPath._e2A("value/[");
-            entryPath._uzA((i + 1));
-            entryPath._e2A("]/");
-            this.AddPermission(entryPath._21B());
+            entryPath.Set(path);
+            entryPath.Append("value/[");
+            entryPath.AppendNumber((i + 1));
+            entryPath.Append("]/");
+            this.AddPermission(entryPath.ToText());
         }
 
         return;
@@ -1277,11 +1277,11 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         }
 
         for (int i = 0; i < count; i++) {
-            entryPath._8tc("/json/");
-            entryPath._e2A("Results/[");
-            entryPath._uzA((i + 1));
-            entryPath._e2A("]/");
-            this.AddSearchItem(entryPath._21B());
+            entryPath.Set("/json/");
+            entryPath.Append("Results/[");
+            entryPath.AppendNumber((i + 1));
+            entryPath.Append("]/");
+            this.AddSearchItem(entryPath.ToText());
         }
 
         return;
@@ -1294,11 +1294,11 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         this.userResults.Clear();
         this.ReadValueAt(path, "odata.count", count);
         for (int i = 0; i < count._XtB(); i++) {
-            entryPath._8tc(path);
-            entryPath._e2A("value/[");
-            entryPath._uzA((i + 1));
-            entryPath._e2A("]/");
-            this.AddUser(entryPath._21B());
+            entryPath.Set(path);
+            entryPath.Append("value/[");
+            entryPath.AppendNumber((i + 1));
+            entryPath.Append("]/");
+            this.AddUser(entryPath.ToText());
         }
 
         return;
@@ -1320,10 +1320,10 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         if ((this.uploadFileSize > 0) && (this.HasPendingData() == true)) {
             if (resuming==false) {
                 this.ReadTempPath(this.tempFilePath);
-                this.ProcessCrypto(this.tempFilePath._21B(), true, this.fileData, this.UploadStream);
+                this.ProcessCrypto(this.tempFilePath.ToText(), true, this.fileData, this.UploadStream);
             }
             usedTempFile=true;
-            this.uploadFileSize=this.GetFileLength(this.tempFilePath._21B());
+            this.uploadFileSize=this.GetFileLength(this.tempFilePath.ToText());
         }
         this.ClearLogBuffers();
         this.DebugLogging=true;
@@ -1335,13 +1335,13 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
             }
             if (this.FireEventsEnabled == true) {
                 // streaming
-                if (this.fileHash._12() == 0) {
+                if (this.fileHash.ByteLength() == 0) {
                     ByteBuffer emptyData = new ByteBuffer();
 
-                    this.ComputeHash(emptyData, this.tempFilePath._21B(), this.fileHash);
+                    this.ComputeHash(emptyData, this.tempFilePath.ToText(), this.fileHash);
                 }
 
-                this.TransferChunks(this.uploadFileSize, this.fileData, this.tempFilePath._21B());
+                this.TransferChunks(this.uploadFileSize, this.fileData, this.tempFilePath.ToText());
             } else {
                 this.Execute(8);
             }
@@ -1356,16 +1356,16 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         // The temp file is deleted only after a successful transfer. An exception thrown inside
         // the try leaves it on disk, so a resumed upload can use it.
         if (usedTempFile == true) {
-            this.DeleteFileQuietly(this.tempFilePath._21B());
-            this.tempFilePath._4Kc();
+            this.DeleteFileQuietly(this.tempFilePath.ToText());
+            this.tempFilePath.Clear();
         }
 
         // Per-upload hashes, the chunk buffer and the last-chunk flag are cleared so the next
         // upload starts clean.
         this.ClearSession();
         this.chunkData._5vc();
-        this.chunkHash._4Kc();
-        this.fileHash._4Kc();
+        this.chunkHash.Clear();
+        this.fileHash.Clear();
         this.isLastChunk=false;
         this.uploadFileSize=0L;
         return;
@@ -1403,13 +1403,13 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
             case OpCreateFolder:
             case OpUploadChunk:
             case OpCreateUser: {
-                this.resultId._4Kc();
+                this.resultId.Clear();
                 break;
             }
 
             case OpUploadInit: {
-                this.uploadUri._4Kc();
-                this.chunkUri._4Kc();
+                this.uploadUri.Clear();
+                this.chunkUri.Clear();
                 break;
             }
 
@@ -1422,7 +1422,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
             case OpCreateRequestShare:
             case OpSendShareWithEmails:
             case OpRequestShareWithEmails: {
-                this.shareUri._4Kc();
+                this.shareUri.Clear();
                 break;
             }
 
@@ -1446,13 +1446,13 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
       // URI set in streamed mode takes precedence over the upload URI.
       if (operation == 8) {
          // upload chunk
-         if (this._44A(this.chunkUri._21B()) != 0) {
-            url._8tc(this.chunkUri._21B());
+         if (this._44A(this.chunkUri.ToText()) != 0) {
+            url.Set(this.chunkUri.ToText());
          } else {
-            url._8tc(this.uploadUri._21B());
+            url.Set(this.uploadUri.ToText());
          }
       } else {
-         url._8tc(BaseUrlTemplate);
+         url.Set(BaseUrlTemplate);
          // Caller query filters apply to every API request except chunk uploads.
          for (int i = 0; i < this.queryFilters._SiA(); i++) {
             StringPair filter;
@@ -1479,64 +1479,64 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
          for (int i = 0; i < pairs._lBb(); i++) {
             int separator;
 
-            name._8tc(pairs._X6A(i));
+            name.Set(pairs._X6A(i));
             separator=name._ntB('=');
             // A value is taken only when "=" is neither the first nor the last character. For "a="
             // the value is empty, and for "=b" the separator is 0, so the value is cleared as
             // well.
-            if ((separator > 0) && (separator < (name._12() - 1))) {
-               value._8tc(name._m8b((separator + 1)));
+            if ((separator > 0) && (separator < (name.ByteLength() - 1))) {
+               value.Set(name._m8b((separator + 1)));
             } else {
-               value._4Kc();
+               value.Clear();
             }
             // When a pair has no "=", the separator is -1. What the name becomes then depends on
             // TextBuffer._x0.
             name._x0(0, separator);
-            this.SetOptionalHeader(name._21B(), value._21B());
+            this.SetOptionalHeader(name.ToText(), value.ToText());
          }
       }
         switch (operation) {
             case OpCopy: {
-                url._e2A("/Items([ITEMID])/Copy");
-                this.SetOptionalHeader("targetid", this.targetId._21B());
+                url.Append("/Items([ITEMID])/Copy");
+                this.SetOptionalHeader("targetid", this.targetId.ToText());
                 break;
             }
 
             case OpCreateFolder: {
-                url._e2A("/Items([ITEMID])/Folder");
+                url.Append("/Items([ITEMID])/Folder");
                 break;
             }
 
             case OpDeleteItem:
             case OpRenameItem: {
-                url._e2A("/Items([ITEMID])");
+                url.Append("/Items([ITEMID])");
                 this.SetOptionalHeader("forceSync", this.forceSync ? "true" : "false");
                 break;
             }
 
             case OpGetItem: {
-                if (this.itemId._12() != 0) {
-                    url._e2A("/Items([ITEMID])");
+                if (this.itemId.ByteLength() != 0) {
+                    url.Append("/Items([ITEMID])");
                     this.SetOptionalHeader("includeDeleted", this.includeDeletedItems ? "true" : "false");
                 } else {
-                    url._e2A("/Items/ByPath");
-                    this.SetOptionalHeader(PathParameter, this.itemPath._21B());
+                    url.Append("/Items/ByPath");
+                    this.SetOptionalHeader(PathParameter, this.itemPath.ToText());
                 }
 
                 break;
             }
 
             case OpListChildren: {
-                url._e2A("/Items([ITEMID])/Children");
+                url.Append("/Items([ITEMID])/Children");
                 this.SetOptionalHeader("includeDeleted", this.includeDeletedItems ? "true" : "false");
                 break;
             }
 
             case OpUploadInit: {
-                url._e2A("/Items([ITEMID])/Upload");
+                url.Append("/Items([ITEMID])/Upload");
                 this.SetOptionalHeader("method", this.GetUploadMethod());
                 this.SetOptionalHeader("canResume", this.FireEventsEnabled ? "true" : "false");
-                this.SetOptionalHeader("fileName", this.fileName._21B());
+                this.SetOptionalHeader("fileName", this.fileName.ToText());
                 this.SetOptionalHeaderLong("fileSize", this.uploadFileSize);
                 this.SetOptionalHeader("raw", "true");
                 this.SetOptionalHeader("overwrite", this.Overwrite ? "true" : "false");
@@ -1548,111 +1548,111 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
                 if (this.FireEventsEnabled == true) {
                     this.SetOptionalHeaderInt("index", this.chunkIndex);
                     this.SetOptionalHeaderLong("byteOffset", this.StartByte);
-                    this.SetOptionalHeader("hash", this.chunkHash._21B());
+                    this.SetOptionalHeader("hash", this.chunkHash.ToText());
                     this.SetOptionalHeader("finish", this.isLastChunk ? "true" : "false");
                     // The file hash is sent only with the final chunk. For earlier chunks the
                     // empty value leaves the parameter out.
-                    this.SetHeaderIfNotEmpty("filehash", this.isLastChunk ? this.fileHash._21B() : "");
+                    this.SetHeaderIfNotEmpty("filehash", this.isLastChunk ? this.fileHash.ToText() : "");
                 }
 
                 break;
             }
 
             case OpDownload: {
-                url._e2A("/Items([ITEMID])/Download");
+                url.Append("/Items([ITEMID])/Download");
                 break;
             }
 
             case OpCreateSendShare:
             case OpCreateRequestShare: {
-                url._e2A("/Shares");
+                url.Append("/Shares");
                 this.SetOptionalHeader("notify", this.shareDraft._YoA()?"true":"false");
                 break;
             }
 
             case OpGetLink: {
-                url._e2A("/Shares([LINKID])");
+                url.Append("/Shares([LINKID])");
                 this.SetOptionalHeader("includeExpired", this.includeExpiredLinks ? "true" : "false");
                 this.SetOptionalHeader("$expand", "Settings");
                 break;
             }
 
             case OpDeleteLink: {
-                url._e2A("/Shares([LINKID])");
+                url.Append("/Shares([LINKID])");
                 break;
             }
 
             case OpListLinks: {
-                url._e2A("/Shares");
+                url.Append("/Shares");
                 this.SetOptionalHeader("includeExpired", this.includeExpiredLinks ? "true" : "false");
                 this.SetOptionalHeader("$expand", "Settings");
                 break;
             }
 
             case OpListLinkItems: {
-                url._e2A("/Shares([LINKID])/items");
+                url.Append("/Shares([LINKID])/items");
                 break;
             }
 
             case OpUpdateLink: {
-                url._e2A("/Shares([LINKID])");
+                url.Append("/Shares([LINKID])");
                 break;
             }
 
             case OpCreateUser: {
-                url._e2A("/Users");
+                url.Append("/Users");
                 break;
             }
 
             case OpDeleteUser: {
-                url._e2A("/Users([USERID])");
+                url.Append("/Users([USERID])");
                 this.SetOptionalHeader("completely", this.deleteUserCompletely ? "true" : "false");
                 break;
             }
 
             case OpUpdateUser: {
-                url._e2A("/Users([USERID])");
+                url.Append("/Users([USERID])");
                 break;
             }
 
             case OpFindUser: {
-                if (this._44A(this.userEmail._21B()) == 0) {
-                    url._e2A("/Users([USERID])");
+                if (this._44A(this.userEmail.ToText()) == 0) {
+                    url.Append("/Users([USERID])");
                 } else {
-                    url._e2A("/Users");
-                    this.SetOptionalHeader("emailaddress", this.userEmail._21B());
+                    url.Append("/Users");
+                    this.SetOptionalHeader("emailaddress", this.userEmail.ToText());
                 }
 
                 break;
             }
 
             case OpGetAddressBook: {
-                url._e2A("/Accounts/AddressBook");
-                this.SetHeaderIfNotEmpty(TypeParameter, this.listUsersType._21B());
+                url.Append("/Accounts/AddressBook");
+                this.SetHeaderIfNotEmpty(TypeParameter, this.listUsersType.ToText());
                 break;
             }
 
             case OpCreatePermission:
             case OpUpdatePermission: {
-                url._e2A("/Items([ITEMID])/AccessControls");
+                url.Append("/Items([ITEMID])/AccessControls");
                 this.SetOptionalHeader(RecursiveParameter, this.recursive ? "true" : "false");
                 break;
             }
 
             case OpGetPermission:
             case OpDeletePermission: {
-                url._e2A("/AccessControls(principalid=[USERID],itemid=[ITEMID])");
+                url.Append("/AccessControls(principalid=[USERID],itemid=[ITEMID])");
                 break;
             }
 
             case OpListPermissions: {
-                url._e2A("/Items([ITEMID])/AccessControls");
+                url.Append("/Items([ITEMID])/AccessControls");
                 break;
             }
 
             case OpSearch: {
-                url._e2A("/Items/Search");
-                this.SetOptionalHeader(QueryParameter, this.searchQuery._21B());
+                url.Append("/Items/Search");
+                this.SetOptionalHeader(QueryParameter, this.searchQuery.ToText());
                 this.SetOptionalHeaderInt("skip", this.skipCount);
                 // A maxResults of 0 or less leaves the parameter out, so the default of -1 lets
                 // the server choose the page size.
@@ -1664,34 +1664,34 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
             }
 
             case OpRawRequest: {
-                url._e2A(this.requestPath._21B());
+                url.Append(this.requestPath.ToText());
                 break;
             }
 
             case OpUpdateItem: {
-                url._e2A("/Items([ITEMID])");
+                url.Append("/Items([ITEMID])");
                 break;
             }
 
             case OpGetFileSize: {
-                url._e2A("/Items([ITEMID])");
+                url.Append("/Items([ITEMID])");
                 break;
             }
 
             case OpSendShareWithEmails: {
-                url._e2A("/Shares/Send");
+                url.Append("/Shares/Send");
                 this.SetOptionalHeader("notify", this.shareDraft._YoA()?"true":"false");
                 break;
             }
 
             case OpRequestShareWithEmails: {
-                url._e2A("/Shares/Request");
+                url.Append("/Shares/Request");
                 this.SetOptionalHeader("notify", this.shareDraft._YoA()?"true":"false");
                 break;
             }
 
             case OpBulkDelete: {
-                url._e2A("/Items([ITEMID])/BulkDelete");
+                url.Append("/Items([ITEMID])/BulkDelete");
                 this.SetOptionalHeader("deletePermanently", this.deleteChildItemsPermanently ? "true" : "false");
                 this.SetOptionalHeader("forceSync", this.forceSync ? "true" : "false");
                 break;
@@ -1700,10 +1700,10 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         }
       // Placeholders are replaced only after the path is appended, because the paths added above
       // contain the [ITEMID], [LINKID] and [USERID] tokens.
-      url._YMb("[SUBDOMAIN]", this.accountSubdomain._21B());
-      url._YMb("[ITEMID]", this.itemId._21B());
-      url._YMb("[LINKID]", this.linkId._21B());
-      url._YMb("[USERID]", this.userId._21B());
+      url.Replace("[SUBDOMAIN]", this.accountSubdomain.ToText());
+      url.Replace("[ITEMID]", this.itemId.ToText());
+      url.Replace("[LINKID]", this.linkId.ToText());
+      url.Replace("[USERID]", this.userId.ToText());
       for (int i = 0; i < this.OptionalHeaders._SiA(); i++) {
          StringPair header;
 
@@ -1716,7 +1716,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         // Chunk query values are appended as they are and not passed through _jNb, which the other
         // operations use. That is the only per-operation difference in how values are written.
         if (operation == OpUploadChunk) {
-            url._e2A(header.GetSecond());
+            url.Append(header.GetSecond());
         } else {
             url._jNb(header.GetSecond());
         }
@@ -1731,35 +1731,35 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         NativePermissionOptions permission = null;
         switch (operation) {
             case OpCreateFolder: {
-                body._e2A("{\r\n");
-                body._e2A("\"name\":\"");
-                body._e2A(this.folderName._21B());
-                body._e2A("\"\r\n}");
-                this._JgC(EncodingHelper._yhB(body._21B()));
+                body.Append("{\r\n");
+                body.Append("\"name\":\"");
+                body.Append(this.folderName.ToText());
+                body.Append("\"\r\n}");
+                this._JgC(EncodingHelper._yhB(body.ToText()));
                 break;
             }
 
             case OpBulkDelete: {
-                body._e2A("[");
+                body.Append("[");
                 // The list is closed with "]" only on the last element. An empty list produces an
                 // unclosed "[".
                 for (int i = 0; i < this.itemIds._lBb(); i++) {
-                    body._e2A("\"");
-                    body._e2A(this.itemIds._X6A(i));
-                    body._e2A("\"");
+                    body.Append("\"");
+                    body.Append(this.itemIds._X6A(i));
+                    body.Append("\"");
                     if (i != (this.itemIds._lBb() - 1)) {
-                        body._e2A(ListSeparator);
+                        body.Append(ListSeparator);
                     } else {
-                        body._e2A("]");
+                        body.Append("]");
                     }
 
                 }
-                this._JgC(EncodingHelper._yhB(body._21B()));
+                this._JgC(EncodingHelper._yhB(body.ToText()));
                 break;
             }
 
             case OpUploadChunk: {
-                this.LoadChunk(this.uploadFileSize, this.tempFilePath._21B());
+                this.LoadChunk(this.uploadFileSize, this.tempFilePath.ToText());
                 if (this.requestBody._kDC() > 0) {
                     this._JgC(this.requestBody._fgB());
                 }
@@ -1768,18 +1768,18 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
             }
 
             case OpRenameItem: {
-                item=this.FindItem(this.itemId._21B());
-                body._e2A("{\r\n");
-                body._e2A("\"Name\":\"");
-                body._e2A(item._jab());
-                body._e2A("\",\r\n\"Description\":\"");
-                body._e2A(item._r2B());
-                body._e2A("\",\r\n\"ExpirationDate\":\"");
-                body._e2A(item._KRc());
-                body._e2A("\",\r\n\"Parent\":{\r\n \"Id\":\"");
-                body._e2A(item._6yA());
-                body._e2A("\"\r\n}\r\n}");
-                this._JgC(EncodingHelper._yhB(body._21B()));
+                item=this.FindItem(this.itemId.ToText());
+                body.Append("{\r\n");
+                body.Append("\"Name\":\"");
+                body.Append(item._jab());
+                body.Append("\",\r\n\"Description\":\"");
+                body.Append(item._r2B());
+                body.Append("\",\r\n\"ExpirationDate\":\"");
+                body.Append(item._KRc());
+                body.Append("\",\r\n\"Parent\":{\r\n \"Id\":\"");
+                body.Append(item._6yA());
+                body.Append("\"\r\n}\r\n}");
+                this._JgC(EncodingHelper._yhB(body.ToText()));
                 break;
             }
 
@@ -1824,28 +1824,28 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
             }
 
             case OpUpdateLink: {
-                share=this.FindShare(this.linkId._21B());
-                body._e2A("{\r\n");
-                body._e2A("\"Title\":\"");
-                body._e2A(share._fpb());
-                body._e2A("\",\r\n\"ShareAccessLevel\":\"");
-                body._uzA(share._fqB());
-                body._e2A("\",\r\n\"ExpirationDate\":\"");
-                body._e2A(share._lPB());
-                body._e2A("\",\r\n\"IsViewOnly\":\"");
-                body._e2A(share._zVc()?"true":"false");
-                body._e2A("\",\r\n\"NotifyOnUse\":\"");
-                body._e2A(share._YoA()?"true":"false");
-                body._e2A("\",\r\n\"MaxDownloads\":\"");
-                body._uzA(share._yJB());
-                body._e2A("\"\r\n}");
-                this._JgC(EncodingHelper._yhB(body._21B()));
+                share=this.FindShare(this.linkId.ToText());
+                body.Append("{\r\n");
+                body.Append("\"Title\":\"");
+                body.Append(share._fpb());
+                body.Append("\",\r\n\"ShareAccessLevel\":\"");
+                body.AppendNumber(share._fqB());
+                body.Append("\",\r\n\"ExpirationDate\":\"");
+                body.Append(share._lPB());
+                body.Append("\",\r\n\"IsViewOnly\":\"");
+                body.Append(share._zVc()?"true":"false");
+                body.Append("\",\r\n\"NotifyOnUse\":\"");
+                body.Append(share._YoA()?"true":"false");
+                body.Append("\",\r\n\"MaxDownloads\":\"");
+                body.AppendNumber(share._yJB());
+                body.Append("\"\r\n}");
+                this._JgC(EncodingHelper._yhB(body.ToText()));
                 break;
             }
 
             case OpCreateUser: {
                 body._e4A("{\r\n\"FirstName\":\"%s\",\r\n\"LastName\":\"%s\",\r\n\"Email\":\"%s\",\r\n\"Company\":\"%s\"}", this.userDraft._6Vc(), this.userDraft._50B(), this.userDraft._VaB(), this.userDraft._NU());
-                this._JgC(EncodingHelper._yhB(body._21B()));
+                this._JgC(EncodingHelper._yhB(body.ToText()));
                 break;
             }
 
@@ -1854,39 +1854,39 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
                 this.bodyWriter._Hgb();
                 // Only fields with a nonempty value are written, so empty arguments leave those
                 // user fields unchanged.
-                if (this.userFirstName._12() != 0) {
-                    this.WriteProperty("FirstName", this.userFirstName._21B());
+                if (this.userFirstName.ByteLength() != 0) {
+                    this.WriteProperty("FirstName", this.userFirstName.ToText());
                 }
 
-                if (this.userLastName._12() != 0) {
-                    this.WriteProperty("LastName", this.userLastName._21B());
+                if (this.userLastName.ByteLength() != 0) {
+                    this.WriteProperty("LastName", this.userLastName.ToText());
                 }
 
-                if (this.userEmail._12() != 0) {
-                    this.WriteProperty("Email", this.userEmail._21B());
+                if (this.userEmail.ByteLength() != 0) {
+                    this.WriteProperty("Email", this.userEmail.ToText());
                 }
 
-                if (this.userCompany._12() != 0) {
-                    this.WriteProperty("Company", this.userCompany._21B());
+                if (this.userCompany.ByteLength() != 0) {
+                    this.WriteProperty("Company", this.userCompany.ToText());
                 }
 
                 this.bodyWriter._srB();
-                body._e2A(this.bodyWriter._jLA());
-                this._JgC(EncodingHelper._yhB(body._21B()));
+                body.Append(this.bodyWriter._jLA());
+                this._JgC(EncodingHelper._yhB(body.ToText()));
                 break;
             }
 
             case OpCreatePermission: {
                 permission=this.permissionDraft;
                 this.BuildPermissionBody(body, permission, true);
-                this._JgC(EncodingHelper._yhB(body._21B()));
+                this._JgC(EncodingHelper._yhB(body.ToText()));
                 break;
             }
 
             case OpUpdatePermission: {
                 permission=(NativePermissionOptions)this.permissionResults._IjB(this.permissionIndex);
                 this.BuildPermissionBody(body, permission, false);
-                this._JgC(EncodingHelper._yhB(body._21B()));
+                this._JgC(EncodingHelper._yhB(body.ToText()));
                 break;
             }
 
@@ -1899,23 +1899,23 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
             }
 
             case OpUpdateItem: {
-                body._e2A("{\r\n");
+                body.Append("{\r\n");
                 // An empty name leaves Name out, so only the parent is changed.
-                if (this.fileName._12() > 0) {
-                    body._e2A("\"Name\":\"");
-                    body._e2A(this.fileName._21B());
-                    body._e2A("\",");
+                if (this.fileName.ByteLength() > 0) {
+                    body.Append("\"Name\":\"");
+                    body.Append(this.fileName.ToText());
+                    body.Append("\",");
                 }
 
-                body._e2A("\r\n\"Parent\":{\r\n \"Id\":\"");
-                body._e2A(this.targetId._21B());
-                body._e2A("\"\r\n}\r\n}");
-                this._JgC(EncodingHelper._yhB(body._21B()));
+                body.Append("\r\n\"Parent\":{\r\n \"Id\":\"");
+                body.Append(this.targetId.ToText());
+                body.Append("\"\r\n}\r\n}");
+                this._JgC(EncodingHelper._yhB(body.ToText()));
                 break;
             }
 
             default: {
-                this._JgC(EncodingHelper._yhB(body._21B()));
+                this._JgC(EncodingHelper._yhB(body.ToText()));
                 break;
             }
 
@@ -1926,172 +1926,172 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
     private void GetHttpMethod(int operation,TextBuffer method) {
       switch (operation) {
         case OpCopy: {
-             method._8tc("POST");
+             method.Set("POST");
              break;
         }
 
         case OpCreateFolder: {
-             method._8tc("POST");
+             method.Set("POST");
              break;
         }
 
         case OpDeleteItem: {
-             method._8tc("DELETE");
+             method.Set("DELETE");
              break;
         }
 
         case OpRenameItem: {
-             method._8tc("PATCH");
+             method.Set("PATCH");
              break;
         }
 
         case OpGetItem: {
-             method._8tc("GET");
+             method.Set("GET");
              break;
         }
 
         case OpListChildren: {
-             method._8tc("GET");
+             method.Set("GET");
              break;
         }
 
         case OpUploadInit: {
-             method._8tc("POST");
+             method.Set("POST");
              break;
         }
 
         case OpUploadChunk: {
-             method._8tc("POST");
+             method.Set("POST");
              break;
         }
 
         case OpDownload: {
-             method._8tc("GET");
+             method.Set("GET");
              break;
         }
 
         case OpCreateSendShare: {
-             method._8tc("POST");
+             method.Set("POST");
              break;
         }
 
         case OpGetLink: {
-             method._8tc("GET");
+             method.Set("GET");
              break;
         }
 
         case OpDeleteLink: {
-             method._8tc("DELETE");
+             method.Set("DELETE");
              break;
         }
 
         case OpUpdateLink: {
-             method._8tc("PATCH");
+             method.Set("PATCH");
              break;
         }
 
         case OpListLinks: {
-             method._8tc("GET");
+             method.Set("GET");
              break;
         }
 
         case OpListLinkItems: {
-             method._8tc("GET");
+             method.Set("GET");
              break;
         }
 
         case OpCreateUser: {
-             method._8tc("POST");
+             method.Set("POST");
              break;
         }
 
         case OpDeleteUser: {
-             method._8tc("DELETE");
+             method.Set("DELETE");
              break;
         }
 
         case OpUpdateUser: {
-             method._8tc("PATCH");
+             method.Set("PATCH");
              break;
         }
 
         case OpFindUser: {
-             method._8tc("GET");
+             method.Set("GET");
              break;
         }
 
         case OpGetAddressBook: {
-             method._8tc("GET");
+             method.Set("GET");
              break;
         }
 
         case OpCreatePermission: {
-             method._8tc("POST");
+             method.Set("POST");
              break;
         }
 
         case OpUpdatePermission: {
-             method._8tc("PATCH");
+             method.Set("PATCH");
              break;
         }
 
         case OpGetPermission: {
-             method._8tc("GET");
+             method.Set("GET");
              break;
         }
 
         case OpDeletePermission: {
-             method._8tc("DELETE");
+             method.Set("DELETE");
              break;
         }
 
         case OpListPermissions: {
-             method._8tc("GET");
+             method.Set("GET");
              break;
         }
 
         case OpSearch: {
-             method._8tc("GET");
+             method.Set("GET");
              break;
         }
 
         case OpRawRequest: {
-             method._8tc(this.httpMethod._21B());
+             method.Set(this.httpMethod.ToText());
              break;
         }
 
         case OpUpdateItem: {
-             method._8tc("PATCH");
+             method.Set("PATCH");
              break;
         }
 
         case OpGetFileSize: {
-             method._8tc("GET");
+             method.Set("GET");
              break;
         }
 
         case OpCreateRequestShare: {
-             method._8tc("POST");
+             method.Set("POST");
              break;
         }
 
         case OpSendShareWithEmails: {
-             method._8tc("POST");
+             method.Set("POST");
              break;
         }
 
         case OpRequestShareWithEmails: {
-             method._8tc("POST");
+             method.Set("POST");
              break;
         }
 
         case OpBulkDelete: {
-             method._8tc("POST");
+             method.Set("POST");
              break;
         }
 
         default: {
-             method._8tc("GET");
+             method.Set("GET");
              break;
         }
 
@@ -2105,17 +2105,17 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         try {
             // PATCH is sent through the PUT call with the method overridden. The finally block
             // clears that override so it cannot affect the next request.
-            if (method._zHc("GET") == true) {
+            if (method.EqualsIgnoreCase("GET") == true) {
                 this._dfc(url);
-            } else if (method._zHc("POST") == true) {
+            } else if (method.EqualsIgnoreCase("POST") == true) {
                 this._QMb(url);
-            } else if (method._zHc("PUT") == true) {
+            } else if (method.EqualsIgnoreCase("PUT") == true) {
                 this._jGC(url);
-            } else if (method._zHc("DELETE") == true) {
+            } else if (method.EqualsIgnoreCase("DELETE") == true) {
                 this._0bA(url);
-            } else if (method._zHc("HEAD") == true) {
+            } else if (method.EqualsIgnoreCase("HEAD") == true) {
                 this._PfC(url);
-            } else if (method._zHc("PATCH") == true) {
+            } else if (method.EqualsIgnoreCase("PATCH") == true) {
                 this._hNc("PATCH");
                 this._jGC(url);
             }
@@ -2124,42 +2124,42 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
 
             this.BeginWriteBody();
             this.ReadResponseText(response);
-            if (response._12() != 0) {
+            if (response.ByteLength() != 0) {
                 // contentType is still empty at this point because it is only assigned after the
                 // try block.
                 if (contentType._KO(JsonMimeType)) {
-                    this.rootWriter._NHb(response._21B());
+                    this.rootWriter._NHb(response.ToText());
                     this.rootWriter._eSc();
                     TextBuffer code = new TextBuffer();
 
                     this.rootWriter._fyc("/json/code");
-                    code._8tc(this.rootWriter._Hcc());
+                    code.Set(this.rootWriter._Hcc());
                     // When the service returns a JSON error, the message takes the form
                     // "code:message".
-                    if (code._12() > 0) {
-                        message._8tc(code._21B());
+                    if (code.ByteLength() > 0) {
+                        message.Set(code.ToText());
                         message._HGC(':');
                     }
 
-                    code._4Kc();
+                    code.Clear();
                     this.rootWriter._fyc("/json/message");
-                    message._e2A(this.rootWriter._Hcc());
+                    message.Append(this.rootWriter._Hcc());
                 } else {
-                    message._8tc(response._21B());
+                    message.Set(response.ToText());
                 }
             }
 
             // When the error response gives no readable message, the original exception is thrown
             // again unchanged.
-            if (message._12() == 0) {
+            if (message.ByteLength() == 0) {
                 throw error;
             }
 
-            throw new EngineException(ErrorGeneral, message._21B());
+            throw new EngineException(ErrorGeneral, message.ToText());
         } finally {
             this._hNc("");
         }
-        contentType._8tc(this._oKA());
+        contentType.Set(this._oKA());
         if (contentType._KO(JsonMimeType)) {
             this.ReadResponseText(response);
             this.DeliverResponse(response);
@@ -2216,11 +2216,11 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         } else if (shareKind == ShareKindRequest) {
             if (withEmails == true) {
                 this.requestBody._lXA("\"FolderId\":\"");
-                this.requestBody._lXA(this.targetId._21B());
+                this.requestBody._lXA(this.targetId.ToText());
                 this.requestBody._lXA("\",\r\n");
             } else {
                 this.requestBody._lXA("\"Parent\":{\"Id\":\"");
-                this.requestBody._lXA(this.targetId._21B());
+                this.requestBody._lXA(this.targetId.ToText());
                 this.requestBody._lXA("\"},\r\n");
             }
 
@@ -2242,9 +2242,9 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
             }
 
             this.requestBody._lXA("\"Subject\":\"");
-            this.requestBody._lXA(this.shareSubject._21B());
+            this.requestBody._lXA(this.shareSubject.ToText());
             this.requestBody._lXA("\",\r\n\"Body\":\"");
-            this.requestBody._lXA(this.shareBody._21B());
+            this.requestBody._lXA(this.shareBody.ToText());
             this.requestBody._lXA("\",\r\n");
         }
 
@@ -2297,36 +2297,36 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
     }
 
     private void BuildPermissionBody(TextBuffer body, NativePermissionOptions permission, bool isNew) {
-        body._4Kc();
+        body.Clear();
         // A new permission takes its principal and item ids from the method arguments. An update
         // reuses the ids read from the listed permission.
-        body._e4A("{\r\n\"Principal\":{\"Id\":\"%s\"},\r\n\"Id\":\"principalid=%s,itemid=%s\",\r\n", isNew ? this.userId._21B() : permission._im(), isNew ? this.userId._21B() : permission._im(), isNew ? this.itemId._21B() : permission._DCC());
+        body._e4A("{\r\n\"Principal\":{\"Id\":\"%s\"},\r\n\"Id\":\"principalid=%s,itemid=%s\",\r\n", isNew ? this.userId.ToText() : permission._im(), isNew ? this.userId.ToText() : permission._im(), isNew ? this.itemId.ToText() : permission._DCC());
         body._e4A("\"CanUpload\":\"%s\",\r\n\"CanDownload\":\"%s\",\r\n\"CanView\":\"%s\",\r\n\"CanDelete\":\"%s\",\r\n\"CanManagePermissions\":\"%s\"", permission._KkB() ? "true" : "false", permission._TWA() ? "true" : "false", permission._a3() ? "true" : "false", permission._b8A() ? "true" : "false", permission._uRA() ? "true" : "false");
         body._e4A(",\r\n\"NotifyOnUpload\":\"%s\",\r\n\"NotifyOnDownload\":\"%s\"", permission._KWA() ? "true" : "false", permission._Sl() ? "true" : "false");
         // A notification message is added only when CreatePermissionNotify is enabled.
         if (this.notifyOnPermission == true) {
-            body._e2A(",\r\n\"Message\":\"");
-            body._e2A(this.notifyMessage._21B());
-            body._e2A("\"");
+            body.Append(",\r\n\"Message\":\"");
+            body.Append(this.notifyMessage.ToText());
+            body.Append("\"");
         }
 
-        body._e2A("}");
+        body.Append("}");
         return;
     }
 
     private void ReadValueAt(String prefix, String name, TextBuffer output) {
         TextBuffer path = new TextBuffer();
 
-        path._e2A(prefix);
-        path._e2A(name);
-        this.ReadValue(path._21B(), output);
+        path.Append(prefix);
+        path.Append(name);
+        this.ReadValue(path.ToText(), output);
         return;
     }
 
     private void ReadValue(String path, TextBuffer output) {
-        output._4Kc();
+        output.Clear();
         if (this.ExistsAt(path)) {
-            output._8tc(this.GetText());
+            output.Set(this.GetText());
         }
 
         return;
@@ -2340,7 +2340,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
       this.BuildUrl(operation,url);
       this.BuildBody(operation);
       this.GetHttpMethod(operation,method);
-      this.SendRequest(method,url._21B());
+      this.SendRequest(method,url.ToText());
       switch (operation) {
         case OpCopy: {
              this.ReadValue(JsonIdPath, this.resultId);

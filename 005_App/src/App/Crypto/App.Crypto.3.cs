@@ -191,12 +191,12 @@ namespace App.Crypto
             int hour12 = 0;
             int offset = 0;
             TextBuffer pattern = new TextBuffer();
-            pattern._8tc(format);
-            for (int i = 0; i < pattern._12(); i++)
+            pattern.Set(format);
+            for (int i = 0; i < pattern.ByteLength(); i++)
             {
                 int count = 1;
-                char c = pattern._njA(i);
-                while (i + 1 < pattern._12() && pattern._njA(i + 1) == c)
+                char c = pattern.ByteAt(i);
+                while (i + 1 < pattern.ByteLength() && pattern.ByteAt(i + 1) == c)
                 {
                     i++;
                     count++;
@@ -222,10 +222,10 @@ namespace App.Crypto
                         }
                         if (count == 3)
                         {
-                            output._e2A(shortMonthNames[month - 1]);
+                            output.Append(shortMonthNames[month - 1]);
                             break;
                         }
-                        output._e2A(monthNames[month - 1]);
+                        output.Append(monthNames[month - 1]);
                         break;
                     case 'd':
                         AppendNumber(output, day, Min(count, 2), '0', false);
@@ -234,13 +234,13 @@ namespace App.Crypto
                         switch (count)
                         {
                             case 1:
-                                output._e2A(twoLetterDayNames[dayOfWeek]);
+                                output.Append(twoLetterDayNames[dayOfWeek]);
                                 break;
                             case 2:
-                                output._e2A(shortDayNames[dayOfWeek]);
+                                output.Append(shortDayNames[dayOfWeek]);
                                 break;
                             default:
-                                output._e2A(dayNames[dayOfWeek]);
+                                output.Append(dayNames[dayOfWeek]);
                                 break;
                         }
                         break;
@@ -258,10 +258,10 @@ namespace App.Crypto
                     case 'a':
                         if (count == 1)
                         {
-                            output._e2A(isAm ? "A" : "P");
+                            output.Append(isAm ? "A" : "P");
                             break;
                         }
-                        output._e2A(isAm ? "AM" : "PM");
+                        output.Append(isAm ? "AM" : "PM");
                         break;
                     case 'H':
                         AppendNumber(output, hour, Min(count, 2), '0', false);
@@ -291,19 +291,19 @@ namespace App.Crypto
                         // hour is padded to two digits.
                         if (count > 2)
                         {
-                            output._e2A("00");
+                            output.Append("00");
                         }
                         break;
                     case 'Z':
-                        output._e2A(GetZoneName());
+                        output.Append(GetZoneName());
                         break;
                     case '\'':
                         // Characters inside quotes are copied as written, and the closing quote is
                         // not copied. If the closing quote is missing, the rest of the format is
                         // taken as literal.
-                        while (++i < pattern._12())
+                        while (++i < pattern.ByteLength())
                         {
-                            c = pattern._njA(i);
+                            c = pattern.ByteAt(i);
                             if (c == '\'')
                             {
                                 break;
@@ -330,26 +330,26 @@ namespace App.Crypto
             bool hasOffset = false;
             TextBuffer pattern = new TextBuffer();
             TextBuffer input = new TextBuffer();
-            pattern._8tc(format);
-            input._8tc(text);
+            pattern.Set(format);
+            input.Set(text);
             TextBuffer field = new TextBuffer();
             int index = 0;
             int shift = 0;
-            for (int i = 0; i < pattern._12(); i++)
+            for (int i = 0; i < pattern.ByteLength(); i++)
             {
                 int count = 1;
                 // The shift keeps the input position in step with the pattern when a field in the
                 // input is shorter or longer than its run of pattern letters.
                 int position = i + shift;
-                char c = pattern._njA(i);
-                while (i + 1 < pattern._12() && pattern._njA(i + 1) == c)
+                char c = pattern.ByteAt(i);
+                while (i + 1 < pattern.ByteLength() && pattern.ByteAt(i + 1) == c)
                 {
                     i++;
                     count++;
                 }
                 // Each field is cut from the input at the shifted position, with the pattern run's
                 // length; a full name is re-read from the position to the end of the input.
-                field._2s(input._m8b(position), count);
+                field.SetFirst(input._m8b(position), count);
                 switch (c)
                 {
                     case 'Y':
@@ -377,7 +377,7 @@ namespace App.Crypto
                                 // month was written as one digit. Moving the shift back one keeps
                                 // the later fields aligned; for example, "3/" against "MM/" puts
                                 // the '/' one place earlier.
-                                if (field._njA(1) < '0' || field._njA(1) > '9')
+                                if (field.ByteAt(1) < '0' || field.ByteAt(1) > '9')
                                 {
                                     shift--;
                                 }
@@ -397,10 +397,10 @@ namespace App.Crypto
                                 }
                                 break;
                             default:
-                                field._8tc(input._m8b(position));
+                                field.Set(input._m8b(position));
                                 for (index = 0; index < 12; index++)
                                 {
-                                    if (field._Rgb(monthNames[index]))
+                                    if (field.StartsWith(monthNames[index]))
                                     {
                                         month = index + 1;
                                         // The pattern run for a full month name is shorter than
@@ -425,7 +425,7 @@ namespace App.Crypto
                                 break;
                             case 2:
                                 day = field._XtB();
-                                if (field._njA(1) < '0' || field._njA(1) > '9')
+                                if (field.ByteAt(1) < '0' || field.ByteAt(1) > '9')
                                 {
                                     shift--;
                                 }
@@ -466,10 +466,10 @@ namespace App.Crypto
                                 }
                                 break;
                             default:
-                                field._8tc(input._m8b(position));
+                                field.Set(input._m8b(position));
                                 for (index = 0; index < 7; index++)
                                 {
-                                    if (field._Rgb(dayNames[index]))
+                                    if (field.StartsWith(dayNames[index]))
                                     {
                                         dayOfWeek = index;
                                         shift += (GetLength(dayNames[index]) - count);
@@ -528,7 +528,7 @@ namespace App.Crypto
                         // hour part is read.
                         if (field._ElA("00"))
                         {
-                            field._EHc(field._12() - 2);
+                            field._EHc(field.ByteLength() - 2);
                         }
                         // Only the upper bound is checked. The offset is then reparsed from the
                         // same field.
@@ -540,13 +540,13 @@ namespace App.Crypto
                         hasOffset = true;
                         break;
                     case 'Z':
-                        field._8tc(input._m8b(position));
+                        field.Set(input._m8b(position));
                         // Blank entries are passed over. Entries that hold a trailing space may
                         // match input before the intended name does, because the scan stops at the
                         // first index that matches.
                         for (index = 0; index < 25; index++)
                         {
-                            if (GetLength(zoneNames[index]) > 0 && field._Rgb(zoneNames[index]))
+                            if (GetLength(zoneNames[index]) > 0 && field.StartsWith(zoneNames[index]))
                             {
                                 // The matched index is turned back into an hour offset by
                                 // subtracting 12; for example, index 7 gives -5.
@@ -607,23 +607,23 @@ namespace App.Crypto
             // "-05".
             if (value < 0)
             {
-                output._e2A("-");
+                output.Append("-");
                 value = -value;
             }
-            digits._uzA(value);
+            digits.AppendNumber(value);
             // The value is padded with the padding character up to the given width. The padding
             // loop reads the digit count before truncation, so truncation never adds padding.
-            for (int i = 0; i < width - digits._12(); i++)
+            for (int i = 0; i < width - digits.ByteLength(); i++)
             {
                 output._HGC(padding);
             }
-            if (truncate && width < digits._12())
+            if (truncate && width < digits.ByteLength())
             {
                 // Leading digits are removed so that only the last width digits remain; for
                 // example, 2024 at width 2 gives "24".
-                digits._bI(digits._12() - width);
+                digits.RemoveLeadingBytes(digits.ByteLength() - width);
             }
-            return output._e2A(digits._21B());
+            return output.Append(digits.ToText());
         }
         public System.DateTime ToLocalDateTime()
         {

@@ -120,16 +120,16 @@ namespace App.Crypto
     /// </summary>
     private int GetStorageClass()
     {
-      if (_uQB._zHc(MultiRegionalName))
+      if (_uQB.EqualsIgnoreCase(MultiRegionalName))
         return StorageClassMultiRegional;
 
-      if (_uQB._zHc(RegionalName))
+      if (_uQB.EqualsIgnoreCase(RegionalName))
         return StorageClassRegional;
 
-      if (_uQB._zHc(NearlineName))
+      if (_uQB.EqualsIgnoreCase(NearlineName))
         return StorageClassNearline;
 
-      if (_uQB._zHc(ColdlineName))
+      if (_uQB.EqualsIgnoreCase(ColdlineName))
         return StorageClassColdline;
 
       return StorageClassStandard;
@@ -144,23 +144,23 @@ namespace App.Crypto
       switch (storageClass)
       {
         case StorageClassMultiRegional:
-          _uQB._8tc(MultiRegionalName);
+          _uQB.Set(MultiRegionalName);
           break;
 
         case StorageClassRegional:
-          _uQB._8tc(RegionalName);
+          _uQB.Set(RegionalName);
           break;
 
         case StorageClassNearline:
-          _uQB._8tc(NearlineName);
+          _uQB.Set(NearlineName);
           break;
 
         case StorageClassColdline:
-          _uQB._8tc(ColdlineName);
+          _uQB.Set(ColdlineName);
           break;
 
         default:
-          _uQB._4Kc();
+          _uQB.Clear();
           break;
       }
     }

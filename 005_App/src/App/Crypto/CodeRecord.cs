@@ -14,7 +14,7 @@ namespace App.Crypto {
         /// declaration order.
         /// </summary>
         public CodeRecord(int codeNumber, string labelText) {
-            _labelText._8tc(labelText);
+            _labelText.Set(labelText);
             _codeNumber = codeNumber;
         }
 
@@ -23,12 +23,12 @@ namespace App.Crypto {
         }
 
         public void ResetCode() {
-            _labelText._4Kc();
+            _labelText.Clear();
             _codeNumber = 0;
         }
 
         public string GetLabelText() {
-            return _labelText._21B();
+            return _labelText.ToText();
         }
 
         public int GetCodeNumber() {
@@ -36,7 +36,7 @@ namespace App.Crypto {
         }
 
         public void SetLabelText(string value) {
-            _labelText._8tc(value);
+            _labelText.Set(value);
         }
 
         public void SetCodeNumber(int value) {
@@ -48,7 +48,7 @@ namespace App.Crypto {
         /// with the original.
         /// </summary>
         public object Clone() {
-            return new CodeRecord(_codeNumber, _labelText._21B());
+            return new CodeRecord(_codeNumber, _labelText.ToText());
         }
     }
 

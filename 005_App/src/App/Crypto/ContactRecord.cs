@@ -35,7 +35,7 @@ namespace App.Crypto {
         }
 
         /// <summary>
-        /// This sets every flag to false, the stamp and priority to 0, and calls _4Kc on all
+        /// This sets every flag to false, the stamp and priority to 0, and calls Clear on all
         /// sixteen buffers. The constructor depends on this, so any new field needs a line here.
         /// </summary>
         public void ResetContact() {
@@ -45,22 +45,22 @@ namespace App.Crypto {
             _isFavorite = false;
             _priorityLevel = 0;
             _isArchived = false;
-            _givenName._4Kc();
-            _familyName._4Kc();
-            _middleName._4Kc();
-            _nickName._4Kc();
-            _prefixName._4Kc();
-            _suffixName._4Kc();
-            _companyName._4Kc();
-            _departmentName._4Kc();
-            _jobTitle._4Kc();
-            _workEmail._4Kc();
-            _homePhone._4Kc();
-            _workPhone._4Kc();
-            _mobilePhone._4Kc();
-            _faxNumber._4Kc();
-            _websiteUrl._4Kc();
-            _birthdayText._4Kc();
+            _givenName.Clear();
+            _familyName.Clear();
+            _middleName.Clear();
+            _nickName.Clear();
+            _prefixName.Clear();
+            _suffixName.Clear();
+            _companyName.Clear();
+            _departmentName.Clear();
+            _jobTitle.Clear();
+            _workEmail.Clear();
+            _homePhone.Clear();
+            _workPhone.Clear();
+            _mobilePhone.Clear();
+            _faxNumber.Clear();
+            _websiteUrl.Clear();
+            _birthdayText.Clear();
         }
 
         public bool GetIsVerified() {
@@ -72,115 +72,115 @@ namespace App.Crypto {
         }
 
         public string GetGivenName() {
-            return _givenName._21B();
+            return _givenName.ToText();
         }
 
         public void SetGivenName(string value) {
-            _givenName._8tc(value);
+            _givenName.Set(value);
         }
 
         public string GetFamilyName() {
-            return _familyName._21B();
+            return _familyName.ToText();
         }
 
         public void SetFamilyName(string value) {
-            _familyName._8tc(value);
+            _familyName.Set(value);
         }
 
         public string GetMiddleName() {
-            return _middleName._21B();
+            return _middleName.ToText();
         }
 
         public void SetMiddleName(string value) {
-            _middleName._8tc(value);
+            _middleName.Set(value);
         }
 
         public string GetNickName() {
-            return _nickName._21B();
+            return _nickName.ToText();
         }
 
         public void SetNickName(string value) {
-            _nickName._8tc(value);
+            _nickName.Set(value);
         }
 
         public string GetPrefixName() {
-            return _prefixName._21B();
+            return _prefixName.ToText();
         }
 
         public void SetPrefixName(string value) {
-            _prefixName._8tc(value);
+            _prefixName.Set(value);
         }
 
         public string GetSuffixName() {
-            return _suffixName._21B();
+            return _suffixName.ToText();
         }
 
         public void SetSuffixName(string value) {
-            _suffixName._8tc(value);
+            _suffixName.Set(value);
         }
 
         public string GetCompanyName() {
-            return _companyName._21B();
+            return _companyName.ToText();
         }
 
         public void SetCompanyName(string value) {
-            _companyName._8tc(value);
+            _companyName.Set(value);
         }
 
         public string GetDepartmentName() {
-            return _departmentName._21B();
+            return _departmentName.ToText();
         }
 
         public void SetDepartmentName(string value) {
-            _departmentName._8tc(value);
+            _departmentName.Set(value);
         }
 
         public string GetJobTitle() {
-            return _jobTitle._21B();
+            return _jobTitle.ToText();
         }
 
         public void SetJobTitle(string value) {
-            _jobTitle._8tc(value);
+            _jobTitle.Set(value);
         }
 
         public string GetWorkEmail() {
-            return _workEmail._21B();
+            return _workEmail.ToText();
         }
 
         public void SetWorkEmail(string value) {
-            _workEmail._8tc(value);
+            _workEmail.Set(value);
         }
 
         public string GetHomePhone() {
-            return _homePhone._21B();
+            return _homePhone.ToText();
         }
 
         public void SetHomePhone(string value) {
-            _homePhone._8tc(value);
+            _homePhone.Set(value);
         }
 
         public string GetWorkPhone() {
-            return _workPhone._21B();
+            return _workPhone.ToText();
         }
 
         public void SetWorkPhone(string value) {
-            _workPhone._8tc(value);
+            _workPhone.Set(value);
         }
 
         public string GetMobilePhone() {
-            return _mobilePhone._21B();
+            return _mobilePhone.ToText();
         }
 
         public void SetMobilePhone(string value) {
-            _mobilePhone._8tc(value);
+            _mobilePhone.Set(value);
         }
 
         public string GetFaxNumber() {
-            return _faxNumber._21B();
+            return _faxNumber.ToText();
         }
 
         public void SetFaxNumber(string value) {
-            _faxNumber._8tc(value);
+            _faxNumber.Set(value);
         }
 
         public long GetStampValue() {
@@ -200,11 +200,11 @@ namespace App.Crypto {
         }
 
         public string GetWebsiteUrl() {
-            return _websiteUrl._21B();
+            return _websiteUrl.ToText();
         }
 
         public void SetWebsiteUrl(string value) {
-            _websiteUrl._8tc(value);
+            _websiteUrl.Set(value);
         }
 
         public bool GetIsFavorite() {
@@ -232,11 +232,11 @@ namespace App.Crypto {
         }
 
         public string GetBirthdayText() {
-            return _birthdayText._21B();
+            return _birthdayText.ToText();
         }
 
         public void SetBirthdayText(string value) {
-            _birthdayText._8tc(value);
+            _birthdayText.Set(value);
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace App.Crypto
 
     {
 
-      output._8tc(ByteArrayHelper._YZ(ByteArrayHelper._AB(8, data, 0, length, true)));
+      output.Set(ByteArrayHelper._YZ(ByteArrayHelper._AB(8, data, 0, length, true)));
 
     }
 
@@ -30,7 +30,7 @@ namespace App.Crypto
 
       }
 
-      output._ZXB(ByteArrayHelper._pwc(8, ByteArrayHelper._epA(hex)));
+      output.SetBytes(ByteArrayHelper._pwc(8, ByteArrayHelper._epA(hex)));
 
     }
 

@@ -236,7 +236,7 @@ namespace App.Crypto
 
       ByteArrayHelper._xFA(value, bytes, 0, length);
 
-      buffer._ZXB(bytes);
+      buffer.SetBytes(bytes);
 
     }
 
@@ -254,7 +254,7 @@ namespace App.Crypto
     public static void AppendInt32(TextBuffer buffer, int value)
     {
 
-      buffer._ZXB(CryptoProviderFactory._tRc(value));
+      buffer.SetBytes(CryptoProviderFactory._tRc(value));
 
     }
 
@@ -267,9 +267,9 @@ namespace App.Crypto
 
       // Strips leading zero bytes. A buffer made up entirely of zeros ends up empty, not holding a
       // single zero.
-      while (((buffer._12() > 0) && (buffer._njA(0) == 0))) {
+      while (((buffer.ByteLength() > 0) && (buffer.ByteAt(0) == 0))) {
 
-        buffer._bI(1);
+        buffer.RemoveLeadingBytes(1);
 
       }
 
@@ -286,7 +286,7 @@ namespace App.Crypto
 
           hash.TransformFinalBlock(data, 0, length);
 
-          output._9gc(CryptoProviderFactory._OT(hash), CryptoProviderFactory._1cA(hash));
+          output.AppendBytes(CryptoProviderFactory._OT(hash), CryptoProviderFactory._1cA(hash));
 
         }
 
@@ -367,13 +367,13 @@ namespace App.Crypto
       TextBuffer length = new TextBuffer();
 
       // A two-byte prefix caps each component at 65535 bytes; longer lengths do not fit the field.
-      AppendInt64(length, component._12(), 2);
+      AppendInt64(length, component.ByteLength(), 2);
 
       // insert actual length to each component as a two byte integer
 
-      target._m2(length._jVA(), length._12());
+      target.AppendBytes(length.ToBytes(), length.ByteLength());
 
-      target._m2(component._jVA(), component._12());
+      target.AppendBytes(component.ToBytes(), component.ByteLength());
 
     }
 
@@ -385,11 +385,11 @@ namespace App.Crypto
 
       // Reads the two-byte length, copies that many bytes after it, then drops the prefix plus the
       // data. For a prefix of 5, 7 bytes are consumed.
-      int length = ReadUInt16(source._jVA(), 0, 2);
+      int length = ReadUInt16(source.ToBytes(), 0, 2);
 
-      target._9gc(source._RK(2), length);
+      target.AppendBytes(source.BytesFrom(2), length);
 
-      source._bI(length + 2);
+      source.RemoveLeadingBytes(length + 2);
 
     }
 
@@ -399,7 +399,7 @@ namespace App.Crypto
 
     {
 
-      output._ZXB(ByteArrayHelper._rPc(data, value));
+      output.SetBytes(ByteArrayHelper._rPc(data, value));
 
     }
 
@@ -409,7 +409,7 @@ namespace App.Crypto
 
     {
 
-      output._ZXB(ByteArrayHelper._zkA(ByteArrayHelper._epA(text), encoding));
+      output.SetBytes(ByteArrayHelper._zkA(ByteArrayHelper._epA(text), encoding));
 
     }
 
@@ -477,15 +477,15 @@ namespace App.Crypto
 
       TextBuffer buffer = new TextBuffer();
 
-      buffer._8tc(text);
+      buffer.Set(text);
 
-      buffer._Yub();
+      buffer.TrimStart();
 
-      buffer._zZb();
+      buffer.TrimEnd();
 
       // Leading whitespace is trimmed first, so text counts as PEM only if it starts with
       // "-----BEGIN".
-      if (buffer._Rgb("-----BEGIN")) {
+      if (buffer.StartsWith("-----BEGIN")) {
 
         return false;
 
@@ -518,7 +518,7 @@ namespace App.Crypto
     public static void AppendHmac(byte[] data, int offset, int length, TextBuffer output)
     {
 
-      output._ZXB(ByteArrayHelper._mm(8, data, offset, length));
+      output.SetBytes(ByteArrayHelper._mm(8, data, offset, length));
 
     }
 
@@ -553,7 +553,7 @@ namespace App.Crypto
       }
       catch (EngineException) {
       }
-      output._ZXB(codec._pHb());
+      output.SetBytes(codec._pHb());
 
     }
     public static void DecodeBase64Url(string text, TextBuffer output)
@@ -579,7 +579,7 @@ namespace App.Crypto
       }
       catch (EngineException) {
       }
-      output._ZXB(codec._pHb());
+      output.SetBytes(codec._pHb());
     }
     
 
@@ -622,7 +622,7 @@ namespace App.Crypto
       }
       catch (EngineException) {
       }
-      output._ZXB(codec._iG());
+      output.SetBytes(codec._iG());
 
     }
 
@@ -748,7 +748,7 @@ namespace App.Crypto
 
         while ((count = stream._tY(buffer)) > 0) {
 
-          output._m2(buffer, count);
+          output.AppendBytes(buffer, count);
 
         }
 

@@ -75,54 +75,54 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         // Reset and construction both restore these defaults, so a reset client sends HTTPS to the
         // default endpoint with no share, key or SAS token.
         this.useHttps = true;
-        this.accessKey._4Kc();
-        this.accountName._4Kc();
+        this.accessKey.Clear();
+        this.accountName.Clear();
         this.signer._psc();
-        this.copyId._4Kc();
-        this.copyProgress._4Kc();
-        this.copyStatus._4Kc();
-        this.copyStatusDesc._4Kc();
-        this.endpoint._8tc(DefaultEndpoint);
+        this.copyId.Clear();
+        this.copyProgress.Clear();
+        this.copyStatus.Clear();
+        this.copyStatusDesc.Clear();
+        this.endpoint.Set(DefaultEndpoint);
         this.metadata.Clear();
-        this.prefix._4Kc();
+        this.prefix.Clear();
         this.queryParameters.Clear();
         this.ranges.Clear();
         this.resources.Clear();
         this.content._5vc();
-        this.marker._4Kc();
-        this.shareName._4Kc();
-        this.sasToken._4Kc();
+        this.marker.Clear();
+        this.shareName.Clear();
+        this.sasToken.Clear();
         this.shares.Clear();
-        this.shareListMarker._4Kc();
-        this.uploadUrl._4Kc();
-        this.extraHeaders._4Kc();
+        this.shareListMarker.Clear();
+        this.uploadUrl.Clear();
+        this.extraHeaders.Clear();
     }
     public String GetAccessKey() {
-        return this.accessKey._21B();
+        return this.accessKey.ToText();
     }
     public void SetAccessKey(String value) {
-        this.accessKey._8tc(value);
+        this.accessKey.Set(value);
     }
     public String GetAccountName() {
-        return this.accountName._21B();
+        return this.accountName.ToText();
     }
     public void SetAccountName(String value) {
-        this.accountName._8tc(value);
+        this.accountName.Set(value);
     }
     public String GetEndpoint() {
-        return this.endpoint._21B();
+        return this.endpoint.ToText();
     }
     /// <summary>
     /// An empty value restores the default endpoint. One trailing "/" is dropped because BuildUrl
     /// adds its own "/" after the host; without this an endpoint ending in "/" would give "//".
     /// </summary>
     public void SetEndpoint(String value) {
-        this.endpoint._8tc(value);
+        this.endpoint.Set(value);
         this.endpoint._lhc();
-        if (this.endpoint._12() == 0) {
-            this.endpoint._8tc("" + ".core.windows.net");
+        if (this.endpoint.ByteLength() == 0) {
+            this.endpoint.Set("" + ".core.windows.net");
         } else if (this.endpoint._ElA("" + "/")) {
-            this.endpoint._x0(0, this.endpoint._12() - 1);
+            this.endpoint._x0(0, this.endpoint.ByteLength() - 1);
         }
     }
     private int GetMaxResults() {
@@ -142,25 +142,25 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         return this.metadata;
     }
     public String GetFilePath() {
-        return this.extraHeaders._21B();
+        return this.extraHeaders.ToText();
     }
     public void SetFilePath(String value) {
-        this.extraHeaders._8tc(value);
+        this.extraHeaders.Set(value);
     }
     public String GetPrefix() {
-        return this.prefix._21B();
+        return this.prefix.ToText();
     }
     public void SetPrefix(String value) {
-        this.prefix._8tc(value);
+        this.prefix.Set(value);
     }
     public ObjectList GetQueryParameters() {
         return this.queryParameters;
     }
     public String GetDirectoryName() {
-        return this.RangeBuffer._21B();
+        return this.RangeBuffer.ToText();
     }
     public void SetDirectoryName(String value) {
-        this.RangeBuffer._8tc(value);
+        this.RangeBuffer.Set(value);
     }
     public ObjectList GetPageRanges() {
         return this.ranges;
@@ -172,36 +172,36 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         this.content._y0A(value);
     }
     public String GetMarker() {
-        return this.marker._21B();
+        return this.marker.ToText();
     }
     public void SetMarker(String value) {
-        this.marker._8tc(value);
+        this.marker.Set(value);
     }
     public ObjectList GetResourceList() {
         return this.resources;
     }
     public String GetShareName() {
-        return this.shareName._21B();
+        return this.shareName.ToText();
     }
     /// <summary>
     /// Every "/" is removed, so a share name cannot carry path segments into BuildUrl.
     /// </summary>
     public void SetShareName(String value) {
-        this.shareName._8tc(value);
-        this.shareName._YMb("/", "");
+        this.shareName.Set(value);
+        this.shareName.Replace("/", "");
         this.shareName._vlA();
     }
     public String GetSasToken() {
-        return this.sasToken._21B();
+        return this.sasToken.ToText();
     }
     public void SetSasToken(String value) {
-        this.sasToken._8tc(value);
+        this.sasToken.Set(value);
     }
     public String GetShareListMarker() {
-        return this.shareListMarker._21B();
+        return this.shareListMarker.ToText();
     }
     public void SetShareListMarkerValue(String value) {
-        this.shareListMarker._8tc(value);
+        this.shareListMarker.Set(value);
     }
     public ObjectList GetShareList() {
         return this.shares;
@@ -226,16 +226,16 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
             return "" + "2018-03-28";
         }
         if (reader._0xB("CopyId") && reader._bVb()) {
-            return this.copyId._21B();
+            return this.copyId.ToText();
         }
         if (reader._0xB("CopyProgress") && reader._bVb()) {
-            return this.copyProgress._21B();
+            return this.copyProgress.ToText();
         }
         if (reader._0xB("CopyStatus") && reader._bVb()) {
-            return this.copyStatus._21B();
+            return this.copyStatus.ToText();
         }
         if (reader._0xB("CopyStatusDesc") && reader._bVb()) {
-            return this.copyStatusDesc._21B();
+            return this.copyStatusDesc.ToText();
         }
         if (reader._0xB("CreateShareQuota")) {
             if (reader._bVb()) {
@@ -282,9 +282,9 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
             this.sendMetadataOnCopy = reader._gXA();
         } else if (reader._0xB("SharedAccessSignature")) {
             if (reader._bVb()) {
-                return this.sasToken._21B();
+                return this.sasToken.ToText();
             }
-            this.sasToken._8tc(reader._a4A());
+            this.sasToken.Set(reader._a4A());
         } else {
             return base.ReadConfiguration(reader);
         }
@@ -299,11 +299,11 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         this.ValidateRequired(destFilePath, "DestFilePath must be specified when calling this method.", true);
         this.RequireNonEmpty(copyIdValue, "CopyId must be specified when calling this method.");
         TextBuffer url = new TextBuffer();
-        this.BuildUrl(this.shareName._21B(), destFilePath, url);
+        this.BuildUrl(this.shareName.ToText(), destFilePath, url);
         this.SetOptionalHeader(CompParameter, "copy");
         this.SetOptionalHeader("copyid", copyIdValue);
         this.SetRequestHeader("" + "x-ms-copy-action", "" + "abort");
-        this.SendMethodRequest(url._21B(), 5, "");
+        this.SendMethodRequest(url.ToText(), 5, "");
     }
     /// <summary>
     /// The name may be given with or without the "x-ms-meta-" prefix; AddMetadataHeaders adds it
@@ -335,12 +335,12 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
             throw new EngineException(202, "Last must be greater than or equal to First.");
         }
         TextBuffer url = new TextBuffer();
-        this.BuildUrl(this.shareName._21B(), destFilePath, url);
+        this.BuildUrl(this.shareName.ToText(), destFilePath, url);
         this.SetOptionalHeader(CompParameter, "range");
         this.SetRequestHeader("" + "x-ms-write", "" + "clear");
         this.ScratchBuffer._sN("bytes=%lld-%lld", first, last);
-        this.SetRequestHeader(XMsRangeHeader, this.ScratchBuffer._21B());
-        this.SendMethodRequest(url._21B(), 5, "");
+        this.SetRequestHeader(XMsRangeHeader, this.ScratchBuffer.ToText());
+        this.SendMethodRequest(url.ToText(), 5, "");
     }
     /// <summary>
     /// An empty destShare means copy within the current share. The source URL always uses the
@@ -354,23 +354,23 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         TextBuffer targetShare = new TextBuffer();
         // The chosen share is read only through its length, so whitespace-only or slash-bearing
         // names pass through as given apart from what the buffer call does to them.
-        targetShare._8tc(this._44A(destShare) > 0 ? destShare : this.shareName._21B());
+        targetShare.Set(this._44A(destShare) > 0 ? destShare : this.shareName.ToText());
         targetShare._vlA();
         TextBuffer url = new TextBuffer();
-        this.BuildUrl(targetShare._21B(), toFilePath, url);
-        this.BuildUrl(this.shareName._21B(), fromFilePath, this.ScratchBuffer);
-        this.SetRequestHeader("" + "x-ms-copy-source", this.ScratchBuffer._21B());
+        this.BuildUrl(targetShare.ToText(), toFilePath, url);
+        this.BuildUrl(this.shareName.ToText(), fromFilePath, this.ScratchBuffer);
+        this.SetRequestHeader("" + "x-ms-copy-source", this.ScratchBuffer.ToText());
         if (this.sendMetadataOnCopy) {
             this.AddMetadataHeaders();
         }
-        this.SendMethodRequest(url._21B(), 5, "");
+        this.SendMethodRequest(url.ToText(), 5, "");
         // Copy fields are refreshed from this response, so they describe the last copy request,
         // not an earlier one.
         this.ReadCopyHeaders();
-        if (!this.copyStatus._zHc("" + "pending")) {
+        if (!this.copyStatus.EqualsIgnoreCase("" + "pending")) {
             return "";
         }
-        return this.copyId._21B();
+        return this.copyId.ToText();
     }
     /// <summary>
     /// Creates the file with the given length and no content. The return value is the normalized
@@ -384,27 +384,27 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         }
         this.NormalizePath(newFilePath, this.ScratchBuffer);
         TextBuffer url = new TextBuffer();
-        this.BuildUrl(this.shareName._21B(), this.ScratchBuffer._21B(), url);
+        this.BuildUrl(this.shareName.ToText(), this.ScratchBuffer.ToText(), url);
         this.SetRequestHeader("" + "x-ms-type", FileParameter);
         this.SetRequestHeaderLong("" + "x-ms-content-length", fileLength);
         if (this.sendMetadata) {
             this.AddMetadataHeaders();
         }
-        this.SendMethodRequest(url._21B(), 5, "");
-        return this.ScratchBuffer._21B();
+        this.SendMethodRequest(url.ToText(), 5, "");
+        return this.ScratchBuffer.ToText();
     }
     public String CreateDirectory(String newFolderPath) {
         this.RequireShare();
         this.ValidateRequired(newFolderPath, "NewFolderPath must be specified when calling this method.", true);
         this.NormalizePath(newFolderPath, this.ScratchBuffer);
         TextBuffer url = new TextBuffer();
-        this.BuildUrl(this.shareName._21B(), this.ScratchBuffer._21B(), url);
+        this.BuildUrl(this.shareName.ToText(), this.ScratchBuffer.ToText(), url);
         this.SetOptionalHeader(ResTypeParameter, DirectoryResType);
         if (this.sendMetadata) {
             this.AddMetadataHeaders();
         }
-        this.SendMethodRequest(url._21B(), 5, "");
-        return this.ScratchBuffer._21B();
+        this.SendMethodRequest(url.ToText(), 5, "");
+        return this.ScratchBuffer.ToText();
     }
     /// <summary>
     /// The quota header is sent only for a positive CreateShareQuota; 0 leaves the service default.
@@ -412,7 +412,7 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
     public void CreateShare(){
         this.RequireShare();
         TextBuffer url = new TextBuffer();
-        this.BuildUrl(this.shareName._21B(), "", url);
+        this.BuildUrl(this.shareName.ToText(), "", url);
         this.SetOptionalHeader(ResTypeParameter, ShareResType);
         if (this.createShareQuota > 0) {
             this.SetRequestHeaderInt("" + "x-ms-share-quota", this.createShareQuota);
@@ -420,33 +420,33 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         if (this.sendMetadata) {
             this.AddMetadataHeaders();
         }
-        this.SendMethodRequest(url._21B(), 5, "");
+        this.SendMethodRequest(url.ToText(), 5, "");
     }
     public void DeleteFile(String filePath) {
         this.RequireShare();
         this.ValidateRequired(filePath, "FilePath must be specified when calling this method.", true);
         TextBuffer url = new TextBuffer();
-        this.BuildUrl(this.shareName._21B(), filePath, url);
-        this.SendMethodRequest(url._21B(), 6, "");
+        this.BuildUrl(this.shareName.ToText(), filePath, url);
+        this.SendMethodRequest(url.ToText(), 6, "");
     }
     public void DeleteDirectory(String filePath) {
         this.RequireShare();
         this.ValidateRequired(filePath, "FilePath must be specified when calling this method.", true);
         TextBuffer url = new TextBuffer();
-        this.BuildUrl(this.shareName._21B(), filePath, url);
+        this.BuildUrl(this.shareName.ToText(), filePath, url);
         this.SetOptionalHeader(ResTypeParameter, DirectoryResType);
-        this.SendMethodRequest(url._21B(), 6, "");
+        this.SendMethodRequest(url.ToText(), 6, "");
     }
     public void DeleteShare() {
         this.RequireShare();
         TextBuffer url = new TextBuffer();
-        this.BuildUrl(this.shareName._21B(), "", url);
+        this.BuildUrl(this.shareName.ToText(), "", url);
         this.SetOptionalHeader(ResTypeParameter, ShareResType);
         // With this flag set, the delete request asks for the share's snapshots to be included.
         if (this.deleteShareSnapshots) {
             this.SetRequestHeader("" + "x-ms-delete-snapshots", "" + "include");
         }
-        this.SendMethodRequest(url._21B(), 6, "");
+        this.SendMethodRequest(url.ToText(), 6, "");
     }
     /// <summary>
     /// Downloads into content. When a download resumes (StartByte above 0 and no explicit range),
@@ -457,18 +457,18 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         this.RequireShare();
         this.ValidateRequired(filePath, "FilePath must be specified when calling this method.", true);
         TextBuffer url = new TextBuffer();
-        this.BuildUrl(this.shareName._21B(), filePath, url);
+        this.BuildUrl(this.shareName.ToText(), filePath, url);
         try {
             this.ResumeOrRestart(true);
-            if (((this.RangeBuffer._12() == 0) && (this.StartByte > 0))) {
+            if (((this.RangeBuffer.ByteLength() == 0) && (this.StartByte > 0))) {
                 TextBuffer range = new TextBuffer();
-                range._8tc("" + "bytes=");
+                range.Set("" + "bytes=");
                 range._BnA(this.StartByte);
                 range._HGC('-');
-                this.SetRequestHeader(XMsRangeHeader, range._21B());
+                this.SetRequestHeader(XMsRangeHeader, range.ToText());
             }
             this.StartTransfer(true);
-            this.SendRequestWithData(url._21B(), 1, "", false);
+            this.SendRequestWithData(url.ToText(), 1, "", false);
         } finally {
             // The transfer state is reset even when the request throws. CompleteTransfer runs only
             // after a request that did not throw.
@@ -496,8 +496,8 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
     /// </summary>
     public String GetSharedAccessSignature(String path, String permissions, string startTime, string expiryTime){
         this.RequireShare();
-        this.RequireNonEmpty(this.accountName._21B(), "The Account property must be set before calling this method.");
-        this.RequireNonEmpty(this.accessKey._21B(), "The AccessKey property must be set before calling this method.");
+        this.RequireNonEmpty(this.accountName.ToText(), "The Account property must be set before calling this method.");
+        this.RequireNonEmpty(this.accessKey.ToText(), "The AccessKey property must be set before calling this method.");
         int index = this.IndexOfHeader(this.queryParameters, "" + "si");
         if ((index < 0) || (this._44A(((StringPair) this.queryParameters._IjB(index)).GetSecond()) == 0)) {
             this.RequireNonEmpty(permissions, "Permissions must be specified when calling this method unless a non-empty \"si\" query parameter is present.");
@@ -507,45 +507,45 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         this.NormalizePath(path, resourcePath);
         // A path of "/" or empty normalizes to "/". It is cleared so the signature covers the
         // share itself (sr=s) rather than a file (sr=f).
-        if (resourcePath._zHc("" + "/")) {
-            resourcePath._4Kc();
+        if (resourcePath.EqualsIgnoreCase("" + "/")) {
+            resourcePath.Clear();
         }
-        this.ScratchBuffer._4Kc();
+        this.ScratchBuffer.Clear();
         try {
             TextBuffer url = new TextBuffer();
             this.SetOptionalHeader("" + "sv", "" + "2018-03-28");
             this.SetHeaderIfNotEmpty("" + "sp", permissions);
             this.SetHeaderIfNotEmpty("" + "st", startTime);
             this.SetHeaderIfNotEmpty("" + "se", expiryTime);
-            this.SetOptionalHeader("" + "sr", resourcePath._12() > 0 ? "f" : "s");
+            this.SetOptionalHeader("" + "sr", resourcePath.ByteLength() > 0 ? "f" : "s");
             // The signed resource is the share name plus the path, with no scheme or host. It must
             // match what the service rebuilds from the request.
-            url._8tc(this.shareName._21B());
-            if (resourcePath._12() > 0) {
-                url._e2A(resourcePath._21B());
+            url.Set(this.shareName.ToText());
+            if (resourcePath.ByteLength() > 0) {
+                url.Append(resourcePath.ToText());
             }
             // Parameters already set above win over same-named user query parameters, so a user
             // "sp" cannot override the Permissions argument.
             this.ApplyQueryParameters(true);
-            this.signer._MYc(this.accountName._21B(), this.accessKey._21B());
-            this.signer._wnA(FileParameter, url._21B(), this.OptionalHeaders, this.ScratchBuffer);
-            this.SetOptionalHeader("" + "sig", this.ScratchBuffer._21B());
-            this.BuildUrl(this.shareName._21B(), resourcePath._21B(), url);
-            this.BuildSignedUrl(url._21B(), this.ScratchBuffer);
+            this.signer._MYc(this.accountName.ToText(), this.accessKey.ToText());
+            this.signer._wnA(FileParameter, url.ToText(), this.OptionalHeaders, this.ScratchBuffer);
+            this.SetOptionalHeader("" + "sig", this.ScratchBuffer.ToText());
+            this.BuildUrl(this.shareName.ToText(), resourcePath.ToText(), url);
+            this.BuildSignedUrl(url.ToText(), this.ScratchBuffer);
         } finally {
             // The session is cleared even on failure so SAS values do not leak into the next
             // request's query.
             this.ClearSession();
         }
-        return this.ScratchBuffer._21B();
+        return this.ScratchBuffer.ToText();
     }
     public void GetFileRanges(String filePath){
         this.RequireShare();
         this.ValidateRequired(filePath, "FilePath must be specified when calling this method.", true);
         TextBuffer url = new TextBuffer();
-        this.BuildUrl(this.shareName._21B(), filePath, url);
+        this.BuildUrl(this.shareName.ToText(), filePath, url);
         this.SetOptionalHeader(CompParameter, "" + "rangelist");
-        this.SendMethodRequest(url._21B(), 1, "");
+        this.SendMethodRequest(url.ToText(), 1, "");
         // XPath child indices are 1-based, so the loop runs from 1 to count inclusive.
         this.SetXPath("" + "/Ranges");
         this.ranges.Clear();
@@ -574,14 +574,14 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
             this.DebugLogging = true;
             this.ClearLogBuffers();
             TextBuffer url = new TextBuffer();
-            this.BuildUrl(this.shareName._21B(), "", url);
+            this.BuildUrl(this.shareName.ToText(), "", url);
             this.SetOptionalHeader(ResTypeParameter, ShareResType);
-            this.SendMethodRequest(url._21B(), 3, "");
-            this.ParseShareHeaders(this.shareName._21B(), share);
+            this.SendMethodRequest(url.ToText(), 3, "");
+            this.ParseShareHeaders(this.shareName.ToText(), share);
             this.ReadMetadataHeaders();
             this.SetOptionalHeader(ResTypeParameter, ShareResType);
             this.SetOptionalHeader(CompParameter, "" + "stats");
-            this.SendMethodRequest(url._21B(), 1, "");
+            this.SendMethodRequest(url.ToText(), 1, "");
             this.SetXPath("" + "/ShareStats/ShareUsage");
             share._BuB(this.ToInt());
             this.shares.Clear();
@@ -596,44 +596,44 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         TextBuffer directory = new TextBuffer();
         TextBuffer url = new TextBuffer();
         this.NormalizePath(path, directory);
-        this.BuildUrl(this.shareName._21B(), directory._21B(), url);
+        this.BuildUrl(this.shareName.ToText(), directory.ToText(), url);
         this.SetOptionalHeader(ResTypeParameter, DirectoryResType);
         this.SetOptionalHeader(CompParameter, "" + "list");
-        this.SetHeaderIfNotEmpty(MarkerParameter, this.marker._21B());
-        this.SetHeaderIfNotEmpty(PrefixParameter, this.prefix._21B());
+        this.SetHeaderIfNotEmpty(MarkerParameter, this.marker.ToText());
+        this.SetHeaderIfNotEmpty(PrefixParameter, this.prefix.ToText());
         if (this.maxResults > 0) {
             this.SetOptionalHeaderInt(MaxResultsParameter, this.maxResults);
         }
-        this.SendMethodRequest(url._21B(), 1, "");
+        this.SendMethodRequest(url.ToText(), 1, "");
         // The marker is tested before parsing overwrites it. A first page (empty marker) always
         // starts a fresh list, and later pages append only when AccumulatePages is set.
-        if (!this.AccumulatePages || (this.marker._12() == 0)) {
+        if (!this.AccumulatePages || (this.marker.ByteLength() == 0)) {
             this.resources.Clear();
         }
-        this.ParseResourceList(this.shareName._21B(), directory._21B());
+        this.ParseResourceList(this.shareName.ToText(), directory.ToText());
         // A response without NextMarker empties the marker, so the next call starts from the
         // beginning instead of repeating the last page.
         if (!this.TryReadText("" + "/EnumerationResults/NextMarker", this.marker)) {
-            this.marker._4Kc();
+            this.marker.Clear();
         }
     }
     public void ListShares() {
         TextBuffer url = new TextBuffer();
         this.BuildUrl("" + "", "" + "", url);
         this.SetOptionalHeader(CompParameter, "" + "list");
-        this.SetHeaderIfNotEmpty(MarkerParameter, this.shareListMarker._21B());
-        this.SetHeaderIfNotEmpty(PrefixParameter, this.prefix._21B());
+        this.SetHeaderIfNotEmpty(MarkerParameter, this.shareListMarker.ToText());
+        this.SetHeaderIfNotEmpty(PrefixParameter, this.prefix.ToText());
         if (this.maxResults > 0) {
             this.SetOptionalHeaderInt(MaxResultsParameter, this.maxResults);
         }
-        this.SendMethodRequest(url._21B(), 1, "");
+        this.SendMethodRequest(url.ToText(), 1, "");
         // Same page rule as ListFilesAndDirectories, using the separate share-list marker.
-        if (!this.AccumulatePages || (this.shareListMarker._12() == 0)) {
+        if (!this.AccumulatePages || (this.shareListMarker.ByteLength() == 0)) {
             this.shares.Clear();
         }
         this.ParseShareList();
         if (!this.TryReadText("" + "/EnumerationResults/NextMarker", this.shareListMarker)) {
-            this.shareListMarker._4Kc();
+            this.shareListMarker.Clear();
         }
     }
     /// <summary>
@@ -646,8 +646,8 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
             throw new EngineException(202, "WriteOffset must be greater than or equal to 0.");
         }
         TextBuffer url = new TextBuffer();
-        this.BuildUrl(this.shareName._21B(), filePath, url);
-        this.PutRange(url._21B(), writeOffset, (ByteBuffer) null);
+        this.BuildUrl(this.shareName.ToText(), filePath, url);
+        this.PutRange(url.ToText(), writeOffset, (ByteBuffer) null);
     }
     public void ResizeFile(String filePath, long newSize) {
         this.RequireShare();
@@ -656,10 +656,10 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
             throw new EngineException(202, "NewSize must be greater than or equal to 0.");
         }
         TextBuffer url = new TextBuffer();
-        this.BuildUrl(this.shareName._21B(), filePath, url);
+        this.BuildUrl(this.shareName.ToText(), filePath, url);
         this.SetOptionalHeader(CompParameter, "" + "properties");
         this.SetRequestHeaderLong("" + "x-ms-content-length", newSize);
-        this.SendMethodRequest(url._21B(), 5, "");
+        this.SendMethodRequest(url.ToText(), 5, "");
     }
     public void SetShareQuota(int quota){
         this.RequireShare();
@@ -667,11 +667,11 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
             throw new EngineException(202, "Quota must be greater than or equal to 1.");
         }
         TextBuffer url = new TextBuffer();
-        this.BuildUrl(this.shareName._21B(), "", url);
+        this.BuildUrl(this.shareName.ToText(), "", url);
         this.SetOptionalHeader(ResTypeParameter, ShareResType);
         this.SetOptionalHeader(CompParameter, "" + "properties");
         this.SetRequestHeaderInt("" + "x-ms-share-quota", quota);
-        this.SendMethodRequest(url._21B(), 5, "");
+        this.SendMethodRequest(url.ToText(), 5, "");
     }
     /// <summary>
     /// ResourceType 0 is a file, 1 a directory and 2 the share. Path is required for 0 and 1 and
@@ -686,11 +686,11 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
             if (path == null || this._44A(path) == 0) {
                 TextBuffer message = new TextBuffer();
                 message._sN("Path must be specified when calling this method with a " + "ResourceType" + " of %d.", resourceType);
-                throw new EngineException(ErrorMissingValue, message._21B());
+                throw new EngineException(ErrorMissingValue, message.ToText());
             }
         }
         TextBuffer url = new TextBuffer();
-        this.BuildUrl(this.shareName._21B(), resourceType < 2 ? path : "", url);
+        this.BuildUrl(this.shareName.ToText(), resourceType < 2 ? path : "", url);
         this.AddMetadataHeaders();
         this.SetOptionalHeader(CompParameter, "" + "metadata");
         if (resourceType == 1) {
@@ -698,7 +698,7 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         } else if (resourceType == 2) {
             this.SetOptionalHeader(ResTypeParameter, ShareResType);
         }
-        this.SendMethodRequest(url._21B(), 5, "");
+        this.SendMethodRequest(url.ToText(), 5, "");
     }
     /// <summary>
     /// Uploads content or the upload stream to the normalized path and returns that path.
@@ -708,9 +708,9 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         this.ValidateRequired(newFilePath, "NewFilePath must be specified when calling this method.", true);
         TextBuffer path = new TextBuffer();
         this.NormalizePath(newFilePath, path);
-        this.UploadFile(path._21B());
+        this.UploadFile(path.ToText());
         this.ScratchBuffer._wS(path);
-        return this.ScratchBuffer._21B();
+        return this.ScratchBuffer.ToText();
     }
 
     /////////////////////////////////////////////////////////////////////////////
@@ -723,23 +723,23 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         // response, because ReadMetadataHeaders fills the same list.
         for (int i = 0; i < this.metadata._SiA(); i++) {
             entry = (NativeMetadata) this.metadata._IjB(i);
-            name._8tc(entry._iOb());
-            if (!name._Rgb("" + "x-ms-meta-")) {
-                name._8tc("" + "x-ms-meta-");
-                name._e2A(entry._iOb());
+            name.Set(entry._iOb());
+            if (!name.StartsWith("" + "x-ms-meta-")) {
+                name.Set("" + "x-ms-meta-");
+                name.Append(entry._iOb());
             }
-            this.SetRequestHeader(name._21B(), entry._beB());
+            this.SetRequestHeader(name.ToText(), entry._beB());
         }
     }
 
     private void BuildUrl(String share, String path, TextBuffer url) {
-        url._8tc(this.useHttps ? "" + "https://" : "" + "http://");
-        url._e2A(this.accountName._21B());
-        url._e2A("" + ".file");
-        url._e2A(this.endpoint._21B());
+        url.Set(this.useHttps ? "" + "https://" : "" + "http://");
+        url.Append(this.accountName.ToText());
+        url.Append("" + ".file");
+        url.Append(this.endpoint.ToText());
         url._HGC('/');
         if (this._44A(share) > 0) {
-            url._e2A(share);
+            url.Append(share);
             if (this._44A(path) > 0) {
                 if (this._gXb("" + "/", path, 1) != 0) {
                     url._HGC('/');
@@ -748,7 +748,7 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
                 // A trailing "/" from the path is dropped, so "d/" and "d" address the same
                 // resource.
                 if (url._ElA("" + "/")) {
-                    url._x0(0, url._12() - 1);
+                    url._x0(0, url.ByteLength() - 1);
                 }
             }
         }
@@ -759,25 +759,25 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
     /// intact.
     /// </summary>
     private void NormalizePath(String path, TextBuffer result) {
-        result._4Kc();
+        result.Clear();
         if (this._gXb("" + "/", path, 1) != 0) {
             result._HGC('/');
         }
-        result._e2A(path);
-        if (result._12() > 1 && result._ElA("" + "/")) {
-            result._x0(0, result._12() - 1);
+        result.Append(path);
+        if (result.ByteLength() > 1 && result._ElA("" + "/")) {
+            result._x0(0, result.ByteLength() - 1);
         }
     }
     private void FetchProperties(String path, int resourceType) {
         TextBuffer url = new TextBuffer();
         this.NormalizePath(path, this.ScratchBuffer);
-        this.BuildUrl(this.shareName._21B(), this.ScratchBuffer._21B(), url);
+        this.BuildUrl(this.shareName.ToText(), this.ScratchBuffer.ToText(), url);
         if (resourceType == 1) {
             this.SetOptionalHeader(ResTypeParameter, DirectoryResType);
         }
         NativeFileResource resource = new NativeFileResource();
-        this.SendMethodRequest(url._21B(), 3, "");
-        this.ParseResourceHeaders(this.shareName._21B(), this.ScratchBuffer._21B(), resourceType, resource);
+        this.SendMethodRequest(url.ToText(), 3, "");
+        this.ParseResourceHeaders(this.shareName.ToText(), this.ScratchBuffer.ToText(), resourceType, resource);
         this.ReadMetadataHeaders();
         if (resourceType == 0) {
             this.ReadCopyHeaders();
@@ -789,10 +789,10 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         this.FireResourceList(resource._Bob(), resource._8Jc(), resource._7WA(), resource._BHc(), resource._59c(), resource._1fb(), resource._xnb());
     }
     private void ReadCopyHeaders() {
-        this.copyId._8tc(this.FindHeaderValue("" + "x-ms-copy-id"));
-        this.copyProgress._8tc(this.FindHeaderValue("" + "x-ms-copy-progress"));
-        this.copyStatus._8tc(this.FindHeaderValue("" + "x-ms-copy-status"));
-        this.copyStatusDesc._8tc(this.FindHeaderValue("" + "x-ms-copy-status-description"));
+        this.copyId.Set(this.FindHeaderValue("" + "x-ms-copy-id"));
+        this.copyProgress.Set(this.FindHeaderValue("" + "x-ms-copy-progress"));
+        this.copyStatus.Set(this.FindHeaderValue("" + "x-ms-copy-status"));
+        this.copyStatusDesc.Set(this.FindHeaderValue("" + "x-ms-copy-status-description"));
     }
     private void ReadMetadataHeaders() {
         this.metadata.Clear();
@@ -800,11 +800,11 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         ObjectList headers = this._lmB();
         for (int i = 0; i < headers._SiA(); i++) {
             NamedHeader header = (NamedHeader) headers._IjB(i);
-            name._8tc(header._Qub());
-            if (name._Rgb("" + "x-ms-meta-")) {
+            name.Set(header._Qub());
+            if (name.StartsWith("" + "x-ms-meta-")) {
                 // 10 is the length of "x-ms-meta-", so "x-ms-meta-owner" is stored as "owner".
                 name._7fb(10);
-                this.AddMetadata(name._21B(), header._F9A());
+                this.AddMetadata(name.ToText(), header._F9A());
             }
         }
     }
@@ -814,16 +814,16 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         resource._ZSb(this.FindHeaderValue("" + "Content-Type"));
         resource._Veb(this.FindHeaderValue(ETagHeader));
         resource._Mxb(this.FindHeaderValue(LastModifiedHeader));
-        value._8tc(path);
+        value.Set(path);
         // The name is the text after the last "/". With no "/", index -1 + 1 = 0 keeps the whole
         // path.
         value._7fb(value._BFA('/') + 1);
-        resource._buB(value._21B());
+        resource._buB(value.ToText());
         resource._k6c(path);
         resource._UB(share);
-        value._8tc(this.FindHeaderValue(ContentLengthHeader));
+        value.Set(this.FindHeaderValue(ContentLengthHeader));
         // A missing Content-Length gives size 0 instead of a parse of empty text.
-        resource._uhB(value._12() > 0 ? value._hEc() : 0);
+        resource._uhB(value.ByteLength() > 0 ? value._hEc() : 0);
         resource._quA(resourceType);
     }
     private void ParseResourceList(String share, String directory) {
@@ -836,15 +836,15 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
             // Entries named "File" are type 0; every other element is treated as a directory (1)
             // and gets no size.
             resourceType = (this._fEA("" + "File", this.GetElementName()) == 0) ? 0 : 1;
-            path._8tc(directory);
+            path.Set(directory);
             if (!path._ElA("" + "/")) {
                 path._HGC('/');
             }
             this.SelectIndexedPath("" + "/EnumerationResults/Entries", i, "" + "/Name");
-            path._e2A(this.GetText());
+            path.Append(this.GetText());
             NativeFileResource resource = new NativeFileResource();
             resource._buB(this.GetText());
-            resource._k6c(path._21B());
+            resource._k6c(path.ToText());
             resource._UB(share);
             resource._quA(resourceType);
             if (resourceType == 0) {
@@ -860,7 +860,7 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         share._v0c(this.FindHeaderValue(ETagHeader));
         share._juB(this.FindHeaderValue(LastModifiedHeader));
         share._Nnc(name);
-        quota._8tc(this.FindHeaderValue("" + "x-ms-share-quota"));
+        quota.Set(this.FindHeaderValue("" + "x-ms-share-quota"));
         share._VtB(quota._XtB());
     }
     private void ParseShareList() {
@@ -893,11 +893,11 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         last += offset;
         this.SetOptionalHeader(CompParameter, "" + "range");
         this.SetRequestHeader("" + "x-ms-write", "" + "update");
-        range._8tc("" + "bytes=");
+        range.Set("" + "bytes=");
         range._BnA(offset);
         range._HGC('-');
         range._BnA(last);
-        this.SetRequestHeader(XMsRangeHeader, range._21B());
+        this.SetRequestHeader(XMsRangeHeader, range.ToText());
         try {
             this.BeginProgress(length);
             // A chunk passed by OnChunk is sent as is. Otherwise content is sent whole when
@@ -929,9 +929,9 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         if ((length > 0) || (this.UploadStream != null)) {
             if (this.HasPendingData()) {
                 this.ReadTempPath(tempPath);
-                this.ProcessCrypto(tempPath._21B(), true, this.content, this.UploadStream);
+                this.ProcessCrypto(tempPath.ToText(), true, this.content, this.UploadStream);
                 tempCreated = true;
-                length = this.GetFileLength(tempPath._21B());
+                length = this.GetFileLength(tempPath.ToText());
             }
         }
         try {
@@ -942,20 +942,20 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
             if (this.StartByte == 0) {
                 this.CreateFile(path, length);
             }
-            this.BuildUrl(this.shareName._21B(), path, this.uploadUrl);
-            this.TransferChunks(length, this.content, tempPath._21B());
+            this.BuildUrl(this.shareName.ToText(), path, this.uploadUrl);
+            this.TransferChunks(length, this.content, tempPath.ToText());
         } finally {
             this.DebugLogging = false;
             if (tempCreated) {
                 // The temp file is deleted only when it was created here, whether or not the
                 // upload succeeded.
-                this.DeleteFileQuietly(tempPath._21B());
+                this.DeleteFileQuietly(tempPath.ToText());
             }
             this.ClearSession();
         }
     }
     private void RequireShare() {
-        if (this.shareName._12() == 0) {
+        if (this.shareName.ByteLength() == 0) {
             throw new EngineException(ErrorMissingValue, "Share must be set before calling this method.");
         }
     }
@@ -965,7 +965,7 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
     /// where it was, and a retry rewrites the same range.
     /// </summary>
     protected internal override void OnChunk(ByteBuffer chunk, long offset) {
-        this.PutRange(this.uploadUrl._21B(), this.StartByte, chunk);
+        this.PutRange(this.uploadUrl.ToText(), this.StartByte, chunk);
         this.StartByte += chunk._kDC();
     }
     /// <summary>
@@ -976,18 +976,18 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
     private void AppendSasToken(TextBuffer url) {
         if (this._44A(this.GetSasToken()) > 0) {
             TextBuffer token = new TextBuffer();
-            token._8tc(this.GetSasToken());
+            token.Set(this.GetSasToken());
             int index = token._ntB('?');
             if (index > -1) {
                 token._7fb(index + 1);
             }
             index = url._ntB('?');
             if (index == -1) {
-                url._e2A("" + "?");
+                url.Append("" + "?");
             } else {
-                url._e2A("" + "&");
+                url.Append("" + "&");
             }
-            url._e2A(token._21B());
+            url.Append(token.ToText());
         }
     }
     private void ApplyQueryParameters(bool skipExisting) {
@@ -1006,8 +1006,8 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
     /// string.
     /// </summary>
     private void BuildSignedUrl(String url, TextBuffer result) {
-        result._8tc(url);
-        result._Yub();
+        result.Set(url);
+        result.TrimStart();
         int index;
         for (int i = 0; i < this.queryParameters._SiA(); i++) {
             StringPair parameter = (StringPair) this.queryParameters._IjB(i);
@@ -1021,21 +1021,21 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
             TextBuffer name = new TextBuffer();
             TextBuffer value = new TextBuffer();
             for (int i = 0; i < pairs._lBb(); i++) {
-                name._8tc(pairs._X6A(i));
+                name.Set(pairs._X6A(i));
                 int separator = name._ntB('=');
                 // A pair with no "=" or with "=" as its last character is kept with an empty
                 // value. A pair starting with "=" has no name and is skipped.
-                if ((separator < 0) || (separator >= name._12() - 1)) {
-                    value._4Kc();
+                if ((separator < 0) || (separator >= name.ByteLength() - 1)) {
+                    value.Clear();
                 } else {
                     if (separator <= 0) {
                         continue;
                     }
-                    value._8tc(name._m8b(separator + 1));
+                    value.Set(name._m8b(separator + 1));
                     value._AvB();
                     name._x0(0, separator);
                 }
-                this.SetOptionalHeader(name._21B(), value._21B());
+                this.SetOptionalHeader(name.ToText(), value.ToText());
             }
         }
         for (int i = 0; i < this.OptionalHeaders._SiA(); i++) {
@@ -1057,17 +1057,17 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         this.SetRequestHeader("" + "x-ms-version", "" + "2018-03-28");
         HeaderReader reader = new HeaderReader();
         StringPair header = null;
-        reader._uo(this.extraHeaders._21B(), this._TRB);
+        reader._uo(this.extraHeaders.ToText(), this._TRB);
         reader._5K(true);
         while (reader._PnB()) {
-            line._8tc(reader._ZO());
+            line.Set(reader._ZO());
             int colon = line._ntB(':');
             if (colon >= 0) {
                 header = new StringPair();
-                header.SetFirstWithCount(line._21B(), colon);
-                line._bI(colon + 1);
+                header.SetFirstWithCount(line.ToText(), colon);
+                line.RemoveLeadingBytes(colon + 1);
                 line._lhc();
-                header.SetSecond(line._21B());
+                header.SetSecond(line.ToText());
                 this.RequestHeaders.Add(header);
                 continue;
             }
@@ -1076,7 +1076,7 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
             }
             line._lhc();
             header.AppendToSecond("" + " ");
-            header.AppendToSecond(line._21B());
+            header.AppendToSecond(line.ToText());
         }
     }
 
@@ -1088,21 +1088,21 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         TextBuffer methodName = new TextBuffer();
         TextBuffer authorization = new TextBuffer();
         this.WriteHttpMethod(method, methodName);
-        this.signer._MYc(this.accountName._21B(), this.accessKey._21B());
-        this.signer._0xb(methodName._21B(), url, this.OptionalHeaders, this.RequestHeaders, authorization);
-        this._6dA(authorization._21B());
+        this.signer._MYc(this.accountName.ToText(), this.accessKey.ToText());
+        this.signer._0xb(methodName.ToText(), url, this.OptionalHeaders, this.RequestHeaders, authorization);
+        this._6dA(authorization.ToText());
     }
     private void SetHeaderText() {
         TextBuffer text = new TextBuffer();
         StringPair header = null;
         for (int i = 0; i < this.RequestHeaders._SiA(); i++) {
             header = (StringPair) this.RequestHeaders._IjB(i);
-            text._e2A(header.GetFirst());
-            text._e2A("" + ": ");
-            text._e2A(header.GetSecond());
-            text._e2A(this._TRB);
+            text.Append(header.GetFirst());
+            text.Append("" + ": ");
+            text.Append(header.GetSecond());
+            text.Append(this._TRB);
         }
-        base._Fgc(text._21B());
+        base._Fgc(text.ToText());
     }
 
     /// <summary>
@@ -1121,9 +1121,9 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
             if (length > 0) {
                 this.signer._YrA(length);
             }
-            this.SignRequest(method, fullUrl._21B());
+            this.SignRequest(method, fullUrl.ToText());
             this.SetHeaderText();
-            base._Zeb(fullUrl._21B());
+            base._Zeb(fullUrl.ToText());
             this._wDb(data, 0, length);
             this.PerformRequest(method, keepAlive);
         } finally {
@@ -1156,16 +1156,16 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         TextBuffer message = new TextBuffer();
         try {
             message._sN("" + "Server Error [%s]: ", errorCode);
-            message._e2A(this._Pq(this._0M()));
+            message.Append(this._Pq(this._0M()));
         } catch (System.Exception) {
         }
-        if (message._12() == 0) {
+        if (message.ByteLength() == 0) {
             return;
         }
         if (message._KO("" + "AuthenticationFailed")) {
-            throw new EngineException(ErrorStreamUnsupported, message._21B());
+            throw new EngineException(ErrorStreamUnsupported, message.ToText());
         }
-        throw new EngineException(ErrorGeneral, message._21B());
+        throw new EngineException(ErrorGeneral, message.ToText());
     }
     /// <summary>
     /// Builds "Server Error [code]: message", adding Reason and HeaderName when present. A body
@@ -1175,31 +1175,31 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         TextBuffer message = new TextBuffer();
         this.ApplyOptions();
         try {
-            this.Document._GTA(body._21B());
+            this.Document._GTA(body.ToText());
             this.Document._Woc();
             this.SetXPath("" + "/Error/Code");
             message._sN("" + "Server Error [%s]", this.GetText());
             if (this.PathExists("" + "/Error/Message")) {
-                message._e2A("" + ": ");
-                message._e2A(this.GetText());
+                message.Append("" + ": ");
+                message.Append(this.GetText());
             }
             if (this.PathExists("" + "/Error/Reason")) {
-                message._e2A("" + " (Reason: ");
-                message._e2A(this.GetText());
+                message.Append("" + " (Reason: ");
+                message.Append(this.GetText());
                 message._HGC(')');
             }
             if (this.PathExists("" + "/Error/HeaderName")) {
-                message._e2A("" + " (HeaderName: ");
-                message._e2A(this.GetText());
+                message.Append("" + " (HeaderName: ");
+                message.Append(this.GetText());
                 message._HGC(')');
             }
         } catch (System.Exception) {
-            message._ccc(body._jVA());
+            message.SetBytes(body.ToBytes());
         }
         if (message._KO("" + "AuthenticationFailed")) {
-            throw new EngineException(ErrorStreamUnsupported, message._21B());
+            throw new EngineException(ErrorStreamUnsupported, message.ToText());
         }
-        throw new EngineException(ErrorGeneral, message._21B());
+        throw new EngineException(ErrorGeneral, message.ToText());
     }
     /// <summary>
     /// Passes fragment progress to the owner, which can set interrupt to stop the transfer.

@@ -82,11 +82,11 @@ namespace App.Crypto {
 
 		// InputFile
 	public String GetInputPath() {
-		return InputPathBuffer._21B();
+		return InputPathBuffer.ToText();
 	}
 
 	public void SetInputPath(String o) {
-		InputPathBuffer._8tc(o);
+		InputPathBuffer.Set(o);
 	}
 
 	public byte[] GetOutputBytes() {
@@ -94,7 +94,7 @@ namespace App.Crypto {
 
 		// Output counts as a raw digest only when its length equals the hash size in bytes; for
 		// SHA-256 that is 256 / 8 = 32. Any other length is treated as already encoded.
-		bool fi = !(outputBuffer._12() == GetHashSize() / 8);
+		bool fi = !(outputBuffer.ByteLength() == GetHashSize() / 8);
 		// Conversion runs in one direction only: raw output is encoded when encoding is on, and
 		// encoded output is hex-decoded when it is off. Encoding on with encoded output, or off
 		// with raw output, is returned unchanged.
@@ -102,18 +102,18 @@ namespace App.Crypto {
 			// The current bytes are copied first because the next step clears outputBuffer before
 			// refilling it.
 			e = new App.Crypto.TextBuffer();
-			e._m2(outputBuffer._jVA(), outputBuffer._12());
+			e.AppendBytes(outputBuffer.ToBytes(), outputBuffer.ByteLength());
 			
 			if (encrypting && !fi) {
-				outputBuffer._4Kc();
-				CryptoHelper.AppendEncodedDigest(e._jVA(), e._12(), outputBuffer);
+				outputBuffer.Clear();
+				CryptoHelper.AppendEncodedDigest(e.ToBytes(), e.ByteLength(), outputBuffer);
 			}
 			else if (!encrypting && fi) {
-				outputBuffer._4Kc();
-				CryptoHelper.AppendHexBytes(e._21B(), outputBuffer);
+				outputBuffer.Clear();
+				CryptoHelper.AppendHexBytes(e.ToText(), outputBuffer);
 			}
 		}
-		return outputBuffer._jVA();
+		return outputBuffer.ToBytes();
 	}
 
 		// Algorithm
@@ -128,11 +128,11 @@ namespace App.Crypto {
 
 		// HashKey
 	public void SetHmacKey(byte[] o) {
-		hmacKey._ccc(o);
+		hmacKey.SetBytes(o);
 	}
 
 	public byte[] GetHmacKey() {
-		return hmacKey._jVA();
+		return hmacKey.ToBytes();
 	}
 
 	public void SetEncrypting(bool e) {
@@ -168,7 +168,7 @@ namespace App.Crypto {
 		byte[] buf = new byte[App.Crypto.FipsPolicy._jj];
 		int ic = 0;
 		
-		outputBuffer._4Kc();
+		outputBuffer.Clear();
 		OpenInput();
 		try {
 			do {
@@ -199,7 +199,7 @@ namespace App.Crypto {
 	/// </summary>
 	public byte[] ProcessBlock(byte[] buf, bool lastChunk) {
 		int l = buf.Length;
-		outputBuffer._4Kc();
+		outputBuffer.Clear();
 		try {
 			// Reopens a finished digest, so each ProcessStream or final ProcessBlock call produces
 			// an independent result.
@@ -219,7 +219,7 @@ namespace App.Crypto {
 		// a digest takes effect only on the next one.
 		if (hashState == 1) {
 			try {
-				App.Crypto.CryptoProviderFactory._cSc(keyedHash, hmacKey._jVA());							
+				App.Crypto.CryptoProviderFactory._cSc(keyedHash, hmacKey.ToBytes());							
 			}
 			catch (App.Crypto.CryptoFailure e) {
 				throw new App.Crypto.EngineException(e);
@@ -233,12 +233,12 @@ namespace App.Crypto {
 			try {
 				if (hashState == 2) {
 					keyedHash.TransformFinalBlock(buf, 0, l);
-					outputBuffer._ccc(App.Crypto.CryptoProviderFactory._OT(keyedHash));
+					outputBuffer.SetBytes(App.Crypto.CryptoProviderFactory._OT(keyedHash));
 					hashState = 3;
 				}
 				else {
 					ActiveHash.TransformFinalBlock(buf, 0, l);
-					outputBuffer._ccc(App.Crypto.CryptoProviderFactory._OT(ActiveHash));
+					outputBuffer.SetBytes(App.Crypto.CryptoProviderFactory._OT(ActiveHash));
 					hashState = 4;
 				}
 			}
@@ -258,7 +258,7 @@ namespace App.Crypto {
 				throw new App.Crypto.EngineException(0, App.Crypto.EngineException._R9c(e));
 			}
 		}
-		return outputBuffer._jVA();
+		return outputBuffer.ToBytes();
 	}
 
 
@@ -316,10 +316,10 @@ namespace App.Crypto {
 	protected internal virtual void ResetState() {
 		algorithm = 2;
 		CreateAlgorithm();		
-		hmacKey._4Kc();
+		hmacKey.Clear();
 		InputBytesBuffer._5vc();
-		InputPathBuffer._4Kc();
-		outputBuffer._4Kc();
+		InputPathBuffer.Clear();
+		outputBuffer.Clear();
 		CloseInput();
 		totalBytes = processedBytes = 0L;
 		hashState = 0;
@@ -483,10 +483,10 @@ namespace App.Crypto {
 		bool fi = false;
 		if (InputStream == null) {
 			closeInput = true;
-			if (InputPathBuffer._12() > 0) {
+			if (InputPathBuffer.ByteLength() > 0) {
 				fi = true;
 				try {
-					InputStream = new SharedCore.FileDataSource(InputPathBuffer._21B());
+					InputStream = new SharedCore.FileDataSource(InputPathBuffer.ToText());
 				}
 				catch (FileNotFoundException ie) {
 					throw new App.Crypto.EngineException(_OVb, "An I/O exception has occurred: " + App.Crypto.EngineException._R9c(ie));
@@ -500,7 +500,7 @@ namespace App.Crypto {
 
 		try {
 			if (fi) {
-				totalBytes = App.Crypto.CryptoHelper.GetStreamLength(InputPathBuffer._21B());
+				totalBytes = App.Crypto.CryptoHelper.GetStreamLength(InputPathBuffer.ToText());
 			} else {
 				totalBytes = InputStream._3Hc();
 			}

@@ -18,10 +18,10 @@ namespace App.Crypto {
         /// initializers; ResetItem is not called here.
         /// </summary>
         public ItemRecord(string codeText, string nameText, string detailText, string unitText, int rowNumber) {
-            _codeText._8tc(codeText);
-            _nameText._8tc(nameText);
-            _detailText._8tc(detailText);
-            _unitText._8tc(unitText);
+            _codeText.Set(codeText);
+            _nameText.Set(nameText);
+            _detailText.Set(detailText);
+            _unitText.Set(unitText);
             _rowNumber = rowNumber;
         }
 
@@ -30,27 +30,27 @@ namespace App.Crypto {
         }
 
         public void ResetItem() {
-            _codeText._4Kc();
-            _nameText._4Kc();
-            _detailText._4Kc();
-            _unitText._4Kc();
+            _codeText.Clear();
+            _nameText.Clear();
+            _detailText.Clear();
+            _unitText.Clear();
             _rowNumber = 0;
         }
 
         public string GetCodeText() {
-            return _codeText._21B();
+            return _codeText.ToText();
         }
 
         public string GetNameText() {
-            return _nameText._21B();
+            return _nameText.ToText();
         }
 
         public string GetDetailText() {
-            return _detailText._21B();
+            return _detailText.ToText();
         }
 
         public string GetUnitText() {
-            return _unitText._21B();
+            return _unitText.ToText();
         }
 
         public int GetRowNumber() {
@@ -58,19 +58,19 @@ namespace App.Crypto {
         }
 
         public void SetCodeText(string value) {
-            _codeText._8tc(value);
+            _codeText.Set(value);
         }
 
         public void SetNameText(string value) {
-            _nameText._8tc(value);
+            _nameText.Set(value);
         }
 
         public void SetDetailText(string value) {
-            _detailText._8tc(value);
+            _detailText.Set(value);
         }
 
         public void SetUnitText(string value) {
-            _unitText._8tc(value);
+            _unitText.Set(value);
         }
 
         public void SetRowNumber(int value) {
@@ -82,7 +82,7 @@ namespace App.Crypto {
         /// order must match the constructor's parameters.
         /// </summary>
         public object Clone() {
-            return new ItemRecord(_codeText._21B(), _nameText._21B(), _detailText._21B(), _unitText._21B(), _rowNumber);
+            return new ItemRecord(_codeText.ToText(), _nameText.ToText(), _detailText.ToText(), _unitText.ToText(), _rowNumber);
         }
     }
 

@@ -18,10 +18,10 @@ namespace App.Crypto {
         /// so reordered arguments still compile. ResetLedger is not called here.
         /// </summary>
         public LedgerRecord(string titleText, string bodyText, string footerText, string linkText, int entryCount, long entryStamp) {
-            _titleText._8tc(titleText);
-            _bodyText._8tc(bodyText);
-            _footerText._8tc(footerText);
-            _linkText._8tc(linkText);
+            _titleText.Set(titleText);
+            _bodyText.Set(bodyText);
+            _footerText.Set(footerText);
+            _linkText.Set(linkText);
             _entryCount = entryCount;
             _entryStamp = entryStamp;
         }
@@ -31,28 +31,28 @@ namespace App.Crypto {
         }
 
         public void ResetLedger() {
-            _titleText._4Kc();
-            _bodyText._4Kc();
-            _footerText._4Kc();
-            _linkText._4Kc();
+            _titleText.Clear();
+            _bodyText.Clear();
+            _footerText.Clear();
+            _linkText.Clear();
             _entryCount = 0;
             _entryStamp = 0;
         }
 
         public string GetTitleText() {
-            return _titleText._21B();
+            return _titleText.ToText();
         }
 
         public string GetBodyText() {
-            return _bodyText._21B();
+            return _bodyText.ToText();
         }
 
         public string GetFooterText() {
-            return _footerText._21B();
+            return _footerText.ToText();
         }
 
         public string GetLinkText() {
-            return _linkText._21B();
+            return _linkText.ToText();
         }
 
         public int GetEntryCount() {
@@ -64,19 +64,19 @@ namespace App.Crypto {
         }
 
         public void SetTitleText(string value) {
-            _titleText._8tc(value);
+            _titleText.Set(value);
         }
 
         public void SetBodyText(string value) {
-            _bodyText._8tc(value);
+            _bodyText.Set(value);
         }
 
         public void SetFooterText(string value) {
-            _footerText._8tc(value);
+            _footerText.Set(value);
         }
 
         public void SetLinkText(string value) {
-            _linkText._8tc(value);
+            _linkText.Set(value);
         }
 
         public void SetEntryCount(int value) {
@@ -92,7 +92,7 @@ namespace App.Crypto {
         /// than shared references.
         /// </summary>
         public object Clone() {
-            return new LedgerRecord(_titleText._21B(), _bodyText._21B(), _footerText._21B(), _linkText._21B(), _entryCount, _entryStamp);
+            return new LedgerRecord(_titleText.ToText(), _bodyText.ToText(), _footerText.ToText(), _linkText.ToText(), _entryCount, _entryStamp);
         }
     }
 

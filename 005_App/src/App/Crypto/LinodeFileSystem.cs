@@ -24,40 +24,40 @@ namespace App.Crypto {
 		/// against an unset location.
 		/// </summary>
 		void SelectRemotePath(TextBuffer remotePath) {
-			if (remotePath._12() == 0) { throw new EngineException(ErrorMissingValue, "RemotePath must be specified."); }
-			this._Wzc(remotePath._21B());
+			if (remotePath.ByteLength() == 0) { throw new EngineException(ErrorMissingValue, "RemotePath must be specified."); }
+			this._Wzc(remotePath.ToText());
 		}
 
 		public void RemoveFile(string path) {
 			TextBuffer dir = new TextBuffer(), name = new TextBuffer();
 			TransferSession.SplitLastSegment(path, dir, name, true);
 			this.SelectRemotePath(dir);
-			this._MUA(name._21B());
+			this._MUA(name.ToText());
 		}
 
 		public void MoveFile(string path) {
 			TextBuffer dir = new TextBuffer(), name = new TextBuffer();
 			TransferSession.SplitLastSegment(path, dir, name, true);
 			this.SelectRemotePath(dir);
-			this._SVb(name._21B());
+			this._SVb(name.ToText());
 		}
 
 		public void SyncDirectory(string path, bool recursive) {
 			TextBuffer dir = new TextBuffer(), filter = new TextBuffer();
 			TransferSession.SplitLastSegment(path, dir, filter, true);
 			// With no directory part, the path-less branch runs and the filter is ignored.
-			if (dir._12() == 0) {
+			if (dir.ByteLength() == 0) {
 				this._tVB();
 				return;
 			}
-			this._Wzc(dir._21B());
+			this._Wzc(dir.ToText());
 			// A "/" delimiter keeps the listing to one level when recursion is off.
 			if (!recursive) { this._81B("/"); }
-			if (filter._12() > 0) {
+			if (filter.ByteLength() > 0) {
 				// The filter is given a trailing "/" so it matches a folder prefix, not any name
 				// starting with the same text.
-				if (!filter._ElA("/")) { filter._e2A("/"); }
-				this._ksb(filter._21B());
+				if (!filter._ElA("/")) { filter.Append("/"); }
+				this._ksb(filter.ToText());
 				this._tCB(true);
 			}
 			// Listing repeats while the marker is non-empty; the finally block clears delimiter,
@@ -75,12 +75,12 @@ namespace App.Crypto {
 			TextBuffer dir = new TextBuffer(), name = new TextBuffer();
 			TransferSession.SplitLastSegment(path, dir, name, true);
 			this.SelectRemotePath(dir);
-			if (name._12() == 0) {
+			if (name.ByteLength() == 0) {
 				this._8jA();
 				return;
 			}
-			if (!name._ElA("/")) { name._e2A("/"); }
-			this._Es(name._21B());
+			if (!name._ElA("/")) { name.Append("/"); }
+			this._Es(name.ToText());
 		}
 
 		public void RemoveDirectory(string path) {
@@ -88,14 +88,14 @@ namespace App.Crypto {
 			TransferSession.SplitLastSegment(path, dir, name, true);
 			this.SelectRemotePath(dir);
 			// An empty name removes every listed entry first, then the container itself.
-			if (name._12() == 0) {
+			if (name.ByteLength() == 0) {
 				this._x();
 				for (int i = 0; i < this.GetTags()._SiA(); i++) { this._MUA(((FragmentState)this.GetTags()._IjB(i))._jp()); }
 				this._jsb();
 				return;
 			}
-			if (!name._ElA("/")) { name._e2A("/"); }
-			this._MUA(name._21B());
+			if (!name._ElA("/")) { name.Append("/"); }
+			this._MUA(name.ToText());
 		}
 
 		public void RenameFile(string path, string newName) {
@@ -108,8 +108,8 @@ namespace App.Crypto {
 			this.SelectRemotePath(dir);
 			// The existence check runs before the write, so without overwrite an existing name
 			// raises ErrorOverwriteDenied.
-			if (!overwrite && this.ItemExists(name._21B())) { throw new EngineException(ErrorOverwriteDenied, "Item with the same name already exists."); }
-			this._Es(name._21B());
+			if (!overwrite && this.ItemExists(name.ToText())) { throw new EngineException(ErrorOverwriteDenied, "Item with the same name already exists."); }
+			this._Es(name.ToText());
 		}
 
 	}

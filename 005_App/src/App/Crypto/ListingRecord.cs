@@ -21,18 +21,18 @@ namespace App.Crypto {
         }
 
         /// <summary>
-        /// The constructor calls this method, so it also defines the initial state. It calls _4Kc
+        /// The constructor calls this method, so it also defines the initial state. It calls Clear
         /// on each of the five line buffers.
         /// </summary>
         public void ResetListing() {
             _isOpen = false;
             _sizeCount = 0;
             _offsetCount = 0;
-            _titleLine._4Kc();
-            _summaryLine._4Kc();
-            _detailLine._4Kc();
-            _sourceLine._4Kc();
-            _remarkLine._4Kc();
+            _titleLine.Clear();
+            _summaryLine.Clear();
+            _detailLine.Clear();
+            _sourceLine.Clear();
+            _remarkLine.Clear();
         }
 
         public bool GetIsOpen() {
@@ -44,35 +44,35 @@ namespace App.Crypto {
         }
 
         public string GetTitleLine() {
-            return _titleLine._21B();
+            return _titleLine.ToText();
         }
 
         public void SetTitleLine(string value) {
-            _titleLine._8tc(value);
+            _titleLine.Set(value);
         }
 
         public string GetSummaryLine() {
-            return _summaryLine._21B();
+            return _summaryLine.ToText();
         }
 
         public void SetSummaryLine(string value) {
-            _summaryLine._8tc(value);
+            _summaryLine.Set(value);
         }
 
         public string GetDetailLine() {
-            return _detailLine._21B();
+            return _detailLine.ToText();
         }
 
         public void SetDetailLine(string value) {
-            _detailLine._8tc(value);
+            _detailLine.Set(value);
         }
 
         public string GetSourceLine() {
-            return _sourceLine._21B();
+            return _sourceLine.ToText();
         }
 
         public void SetSourceLine(string value) {
-            _sourceLine._8tc(value);
+            _sourceLine.Set(value);
         }
 
         public int GetSizeCount() {
@@ -84,11 +84,11 @@ namespace App.Crypto {
         }
 
         public string GetRemarkLine() {
-            return _remarkLine._21B();
+            return _remarkLine.ToText();
         }
 
         public void SetRemarkLine(string value) {
-            _remarkLine._8tc(value);
+            _remarkLine.Set(value);
         }
 
         public int GetOffsetCount() {
@@ -105,15 +105,15 @@ namespace App.Crypto {
         public virtual object Clone() {
             ListingRecord copy = (ListingRecord)MemberwiseClone();
             copy._titleLine = new TextBuffer();
-            copy._titleLine._8tc(_titleLine._21B());
+            copy._titleLine.Set(_titleLine.ToText());
             copy._summaryLine = new TextBuffer();
-            copy._summaryLine._8tc(_summaryLine._21B());
+            copy._summaryLine.Set(_summaryLine.ToText());
             copy._detailLine = new TextBuffer();
-            copy._detailLine._8tc(_detailLine._21B());
+            copy._detailLine.Set(_detailLine.ToText());
             copy._sourceLine = new TextBuffer();
-            copy._sourceLine._8tc(_sourceLine._21B());
+            copy._sourceLine.Set(_sourceLine.ToText());
             copy._remarkLine = new TextBuffer();
-            copy._remarkLine._8tc(_remarkLine._21B());
+            copy._remarkLine.Set(_remarkLine.ToText());
             return copy;
         }
     }

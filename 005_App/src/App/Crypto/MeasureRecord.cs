@@ -20,7 +20,7 @@ namespace App.Crypto {
         }
 
         /// <summary>
-        /// This sets all three dimensions to 0 and the flag to false, and calls _4Kc on the unit,
+        /// This sets all three dimensions to 0 and the flag to false, and calls Clear on the unit,
         /// format and caption buffers. The constructor relies on it for initial state.
         /// </summary>
         public void ResetMeasure() {
@@ -28,9 +28,9 @@ namespace App.Crypto {
             _widthValue = 0;
             _heightValue = 0;
             _depthValue = 0;
-            _unitText._4Kc();
-            _formatText._4Kc();
-            _captionText._4Kc();
+            _unitText.Clear();
+            _formatText.Clear();
+            _captionText.Clear();
         }
 
         public bool GetIsEnabled() {
@@ -42,27 +42,27 @@ namespace App.Crypto {
         }
 
         public string GetUnitText() {
-            return _unitText._21B();
+            return _unitText.ToText();
         }
 
         public void SetUnitText(string value) {
-            _unitText._8tc(value);
+            _unitText.Set(value);
         }
 
         public string GetFormatText() {
-            return _formatText._21B();
+            return _formatText.ToText();
         }
 
         public void SetFormatText(string value) {
-            _formatText._8tc(value);
+            _formatText.Set(value);
         }
 
         public string GetCaptionText() {
-            return _captionText._21B();
+            return _captionText.ToText();
         }
 
         public void SetCaptionText(string value) {
-            _captionText._8tc(value);
+            _captionText.Set(value);
         }
 
         public int GetWidthValue() {
@@ -95,11 +95,11 @@ namespace App.Crypto {
         public virtual object Clone() {
             MeasureRecord copy = (MeasureRecord)MemberwiseClone();
             copy._unitText = new TextBuffer();
-            copy._unitText._8tc(_unitText._21B());
+            copy._unitText.Set(_unitText.ToText());
             copy._formatText = new TextBuffer();
-            copy._formatText._8tc(_formatText._21B());
+            copy._formatText.Set(_formatText.ToText());
             copy._captionText = new TextBuffer();
-            copy._captionText._8tc(_captionText._21B());
+            copy._captionText.Set(_captionText.ToText());
             return copy;
         }
     }

@@ -17,15 +17,15 @@ namespace App.Crypto {
         }
 
         /// <summary>
-        /// This clears the flag and level to false and 0 and calls _4Kc on the subject, content and
+        /// This clears the flag and level to false and 0 and calls Clear on the subject, content and
         /// signature buffers. The constructor calls it, so the two states match.
         /// </summary>
         public void ResetNote() {
             _isPinned = false;
             _noteLevel = 0;
-            _subjectText._4Kc();
-            _contentText._4Kc();
-            _signatureText._4Kc();
+            _subjectText.Clear();
+            _contentText.Clear();
+            _signatureText.Clear();
         }
 
         public bool GetIsPinned() {
@@ -37,27 +37,27 @@ namespace App.Crypto {
         }
 
         public string GetSubjectText() {
-            return _subjectText._21B();
+            return _subjectText.ToText();
         }
 
         public void SetSubjectText(string value) {
-            _subjectText._8tc(value);
+            _subjectText.Set(value);
         }
 
         public string GetContentText() {
-            return _contentText._21B();
+            return _contentText.ToText();
         }
 
         public void SetContentText(string value) {
-            _contentText._8tc(value);
+            _contentText.Set(value);
         }
 
         public string GetSignatureText() {
-            return _signatureText._21B();
+            return _signatureText.ToText();
         }
 
         public void SetSignatureText(string value) {
-            _signatureText._8tc(value);
+            _signatureText.Set(value);
         }
 
         public int GetNoteLevel() {
@@ -74,11 +74,11 @@ namespace App.Crypto {
         public virtual object Clone() {
             NoteRecord copy = (NoteRecord)MemberwiseClone();
             copy._subjectText = new TextBuffer();
-            copy._subjectText._8tc(_subjectText._21B());
+            copy._subjectText.Set(_subjectText.ToText());
             copy._contentText = new TextBuffer();
-            copy._contentText._8tc(_contentText._21B());
+            copy._contentText.Set(_contentText.ToText());
             copy._signatureText = new TextBuffer();
-            copy._signatureText._8tc(_signatureText._21B());
+            copy._signatureText.Set(_signatureText.ToText());
             return copy;
         }
     }

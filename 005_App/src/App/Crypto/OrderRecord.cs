@@ -27,19 +27,19 @@ namespace App.Crypto {
         /// quantityValue twelfth and weightValue last. An int passed where a long is expected
         /// converts implicitly, so swapping lineNumber and priceValue still compiles. This
         /// constructor does not call ResetOrder; the buffers come from the field initializers and
-        /// are then filled by _8tc.
+        /// are then filled by Set.
         /// </summary>
         public OrderRecord(int lineNumber, string sku, long priceValue, string buyer, bool isExpedited, string regionCode, string referenceId, string channel, string batch, string status, string note, int quantityValue, string route, string carrier, long weightValue) {
-            _sku._8tc(sku);
-            _buyer._8tc(buyer);
-            _regionCode._8tc(regionCode);
-            _referenceId._8tc(referenceId);
-            _channel._8tc(channel);
-            _batch._8tc(batch);
-            _status._8tc(status);
-            _note._8tc(note);
-            _route._8tc(route);
-            _carrier._8tc(carrier);
+            _sku.Set(sku);
+            _buyer.Set(buyer);
+            _regionCode.Set(regionCode);
+            _referenceId.Set(referenceId);
+            _channel.Set(channel);
+            _batch.Set(batch);
+            _status.Set(status);
+            _note.Set(note);
+            _route.Set(route);
+            _carrier.Set(carrier);
             _quantityValue = quantityValue;
             _lineNumber = lineNumber;
             _isExpedited = isExpedited;
@@ -56,16 +56,16 @@ namespace App.Crypto {
         /// field, so the order does not matter.
         /// </summary>
         public void ResetOrder() {
-            _sku._4Kc();
-            _buyer._4Kc();
-            _regionCode._4Kc();
-            _referenceId._4Kc();
-            _channel._4Kc();
-            _batch._4Kc();
-            _status._4Kc();
-            _note._4Kc();
-            _route._4Kc();
-            _carrier._4Kc();
+            _sku.Clear();
+            _buyer.Clear();
+            _regionCode.Clear();
+            _referenceId.Clear();
+            _channel.Clear();
+            _batch.Clear();
+            _status.Clear();
+            _note.Clear();
+            _route.Clear();
+            _carrier.Clear();
             _lineNumber = 0;
             _quantityValue = 0;
             _isExpedited = false;
@@ -74,43 +74,43 @@ namespace App.Crypto {
         }
 
         public string GetSku() {
-            return _sku._21B();
+            return _sku.ToText();
         }
 
         public string GetBuyer() {
-            return _buyer._21B();
+            return _buyer.ToText();
         }
 
         public string GetRegionCode() {
-            return _regionCode._21B();
+            return _regionCode.ToText();
         }
 
         public string GetReferenceId() {
-            return _referenceId._21B();
+            return _referenceId.ToText();
         }
 
         public string GetChannel() {
-            return _channel._21B();
+            return _channel.ToText();
         }
 
         public string GetBatch() {
-            return _batch._21B();
+            return _batch.ToText();
         }
 
         public string GetStatus() {
-            return _status._21B();
+            return _status.ToText();
         }
 
         public string GetNote() {
-            return _note._21B();
+            return _note.ToText();
         }
 
         public string GetRoute() {
-            return _route._21B();
+            return _route.ToText();
         }
 
         public string GetCarrier() {
-            return _carrier._21B();
+            return _carrier.ToText();
         }
 
         public int GetQuantityValue() {
@@ -134,43 +134,43 @@ namespace App.Crypto {
         }
 
         public void SetSku(string value) {
-            _sku._8tc(value);
+            _sku.Set(value);
         }
 
         public void SetBuyer(string value) {
-            _buyer._8tc(value);
+            _buyer.Set(value);
         }
 
         public void SetRegionCode(string value) {
-            _regionCode._8tc(value);
+            _regionCode.Set(value);
         }
 
         public void SetReferenceId(string value) {
-            _referenceId._8tc(value);
+            _referenceId.Set(value);
         }
 
         public void SetChannel(string value) {
-            _channel._8tc(value);
+            _channel.Set(value);
         }
 
         public void SetBatch(string value) {
-            _batch._8tc(value);
+            _batch.Set(value);
         }
 
         public void SetStatus(string value) {
-            _status._8tc(value);
+            _status.Set(value);
         }
 
         public void SetNote(string value) {
-            _note._8tc(value);
+            _note.Set(value);
         }
 
         public void SetRoute(string value) {
-            _route._8tc(value);
+            _route.Set(value);
         }
 
         public void SetCarrier(string value) {
-            _carrier._8tc(value);
+            _carrier.Set(value);
         }
 
         public void SetQuantityValue(int value) {
@@ -200,7 +200,7 @@ namespace App.Crypto {
         /// position would compile and silently store it as the price.
         /// </summary>
         public object Clone() {
-            return new OrderRecord(_lineNumber, _sku._21B(), _priceValue, _buyer._21B(), _isExpedited, _regionCode._21B(), _referenceId._21B(), _channel._21B(), _batch._21B(), _status._21B(), _note._21B(), _quantityValue, _route._21B(), _carrier._21B(), _weightValue);
+            return new OrderRecord(_lineNumber, _sku.ToText(), _priceValue, _buyer.ToText(), _isExpedited, _regionCode.ToText(), _referenceId.ToText(), _channel.ToText(), _batch.ToText(), _status.ToText(), _note.ToText(), _quantityValue, _route.ToText(), _carrier.ToText(), _weightValue);
         }
     }
 

@@ -32,7 +32,7 @@ namespace App.Crypto {
         }
 
         /// <summary>
-        /// This sets every counter and the stamp to 0 and calls _4Kc on every buffer. The buffers
+        /// This sets every counter and the stamp to 0 and calls Clear on every buffer. The buffers
         /// are reused, not replaced, so any code holding a reference to one of them sees the reset.
         /// </summary>
         public void ResetProfile() {
@@ -41,114 +41,114 @@ namespace App.Crypto {
             _thirdCount = 0;
             _flagCount = 0;
             _lastStamp = 0;
-            _name._4Kc();
-            _email._4Kc();
-            _phone._4Kc();
-            _address._4Kc();
-            _city._4Kc();
-            _region._4Kc();
-            _postal._4Kc();
-            _country._4Kc();
-            _title._4Kc();
-            _note._4Kc();
-            _tag._4Kc();
-            _url._4Kc();
+            _name.Clear();
+            _email.Clear();
+            _phone.Clear();
+            _address.Clear();
+            _city.Clear();
+            _region.Clear();
+            _postal.Clear();
+            _country.Clear();
+            _title.Clear();
+            _note.Clear();
+            _tag.Clear();
+            _url.Clear();
         }
 
         public string GetName() {
-            return _name._21B();
+            return _name.ToText();
         }
 
         public void SetName(string value) {
-            _name._8tc(value);
+            _name.Set(value);
         }
 
         public string GetEmail() {
-            return _email._21B();
+            return _email.ToText();
         }
 
         public void SetEmail(string value) {
-            _email._8tc(value);
+            _email.Set(value);
         }
 
         public string GetPhone() {
-            return _phone._21B();
+            return _phone.ToText();
         }
 
         public void SetPhone(string value) {
-            _phone._8tc(value);
+            _phone.Set(value);
         }
 
         public string GetAddress() {
-            return _address._21B();
+            return _address.ToText();
         }
 
         public void SetAddress(string value) {
-            _address._8tc(value);
+            _address.Set(value);
         }
 
         public string GetCity() {
-            return _city._21B();
+            return _city.ToText();
         }
 
         public void SetCity(string value) {
-            _city._8tc(value);
+            _city.Set(value);
         }
 
         public string GetRegion() {
-            return _region._21B();
+            return _region.ToText();
         }
 
         public void SetRegion(string value) {
-            _region._8tc(value);
+            _region.Set(value);
         }
 
         public string GetPostal() {
-            return _postal._21B();
+            return _postal.ToText();
         }
 
         public void SetPostal(string value) {
-            _postal._8tc(value);
+            _postal.Set(value);
         }
 
         public string GetCountry() {
-            return _country._21B();
+            return _country.ToText();
         }
 
         public void SetCountry(string value) {
-            _country._8tc(value);
+            _country.Set(value);
         }
 
         public string GetTitle() {
-            return _title._21B();
+            return _title.ToText();
         }
 
         public void SetTitle(string value) {
-            _title._8tc(value);
+            _title.Set(value);
         }
 
         public string GetNote() {
-            return _note._21B();
+            return _note.ToText();
         }
 
         public void SetNote(string value) {
-            _note._8tc(value);
+            _note.Set(value);
         }
 
         public string GetTag() {
-            return _tag._21B();
+            return _tag.ToText();
         }
 
         public void SetTag(string value) {
-            _tag._8tc(value);
+            _tag.Set(value);
         }
 
         public string GetUrl() {
-            return _url._21B();
+            return _url.ToText();
         }
 
         public void SetUrl(string value) {
-            _url._8tc(value);
+            _url.Set(value);
         }
 
         public long GetFirstCount() {
@@ -193,7 +193,7 @@ namespace App.Crypto {
 
         /// <summary>
         /// MemberwiseClone is shallow, so each TextBuffer is then replaced by a fresh buffer
-        /// rebuilt through _8tc. Like OrderRecord.Clone, this produces fresh buffers, so the
+        /// rebuilt through Set. Like OrderRecord.Clone, this produces fresh buffers, so the
         /// clone and the original do not share text state.
         /// </summary>
         public virtual object Clone() {
@@ -215,7 +215,7 @@ namespace App.Crypto {
 
         private static TextBuffer CopyBuffer(TextBuffer source) {
             TextBuffer buffer = new TextBuffer();
-            buffer._8tc(source._21B());
+            buffer.Set(source.ToText());
             return buffer;
         }
     }

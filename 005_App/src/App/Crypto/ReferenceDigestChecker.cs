@@ -77,9 +77,9 @@ namespace App.Crypto
 
           // The buffer is refilled for each reference, so a failed comparison always reports that
           // reference's own expected value.
-          expected._8tc(digestValues._X6A(index));
+          expected.Set(digestValues._X6A(index));
 
-          if (!expected._zHc(reference.GetDigestValue())) {
+          if (!expected.EqualsIgnoreCase(reference.GetDigestValue())) {
 
             TextBuffer message = new TextBuffer();
 
@@ -87,31 +87,31 @@ namespace App.Crypto
             // missing element rather than as a digest mismatch.
             if (_44A(reference.GetDigestValue()) == 0) {
 
-              message._8tc("Cannot find XMLElement \"{1}\" with URI \"{0}\".");
+              message.Set("Cannot find XMLElement \"{1}\" with URI \"{0}\".");
 
-              message._YMb("{0}", reference.GetId());
+              message.Replace("{0}", reference.GetId());
 
-              message._YMb("{1}", reference.GetUri());
+              message.Replace("{1}", reference.GetUri());
 
             }
 
             else {
 
-              message._8tc("Failed to match digest value for the reference with URI \"{0}\": Expected \"{1}\" but was \"{2}\".");
+              message.Set("Failed to match digest value for the reference with URI \"{0}\": Expected \"{1}\" but was \"{2}\".");
 
-              message._YMb("{0}", reference.GetId());
+              message.Replace("{0}", reference.GetId());
 
-              message._YMb("{1}", expected._21B());
+              message.Replace("{1}", expected.ToText());
 
-              message._YMb("{2}", reference.GetDigestValue());
+              message.Replace("{2}", reference.GetDigestValue());
 
             }
 
             NotifyInfo(FormatInt("Error matching digest {0} value:", index));
 
-            NotifyInfo(message._21B());
+            NotifyInfo(message.ToText());
 
-            throw new EngineException(ReservedCode603, message._21B());
+            throw new EngineException(ReservedCode603, message.ToText());
 
           }
 
@@ -153,17 +153,17 @@ namespace App.Crypto
 
         // A reference that is not excluded but still has an empty digest after the pass was never
         // matched in the document.
-        if (!reference.IsExcluded() && empty._zHc(reference.GetDigestValue())) {
+        if (!reference.IsExcluded() && empty.EqualsIgnoreCase(reference.GetDigestValue())) {
 
           TextBuffer message = new TextBuffer();
 
-          message._8tc("Failed to calculate digest value: Cannot find XMLElement \"{1}\" with URI \"{0}\".");
+          message.Set("Failed to calculate digest value: Cannot find XMLElement \"{1}\" with URI \"{0}\".");
 
-          message._YMb("{0}", reference.GetId());
+          message.Replace("{0}", reference.GetId());
 
-          message._YMb("{1}", reference.GetUri());
+          message.Replace("{1}", reference.GetUri());
 
-          throw new EngineException(ReservedCode603, message._21B());
+          throw new EngineException(ReservedCode603, message.ToText());
 
         }
 

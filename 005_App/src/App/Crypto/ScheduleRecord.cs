@@ -27,9 +27,9 @@ namespace App.Crypto {
         public void ResetSchedule() {
             _isPaused = false;
             _startTick =  _endTick = _intervalTicks = _nextTick = -1;
-            _headerText._4Kc();
-            _bodyText._4Kc();
-            _footerText._4Kc();
+            _headerText.Clear();
+            _bodyText.Clear();
+            _footerText.Clear();
         }
 
         public bool GetIsPaused() {
@@ -49,27 +49,27 @@ namespace App.Crypto {
         }
 
         public string GetHeaderText() {
-            return _headerText._21B();
+            return _headerText.ToText();
         }
 
         public void SetHeaderText(string value) {
-            _headerText._8tc(value);
+            _headerText.Set(value);
         }
 
         public string GetBodyText() {
-            return _bodyText._21B();
+            return _bodyText.ToText();
         }
 
         public void SetBodyText(string value) {
-            _bodyText._8tc(value);
+            _bodyText.Set(value);
         }
 
         public string GetFooterText() {
-            return _footerText._21B();
+            return _footerText.ToText();
         }
 
         public void SetFooterText(string value) {
-            _footerText._8tc(value);
+            _footerText.Set(value);
         }
 
         public long GetEndTick() {
@@ -103,11 +103,11 @@ namespace App.Crypto {
         public virtual object Clone() {
             ScheduleRecord copy = (ScheduleRecord)MemberwiseClone();
             copy._headerText = new TextBuffer();
-            copy._headerText._8tc(_headerText._21B());
+            copy._headerText.Set(_headerText.ToText());
             copy._bodyText = new TextBuffer();
-            copy._bodyText._8tc(_bodyText._21B());
+            copy._bodyText.Set(_bodyText.ToText());
             copy._footerText = new TextBuffer();
-            copy._footerText._8tc(_footerText._21B());
+            copy._footerText.Set(_footerText.ToText());
             return copy;
         }
     }

@@ -10,43 +10,43 @@ namespace App.Crypto
         }
         public StringPair(string firstValue, string secondValue)
         {
-            first._8tc(firstValue);
-            second._8tc(secondValue);
+            first.Set(firstValue);
+            second.Set(secondValue);
         }
         public string GetFirst()
         {
-            return first._21B();
+            return first.ToText();
         }
         public void SetFirst(string value)
         {
-            first._8tc(value);
+            first.Set(value);
         }
         public void SetFirstWithCount(string value, int count)
         {
-            first._2s(value, count);
+            first.SetFirst(value, count);
         }
         public void ReplaceInFirst(string oldValue, string newValue)
         {
-            first._YMb(oldValue, newValue);
+            first.Replace(oldValue, newValue);
         }
         public string GetSecond()
         {
-            return second._21B();
+            return second.ToText();
         }
         public void SetSecond(string value)
         {
-            second._8tc(value);
+            second.Set(value);
         }
         public void SetSecondInt(int value)
         {
             // The second text is cleared first so that the number replaces the old text rather
             // than being appended to it.
-            second._4Kc();
-            second._uzA(value);
+            second.Clear();
+            second.AppendNumber(value);
         }
         public void SetSecondLong(long value)
         {
-            second._xF(value);
+            second.SetLong(value);
         }
         /// <summary>
         /// This is a shallow copy, so the clone shares both TextBuffer instances with the original
@@ -58,7 +58,7 @@ namespace App.Crypto
         }
         internal void AppendToSecond(string value)
         {
-            second._e2A(value);
+            second.Append(value);
         }
         /// <summary>
         /// Pairs are ordered by the first text, and the second text is compared only when the first
@@ -66,18 +66,18 @@ namespace App.Crypto
         /// </summary>
         internal int CompareTo(StringPair other, bool useExactCompare)
         {
-            return CompareParts(first._21B(), second._21B(), other.first._21B(), other.second._21B(), useExactCompare);
+            return CompareParts(first.ToText(), second.ToText(), other.first.ToText(), other.second.ToText(), useExactCompare);
         }
         internal static int CompareParts(string firstA, string secondA, string firstB, string secondB, bool useExactCompare)
         {
-            int result = useExactCompare ? TextBuffer._uIb(firstA, firstB) : TextBuffer._HgA(firstA, firstB);
+            int result = useExactCompare ? TextBuffer.CompareOrdinal(firstA, firstB) : TextBuffer.CompareIgnoreCase(firstA, firstB);
             if (result == 0)
             {
                 if (!useExactCompare)
                 {
-                    return TextBuffer._HgA(secondA, secondB);
+                    return TextBuffer.CompareIgnoreCase(secondA, secondB);
                 }
-                return TextBuffer._uIb(secondA, secondB);
+                return TextBuffer.CompareOrdinal(secondA, secondB);
             }
             return result;
         }

@@ -3,7 +3,7 @@ using System;
 namespace App.Crypto {
     /// <summary>
     /// Holds a total, a ready flag, a rank and three text buffers, all with default values of 0,
-    /// false or a buffer reset by _4Kc.
+    /// false or a buffer reset by Clear.
     /// </summary>
     internal class SummaryRecord: ICloneable {
         private int _totalCount;
@@ -25,9 +25,9 @@ namespace App.Crypto {
             _totalCount = 0;
             _isReady = false;
             _rankValue = 0;
-            _labelText._4Kc();
-            _detailText._4Kc();
-            _shortText._4Kc();
+            _labelText.Clear();
+            _detailText.Clear();
+            _shortText.Clear();
         }
 
         public int GetTotalCount() {
@@ -39,11 +39,11 @@ namespace App.Crypto {
         }
 
         public string GetLabelText() {
-            return _labelText._21B();
+            return _labelText.ToText();
         }
 
         public void SetLabelText(string value) {
-            _labelText._8tc(value);
+            _labelText.Set(value);
         }
 
         public bool GetIsReady() {
@@ -55,19 +55,19 @@ namespace App.Crypto {
         }
 
         public string GetDetailText() {
-            return _detailText._21B();
+            return _detailText.ToText();
         }
 
         public void SetDetailText(string value) {
-            _detailText._8tc(value);
+            _detailText.Set(value);
         }
 
         public string GetShortText() {
-            return _shortText._21B();
+            return _shortText.ToText();
         }
 
         public void SetShortText(string value) {
-            _shortText._8tc(value);
+            _shortText.Set(value);
         }
 
         public int GetRankValue() {
@@ -84,11 +84,11 @@ namespace App.Crypto {
         public virtual object Clone() {
             SummaryRecord copy = (SummaryRecord)MemberwiseClone();
             copy._labelText = new TextBuffer();
-            copy._labelText._8tc(_labelText._21B());
+            copy._labelText.Set(_labelText.ToText());
             copy._detailText = new TextBuffer();
-            copy._detailText._8tc(_detailText._21B());
+            copy._detailText.Set(_detailText.ToText());
             copy._shortText = new TextBuffer();
-            copy._shortText._8tc(_shortText._21B());
+            copy._shortText.Set(_shortText.ToText());
             return copy;
         }
     }

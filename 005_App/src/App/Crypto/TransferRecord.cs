@@ -21,11 +21,11 @@ namespace App.Crypto {
         /// come from field initializers, and ResetTransfer is not called.
         /// </summary>
         public TransferRecord(string sourceAccount, string targetAccount, string referenceText, long amountValue, long balanceValue, string memoText, string dateText) {
-            _sourceAccount._8tc(sourceAccount);
-            _targetAccount._8tc(targetAccount);
-            _referenceText._8tc(referenceText);
-            _memoText._8tc(memoText);
-            _dateText._8tc(dateText);
+            _sourceAccount.Set(sourceAccount);
+            _targetAccount.Set(targetAccount);
+            _referenceText.Set(referenceText);
+            _memoText.Set(memoText);
+            _dateText.Set(dateText);
             _amountValue = amountValue;
             _balanceValue = balanceValue;
         }
@@ -35,33 +35,33 @@ namespace App.Crypto {
         }
 
         public void ResetTransfer() {
-            _sourceAccount._4Kc();
-            _targetAccount._4Kc();
-            _referenceText._4Kc();
-            _memoText._4Kc();
-            _dateText._4Kc();
+            _sourceAccount.Clear();
+            _targetAccount.Clear();
+            _referenceText.Clear();
+            _memoText.Clear();
+            _dateText.Clear();
             _amountValue = 0;
             _balanceValue = 0;
         }
 
         public string GetSourceAccount() {
-            return _sourceAccount._21B();
+            return _sourceAccount.ToText();
         }
 
         public string GetTargetAccount() {
-            return _targetAccount._21B();
+            return _targetAccount.ToText();
         }
 
         public string GetReferenceText() {
-            return _referenceText._21B();
+            return _referenceText.ToText();
         }
 
         public string GetMemoText() {
-            return _memoText._21B();
+            return _memoText.ToText();
         }
 
         public string GetDateText() {
-            return _dateText._21B();
+            return _dateText.ToText();
         }
 
         public long GetAmountValue() {
@@ -73,23 +73,23 @@ namespace App.Crypto {
         }
 
         public void SetSourceAccount(string value) {
-            _sourceAccount._8tc(value);
+            _sourceAccount.Set(value);
         }
 
         public void SetTargetAccount(string value) {
-            _targetAccount._8tc(value);
+            _targetAccount.Set(value);
         }
 
         public void SetReferenceText(string value) {
-            _referenceText._8tc(value);
+            _referenceText.Set(value);
         }
 
         public void SetMemoText(string value) {
-            _memoText._8tc(value);
+            _memoText.Set(value);
         }
 
         public void SetDateText(string value) {
-            _dateText._8tc(value);
+            _dateText.Set(value);
         }
 
         public void SetAmountValue(long value) {
@@ -105,7 +105,7 @@ namespace App.Crypto {
         /// must keep amount before balance, matching the constructor.
         /// </summary>
         public object Clone() {
-            return new TransferRecord(_sourceAccount._21B(), _targetAccount._21B(), _referenceText._21B(), _amountValue, _balanceValue, _memoText._21B(), _dateText._21B());
+            return new TransferRecord(_sourceAccount.ToText(), _targetAccount.ToText(), _referenceText.ToText(), _amountValue, _balanceValue, _memoText.ToText(), _dateText.ToText());
         }
     }
 

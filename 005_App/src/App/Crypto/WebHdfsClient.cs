@@ -87,12 +87,12 @@ namespace App.Crypto
       // ApplyAuthentication picks another scheme.
       _DP(SchemeCustom);
 
-      createPermission._4Kc();
+      createPermission.Clear();
       contentSummary.Reset();
-      delegationToken._4Kc();
-      principal._4Kc();
-      rootPath._4Kc();
-      userName._4Kc();
+      delegationToken.Clear();
+      principal.Clear();
+      rootPath.Clear();
+      userName.Clear();
       payload._5vc();
 
       customHeaders.Clear();
@@ -103,16 +103,16 @@ namespace App.Crypto
 
     public string GetDelegationToken()
     {
-      return delegationToken._21B();
+      return delegationToken.ToText();
     }
 
     public void SetDelegationToken(string value)
     {
       // Only a changed value reapplies authentication, which avoids resetting the scheme on
       // repeated sets.
-      if (!delegationToken._zHc(value))
+      if (!delegationToken.EqualsIgnoreCase(value))
       {
-        delegationToken._8tc(value);
+        delegationToken.Set(value);
         ApplyAuthentication();
       }
     }
@@ -142,14 +142,14 @@ namespace App.Crypto
 
     public string GetPrincipal()
     {
-      return principal._21B();
+      return principal.ToText();
     }
 
     public void SetPrincipal(string value)
     {
-      if (!principal._zHc(value))
+      if (!principal.EqualsIgnoreCase(value))
       {
-        principal._8tc(value);
+        principal.Set(value);
         ApplyAuthentication();
       }
     }
@@ -189,35 +189,35 @@ namespace App.Crypto
 
     public string GetRootPath()
     {
-      return rootPath._21B();
+      return rootPath.ToText();
     }
 
     public void SetRootPath(string value)
     {
-      rootPath._8tc(value);
+      rootPath.Set(value);
 
       // An empty root is kept empty. A non-empty root loses one trailing slash and is prefixed
       // with /webhdfs/v1 when it does not already start with it, so "/x/" becomes "/webhdfs/v1/x".
-      if (rootPath._12() > 0)
+      if (rootPath.ByteLength() > 0)
       {
         if (rootPath._ElA("/"))
-          rootPath._x0(0, rootPath._12() - 1);
+          rootPath._x0(0, rootPath.ByteLength() - 1);
 
         if (!rootPath._KO(ApiPathPrefix))
-          rootPath._8tc(ApiPathPrefix + rootPath._21B());
+          rootPath.Set(ApiPathPrefix + rootPath.ToText());
       }
     }
 
     public string GetUserName()
     {
-      return userName._21B();
+      return userName.ToText();
     }
 
     public void SetUserName(string value)
     {
-      if (!userName._zHc(value))
+      if (!userName.EqualsIgnoreCase(value))
       {
-        userName._8tc(value);
+        userName.Set(value);
         ApplyAuthentication();
       }
     }
@@ -236,14 +236,14 @@ namespace App.Crypto
       if (reader._0xB("CreatePermission"))
       {
         if (reader._bVb())
-          return createPermission._21B();
+          return createPermission.ToText();
 
-        createPermission._8tc(reader._a4A());
+        createPermission.Set(reader._a4A());
       }
       else if (reader._0xB("HomeDir") && reader._bVb())
       {
         QueryHomeDirectory(ScratchBuffer);
-        return ScratchBuffer._21B();
+        return ScratchBuffer.ToText();
       }
       else if (reader._0xB("RecursiveDelete"))
       {
@@ -281,7 +281,7 @@ namespace App.Crypto
       // The recursive parameter is always sent, with "true" as the default set in Initialize.
       SetOptionalHeader(RecursiveParameter, recursiveDelete ? "true" : "false");
 
-      SendMethodRequest(url._21B(), MethodDelete, "");
+      SendMethodRequest(url.ToText(), MethodDelete, "");
     }
 
     public void Open(string filePath)
@@ -315,7 +315,7 @@ namespace App.Crypto
 
       BuildOperationUrl(op, path, url);
 
-      SendMethodRequest(url._21B(), method, "");
+      SendMethodRequest(url.ToText(), method, "");
 
       // The response body is delivered only when IsPredicateMatch is true.
       if (IsPredicateMatch())
@@ -332,7 +332,7 @@ namespace App.Crypto
       TextBuffer url = new TextBuffer();
       BuildOperationUrl("GETCONTENTSUMMARY", path, url);
 
-      SendMethodRequest(url._21B(), MethodGet, "");
+      SendMethodRequest(url.ToText(), MethodGet, "");
       // The summary is cleared only after the request returns, so a failed request leaves the old
       // values in place.
       contentSummary.Reset();
@@ -365,7 +365,7 @@ namespace App.Crypto
       if (_gXb("/", targetFilePath, 1) != 0)
         target._HGC('/');
 
-      target._e2A(targetFilePath);
+      target.Append(targetFilePath);
 
       // Empty entries are dropped, so ",,a" yields one source, and a list with only commas throws
       // below.
@@ -379,18 +379,18 @@ namespace App.Crypto
         // Each source gets a leading slash too, so "a,/b" is sent as "/a,/b".
         if (_gXb("/", sources._X6A(i), 1) != 0)
         {
-          ScratchBuffer._8tc("/");
-          ScratchBuffer._e2A(sources._X6A(i));
-          sources._erc(i, ScratchBuffer._21B());
+          ScratchBuffer.Set("/");
+          ScratchBuffer.Append(sources._X6A(i));
+          sources._erc(i, ScratchBuffer.ToText());
         }
       }
 
       JoinStrings(sources, ",", ScratchBuffer);
 
       url = new TextBuffer();
-      BuildOperationUrl("CONCAT", target._21B(), url);
-      SetOptionalHeader("sources", ScratchBuffer._21B());
-      SendMethodRequest(url._21B(), MethodPost, "");
+      BuildOperationUrl("CONCAT", target.ToText(), url);
+      SetOptionalHeader("sources", ScratchBuffer.ToText());
+      SendMethodRequest(url.ToText(), MethodPost, "");
     }
 
     public void ListStatus(string path)
@@ -398,7 +398,7 @@ namespace App.Crypto
       TextBuffer url = new TextBuffer();
       BuildOperationUrl("LISTSTATUS", path, url);
 
-      SendMethodRequest(url._21B(), MethodGet, "");
+      SendMethodRequest(url.ToText(), MethodGet, "");
 
       // The list is replaced only after the request returns, so a failed request keeps the earlier
       // entries.
@@ -413,14 +413,14 @@ namespace App.Crypto
       NormalizePath(newDirPath, ScratchBuffer);
 
       TextBuffer url = new TextBuffer();
-      BuildOperationUrl("MKDIRS", ScratchBuffer._21B(), url);
-      SetHeaderIfNotEmpty("permission", createPermission._21B());
-      SendMethodRequest(url._21B(), MethodPut, "");
+      BuildOperationUrl("MKDIRS", ScratchBuffer.ToText(), url);
+      SetHeaderIfNotEmpty("permission", createPermission.ToText());
+      SendMethodRequest(url.ToText(), MethodPut, "");
 
       // A server reply of false throws, even when the HTTP status was a success.
       CheckBooleanResult();
 
-      return ScratchBuffer._21B();
+      return ScratchBuffer.ToText();
     }
 
     public void RenamePath(string fromPath, string toPath)
@@ -433,7 +433,7 @@ namespace App.Crypto
       BuildOperationUrl("RENAME", fromPath, url);
       SetOptionalHeader("destination", toPath);
 
-      SendMethodRequest(url._21B(), MethodPut, "");
+      SendMethodRequest(url.ToText(), MethodPut, "");
 
       CheckBooleanResult();
     }
@@ -454,7 +454,7 @@ namespace App.Crypto
       if (replication > 0)
         SetOptionalHeaderInt("replication", replication);
 
-      SendMethodRequest(url._21B(), MethodPut, "");
+      SendMethodRequest(url.ToText(), MethodPut, "");
 
       CheckBooleanResult();
     }
@@ -473,7 +473,7 @@ namespace App.Crypto
       SetHeaderIfNotEmpty("owner", owner);
       SetHeaderIfNotEmpty("group", group);
 
-      SendMethodRequest(url._21B(), MethodPut, "");
+      SendMethodRequest(url.ToText(), MethodPut, "");
     }
 
     public void SetPermission(string path, string permission)
@@ -485,7 +485,7 @@ namespace App.Crypto
       BuildOperationUrl("SETPERMISSION", path, url);
       SetHeaderIfNotEmpty("permission", permission);
 
-      SendMethodRequest(url._21B(), MethodPut, "");
+      SendMethodRequest(url.ToText(), MethodPut, "");
     }
 
     public void SetTimes(string path, long modificationTime, long accessTime)
@@ -506,7 +506,7 @@ namespace App.Crypto
       if (accessTime >= 0)
         SetOptionalHeaderLong("accesstime", accessTime);
 
-      SendMethodRequest(url._21B(), MethodPut, "");
+      SendMethodRequest(url.ToText(), MethodPut, "");
     }
 
     public bool Truncate(string filePath, long newSize)
@@ -521,7 +521,7 @@ namespace App.Crypto
       BuildOperationUrl("TRUNCATE", filePath, url);
       SetOptionalHeaderLong("newlength", newSize);
 
-      SendMethodRequest(url._21B(), MethodPost, "");
+      SendMethodRequest(url.ToText(), MethodPost, "");
 
       AppendPath("/json/boolean");
 
@@ -535,9 +535,9 @@ namespace App.Crypto
       ValidateRequired(newFilePath, "NewFilePath must be specified when calling this method.", true);
 
       NormalizePath(newFilePath, ScratchBuffer);
-      UploadData(ScratchBuffer._21B(), false, true);
+      UploadData(ScratchBuffer.ToText(), false, true);
 
-      return ScratchBuffer._21B();
+      return ScratchBuffer.ToText();
     }
 
     // Protected Methods
@@ -546,16 +546,16 @@ namespace App.Crypto
     {
       TextBuffer pathBuffer = new TextBuffer();
 
-      pathBuffer._8tc(path);
-      url._8tc(rootPath._21B());
+      pathBuffer.Set(path);
+      url.Set(rootPath.ToText());
 
       if (_gXb("/", path, 1) != 0)
         url._HGC('/');
 
-      url._jNb(pathBuffer._21B());
+      url._jNb(pathBuffer.ToText());
       // The path is URL-encoded first and then its %2F is turned back into /, so the directory
       // separators stay literal.
-      url._YMb("%2F", "/"); // the WebHDFS API requires forward slashes in the path to stay unencoded
+      url.Replace("%2F", "/"); // the WebHDFS API requires forward slashes in the path to stay unencoded
       // Every request starts its query parameters with op, and the later parameters are added
       // after it.
       SetOptionalHeader(OpParameter, op);
@@ -567,15 +567,15 @@ namespace App.Crypto
     /// </summary>
     private void NormalizePath(string path, TextBuffer result) // strips the trailing forward slash here (if any)
     {
-      result._4Kc();
+      result.Clear();
 
       if (_gXb("/", path, 1) != 0)
         result._HGC('/');
 
-      result._e2A(path);
+      result.Append(path);
 
-      if (result._12() > 1 && result._ElA("/"))
-        result._x0(0, result._12() - 1);
+      if (result.ByteLength() > 1 && result._ElA("/"))
+        result._x0(0, result.ByteLength() - 1);
     }
 
     private void DownloadFile(string path)
@@ -597,7 +597,7 @@ namespace App.Crypto
         StartTransfer(true);
 
         _xLA(1); // Download
-        SendRequestWithData(url._21B(), MethodGet, "", false);
+        SendRequestWithData(url.ToText(), MethodGet, "", false);
       }
 
       finally
@@ -641,10 +641,10 @@ namespace App.Crypto
       TextBuffer url = new TextBuffer();
 
       BuildOperationUrl("GETHOMEDIRECTORY", "", url);
-      SendMethodRequest(url._21B(), MethodGet, "");
+      SendMethodRequest(url.ToText(), MethodGet, "");
 
       AppendPath("/json/Path");
-      result._8tc(GetText());
+      result.Set(GetText());
     }
 
     protected internal void FetchFileStatus(string path, FileStatus status)
@@ -653,23 +653,23 @@ namespace App.Crypto
       TextBuffer url = new TextBuffer();
 
       NormalizePath(path, fullPath);
-      BuildOperationUrl("GETFILESTATUS", fullPath._21B(), url);
-      SendMethodRequest(url._21B(), MethodGet, "");
+      BuildOperationUrl("GETFILESTATUS", fullPath.ToText(), url);
+      SendMethodRequest(url.ToText(), MethodGet, "");
 
       ParseFileStatus("/json/FileStatus", status); // set the generic resource properties
 
-      status.SetFullPath(fullPath._21B());
+      status.SetFullPath(fullPath.ToText());
 
       // For any path other than "/", the text after the last slash becomes the suffix, so "/a/b"
       // gives "b".
-      if (fullPath._12() > 1)
+      if (fullPath.ByteLength() > 1)
       {
         int slash;
 
         if ((slash = fullPath._BFA('/')) > -1)
         {
           fullPath._7fb(slash + 1);
-          status.SetPathSuffix(fullPath._21B());
+          status.SetPathSuffix(fullPath.ToText());
         }
       }
     }
@@ -703,7 +703,7 @@ namespace App.Crypto
           TextBuffer typeName = new TextBuffer();
 
           AppendIndex("/json/ContentSummary/typeQuota", i);
-          typeName._8tc(GetText());
+          typeName.Set(GetText());
 
           AppendIndexed("/json/ContentSummary/typeQuota", i, "/quota");
           long quota = ReadLong();
@@ -711,7 +711,7 @@ namespace App.Crypto
           AppendIndexed("/json/ContentSummary/typeQuota", i, "/consumed");
           long consumed = ReadLong();
 
-          summary.AddTypeQuota(quota, typeName._21B(), consumed);
+          summary.AddTypeQuota(quota, typeName.ToText(), consumed);
         }
       }
     }
@@ -724,7 +724,7 @@ namespace App.Crypto
       if (_gXb("/", path, 1) != 0)
         parent._HGC('/');
 
-      parent._e2A(path);
+      parent.Append(path);
 
       // The parent path ends with a slash so that suffixes can be appended directly, so "a"
       // becomes "/a/".
@@ -738,9 +738,9 @@ namespace App.Crypto
         FileStatus status = new FileStatus();
 
         entryPath._sN("/json/FileStatuses/FileStatus/[%d]", i);
-        ParseFileStatus(entryPath._21B(), status);
+        ParseFileStatus(entryPath.ToText(), status);
 
-        status.ResolveFullPath(parent._21B());
+        status.ResolveFullPath(parent.ToText());
         resources.Add(status);
 
         FireResourceList(status.GetPathSuffix(), status.GetFullPath(), status.GetFileType(), status.GetModificationTime(), status.GetAccessTime(), status.GetLength(), status.GetPermission(), status.GetOwner(), status.GetGroup(), status.GetReplication());
@@ -768,8 +768,8 @@ namespace App.Crypto
       {
         TextBuffer suffix = new TextBuffer();
 
-        suffix._8tc(GetText());
-        status.SetPathSuffix(suffix._21B());
+        suffix.Set(GetText());
+        status.SetPathSuffix(suffix.ToText());
       }
 
       if (ExistsAtSuffix(prefix, "/owner"))
@@ -819,16 +819,16 @@ namespace App.Crypto
       if (_fEA(op, "CREATE") == 0)
       {
         SetOptionalHeader("overwrite", Overwrite ? "true" : "false");
-        SetHeaderIfNotEmpty("permission", createPermission._21B());
+        SetHeaderIfNotEmpty("permission", createPermission.ToText());
       }
 
       // The location buffer holds the name-node URL until TryGetText overwrites it with the data
       // node location.
       SetOptionalHeader("noredirect", "true");
 
-      SendMethodRequest(location._21B(), method, "");
+      SendMethodRequest(location.ToText(), method, "");
 
-      if (!TryGetText("/json/Location", location) || location._12() == 0)
+      if (!TryGetText("/json/Location", location) || location.ByteLength() == 0)
         throw new EngineException(ErrorGeneral, "Server didn't redirect to a data node.");
     }
 
@@ -851,9 +851,9 @@ namespace App.Crypto
           if (HasPendingData())
           {
             ReadTempPath(tempPath);
-            ProcessCrypto(tempPath._21B(), true, payload, UploadStream);
+            ProcessCrypto(tempPath.ToText(), true, payload, UploadStream);
             tempCreated = true;
-            length = GetFileLength(tempPath._21B());
+            length = GetFileLength(tempPath.ToText());
           }
         }
       }
@@ -870,7 +870,7 @@ namespace App.Crypto
         ClearLogBuffers();
         SendCreateRequest(path, (append ? "APPEND" : "CREATE"), location);
 
-        hasData = ResolveTarget(tempPath._21B());
+        hasData = ResolveTarget(tempPath.ToText());
 
         // Set after the name-node request so that only the data node request skips the query
         // parameters.
@@ -878,9 +878,9 @@ namespace App.Crypto
         BeginProgress(length);
 
         if (hasData)
-          TransmitData(location._21B(), method, payload._fgB(), payload._kDC(), true);
+          TransmitData(location.ToText(), method, payload._fgB(), payload._kDC(), true);
         else
-          SendMethodRequest(location._21B(), method, "");
+          SendMethodRequest(location.ToText(), method, "");
       }
 
       finally
@@ -890,7 +890,7 @@ namespace App.Crypto
         ResetProgressState();
 
         if (tempCreated)
-          DeleteFileQuietly(tempPath._21B());
+          DeleteFileQuietly(tempPath.ToText());
 
         ClearSession();
       }
@@ -917,7 +917,7 @@ namespace App.Crypto
       if (authMechanism == AuthMechanismToken)
       {
         _DP(SchemeToken);
-        _6dA(delegationToken._21B());
+        _6dA(delegationToken.ToText());
         return;
       }
 
@@ -931,8 +931,8 @@ namespace App.Crypto
         throw new EngineException(202, "Unknown AuthMechanism.");
 
       // The principal value is passed as the password.
-      base._pGc(userName._21B()); // User
-      base._NPc(principal._21B()); // Password
+      base._pGc(userName.ToText()); // User
+      base._NPc(principal.ToText()); // Password
     }
 
     private void ApplyCustomHeaders(bool skipExisting)
@@ -950,15 +950,15 @@ namespace App.Crypto
 
     private void BuildRequestUrl(string url, TextBuffer result)
     {
-      result._8tc(url);
-      result._Yub();
+      result.Set(url);
+      result.TrimStart();
 
       // The data node URL is used exactly as returned, with no parameters added.
       if (dataNodeRequest)
         return;
 
-      if (authMechanism == AuthMechanismUserName && userName._12() > 0)
-        SetOptionalHeader("user.name", userName._21B());
+      if (authMechanism == AuthMechanismUserName && userName.ByteLength() > 0)
+        SetOptionalHeader("user.name", userName.ToText());
 
       ApplyCustomHeaders(false);
 
@@ -978,22 +978,22 @@ namespace App.Crypto
 
         for (int i = 0; i < pairs._lBb(); i++)
         {
-          name._8tc(pairs._X6A(i));
+          name.Set(pairs._X6A(i));
           int equals = name._ntB('=');
 
           // A parameter with no "=" or with a trailing "=" gets an empty value. A parameter that
           // starts with "=" is skipped.
-          if (equals < 0 || equals >= name._12() - 1)
-            value._4Kc();
+          if (equals < 0 || equals >= name.ByteLength() - 1)
+            value.Clear();
           else if (equals > 0)
           {
-            value._8tc(name._m8b(equals + 1));
+            value.Set(name._m8b(equals + 1));
             name._x0(0, equals);
           }
           else
             continue;
 
-          SetOptionalHeader(name._21B(), value._21B());
+          SetOptionalHeader(name.ToText(), value.ToText());
         }
       }
 
@@ -1021,9 +1021,9 @@ namespace App.Crypto
         BuildRequestUrl(url, requestUrl);
         // Encoding is switched off when the URL already counts as encoded by ByteArrayHelper, so
         // it is not encoded twice.
-        _EG(ByteArrayHelper._M2c(requestUrl._21B()) ? "EncodeURL=FALSE" : "EncodeURL=TRUE");
+        _EG(ByteArrayHelper._M2c(requestUrl.ToText()) ? "EncodeURL=FALSE" : "EncodeURL=TRUE");
 
-        _Zeb(requestUrl._21B());
+        _Zeb(requestUrl.ToText());
 
         _wDb(data, 0, length);
 
@@ -1056,7 +1056,7 @@ namespace App.Crypto
 
       try
       {
-        rootWriter._NHb(body._21B());
+        rootWriter._NHb(body.ToText());
         rootWriter._eSc();
         rootWriter._fyc("/json/RemoteException/exception");
 
@@ -1064,22 +1064,22 @@ namespace App.Crypto
 
         if (ExistsAt("/json/RemoteException/message"))
         {
-          message._e2A(": ");
-          message._e2A(GetText());
+          message.Append(": ");
+          message.Append(GetText());
         }
       }
       catch (Exception)
       {
         // When the body cannot be parsed as a RemoteException, its raw text becomes the message.
-        message._ccc(body._jVA());
+        message.SetBytes(body.ToBytes());
       }
 
       // Security and access-control failures get their own error code so that callers can tell
       // them apart from other server errors.
       if (message._KO("SecurityException") || message._KO("AccessControlException"))
-        throw new EngineException(ErrorStreamUnsupported, message._21B());
+        throw new EngineException(ErrorStreamUnsupported, message.ToText());
       else
-        throw new EngineException(ErrorGeneral, message._21B());
+        throw new EngineException(ErrorGeneral, message.ToText());
     }
 
     public void FireResourceList(string name, string path, int resourceType, long modifiedTime, long accessTime, long size, string permission, string owner, string group, int replication)
@@ -1292,12 +1292,12 @@ namespace App.Crypto
       length = 0;
       fileType = 0;
 
-      group._4Kc();
-      pathSuffix._4Kc();
-      owner._4Kc();
-      fullPath._4Kc();
-      permission._4Kc();
-      symlink._4Kc();
+      group.Clear();
+      pathSuffix.Clear();
+      owner.Clear();
+      fullPath.Clear();
+      permission.Clear();
+      symlink.Clear();
     }
 
     public long GetAccessTime()
@@ -1332,12 +1332,12 @@ namespace App.Crypto
 
     public string GetGroup()
     {
-      return group._21B();
+      return group.ToText();
     }
 
     public void SetGroup(string value)
     {
-      group._8tc(value);
+      group.Set(value);
     }
 
     public long GetModificationTime()
@@ -1352,32 +1352,32 @@ namespace App.Crypto
 
     public string GetPathSuffix()
     {
-      return pathSuffix._21B();
+      return pathSuffix.ToText();
     }
 
     public void SetPathSuffix(string value)
     {
-      pathSuffix._8tc(value);
+      pathSuffix.Set(value);
     }
 
     public string GetOwner()
     {
-      return owner._21B();
+      return owner.ToText();
     }
 
     public void SetOwner(string value)
     {
-      owner._8tc(value);
+      owner.Set(value);
     }
 
     public string GetFullPath()
     {
-      return fullPath._21B();
+      return fullPath.ToText();
     }
 
     public void SetFullPath(string value)
     {
-      fullPath._8tc(value);
+      fullPath.Set(value);
     }
 
     /// <summary>
@@ -1386,22 +1386,22 @@ namespace App.Crypto
     /// </summary>
     internal void ResolveFullPath(string parentPath)
     {
-      if (pathSuffix._12() == 0)
+      if (pathSuffix.ByteLength() == 0)
         return;
 
-      fullPath._8tc(parentPath);
+      fullPath.Set(parentPath);
 
-      fullPath._e2A(pathSuffix._21B());
+      fullPath.Append(pathSuffix.ToText());
     }
 
     public string GetPermission()
     {
-      return permission._21B();
+      return permission.ToText();
     }
 
     public void SetPermission(string value)
     {
-      permission._8tc(value);
+      permission.Set(value);
     }
 
     public int GetReplication()
@@ -1426,12 +1426,12 @@ namespace App.Crypto
 
     public string GetSymlink()
     {
-      return symlink._21B();
+      return symlink.ToText();
     }
 
     public void SetSymlink(string value)
     {
-      symlink._8tc(value);
+      symlink.Set(value);
     }
 
     public int GetFileType()

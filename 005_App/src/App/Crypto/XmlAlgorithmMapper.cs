@@ -206,87 +206,87 @@ namespace App.Crypto
 		{
 			if (TextEquals(uri, EnvelopedSignatureUri))
 			{
-				result._8tc(EnvelopedName);
+				result.Set(EnvelopedName);
 				return;
 			}
 
 			if (TextEquals(uri, Base64TransformUri))
 			{
-				result._8tc(Base64Name);
+				result.Set(Base64Name);
 				return;
 			}
 
 			if (TextEquals(uri, C14NUri))
 			{
-				result._8tc(C14NName);
+				result.Set(C14NName);
 				return;
 			}
 
 			if (TextEquals(uri, C14NWithCommentsUri))
 			{
-				result._8tc(C14NCommentsName);
+				result.Set(C14NCommentsName);
 				return;
 			}
 
 			if (TextEquals(uri, C14N11Uri))
 			{
-				result._8tc(C14N11Name);
+				result.Set(C14N11Name);
 				return;
 			}
 
 			if (TextEquals(uri, C14N11WithCommentsUri))
 			{
-				result._8tc(C14N11CommentsName);
+				result.Set(C14N11CommentsName);
 				return;
 			}
 
 			if (TextEquals(uri, ExcC14NUri))
 			{
-				result._8tc(ExcC14NName);
+				result.Set(ExcC14NName);
 				return;
 			}
 
 			if (TextEquals(uri, ExcC14NWithCommentsUri))
 			{
-				result._8tc(ExcC14NCommentsName);
+				result.Set(ExcC14NCommentsName);
 				return;
 			}
 
 			// Unknown transform URIs are copied through unchanged, so custom transforms survive a
 			// round trip; the digest, MGF, C14N and signature mappers instead leave result
 			// untouched when nothing matches.
-			result._8tc(uri);
+			result.Set(uri);
 		}
 
 		public void MapDigestUriToName(string uri, TextBuffer result)
 		{
 			if (TextEquals(uri, Sha1DigestUri))
 			{
-				result._8tc(Sha1Name);
+				result.Set(Sha1Name);
 				return;
 			}
 
 			if (TextEquals(uri, Sha224DigestUri))
 			{
-				result._8tc(Sha224Name);
+				result.Set(Sha224Name);
 				return;
 			}
 
 			if (TextEquals(uri, Sha256DigestUri))
 			{
-				result._8tc(Sha256Name);
+				result.Set(Sha256Name);
 				return;
 			}
 
 			if (TextEquals(uri, Sha384DigestUri))
 			{
-				result._8tc(Sha384Name);
+				result.Set(Sha384Name);
 				return;
 			}
 
 			if (TextEquals(uri, Sha512DigestUri))
 			{
-				result._8tc(Sha512Name);
+				result.Set(Sha512Name);
 			}
 		}
 
@@ -294,31 +294,31 @@ namespace App.Crypto
 		{
 			if (TextEquals(uri, Mgf1Sha1Uri))
 			{
-				result._8tc(Sha1Name);
+				result.Set(Sha1Name);
 				return;
 			}
 
 			if (TextEquals(uri, Mgf1Sha224Uri))
 			{
-				result._8tc(Sha224Name);
+				result.Set(Sha224Name);
 				return;
 			}
 
 			if (TextEquals(uri, Mgf1Sha256Uri))
 			{
-				result._8tc(Sha256Name);
+				result.Set(Sha256Name);
 				return;
 			}
 
 			if (TextEquals(uri, Mgf1Sha384Uri))
 			{
-				result._8tc(Sha384Name);
+				result.Set(Sha384Name);
 				return;
 			}
 
 			if (TextEquals(uri, Mgf1Sha512Uri))
 			{
-				result._8tc(Sha512Name);
+				result.Set(Sha512Name);
 			}
 		}
 
@@ -326,37 +326,37 @@ namespace App.Crypto
 		{
 			if (TextEquals(uri, C14NUri))
 			{
-				result._8tc(C14NName);
+				result.Set(C14NName);
 				return;
 			}
 
 			if (TextEquals(uri, C14NWithCommentsUri))
 			{
-				result._8tc(C14NCommentsName);
+				result.Set(C14NCommentsName);
 				return;
 			}
 
 			if (TextEquals(uri, C14N11Uri))
 			{
-				result._8tc(C14N11Name);
+				result.Set(C14N11Name);
 				return;
 			}
 
 			if (TextEquals(uri, C14N11WithCommentsUri))
 			{
-				result._8tc(C14N11CommentsName);
+				result.Set(C14N11CommentsName);
 				return;
 			}
 
 			if (TextEquals(uri, ExcC14NUri))
 			{
-				result._8tc(ExcC14NName);
+				result.Set(ExcC14NName);
 				return;
 			}
 
 			if (TextEquals(uri, ExcC14NWithCommentsUri))
 			{
-				result._8tc(ExcC14NCommentsName);
+				result.Set(ExcC14NCommentsName);
 			}
 		}
 
@@ -364,25 +364,25 @@ namespace App.Crypto
 		{
 			if (TextEquals(uri, RsaSha1SignatureUri))
 			{
-				result._8tc(RsaSha1Name);
+				result.Set(RsaSha1Name);
 				return;
 			}
 
 			if (TextEquals(uri, RsaSha256SignatureUri))
 			{
-				result._8tc(RsaSha256Name);
+				result.Set(RsaSha256Name);
 				return;
 			}
 
 			if (TextEquals(uri, DsaSha1SignatureUri))
 			{
-				result._8tc(DsaSha1Name);
+				result.Set(DsaSha1Name);
 				return;
 			}
 
 			if (TextEquals(uri, HmacSha1SignatureUri))
 			{
-				result._8tc(HmacSha1Name);
+				result.Set(HmacSha1Name);
 			}
 		}
 
@@ -394,92 +394,92 @@ namespace App.Crypto
 		{
 			if (TextEquals(name, EnvelopedName))
 			{
-				result._8tc(EnvelopedSignatureUri);
+				result.Set(EnvelopedSignatureUri);
 				return;
 			}
 
 			if (TextEquals(name, Base64Name))
 			{
-				result._8tc(Base64TransformUri);
+				result.Set(Base64TransformUri);
 				return;
 			}
 
 			if (TextEquals(name, C14NName))
 			{
-				result._8tc(C14NUri);
+				result.Set(C14NUri);
 				return;
 			}
 
 			if (TextEquals(name, C14NCommentsName))
 			{
-				result._8tc(C14NWithCommentsUri);
+				result.Set(C14NWithCommentsUri);
 				return;
 			}
 
 			if (TextEquals(name, C14N11Name))
 			{
-				result._8tc(C14N11Uri);
+				result.Set(C14N11Uri);
 				return;
 			}
 
 			if (TextEquals(name, C14N11CommentsName))
 			{
-				result._8tc(C14N11WithCommentsUri);
+				result.Set(C14N11WithCommentsUri);
 				return;
 			}
 
 			if (TextEquals(name, ExcC14NName))
 			{
-				result._8tc(ExcC14NUri);
+				result.Set(ExcC14NUri);
 				return;
 			}
 
 			if (TextEquals(name, ExcC14NCommentsName))
 			{
-				result._8tc(ExcC14NWithCommentsUri);
+				result.Set(ExcC14NWithCommentsUri);
 				return;
 			}
 
 			// Like the URI-to-name direction, an unknown name is passed through as is, letting a
 			// caller supply a full transform URI where a short name is expected.
-			result._8tc(name);
+			result.Set(name);
 		}
 
 		public void MapDigestNameToUri(string name, TextBuffer result)
 		{
 			if (TextEquals(name, Sha1Name))
 			{
-				result._8tc(Sha1DigestUri);
+				result.Set(Sha1DigestUri);
 				return;
 			}
 
 			if (TextEquals(name, Sha224Name))
 			{
-				result._8tc(Sha224DigestUri);
+				result.Set(Sha224DigestUri);
 				return;
 			}
 
 			if (TextEquals(name, Sha256Name))
 			{
-				result._8tc(Sha256DigestUri);
+				result.Set(Sha256DigestUri);
 				return;
 			}
 
 			if (TextEquals(name, Sha384Name))
 			{
-				result._8tc(Sha384DigestUri);
+				result.Set(Sha384DigestUri);
 				return;
 			}
 
 			if (TextEquals(name, Sha512Name))
 			{
-				result._8tc(Sha512DigestUri);
+				result.Set(Sha512DigestUri);
 				return;
 			}
 
 			if (TextEquals(name, Md5Name))
 			{
-				result._8tc(Md5DigestUri);
+				result.Set(Md5DigestUri);
 			}
 		}
 
@@ -491,37 +491,37 @@ namespace App.Crypto
 		{
 			if (TextEquals(name, Sha1Name))
 			{
-				result._8tc(RsaSha1SignatureUri);
+				result.Set(RsaSha1SignatureUri);
 				return;
 			}
 
 			if (TextEquals(name, Sha224Name))
 			{
-				result._8tc(RsaSha224SignatureUri);
+				result.Set(RsaSha224SignatureUri);
 				return;
 			}
 
 			if (TextEquals(name, Sha256Name))
 			{
-				result._8tc(RsaSha256SignatureUri);
+				result.Set(RsaSha256SignatureUri);
 				return;
 			}
 
 			if (TextEquals(name, Sha384Name))
 			{
-				result._8tc(RsaSha384SignatureUri);
+				result.Set(RsaSha384SignatureUri);
 				return;
 			}
 
 			if (TextEquals(name, Sha512Name))
 			{
-				result._8tc(RsaSha512SignatureUri);
+				result.Set(RsaSha512SignatureUri);
 				return;
 			}
 
 			if (TextEquals(name, Md5Name))
 			{
-				result._8tc(RsaMd5SignatureUri);
+				result.Set(RsaMd5SignatureUri);
 			}
 		}
 
@@ -529,37 +529,37 @@ namespace App.Crypto
 		{
 			if (TextEquals(name, C14NName))
 			{
-				result._8tc(C14NUri);
+				result.Set(C14NUri);
 				return;
 			}
 
 			if (TextEquals(name, C14NCommentsName))
 			{
-				result._8tc(C14NWithCommentsUri);
+				result.Set(C14NWithCommentsUri);
 				return;
 			}
 
 			if (TextEquals(name, C14N11Name))
 			{
-				result._8tc(C14N11Uri);
+				result.Set(C14N11Uri);
 				return;
 			}
 
 			if (TextEquals(name, C14N11CommentsName))
 			{
-				result._8tc(C14N11WithCommentsUri);
+				result.Set(C14N11WithCommentsUri);
 				return;
 			}
 
 			if (TextEquals(name, ExcC14NName))
 			{
-				result._8tc(ExcC14NUri);
+				result.Set(ExcC14NUri);
 				return;
 			}
 
 			if (TextEquals(name, ExcC14NCommentsName))
 			{
-				result._8tc(ExcC14NWithCommentsUri);
+				result.Set(ExcC14NWithCommentsUri);
 			}
 		}
 
@@ -567,25 +567,25 @@ namespace App.Crypto
 		{
 			if (TextEquals(name, RsaSha1Name))
 			{
-				result._8tc(RsaSha1SignatureUri);
+				result.Set(RsaSha1SignatureUri);
 				return;
 			}
 
 			if (TextEquals(name, RsaSha256Name))
 			{
-				result._8tc(RsaSha256SignatureUri);
+				result.Set(RsaSha256SignatureUri);
 				return;
 			}
 
 			if (TextEquals(name, DsaSha1Name))
 			{
-				result._8tc(DsaSha1SignatureUri);
+				result.Set(DsaSha1SignatureUri);
 				return;
 			}
 
 			if (TextEquals(name, HmacSha1Name))
 			{
-				result._8tc(HmacSha1SignatureUri);
+				result.Set(HmacSha1SignatureUri);
 			}
 		}
 
@@ -630,74 +630,74 @@ namespace App.Crypto
 		{
 			if (index == 0)
 			{
-				result._8tc(C14NName);
+				result.Set(C14NName);
 				return;
 			}
 
 			if (index == 1)
 			{
-				result._8tc(C14NCommentsName);
+				result.Set(C14NCommentsName);
 				return;
 			}
 
 			if (index == 2)
 			{
-				result._8tc(C14N11Name);
+				result.Set(C14N11Name);
 				return;
 			}
 
 			if (index == 3)
 			{
-				result._8tc(C14N11CommentsName);
+				result.Set(C14N11CommentsName);
 				return;
 			}
 
 			if (index == 4)
 			{
-				result._8tc(ExcC14NName);
+				result.Set(ExcC14NName);
 				return;
 			}
 
 			if (index == 5)
 			{
-				result._8tc(ExcC14NCommentsName);
+				result.Set(ExcC14NCommentsName);
 				return;
 			}
 
 			// Any index outside 0 to 5 yields the inclusive C14N name, matching the fallback of
 			// GetC14NIndex so the two stay consistent for unknown values.
-			result._8tc(C14NName);
+			result.Set(C14NName);
 		}
 
 		public static void MapDigestNameToMgfUri(string name, TextBuffer result)
 		{
 			if (TextEquals(name, Sha224Name))
 			{
-				result._8tc(Mgf1Sha224Uri);
+				result.Set(Mgf1Sha224Uri);
 				return;
 			}
 
 			if (TextEquals(name, Sha256Name))
 			{
-				result._8tc(Mgf1Sha256Uri);
+				result.Set(Mgf1Sha256Uri);
 				return;
 			}
 
 			if (TextEquals(name, Sha384Name))
 			{
-				result._8tc(Mgf1Sha384Uri);
+				result.Set(Mgf1Sha384Uri);
 				return;
 			}
 
 			if (TextEquals(name, Sha512Name))
 			{
-				result._8tc(Mgf1Sha512Uri);
+				result.Set(Mgf1Sha512Uri);
 				return;
 			}
 
 			// SHA1, and any name not listed, falls through to the MGF1 SHA1 URI; there is no
 			// separate SHA1 test, so an unknown digest never leaves the result untouched.
-			result._8tc(Mgf1Sha1Uri);
+			result.Set(Mgf1Sha1Uri);
 		}
 
 		public string MapEncryptionUriToName(string uri)
@@ -751,49 +751,49 @@ namespace App.Crypto
 		{
 			if (TextEquals(name, TripleDesName))
 			{
-				result._8tc(TripleDesCbcUri);
+				result.Set(TripleDesCbcUri);
 				return;
 			}
 
 			if (TextEquals(name, Aes128Name))
 			{
-				result._8tc(Aes128CbcUri);
+				result.Set(Aes128CbcUri);
 				return;
 			}
 
 			if (TextEquals(name, Aes192Name))
 			{
-				result._8tc(Aes192CbcUri);
+				result.Set(Aes192CbcUri);
 				return;
 			}
 
 			if (TextEquals(name, Aes256Name))
 			{
-				result._8tc(Aes256CbcUri);
+				result.Set(Aes256CbcUri);
 				return;
 			}
 
 			if (TextEquals(name, Aes128GcmName))
 			{
-				result._8tc(Aes128GcmUri);
+				result.Set(Aes128GcmUri);
 				return;
 			}
 
 			if (TextEquals(name, Aes192GcmName))
 			{
-				result._8tc(Aes192GcmUri);
+				result.Set(Aes192GcmUri);
 				return;
 			}
 
 			if (TextEquals(name, Aes256GcmName))
 			{
-				result._8tc(Aes256GcmUri);
+				result.Set(Aes256GcmUri);
 				return;
 			}
 
 			if (TextEquals(name, DesName))
 			{
-				result._8tc(DesCbcUri);
+				result.Set(DesCbcUri);
 			}
 		}
 
@@ -818,13 +818,13 @@ namespace App.Crypto
 		{
 			if (index == 0)
 			{
-				result._8tc(ElementTypeUri);
+				result.Set(ElementTypeUri);
 				return;
 			}
 
 			if (index == 1)
 			{
-				result._8tc(ContentTypeUri);
+				result.Set(ContentTypeUri);
 			}
 		}
 
@@ -870,8 +870,8 @@ namespace App.Crypto
 
 		public void SplitQualifiedName(string qualifiedName, TextBuffer prefix, TextBuffer localName)
 		{
-			localName._8tc(qualifiedName);
-			prefix._8tc(qualifiedName);
+			localName.Set(qualifiedName);
+			prefix.Set(qualifiedName);
 
 			// A colon at position 0 is handled separately: the local name drops just the colon and
 			// the prefix is emptied. For "ds:Signature" the colon is at 2, giving prefix "ds" and
@@ -887,13 +887,13 @@ namespace App.Crypto
 			if (colon == 0)
 			{
 				localName._7fb(1);
-				prefix._4Kc();
+				prefix.Clear();
 				return;
 			}
 
 			// No colon was found, so the whole input stays as the local name and the prefix is
 			// cleared.
-			prefix._4Kc();
+			prefix.Clear();
 		}
 
 		public void SplitTokens(string text, string separators, StringList tokens)
@@ -905,13 +905,13 @@ namespace App.Crypto
 			reader._uo(text, separators);
 			while (reader._PnB())
 			{
-				token._8tc(reader._IBA());
-				token._Yub();
+				token.Set(reader._IBA());
+				token.TrimStart();
 				// Tokens that are empty after trimming are dropped, so "a,,b" yields two entries;
 				// SplitTokensKeepEmpty keeps them.
-				if (token._12() > 0)
+				if (token.ByteLength() > 0)
 				{
-					tokens._BfA(token._21B());
+					tokens._BfA(token.ToText());
 				}
 			}
 		}
@@ -929,23 +929,23 @@ namespace App.Crypto
 
 			while (reader._PnB())
 			{
-				token._8tc(reader._IBA());
-				token._Yub();
-				tokens._BfA(token._21B());
+				token.Set(reader._IBA());
+				token.TrimStart();
+				tokens._BfA(token.ToText());
 			}
 		}
 
 		public void JoinTokens(StringList tokens, string separator, TextBuffer result)
 		{
-			result._4Kc();
+			result.Clear();
 			for (int i = 0; i < tokens._lBb(); i++)
 			{
 				if (i > 0)
 				{
-					result._e2A(separator);
+					result.Append(separator);
 				}
 
-				result._e2A(tokens._X6A(i));
+				result.Append(tokens._X6A(i));
 			}
 		}
 
@@ -956,15 +956,15 @@ namespace App.Crypto
 		public static bool TextEquals(string text, string other)
 		{
 			TextBuffer buffer = new TextBuffer();
-			buffer._8tc(text);
+			buffer.Set(text);
 			return buffer._yVb(other);
 		}
 
 		public bool ContainsText(string text, string other)
 		{
 			TextBuffer buffer = new TextBuffer();
-			buffer._8tc(text);
-			return buffer._zHc(other);
+			buffer.Set(text);
+			return buffer.EqualsIgnoreCase(other);
 		}
 
 		/// <summary>
@@ -973,23 +973,23 @@ namespace App.Crypto
 		/// </summary>
 		public bool MatchesText(string text, string other)
 		{
-			scratchBuffer._8tc(text);
-			return scratchBuffer._Rgb(other);
+			scratchBuffer.Set(text);
+			return scratchBuffer.StartsWith(other);
 		}
 
 		public string FormatOne(string format, string arg0)
 		{
-			scratchBuffer._8tc(format);
-			scratchBuffer._YMb("{0}", arg0);
-			return scratchBuffer._21B();
+			scratchBuffer.Set(format);
+			scratchBuffer.Replace("{0}", arg0);
+			return scratchBuffer.ToText();
 		}
 
 		public string FormatTwo(string format, string arg0, string arg1)
 		{
-			scratchBuffer._8tc(format);
-			scratchBuffer._YMb("{0}", arg0);
-			scratchBuffer._YMb("{1}", arg1);
-			return scratchBuffer._21B();
+			scratchBuffer.Set(format);
+			scratchBuffer.Replace("{0}", arg0);
+			scratchBuffer.Replace("{1}", arg1);
+			return scratchBuffer.ToText();
 		}
 
 		/// <summary>
@@ -999,67 +999,67 @@ namespace App.Crypto
 		public string FormatWithInt(string format, string arg0, string arg1, int arg2)
 		{
 			TextBuffer number = new TextBuffer();
-			number._uzA(arg2);
+			number.AppendNumber(arg2);
 
-			scratchBuffer._8tc(format);
-			scratchBuffer._YMb("{0}", arg0);
-			scratchBuffer._YMb("{1}", arg1);
-			scratchBuffer._YMb("{2}", number._21B());
+			scratchBuffer.Set(format);
+			scratchBuffer.Replace("{0}", arg0);
+			scratchBuffer.Replace("{1}", arg1);
+			scratchBuffer.Replace("{2}", number.ToText());
 
-			return scratchBuffer._21B();
+			return scratchBuffer.ToText();
 		}
 
 		public string FormatThree(string format, string arg0, string arg1, string arg2)
 		{
-			scratchBuffer._8tc(format);
-			scratchBuffer._YMb("{0}", arg0);
-			scratchBuffer._YMb("{1}", arg1);
-			scratchBuffer._YMb("{2}", arg2);
+			scratchBuffer.Set(format);
+			scratchBuffer.Replace("{0}", arg0);
+			scratchBuffer.Replace("{1}", arg1);
+			scratchBuffer.Replace("{2}", arg2);
 
-			return scratchBuffer._21B();
+			return scratchBuffer.ToText();
 		}
 
 		public string AppendText(string text, string suffix)
 		{
-			scratchBuffer._8tc(text);
-			scratchBuffer._e2A(suffix);
+			scratchBuffer.Set(text);
+			scratchBuffer.Append(suffix);
 
-			return scratchBuffer._21B();
+			return scratchBuffer.ToText();
 		}
 
 		public string TrimFrom(string text, int start)
 		{
-			scratchBuffer._8tc(text);
+			scratchBuffer.Set(text);
 			// A start at or past the end returns an empty string rather than trimming beyond the
 			// text.
-			if (start >= scratchBuffer._12())
+			if (start >= scratchBuffer.ByteLength())
 			{
-				scratchBuffer._4Kc();
-				return scratchBuffer._21B();
+				scratchBuffer.Clear();
+				return scratchBuffer.ToText();
 			}
 
 			scratchBuffer._7fb(start);
-			return scratchBuffer._21B();
+			return scratchBuffer.ToText();
 		}
 
 		public string Substring(string text, int start, int length)
 		{
-			scratchBuffer._8tc(text);
+			scratchBuffer.Set(text);
 			scratchBuffer._x0(start, length);
 
-			return scratchBuffer._21B();
+			return scratchBuffer.ToText();
 		}
 
 		public string FormatInt(string format, int value)
 		{
 			TextBuffer number = new TextBuffer();
-			number._uzA(value);
-			return FormatOne(format, number._21B());
+			number.AppendNumber(value);
+			return FormatOne(format, number.ToText());
 		}
 
 		public int FindIndex(string text, string search, int start)
 		{
-			scratchBuffer._8tc(text);
+			scratchBuffer.Set(text);
 			return scratchBuffer._5L(search, start);
 		}
 
@@ -1196,7 +1196,7 @@ namespace App.Crypto
 			if (navigator._zBB(path))
 			{
 				navigator._lGC(path);
-				result._8tc(navigator._Trc(attribute, true));
+				result.Set(navigator._Trc(attribute, true));
 			}
 		}
 
@@ -1205,7 +1205,7 @@ namespace App.Crypto
 			if (navigator._zBB(path))
 			{
 				navigator._lGC(path);
-				result._8tc(navigator._X2());
+				result.Set(navigator._X2());
 			}
 		}
 
@@ -1214,7 +1214,7 @@ namespace App.Crypto
 			if (navigator._zBB(path))
 			{
 				navigator._lGC(path);
-				result._8tc(navigator._BQc());
+				result.Set(navigator._BQc());
 			}
 		}
 
@@ -1244,7 +1244,7 @@ namespace App.Crypto
 			// The handle's file is acted on right after its path is read, and only the path string
 			// is kept for the caller.
 			file._AGb();
-			result._8tc(path);
+			result.Set(path);
 		}
 
 		public void DeleteTempFile(string path)

@@ -53,15 +53,15 @@ namespace App.Crypto
 
       Initialize();
 
-      uri._8tc(referenceUri);
+      uri.Set(referenceUri);
 
-      id._8tc(referenceId);
+      id.Set(referenceId);
 
-      digestMethod._8tc(digestAlgorithm);
+      digestMethod.Set(digestAlgorithm);
 
-      digestValue._8tc(digest);
+      digestValue.Set(digest);
 
-      canonicalMethod._8tc(canonicalization);
+      canonicalMethod.Set(canonicalization);
 
     }
 
@@ -81,17 +81,17 @@ namespace App.Crypto
     {
 
       // Defaults are the whole document ("/"), a SHA1 digest, and C14N canonicalization.
-      uri._8tc("/");
+      uri.Set("/");
 
-      id._4Kc();
+      id.Clear();
 
-      digestMethod._8tc("SHA1");
+      digestMethod.Set("SHA1");
 
-      digestValue._4Kc();
+      digestValue.Clear();
 
-      canonicalMethod._8tc("C14N");
+      canonicalMethod.Set("C14N");
 
-      inclusiveNamespaces._4Kc();
+      inclusiveNamespaces.Clear();
 
       excluded = false;
 
@@ -196,7 +196,7 @@ namespace App.Crypto
 
     public string GetUri()
     {
-      return uri._21B();
+      return uri.ToText();
 
     }
 
@@ -205,7 +205,7 @@ namespace App.Crypto
     public string GetId()
     {
 
-      return id._21B();
+      return id.ToText();
 
     }
 
@@ -214,7 +214,7 @@ namespace App.Crypto
     public string GetDigestMethod()
     {
 
-      return digestMethod._21B();
+      return digestMethod.ToText();
 
     }
 
@@ -223,7 +223,7 @@ namespace App.Crypto
     public string GetDigestValue()
     {
 
-      return digestValue._21B();
+      return digestValue.ToText();
 
     }
 
@@ -232,7 +232,7 @@ namespace App.Crypto
     public string GetCanonicalMethod()
     {
 
-      return canonicalMethod._21B();
+      return canonicalMethod.ToText();
 
     }
 
@@ -241,7 +241,7 @@ namespace App.Crypto
     public string GetInclusiveNamespaces()
     {
 
-      return inclusiveNamespaces._21B();
+      return inclusiveNamespaces.ToText();
 
     }
 
@@ -259,7 +259,7 @@ namespace App.Crypto
     public void SetUri(string value)
     {
 
-      uri._8tc(value);
+      uri.Set(value);
 
     }
 
@@ -268,7 +268,7 @@ namespace App.Crypto
     public void SetId(string value)
     {
 
-      id._8tc(value);
+      id.Set(value);
 
     }
 
@@ -277,7 +277,7 @@ namespace App.Crypto
     public void SetDigestMethod(string value)
     {
 
-      digestMethod._8tc(value);
+      digestMethod.Set(value);
 
     }
 
@@ -286,7 +286,7 @@ namespace App.Crypto
     public void SetDigestValue(string value)
     {
 
-      digestValue._8tc(value);
+      digestValue.Set(value);
 
     }
 
@@ -295,7 +295,7 @@ namespace App.Crypto
     public void SetCanonicalMethod(string value)
     {
 
-      canonicalMethod._8tc(value);
+      canonicalMethod.Set(value);
 
     }
 
@@ -304,7 +304,7 @@ namespace App.Crypto
     public void SetInclusiveNamespaces(string value)
     {
 
-      inclusiveNamespaces._8tc(value);
+      inclusiveNamespaces.Set(value);
 
     }
 
@@ -322,7 +322,7 @@ namespace App.Crypto
     public object Clone()
     {
 
-        XmlReference copy = new XmlReference(uri._21B(), id._21B(), digestMethod._21B(), digestValue._21B(), canonicalMethod._21B());
+        XmlReference copy = new XmlReference(uri.ToText(), id.ToText(), digestMethod.ToText(), digestValue.ToText(), canonicalMethod.ToText());
 
         copy.SetInclusiveNamespaces(GetInclusiveNamespaces());
 

@@ -129,11 +129,11 @@ namespace App.Crypto
 
         if (argument._bVb()) {
 
-          return signature.KeyInfo._1kc._21B();
+          return signature.KeyInfo._1kc.ToText();
 
         }
 
-        signature.KeyInfo._1kc._8tc(argument._a4A());
+        signature.KeyInfo._1kc.Set(argument._a4A());
 
       }
 
@@ -141,11 +141,11 @@ namespace App.Crypto
 
         if (argument._bVb()) {
 
-          return signature.KeyInfo._oZA._21B();
+          return signature.KeyInfo._oZA.ToText();
 
         }
 
-        signature.KeyInfo._oZA._8tc(argument._a4A());
+        signature.KeyInfo._oZA.Set(argument._a4A());
 
       }
 
@@ -244,7 +244,7 @@ namespace App.Crypto
     public int GetHashAlgorithmId()
     {
 
-      return GetC14NIndex(signature.CanonicalizationMethod._21B());
+      return GetC14NIndex(signature.CanonicalizationMethod.ToText());
 
     }
 
@@ -253,7 +253,7 @@ namespace App.Crypto
     public string GetSignatureMethod()
     {
 
-      return signature.SignatureMethod._21B();
+      return signature.SignatureMethod.ToText();
 
     }
 
@@ -262,7 +262,7 @@ namespace App.Crypto
     public string GetSignatureId()
     {
 
-      return signature.SignatureId._21B();
+      return signature.SignatureId.ToText();
 
     }
 
@@ -271,7 +271,7 @@ namespace App.Crypto
     public string GetSignatureXml()
     {
 
-      return signature.SignatureXml._21B();
+      return signature.SignatureXml.ToText();
 
     }
 
@@ -280,7 +280,7 @@ namespace App.Crypto
     public string GetSignaturePath()
     {
 
-      return signaturePath._21B();
+      return signaturePath.ToText();
 
     }
 
@@ -291,7 +291,7 @@ namespace App.Crypto
 
       GetC14NNameByIndex(index, OutputBuffer);
 
-      signature.CanonicalizationMethod._8tc(OutputBuffer._21B());
+      signature.CanonicalizationMethod.Set(OutputBuffer.ToText());
 
     }
 
@@ -299,7 +299,7 @@ namespace App.Crypto
 
     public void SetSignatureMethod(string value)
     {
-      signature.SignatureMethod._8tc(value);
+      signature.SignatureMethod.Set(value);
 
     }
 
@@ -307,7 +307,7 @@ namespace App.Crypto
 
     public void SetSignatureId(string value)
     {
-      signature.SignatureId._8tc(value);
+      signature.SignatureId.Set(value);
 
     }
 
@@ -316,7 +316,7 @@ namespace App.Crypto
     public void SetSignatureXml(string value)
     {
 
-      signature.SignatureXml._8tc(value);
+      signature.SignatureXml.Set(value);
 
     }
 
@@ -331,7 +331,7 @@ namespace App.Crypto
 
     public void SetSignaturePath(string value)
     {
-      signaturePath._8tc(value);
+      signaturePath.Set(value);
     }
 
 
@@ -389,7 +389,7 @@ namespace App.Crypto
       signature.SetCursor(GetCursor());
 
       // By default the signature is placed under the document root.
-      signaturePath._8tc("/");
+      signaturePath.Set("/");
 
     }
 
@@ -427,7 +427,7 @@ namespace App.Crypto
 
           AppendTempFilePath(path);
 
-          SetXmlText(path._21B());
+          SetXmlText(path.ToText());
 
         }
 
@@ -479,7 +479,7 @@ namespace App.Crypto
         if ((InputSource != null) || (ReadFromProgressEvent)) {
           TextBuffer path = new TextBuffer();
           AppendTempFilePath(path);
-          SetXmlText(path._21B());
+          SetXmlText(path.ToText());
         }
 
         RecordStepAt(0, 100, 0, 0);
@@ -573,7 +573,7 @@ namespace App.Crypto
 
       SetFilterItems("");
 
-      signature.SignatureXml._8tc(signatureXml);
+      signature.SignatureXml.Set(signatureXml);
 
       RecordStep(10, 0);
 
@@ -657,13 +657,13 @@ namespace App.Crypto
 
       // Only the SignedInfo element, canonicalized with the signature's own method and prefixes,
       // is what the signature value covers.
-      pipe.AddCanonicalizerDefault(signature.CanonicalizationMethod._21B(), "SignedInfo", GetPreserveWhitespace(), GetNormalizeLineEndings(), signature.InclusiveNamespacePrefixes._21B());
+      pipe.AddCanonicalizerDefault(signature.CanonicalizationMethod.ToText(), "SignedInfo", GetPreserveWhitespace(), GetNormalizeLineEndings(), signature.InclusiveNamespacePrefixes.ToText());
 
-      pipe.ProcessInputData(signature.SignatureXml._21B(), true);
+      pipe.ProcessInputData(signature.SignatureXml.ToText(), true);
 
-      signedInfo._8tc(pipe.GetOutput());
+      signedInfo.Set(pipe.GetOutput());
 
-      if (XmlAlgorithmMapper.TextEquals(signature.SignatureMethod._21B(), RsaSha256Name)) {
+      if (XmlAlgorithmMapper.TextEquals(signature.SignatureMethod.ToText(), RsaSha256Name)) {
         // The literal 0 assigned here equals AlgorithmRsa. SHA-256 and SHA-1 RSA share one
         // verification path and differ only in the digest id.
         rsa.SetDigestId(2);
@@ -672,14 +672,14 @@ namespace App.Crypto
 
       }
 
-      else if (XmlAlgorithmMapper.TextEquals(signature.SignatureMethod._21B(), RsaSha1Name)) {
+      else if (XmlAlgorithmMapper.TextEquals(signature.SignatureMethod.ToText(), RsaSha1Name)) {
         rsa.SetDigestId(0);
 
         algorithm = AlgorithmRsa;
 
       }
 
-      else if (XmlAlgorithmMapper.TextEquals(signature.SignatureMethod._21B(), DsaSha1Name)) {
+      else if (XmlAlgorithmMapper.TextEquals(signature.SignatureMethod.ToText(), DsaSha1Name)) {
 
         dsa.SetHashAlgorithmId(0);
 
@@ -687,20 +687,20 @@ namespace App.Crypto
 
       }
 
-      else if (XmlAlgorithmMapper.TextEquals(signature.SignatureMethod._21B(), HmacSha1Name)) {
+      else if (XmlAlgorithmMapper.TextEquals(signature.SignatureMethod.ToText(), HmacSha1Name)) {
         algorithm = AlgorithmHmac;
 
       }
 
       else {
 
-        throw new EngineException(ReservedCode602, FormatOne("Signature algorithm '{0}' is not supported.", signature.SignatureMethod._21B()));
+        throw new EngineException(ReservedCode602, FormatOne("Signature algorithm '{0}' is not supported.", signature.SignatureMethod.ToText()));
 
       }
 
-      byte[] signedInfoBytes = ByteArrayHelper._Rwc(signedInfo._21B());
+      byte[] signedInfoBytes = ByteArrayHelper._Rwc(signedInfo.ToText());
 
-      byte[] signatureValue = ByteArrayHelper._fN(signature.SignatureValue._21B());
+      byte[] signatureValue = ByteArrayHelper._fN(signature.SignatureValue.ToText());
 
       if ((algorithm == AlgorithmRsa) || (algorithm == AlgorithmDsa)) {
 
@@ -767,9 +767,9 @@ namespace App.Crypto
 
         // The computed MAC is encoded and compared as text against the SignatureValue string, not
         // as raw bytes.
-        computed._8tc(ByteArrayHelper._kRb(ByteArrayHelper._t5(hmac.GetOutputBytes(), false)));
+        computed.Set(ByteArrayHelper._kRb(ByteArrayHelper._t5(hmac.GetOutputBytes(), false)));
 
-        if (! computed._zHc(signature.SignatureValue._21B())) {
+        if (! computed.EqualsIgnoreCase(signature.SignatureValue.ToText())) {
           throw new EngineException(ReservedCode604, "Failed to verify signature.");
         }
 
@@ -825,23 +825,23 @@ namespace App.Crypto
 
         TextBuffer keyInfo = new TextBuffer();
 
-        keyInfo._ccc(certificate._FNB(false));
+        keyInfo.SetBytes(certificate._FNB(false));
 
         // Removes every occurrence of _TRB from the certificate's key info text before it is
         // classified.
-        keyInfo._YMb(_TRB, "");
+        keyInfo.Replace(_TRB, "");
 
         // Text containing an X509Data element goes into one KeyInfo field, and anything else goes
         // into the other.
         if (keyInfo._KO("<X509Data>")) {
 
-          signature.KeyInfo._lGA._8tc(keyInfo._21B());
+          signature.KeyInfo._lGA.Set(keyInfo.ToText());
 
         }
 
         else {
 
-          signature.KeyInfo._qdA._8tc(keyInfo._21B());
+          signature.KeyInfo._qdA.Set(keyInfo.ToText());
 
         }
 
@@ -867,7 +867,7 @@ namespace App.Crypto
 
       appender.CopySettings(this);
 
-      appender.AppendSignature(this, signaturePath._21B(), signatureRelationship, GetPreserveWhitespace(), GetNormalizeLineEndings(), signature, certificate, signedBytes);
+      appender.AppendSignature(this, signaturePath.ToText(), signatureRelationship, GetPreserveWhitespace(), GetNormalizeLineEndings(), signature, certificate, signedBytes);
 
     }
 

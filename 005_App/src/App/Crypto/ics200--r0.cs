@@ -72,11 +72,11 @@ namespace App.Crypto {
 		closeInputStreamAfterProcessing = true;
 		closeOutputStreamAfterProcessing = true;
 		ResetState();
-		mgf1HashName._8tc("SHA256");
+		mgf1HashName.Set("SHA256");
 	}
 
 	public byte[] GetHashValue() {
-		return hashValue._jVA();
+		return hashValue.ToBytes();
 	}
 
 	/// <summary>
@@ -86,16 +86,16 @@ namespace App.Crypto {
 	public void SetHashValue(byte[] e) {
 		InputStream = null;
 		inputData._5vc();
-		inputPath._4Kc();
-		hashValue._ccc(e);
+		inputPath.Clear();
+		hashValue.SetBytes(e);
 	}
 
 	public byte[] GetSignature() {
-		return signature._jVA();
+		return signature.ToBytes();
 	}
 
 	public void SetSignature(byte[] e) {
-		signature._ccc(e);
+		signature.SetBytes(e);
 	}
 
 	public int GetDigestId() {
@@ -127,29 +127,29 @@ namespace App.Crypto {
 	}
 
 	public void SetInputData(byte[] e) {
-		hashValue._4Kc();
+		hashValue.Clear();
 		inputData._y0A(e);
 	}
 
 	public byte[] GetOutputBuffer() {
-		return outputBuffer._jVA();
+		return outputBuffer.ToBytes();
 	}
 
 	public String GetInputPath() {
-		return inputPath._21B();
+		return inputPath.ToText();
 	}
 
 	public void SetInputPath(String e) {
-		hashValue._4Kc();
-		inputPath._8tc(e);
+		hashValue.Clear();
+		inputPath.Set(e);
 	}
 
 	public String GetOutputPath() {
-		return outputPath._21B();
+		return outputPath.ToText();
 	}
 
 	public void SetOutputPath(String e) {
-		outputPath._8tc(e);
+		outputPath.Set(e);
 	}
 
 	public bool GetAllowOverwrite() {
@@ -169,19 +169,19 @@ namespace App.Crypto {
 	}
 
 	public String GetMgf1HashName() {
-		return mgf1HashName._21B();
+		return mgf1HashName.ToText();
 	}
 
 	public void SetMgf1HashName(String e) {
-		mgf1HashName._8tc(e);
+		mgf1HashName.Set(e);
 	}
 
 	public String GetOaepParameters() {
-		return oaepParameters._21B();
+		return oaepParameters.ToText();
 	}
 
 	public void SetOaepParameters(String e) {
-		oaepParameters._8tc(e);
+		oaepParameters.Set(e);
 	}
 
 	public void SetPrivateKeyCertificate(App.Crypto.CertificateData e) {
@@ -339,8 +339,8 @@ namespace App.Crypto {
 		App.Crypto.TextBuffer oh = new App.Crypto.TextBuffer();
 		String hashAlgo = App.Crypto.CryptoHelper.GetHashAlgorithmName(digestId);
         App.Crypto.TextBuffer encod = new App.Crypto.TextBuffer();
-		if (useOaep && oaepParameters._12() > 0) {
-			App.Crypto.CryptoHelper.AppendHexBytes(oaepParameters._21B(), encod);
+		if (useOaep && oaepParameters.ByteLength() > 0) {
+			App.Crypto.CryptoHelper.AppendHexBytes(oaepParameters.ToText(), encod);
 		}
 		LoadKey();
 		// The key is loaded before streams are opened, so a missing key fails before any output
@@ -349,12 +349,12 @@ namespace App.Crypto {
 		try {
 			ReadInput(to);
 			if (encodeOutput) {
-				App.Crypto.CryptoHelper.AppendHexBytes(to._21B(), oh);
-				to._9gc(oh._jVA(), oh._12());
-				oh._4Kc();
+				App.Crypto.CryptoHelper.AppendHexBytes(to.ToText(), oh);
+				to.AppendBytes(oh.ToBytes(), oh.ByteLength());
+				oh.Clear();
 			}
-			oh._ZXB(rsa.DecryptData(to._jVA(), useOaep, encod._jVA(), hashAlgo, mgf1HashName._21B()));
-			outputStream._mt(oh._jVA()); // writes out to file if necessary
+			oh.SetBytes(rsa.DecryptData(to.ToBytes(), useOaep, encod.ToBytes(), hashAlgo, mgf1HashName.ToText()));
+			outputStream._mt(oh.ToBytes()); // writes out to file if necessary
 		}
 		catch (IOException ie) {
 			throw new App.Crypto.EngineException(104, "An I/O exception has occurred: " + App.Crypto.EngineException._R9c(ie));
@@ -377,20 +377,20 @@ namespace App.Crypto {
 		App.Crypto.TextBuffer oh = new App.Crypto.TextBuffer();
 		String hashAlgo = App.Crypto.CryptoHelper.GetHashAlgorithmName(digestId);
         App.Crypto.TextBuffer encod = new App.Crypto.TextBuffer();
-		if (useOaep && oaepParameters._12() > 0) {
-			App.Crypto.CryptoHelper.AppendHexBytes(oaepParameters._21B(), encod);
+		if (useOaep && oaepParameters.ByteLength() > 0) {
+			App.Crypto.CryptoHelper.AppendHexBytes(oaepParameters.ToText(), encod);
 		}
 		LoadPublicKey(true);
 		OpenStreams();
 		try {
 			ReadInput(to);
-			oh._ZXB(rsa.EncryptData(to._jVA(), useOaep, encod._jVA(), hashAlgo, mgf1HashName._21B()));
+			oh.SetBytes(rsa.EncryptData(to.ToBytes(), useOaep, encod.ToBytes(), hashAlgo, mgf1HashName.ToText()));
 			if (encodeOutput) {
-				to._9gc(oh._jVA(), oh._12());
-				oh._4Kc();
-				App.Crypto.CryptoHelper.AppendEncodedDigest(to._jVA(), to._12(), oh);
+				to.AppendBytes(oh.ToBytes(), oh.ByteLength());
+				oh.Clear();
+				App.Crypto.CryptoHelper.AppendEncodedDigest(to.ToBytes(), to.ByteLength(), oh);
 			} 
-			outputStream._mt(oh._jVA()); // writes out to file if necessary
+			outputStream._mt(oh.ToBytes()); // writes out to file if necessary
 		}
 		catch (IOException ie) {
 			throw new App.Crypto.EngineException(104, "An I/O exception has occurred: " + App.Crypto.EngineException._R9c(ie));
@@ -417,7 +417,7 @@ namespace App.Crypto {
 	}
 
 	public void SetInputStream(SharedCore.StreamAdapter e) {
-		hashValue._4Kc();
+		hashValue.Clear();
 		InputStream = e;
 	}
 
@@ -435,12 +435,12 @@ namespace App.Crypto {
 		encryptionKeys.ResetBuffers();
 		recipientKeys.ResetBuffers();
 		signerKeys.ResetBuffers();
-		hashValue._4Kc();
-		signature._4Kc();
+		hashValue.Clear();
+		signature.Clear();
 		inputData._5vc();
-		outputBuffer._4Kc();
-		inputPath._4Kc();
-		outputPath._4Kc();
+		outputBuffer.Clear();
+		inputPath.Clear();
+		outputPath.Clear();
 		CloseStreams();
 		digestId = 2;
 		useOaep = false;
@@ -516,16 +516,16 @@ namespace App.Crypto {
     /// error if no HashValue was supplied either.
     /// </summary>
     private void PrepareHash() {
-         if (inputPath._12() > 0 || inputData._kDC() > 0 || InputStream != null) {
+         if (inputPath.ByteLength() > 0 || inputData._kDC() > 0 || InputStream != null) {
             ComputeHash(hashValue);
 			// The computed hash is stored encoded when encoding is on, matching how callers supply
 			// HashValue in that mode.
 			if (encodeOutput) {
 				App.Crypto.TextBuffer val = new App.Crypto.TextBuffer();
-				App.Crypto.CryptoHelper.AppendEncodedDigest(hashValue._jVA(), hashValue._12(), val);
-				hashValue._9gc(val._jVA(), val._12());
+				App.Crypto.CryptoHelper.AppendEncodedDigest(hashValue.ToBytes(), hashValue.ByteLength(), val);
+				hashValue.AppendBytes(val.ToBytes(), val.ByteLength());
 			}
-		} else if (hashValue._12() <= 0) {
+		} else if (hashValue.ByteLength() <= 0) {
 			throw new App.Crypto.EngineException(113, "Input data or HashValue must be specified.");
 		}
     }
@@ -544,15 +544,15 @@ namespace App.Crypto {
 		totalBytes = processedBytes = 0L;
 		// Refuses to overwrite an existing output file unless overwriting is allowed. This check
 		// only runs when no output stream was given.
-		if (outputStream == null && outputPath._12() > 0 && !allowOverwrite && File.Exists(outputPath._21B())) {
+		if (outputStream == null && outputPath.ByteLength() > 0 && !allowOverwrite && File.Exists(outputPath.ToText())) {
 			throw new App.Crypto.EngineException(111, "OutputFile already exists and Overwrite is False.");
 		}
 		closeInput = closeOutput = false;
 		if (InputStream == null) {
 			closeInput = true;
-			if (inputPath._12() > 0) {
+			if (inputPath.ByteLength() > 0) {
 				try {
-					InputStream = new SharedCore.FileDataSource(inputPath._21B());
+					InputStream = new SharedCore.FileDataSource(inputPath.ToText());
 				}
 				catch (FileNotFoundException ie) {
 					throw new App.Crypto.EngineException(_OVb, "An I/O exception has occurred: " + App.Crypto.EngineException._R9c(ie));
@@ -571,9 +571,9 @@ namespace App.Crypto {
 		}
 		if (outputStream == null) {
 			closeOutput = true;
-			if (outputPath._12() > 0) {
+			if (outputPath.ByteLength() > 0) {
 				try {
-					outputStream = new SharedCore.FileOutputStream(outputPath._21B());
+					outputStream = new SharedCore.FileOutputStream(outputPath.ToText());
 				}
 				catch (FileNotFoundException ie) {
 					throw new App.Crypto.EngineException(_6OB, "An I/O exception has occurred: " + App.Crypto.EngineException._R9c(ie));
@@ -601,7 +601,7 @@ namespace App.Crypto {
 			}
 			if (closeOutput && outputStream != null) {
 				if (outputStream is SharedCore.MemoryOutput) {
-					outputBuffer._ccc(((SharedCore.MemoryOutput) outputStream)._0Sc());
+					outputBuffer.SetBytes(((SharedCore.MemoryOutput) outputStream)._0Sc());
 				}
 				outputStream._N7B();
 				outputStream = null;
@@ -644,18 +644,18 @@ namespace App.Crypto {
 	{
 		String hashAlgo = App.Crypto.CryptoHelper.GetHashAlgorithmName(digestId);
 		LoadKey();
-        signature._4Kc();
+        signature.Clear();
 		try {
             if (encodeOutput) {
 				App.Crypto.TextBuffer val = new App.Crypto.TextBuffer();
 				App.Crypto.TextBuffer ar = new App.Crypto.TextBuffer();
                 // With encoding on, the stored hash is hex-decoded before signing and the
                 // signature is encoded afterwards.
-                App.Crypto.CryptoHelper.AppendHexBytes(hashValue._21B(), ar);
-                val._ccc(rsa.SignData(ar._jVA(), hashAlgo, usePss, saltLength));
-                App.Crypto.CryptoHelper.AppendEncodedDigest(val._jVA(), val._12(), signature);
+                App.Crypto.CryptoHelper.AppendHexBytes(hashValue.ToText(), ar);
+                val.SetBytes(rsa.SignData(ar.ToBytes(), hashAlgo, usePss, saltLength));
+                App.Crypto.CryptoHelper.AppendEncodedDigest(val.ToBytes(), val.ByteLength(), signature);
             } else {
-                signature._ccc(rsa.SignData(hashValue._jVA(), hashAlgo, usePss, saltLength));
+                signature.SetBytes(rsa.SignData(hashValue.ToBytes(), hashAlgo, usePss, saltLength));
             }
 		} catch (App.Crypto.CryptoFailure e) {
 			throw new App.Crypto.EngineException(e);
@@ -667,20 +667,20 @@ namespace App.Crypto {
 		App.Crypto.TextBuffer val = new App.Crypto.TextBuffer();
 		App.Crypto.TextBuffer ar = new App.Crypto.TextBuffer();
 		LoadPublicKey(false);
-		if (signature._12() <= 0) {
+		if (signature.ByteLength() <= 0) {
 			throw new App.Crypto.EngineException(124, "HashSignature must be specified.");
 		}
 		// With encoding on, both the signature and the hash are hex-decoded to raw bytes before
 		// verification.
 		if (encodeOutput) {
-			App.Crypto.CryptoHelper.AppendHexBytes(signature._21B(), ar);
-			App.Crypto.CryptoHelper.AppendHexBytes(hashValue._21B(), val);
+			App.Crypto.CryptoHelper.AppendHexBytes(signature.ToText(), ar);
+			App.Crypto.CryptoHelper.AppendHexBytes(hashValue.ToText(), val);
 		} else {
-			val._9gc(hashValue._jVA(), hashValue._12());
-			ar._9gc(signature._jVA(), signature._12());
+			val.AppendBytes(hashValue.ToBytes(), hashValue.ByteLength());
+			ar.AppendBytes(signature.ToBytes(), signature.ByteLength());
 		}
 		try {
-			return rsa.VerifySignature(val._jVA(), hashAlgo, ar._jVA(), usePss, saltLength, checkDigestInfo);
+			return rsa.VerifySignature(val.ToBytes(), hashAlgo, ar.ToBytes(), usePss, saltLength, checkDigestInfo);
 		} catch (App.Crypto.CryptoFailure e) {
 			throw new App.Crypto.EngineException(e);
 		}
@@ -695,7 +695,7 @@ namespace App.Crypto {
 		do {
 			ic = InputStream._tY(bigbuf);
 			if (ic > 0) {
-				to._m2(bigbuf, ic);
+				to.AppendBytes(bigbuf, ic);
 			}
 		} while (ic > 0);
 	}

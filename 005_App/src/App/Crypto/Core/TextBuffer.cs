@@ -40,7 +40,6 @@ namespace App.Crypto {
 		public string Value() { return ToText(); }
 		public string GetValue() { return ToText(); }
 		public string AsString() { return ToText(); }
-		public string _21B() { return ToText(); }
 		public override string ToString() { return ToText(); }
 
 		// setting text
@@ -49,14 +48,12 @@ namespace App.Crypto {
 		public void Assign(string value) { Set(value); }
 		public void SetValue(string value) { Set(value); }
 		public void AssignText(string value) { Set(value); }
-		public void _8tc(string value) { Set(value); }
-		public void _2s(string value, int count) { Set(value == null ? null : value.Substring(0, Math.Min(count, value.Length))); }
+		public void SetFirst(string value, int count) { Set(value == null ? null : value.Substring(0, Math.Min(count, value.Length))); }
 		public void SetInt(int value) { Set(value.ToString()); }
-		public void _xF(long value) { Set(value.ToString()); }
+		public void SetLong(long value) { Set(value.ToString()); }
 		public void CopyFrom(TextBuffer other) { sb.Clear().Append(other.sb.ToString()); binary = other.binary; }
 
 		public void Clear() { sb.Clear(); binary = false; }
-		public void _4Kc() { Clear(); }
 
 		public int Length() { return sb.Length; }
 		public int GetLength() { return sb.Length; }
@@ -64,27 +61,21 @@ namespace App.Crypto {
 		// bytes
 		public byte[] ToBytes() { return binary ? Latin1.GetBytes(sb.ToString()) : Encoding.UTF8.GetBytes(sb.ToString()); }
 		public byte[] GetBytes() { return ToBytes(); }
-		public byte[] _jVA() { return ToBytes(); }
 		public void SetBytes(byte[] value) { sb.Clear(); binary = true; if (value != null) sb.Append(Latin1.GetString(value)); }
-		public void _ZXB(byte[] value) { SetBytes(value); }
-		public void _ccc(byte[] value) { SetBytes(value); }
-		public int _12() { return Bin().Length; }
-		public int _njA(int index) { return Bin()[index]; }
-		public void _bI(int count) { Bin().Remove(0, Math.Min(count, sb.Length)); }
-		public byte[] _RK(int offset) { return Latin1.GetBytes(Bin().ToString(offset, sb.Length - offset)); }
-		public void _m2(byte[] data, int length) { Bin().Append(Latin1.GetString(data, 0, length)); }
-		public void _9gc(byte[] data, int length) { _m2(data, length); }
+		public int ByteLength() { return Bin().Length; }
+		public int ByteAt(int index) { return Bin()[index]; }
+		public void RemoveLeadingBytes(int count) { Bin().Remove(0, Math.Min(count, sb.Length)); }
+		public byte[] BytesFrom(int offset) { return Latin1.GetBytes(Bin().ToString(offset, sb.Length - offset)); }
+		public void AppendBytes(byte[] data, int length) { Bin().Append(Latin1.GetString(data, 0, length)); }
 
 		/// <summary>The held bytes (or the text's UTF-8) replaced by their base64 text.</summary>
 		public void EncodeInPlace() { Set(Convert.ToBase64String(ToBytes())); }
 
 		// appending
 		public void Append(string value) { Text().Append(value); }
-		public void _e2A(string value) { Append(value); }
 		public void AppendChar(char value) { Text().Append(value); }
 		public void AppendLong(long value) { Text().Append(value); }
 		public void AppendNumber(long value) { Text().Append(value); }
-		public void _uzA(int value) { Text().Append(value); }
 		public void AppendEncoded(string value) { Text().Append(Uri.EscapeDataString(value ?? "")); }
 		public void AppendUrlEncoded(string value) { AppendEncoded(value); }
 		public void TerminateWith(char value) { if (Text().Length == 0 || sb[sb.Length - 1] != value) sb.Append(value); }
@@ -130,11 +121,9 @@ namespace App.Crypto {
 		public bool EndsWith(string s) { return ToText().EndsWith(s, StringComparison.Ordinal); }
 		public void Trim() { Set(ToText().Trim()); }
 		public bool StartsWith(string s) { return ToText().StartsWith(s, StringComparison.Ordinal); }
-		public bool _Rgb(string s) { return StartsWith(s); }
 		public bool IsEqual(string s) { return ToText() == s; }
 		public bool EqualsValue(string s) { return IsEqual(s); }
 		public bool EqualsIgnoreCase(string s) { return string.Equals(ToText(), s, StringComparison.OrdinalIgnoreCase); }
-		public bool _zHc(string s) { return EqualsIgnoreCase(s); }
 		public bool Matches(string s) { return EqualsIgnoreCase(s); }
 
 		public int ToInt32() { return int.Parse(ToText().Trim(), System.Globalization.CultureInfo.InvariantCulture); }
@@ -147,14 +136,13 @@ namespace App.Crypto {
 		public void RemoveStart(int count) { Text().Remove(0, Math.Min(count, sb.Length)); }
 		public void RemoveLeading(int count) { RemoveStart(count); }
 		public void Replace(string oldValue, string newValue) { Text().Replace(oldValue, newValue ?? ""); }
-		public void _YMb(string oldValue, string newValue) { Replace(oldValue, newValue); }
 		public void ToLowerCase() { Set(ToText().ToLowerInvariant()); }
-		public void _Yub() { Set(ToText().TrimStart()); }
-		public void _zZb() { Set(ToText().TrimEnd()); }
+		public void TrimStart() { Set(ToText().TrimStart()); }
+		public void TrimEnd() { Set(ToText().TrimEnd()); }
 
 		/// <summary>Ordinal comparison of two texts.</summary>
-		public static int _uIb(string a, string b) { return string.CompareOrdinal(a, b); }
+		public static int CompareOrdinal(string a, string b) { return string.CompareOrdinal(a, b); }
 		/// <summary>Comparison of two texts ignoring case.</summary>
-		public static int _HgA(string a, string b) { return string.Compare(a, b, StringComparison.OrdinalIgnoreCase); }
+		public static int CompareIgnoreCase(string a, string b) { return string.Compare(a, b, StringComparison.OrdinalIgnoreCase); }
 	}
 }
