@@ -139,8 +139,8 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         this.skipCount = 0;
         this.maxResults = -1;
         this.uploadFileSize = 0;
-        this.hashStream._EG("CloseInputStreamAfterProcessing=False");
-        this._xLA(1);
+        this.hashStream.Config("CloseInputStreamAfterProcessing=False");
+        this.SetFollowRedirects(1);
         this._OA(JsonMimeType);
         this.shareDraft._IAc();
         this.notifyMessage.Clear();
@@ -169,9 +169,9 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         this.uploadUri.Clear();
         this.folderName.Clear();
         this.fileName.Clear();
-        this.requestBody._5vc();
-        this.fileData._5vc();
-        this.chunkData._5vc();
+        this.requestBody.Clear();
+        this.fileData.Clear();
+        this.chunkData.Clear();
         this.chunkHash.Clear();
         this.fileHash.Clear();
         this.httpMethod.Clear();
@@ -267,11 +267,11 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
    }
 
    public byte[] GetFileBytes() { 
-      return this.fileData._fgB(); 
+      return this.fileData.ToArray(); 
    }
 
    public void SetFileBytes(byte[] value) { 
-      this.fileData._y0A(value); 
+      this.fileData.Set(value); 
    }
 
    public override void Reset() { 
@@ -284,93 +284,93 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
    /// empty string is returned.
    /// </summary>
    protected internal override String ReadConfiguration(ArgumentReader setting) {
-      if (setting._0xB("IncludeDeletedItems")) {
-         if (setting._bVb()) {
+      if (setting.IsName("IncludeDeletedItems")) {
+         if (setting.IsQuery()) {
             if (this.includeDeletedItems == false) {
                return "False";
             } else {
                return "True";
             }
          }
-         this.includeDeletedItems=setting._gXA();
+         this.includeDeletedItems=setting.GetBool();
          return "";
       }
-      if (setting._0xB("IncludeExpiredLinks")) {
-         if (setting._bVb()) {
+      if (setting.IsName("IncludeExpiredLinks")) {
+         if (setting.IsQuery()) {
             if (this.includeExpiredLinks == false) {
                return "False";
             } else {
                return "True";
             }
          }
-         this.includeExpiredLinks=setting._gXA();
+         this.includeExpiredLinks=setting.GetBool();
          return "";
       }
-      if (setting._0xB("DeleteUserCompletely")) {
-         if (setting._bVb()) {
+      if (setting.IsName("DeleteUserCompletely")) {
+         if (setting.IsQuery()) {
             if (this.deleteUserCompletely == false) {
                return "False";
             } else {
                return "True";
             }
          }
-         this.deleteUserCompletely=setting._gXA();
+         this.deleteUserCompletely=setting.GetBool();
          return "";
       }
-      if (setting._0xB("ListUsersType")) {
-         if (setting._bVb()) {
+      if (setting.IsName("ListUsersType")) {
+         if (setting.IsQuery()) {
             return this.listUsersType.ToText();
          } else {
-            this.listUsersType.Set(setting._a4A());
+            this.listUsersType.Set(setting.GetString());
             return "";
          }
       }
-       if (setting._0xB("CreatePermissionNotify")) {
-           if (setting._bVb()) {
+       if (setting.IsName("CreatePermissionNotify")) {
+           if (setting.IsQuery()) {
                if (this.notifyOnPermission == false) {
                    return "False";
                } else {
                    return "True";
                }
            }
-           this.notifyOnPermission=setting._gXA();
+           this.notifyOnPermission=setting.GetBool();
            return "";
        }
-      if (setting._0xB("CreatePermissionNotifyMessage")) {
-         if (setting._bVb()) {
+      if (setting.IsName("CreatePermissionNotifyMessage")) {
+         if (setting.IsQuery()) {
             return this.notifyMessage.ToText();
          } else {
-            this.notifyMessage.Set(setting._a4A());
+            this.notifyMessage.Set(setting.GetString());
             return "";
          }
       }
-      if (setting._0xB("DeleteChildItemsPermanently")) {
-         if (setting._bVb()) {
+      if (setting.IsName("DeleteChildItemsPermanently")) {
+         if (setting.IsQuery()) {
             if (this.deleteChildItemsPermanently == false) {
                return "False";
             } else {
                return "True";
             }
          }
-         this.deleteChildItemsPermanently=setting._gXA();
+         this.deleteChildItemsPermanently=setting.GetBool();
          return "";
       }
-      if (setting._0xB("ForceSync")) {
-         if (setting._bVb()) {
+      if (setting.IsName("ForceSync")) {
+         if (setting.IsQuery()) {
             if (this.forceSync == false) {
                return "False";
             } else {
                return "True";
             }
          }
-         this.forceSync=setting._gXA();
+         this.forceSync=setting.GetBool();
          return "";
       }
-      if (setting._0xB("SearchPageSize")) {
-         if (setting._bVb()) {
+      if (setting.IsName("SearchPageSize")) {
+         if (setting.IsQuery()) {
             return Convert.ToString(this.GetMaxResults()) + "";
          } else {
-            this.SetMaxResults(setting._LMb());
+            this.SetMaxResults(setting.GetInt());
             return "";
          }
       }
@@ -964,7 +964,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         // The hash input is chosen in priority order: explicit bytes, then the given path, then
         // the upload stream, then the local file, then fileData.
         if (data._kDC() > 0) {
-            this.hashStream.SetInputBytes(data._fgB());
+            this.hashStream.SetInputBytes(data.ToArray());
         } else if (this._44A(path) > 0) {
             this.hashStream.SetInputPath(path);
         } else if (this.UploadStream != null) {
@@ -973,7 +973,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         } else if (this.LocalFile._IhB() > 0) {
             this.hashStream.SetInputPath(this.GetLocalFileText());
         } else {
-            this.hashStream.SetInputBytes(this.fileData._fgB());
+            this.hashStream.SetInputBytes(this.fileData.ToArray());
         }
 
         this.hashStream.ProcessStream();
@@ -1363,7 +1363,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         // Per-upload hashes, the chunk buffer and the last-chunk flag are cleared so the next
         // upload starts clean.
         this.ClearSession();
-        this.chunkData._5vc();
+        this.chunkData.Clear();
         this.chunkHash.Clear();
         this.fileHash.Clear();
         this.isLastChunk=false;
@@ -1386,7 +1386,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
         // The chunk hash is computed before the chunk request because BuildUrl sends it as the
         // "hash" query value for this chunk.
         this.ComputeHash(chunk, "", this.chunkHash);
-        this.chunkData._y0A(chunk._fgB());
+        this.chunkData.Set(chunk.ToArray());
         this.Execute(8);
         // StartByte moves forward only after Execute returns. If the chunk request throws, the
         // offset stays at the failed chunk.
@@ -1414,7 +1414,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
             }
 
             case OpDownload: {
-                this.fileData._5vc();
+                this.fileData.Clear();
                 break;
             }
 
@@ -1761,7 +1761,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
             case OpUploadChunk: {
                 this.LoadChunk(this.uploadFileSize, this.tempFilePath.ToText());
                 if (this.requestBody._kDC() > 0) {
-                    this._JgC(this.requestBody._fgB());
+                    this._JgC(this.requestBody.ToArray());
                 }
 
                 break;
@@ -1787,7 +1787,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
                 share=this.shareDraft;
                 this.BuildShareBody(ShareKindSend, false, share);
                 if (this.requestBody._kDC() > 0) {
-                    this._JgC(this.requestBody._fgB());
+                    this._JgC(this.requestBody.ToArray());
                 }
 
                 break;
@@ -1797,7 +1797,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
                 share=this.shareDraft;
                 this.BuildShareBody(ShareKindSend, true, share);
                 if (this.requestBody._kDC() > 0) {
-                    this._JgC(this.requestBody._fgB());
+                    this._JgC(this.requestBody.ToArray());
                 }
 
                 break;
@@ -1807,7 +1807,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
                 share=this.shareDraft;
                 this.BuildShareBody(ShareKindRequest, false, share);
                 if (this.requestBody._kDC() > 0) {
-                    this._JgC(this.requestBody._fgB());
+                    this._JgC(this.requestBody.ToArray());
                 }
 
                 break;
@@ -1817,7 +1817,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
                 share=this.shareDraft;
                 this.BuildShareBody(ShareKindRequest, true, share);
                 if (this.requestBody._kDC() > 0) {
-                    this._JgC(this.requestBody._fgB());
+                    this._JgC(this.requestBody.ToArray());
                 }
 
                 break;
@@ -1892,7 +1892,7 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
 
             case OpRawRequest: {
                 if (this.requestBody._kDC() > 0) {
-                    this._JgC(this.requestBody._fgB());
+                    this._JgC(this.requestBody.ToArray());
                 }
 
                 break;
@@ -2180,20 +2180,20 @@ internal class ApiClient : JsonPathNode, IClientEvents2, IAsyncComponent, ICompo
     /// whole file loaded as the body.
     /// </summary>
     private void LoadChunk(long length,String path) {
-        this.requestBody._5vc();
+        this.requestBody.Clear();
       if (this.chunkData._kDC() > 0) {
-         this.requestBody._y0A(this.chunkData._fgB());
+         this.requestBody.Set(this.chunkData.ToArray());
          return;
       }
       this.BeginProgress(length);
       if (this.ResolveTarget(path)) {
-         this.requestBody._y0A(this.fileData._fgB());
+         this.requestBody.Set(this.fileData.ToArray());
       }
       return;
    }
 
     private void BuildShareBody(int shareKind, bool withEmails, NativeLinkOptions share) {
-        this.requestBody._5vc();
+        this.requestBody.Clear();
         this.requestBody._lXA("{\r\n");
         this.requestBody._lXA("\"ShareType\":\"");
         this.requestBody._lXA((shareKind==ShareKindSend)?"Send":"Request");

@@ -642,7 +642,7 @@ namespace App.Crypto
         {
             // The result is only 0 when the leading characters are equal, and 1 otherwise; there
             // is no ordering.
-            if (!ByteArrayHelper._f9A(first, 0, length).Equals(ByteArrayHelper._f9A(second, 0, length)))
+            if (!ByteArrayHelper.SubstringRange(first, 0, length).Equals(ByteArrayHelper.SubstringRange(second, 0, length)))
             {
                 return 1;
             }
@@ -768,7 +768,7 @@ namespace App.Crypto
         public void CopyFrom(LongList other)
         {
             items = new long[other.items.Length];
-            SharedCore.ArrayCopy._c(other.items, 0, items, 0, items.Length);
+            SharedCore.ArrayCopy.Copy(other.items, 0, items, 0, items.Length);
             count = other.count;
         }
         public void Add(long value)
@@ -777,7 +777,7 @@ namespace App.Crypto
             {
                 // Capacity grows by half each time, for example 10, 15, 22.
                 long[] grown = new long[items.Length + items.Length / 2];
-                SharedCore.ArrayCopy._c(items, 0, grown, 0, items.Length);
+                SharedCore.ArrayCopy.Copy(items, 0, grown, 0, items.Length);
                 items = grown;
             }
             items[count] = value;
@@ -796,7 +796,7 @@ namespace App.Crypto
             {
                 int next = index + 1;
                 int moved = size - next;
-                SharedCore.ArrayCopy._c(items, next, items, index, moved);
+                SharedCore.ArrayCopy.Copy(items, next, items, index, moved);
             }
             count--;
         }
@@ -807,7 +807,7 @@ namespace App.Crypto
         private int pendingSkip;
         protected internal bool isSecured;
         protected internal string connectionId;
-        private byte[] buffer = FipsPolicy._1mb;
+        private byte[] buffer = FipsPolicy.EmptyBytes;
         internal SocketConnection(ConnectionManager manager, System.Net.Sockets.Socket socket, object state, string connectionId) : base(null, socket, state)
         {
             this.manager = manager;
@@ -855,11 +855,11 @@ namespace App.Crypto
         }
         public void SetBufferRange(byte[] data, int offset, int length)
         {
-            SetBuffer(ByteArrayHelper._rDc(data, offset, length));
+            SetBuffer(ByteArrayHelper.CopyRange(data, offset, length));
         }
         public string GetConnectionName()
         {
-            return _Kcc();
+            return GetLocalHost();
         }
         public override void ResetPending()
         {

@@ -64,46 +64,46 @@ namespace App.Crypto
     /// </summary>
     protected internal override string GetPropertyValue(ArgumentReader reader)
     {
-      if (reader._0xB("AccessKey"))
+      if (reader.IsName("AccessKey"))
       {
-        if (reader._bVb())
-          return _8XA();
+        if (reader.IsQuery())
+          return GetAccessKey();
 
-        _OBA(reader._a4A());
+        SetAccessKey(reader.GetString());
       }
-      else if (reader._0xB("SecretKey"))
+      else if (reader.IsName("SecretKey"))
       {
-        if (reader._bVb())
-          return _D1b();
+        if (reader.IsQuery())
+          return GetSecretKey();
 
-        _aKB(reader._a4A());
+        SetSecretKey(reader.GetString());
       }
-      else if (reader._0xB("StorageClass"))
+      else if (reader.IsName("StorageClass"))
       {
-        if (reader._bVb())
+        if (reader.IsQuery())
           return GetStorageClass().ToString() ?? "";
 
-        SetStorageClass(reader._LMb());
+        SetStorageClass(reader.GetInt());
       }
-      else if (reader._0xB("CopyPartRange") ||
-        reader._0xB("EnableTransferAcceleration") ||
-        reader._0xB("IncludePartMD5") ||
-        reader._0xB("MaxParts") ||
-        reader._0xB("PartNumberMarker") ||
-        reader._0xB("ProductToken") ||
-        reader._0xB("ResponseCacheControl") ||
-        reader._0xB("ResponseContentDisposition") ||
-        reader._0xB("ResponseContentEncoding") ||
-        reader._0xB("ResponseContentLanguage") ||
-        reader._0xB("ResponseContentType") ||
-        reader._0xB("ResponseExpires") ||
-        reader._0xB("SessionToken") ||
-        reader._0xB("SimpleUploadLimit") ||
-        reader._0xB("UserToken") ||
-        reader._0xB("UseServerSideEncryption") ||
-        reader._0xB("UseTransferAcceleration"))
+      else if (reader.IsName("CopyPartRange") ||
+        reader.IsName("EnableTransferAcceleration") ||
+        reader.IsName("IncludePartMD5") ||
+        reader.IsName("MaxParts") ||
+        reader.IsName("PartNumberMarker") ||
+        reader.IsName("ProductToken") ||
+        reader.IsName("ResponseCacheControl") ||
+        reader.IsName("ResponseContentDisposition") ||
+        reader.IsName("ResponseContentEncoding") ||
+        reader.IsName("ResponseContentLanguage") ||
+        reader.IsName("ResponseContentType") ||
+        reader.IsName("ResponseExpires") ||
+        reader.IsName("SessionToken") ||
+        reader.IsName("SimpleUploadLimit") ||
+        reader.IsName("UserToken") ||
+        reader.IsName("UseServerSideEncryption") ||
+        reader.IsName("UseTransferAcceleration"))
       {
-        throw new EngineException(202, "Unknown config property name \"" + reader._2lB() + "\".");
+        throw new EngineException(202, "Unknown config property name \"" + reader.GetName() + "\".");
       }
       else
       {
@@ -120,16 +120,16 @@ namespace App.Crypto
     /// </summary>
     private int GetStorageClass()
     {
-      if (_uQB.EqualsIgnoreCase(MultiRegionalName))
+      if (storageClassName.EqualsIgnoreCase(MultiRegionalName))
         return StorageClassMultiRegional;
 
-      if (_uQB.EqualsIgnoreCase(RegionalName))
+      if (storageClassName.EqualsIgnoreCase(RegionalName))
         return StorageClassRegional;
 
-      if (_uQB.EqualsIgnoreCase(NearlineName))
+      if (storageClassName.EqualsIgnoreCase(NearlineName))
         return StorageClassNearline;
 
-      if (_uQB.EqualsIgnoreCase(ColdlineName))
+      if (storageClassName.EqualsIgnoreCase(ColdlineName))
         return StorageClassColdline;
 
       return StorageClassStandard;
@@ -144,23 +144,23 @@ namespace App.Crypto
       switch (storageClass)
       {
         case StorageClassMultiRegional:
-          _uQB.Set(MultiRegionalName);
+          storageClassName.Set(MultiRegionalName);
           break;
 
         case StorageClassRegional:
-          _uQB.Set(RegionalName);
+          storageClassName.Set(RegionalName);
           break;
 
         case StorageClassNearline:
-          _uQB.Set(NearlineName);
+          storageClassName.Set(NearlineName);
           break;
 
         case StorageClassColdline:
-          _uQB.Set(ColdlineName);
+          storageClassName.Set(ColdlineName);
           break;
 
         default:
-          _uQB.Clear();
+          storageClassName.Clear();
           break;
       }
     }

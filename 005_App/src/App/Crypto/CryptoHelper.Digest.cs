@@ -15,7 +15,7 @@ namespace App.Crypto
 
     {
 
-      output.Set(ByteArrayHelper._YZ(ByteArrayHelper._AB(8, data, 0, length, true)));
+      output.Set(ByteArrayHelper.GetLatin1String(ByteArrayHelper.EncodeBytes(8, data, 0, length, true)));
 
     }
 
@@ -30,7 +30,7 @@ namespace App.Crypto
 
       }
 
-      output.SetBytes(ByteArrayHelper._pwc(8, ByteArrayHelper._epA(hex)));
+      output.SetBytes(ByteArrayHelper.DecodeBytes(8, ByteArrayHelper.GetLatin1Bytes(hex)));
 
     }
 
@@ -40,7 +40,7 @@ namespace App.Crypto
 
       FileHandle file = new FileHandle(path);
 
-      return file._e4c;
+      return file.Length;
 
     }
   }

@@ -286,7 +286,7 @@ namespace App.Crypto
 
           hash.TransformFinalBlock(data, 0, length);
 
-          output.AppendBytes(CryptoProviderFactory._OT(hash), CryptoProviderFactory._1cA(hash));
+          output.AppendBytes(CryptoProviderFactory.GetHashValue(hash), CryptoProviderFactory.GetHashSize(hash));
 
         }
 
@@ -409,7 +409,7 @@ namespace App.Crypto
 
     {
 
-      output.SetBytes(ByteArrayHelper._zkA(ByteArrayHelper._epA(text), encoding));
+      output.SetBytes(ByteArrayHelper._zkA(ByteArrayHelper.GetLatin1Bytes(text), encoding));
 
     }
 
@@ -528,7 +528,7 @@ namespace App.Crypto
 
     {
 
-      byte[] bytes = ByteArrayHelper._epA(text);
+      byte[] bytes = ByteArrayHelper.GetLatin1Bytes(text);
 
       DecodeBase64Bytes(bytes, 0, bytes.Length, output);
 
@@ -559,7 +559,7 @@ namespace App.Crypto
     public static void DecodeBase64Url(string text, TextBuffer output)
 
     {
-      byte[] bytes = ByteArrayHelper._epA(text);
+      byte[] bytes = ByteArrayHelper.GetLatin1Bytes(text);
       DecodeWithFormat(bytes, 0, bytes.Length, 14, output);
     }
     
@@ -599,7 +599,7 @@ namespace App.Crypto
 
     {
 
-      byte[] bytes = ByteArrayHelper._epA(text);
+      byte[] bytes = ByteArrayHelper.GetLatin1Bytes(text);
 
       DecodeWithFormat(bytes, 0, bytes.Length, 1, output);
 
@@ -674,7 +674,7 @@ namespace App.Crypto
       // Raw encoding copies the bytes unchanged. Only base64 and hex are routed through the codec.
       if (encoding == EncodingRaw) {
 
-        target._ACc(source._fgB(), source._kDC());
+        target._ACc(source.ToArray(), source._kDC());
 
         return;
 
@@ -690,12 +690,12 @@ namespace App.Crypto
 
       Md5Hasher codec = new Md5Hasher(null, new Object());
 
-      codec._oeA(source._fgB(), 0, source._kDC());
+      codec._oeA(source.ToArray(), 0, source._kDC());
 
       codec._asB(format);
       // Unlike the Base64 helpers above, failures here are not caught and reach the caller.
       codec._bn();
-      target._y0A(codec._iG());
+      target.Set(codec._iG());
 
     }
 
@@ -707,7 +707,7 @@ namespace App.Crypto
 
       if (encoding == EncodingRaw) {
 
-        target._ACc(source._fgB(), source._kDC());
+        target._ACc(source.ToArray(), source._kDC());
 
         return;
 
@@ -722,13 +722,13 @@ namespace App.Crypto
 
       Md5Hasher codec = new Md5Hasher(null, new Object());
 
-      codec._mGb(source._fgB(), 0, source._kDC());
+      codec._mGb(source.ToArray(), 0, source._kDC());
 
       codec._asB(format);
 
       codec._gtb();
 
-      target._y0A(codec._pHb());
+      target.Set(codec._pHb());
 
     }
 
@@ -746,7 +746,7 @@ namespace App.Crypto
 
       try {
 
-        while ((count = stream._tY(buffer)) > 0) {
+        while ((count = stream.Read(buffer)) > 0) {
 
           output.AppendBytes(buffer, count);
 
@@ -754,7 +754,7 @@ namespace App.Crypto
 
       } catch (System.IO.IOException exception) {
 
-        throw new EngineException(104, "An I/O exception has occurred: " + EngineException._R9c(exception));
+        throw new EngineException(104, "An I/O exception has occurred: " + EngineException.GetMessage(exception));
 
       }
 

@@ -36,12 +36,12 @@ namespace App.Crypto {
         }
         public void StorePayload(byte[] payload)            {
             if (ByteArrayHelper._7SB(payload)) {
-                payload = ByteArrayHelper._pwc(8, payload);
+                payload = ByteArrayHelper.DecodeBytes(8, payload);
             }
             Payload = ByteArrayHelper._CFB(payload);
         }
         public void StoreSegment(byte[] buffer, int offset, int count)            {
-            Payload = ByteArrayHelper._rDc(buffer, offset, count);
+            Payload = ByteArrayHelper.CopyRange(buffer, offset, count);
         }
         public override object Clone()            {
             // MemberwiseClone is shallow, so the clone shares the same Payload array with this

@@ -88,7 +88,7 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         this.queryParameters.Clear();
         this.ranges.Clear();
         this.resources.Clear();
-        this.content._5vc();
+        this.content.Clear();
         this.marker.Clear();
         this.shareName.Clear();
         this.sasToken.Clear();
@@ -166,10 +166,10 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
         return this.ranges;
     }
     public byte[] GetContent() {
-        return this.content._fgB();
+        return this.content.ToArray();
     }
     public void SetContent(byte[] value) {
-        this.content._y0A(value);
+        this.content.Set(value);
     }
     public String GetMarker() {
         return this.marker.ToText();
@@ -222,69 +222,69 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
     /// through and returns "". Unknown names go to the base class.
     /// </summary>
     protected internal override String ReadConfiguration(ArgumentReader reader) {
-        if (reader._0xB("APIVersion") && reader._bVb()) {
+        if (reader.IsName("APIVersion") && reader.IsQuery()) {
             return "" + "2018-03-28";
         }
-        if (reader._0xB("CopyId") && reader._bVb()) {
+        if (reader.IsName("CopyId") && reader.IsQuery()) {
             return this.copyId.ToText();
         }
-        if (reader._0xB("CopyProgress") && reader._bVb()) {
+        if (reader.IsName("CopyProgress") && reader.IsQuery()) {
             return this.copyProgress.ToText();
         }
-        if (reader._0xB("CopyStatus") && reader._bVb()) {
+        if (reader.IsName("CopyStatus") && reader.IsQuery()) {
             return this.copyStatus.ToText();
         }
-        if (reader._0xB("CopyStatusDesc") && reader._bVb()) {
+        if (reader.IsName("CopyStatusDesc") && reader.IsQuery()) {
             return this.copyStatusDesc.ToText();
         }
-        if (reader._0xB("CreateShareQuota")) {
-            if (reader._bVb()) {
+        if (reader.IsName("CreateShareQuota")) {
+            if (reader.IsQuery()) {
                 return "" + (this.createShareQuota);
             }
-            this.createShareQuota = reader._LMb();
-        } else if (reader._0xB("DeleteShareSnapshots")) {
-            if (reader._bVb()) {
+            this.createShareQuota = reader.GetInt();
+        } else if (reader.IsName("DeleteShareSnapshots")) {
+            if (reader.IsQuery()) {
                 if (!this.deleteShareSnapshots) {
                     return "False";
                 }
                 return "True";
             }
-            this.deleteShareSnapshots = reader._gXA();
-        } else if (reader._0xB("Endpoint")) {
-            if (reader._bVb()) {
+            this.deleteShareSnapshots = reader.GetBool();
+        } else if (reader.IsName("Endpoint")) {
+            if (reader.IsQuery()) {
                 return this.GetEndpoint();
             }
-            this.SetEndpoint(reader._a4A());
-        } else if (reader._0xB("FragmentSize") && !reader._bVb()) {
+            this.SetEndpoint(reader.GetString());
+        } else if (reader.IsName("FragmentSize") && !reader.IsQuery()) {
             return "";
-        } else if (reader._0xB("LastStringToSign") && reader._bVb()) {
+        } else if (reader.IsName("LastStringToSign") && reader.IsQuery()) {
             return this.signer._8Ab();
-        } else if (reader._0xB("MaxResults")) {
-            if (reader._bVb()) {
+        } else if (reader.IsName("MaxResults")) {
+            if (reader.IsQuery()) {
                 return "" + (this.GetMaxResults());
             }
-            this.SetMaxResults(reader._LMb());
-        } else if (reader._0xB("SendMetadata")) {
-            if (reader._bVb()) {
+            this.SetMaxResults(reader.GetInt());
+        } else if (reader.IsName("SendMetadata")) {
+            if (reader.IsQuery()) {
                 if (!this.sendMetadata) {
                     return "False";
                 }
                 return "True";
             }
-            this.sendMetadata = reader._gXA();
-        } else if (reader._0xB("SendMetadataOnCopy")) {
-            if (reader._bVb()) {
+            this.sendMetadata = reader.GetBool();
+        } else if (reader.IsName("SendMetadataOnCopy")) {
+            if (reader.IsQuery()) {
                 if (!this.sendMetadataOnCopy) {
                     return "False";
                 }
                 return "True";
             }
-            this.sendMetadataOnCopy = reader._gXA();
-        } else if (reader._0xB("SharedAccessSignature")) {
-            if (reader._bVb()) {
+            this.sendMetadataOnCopy = reader.GetBool();
+        } else if (reader.IsName("SharedAccessSignature")) {
+            if (reader.IsQuery()) {
                 return this.sasToken.ToText();
             }
-            this.sasToken.Set(reader._a4A());
+            this.sasToken.Set(reader.GetString());
         } else {
             return base.ReadConfiguration(reader);
         }
@@ -797,7 +797,7 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
     private void ReadMetadataHeaders() {
         this.metadata.Clear();
         TextBuffer name = new TextBuffer();
-        ObjectList headers = this._lmB();
+        ObjectList headers = this.GetParsedHeaders();
         for (int i = 0; i < headers._SiA(); i++) {
             NamedHeader header = (NamedHeader) headers._IjB(i);
             name.Set(header._Qub());
@@ -904,11 +904,11 @@ internal class FileServiceClient:XPathNavigatorBase, IComponentCore, IAsyncCompo
             // ResolveTarget allows it, else the body length is handed to the signer and the
             // request goes through SendMethodRequest.
             if (data != null) {
-                this.TransmitData(url, 5, data._fgB(), data._kDC(), false);
+                this.TransmitData(url, 5, data.ToArray(), data._kDC(), false);
                 return;
             }
             if (this.ResolveTarget("")) {
-                this.TransmitData(url, 5, this.content._fgB(), this.content._kDC(), false);
+                this.TransmitData(url, 5, this.content.ToArray(), this.content._kDC(), false);
                 return;
             }
             this.signer._YrA(length);

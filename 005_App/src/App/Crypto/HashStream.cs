@@ -73,11 +73,11 @@ namespace App.Crypto {
 	}
 
 	public byte[] GetInputBytes() {
-		return InputBytesBuffer._fgB();
+		return InputBytesBuffer.ToArray();
 	}
 
 	public void SetInputBytes(byte[] o) {
-		InputBytesBuffer._y0A(o);
+		InputBytesBuffer.Set(o);
 	}
 
 		// InputFile
@@ -149,8 +149,8 @@ namespace App.Crypto {
 	/// </summary>
 	public int GetHashSize() {
 		if (hashState == 0 || hashState == 4)
-			return App.Crypto.CryptoProviderFactory._1cA(ActiveHash);
-		return App.Crypto.CryptoProviderFactory._1cA(keyedHash);
+			return App.Crypto.CryptoProviderFactory.GetHashSize(ActiveHash);
+		return App.Crypto.CryptoProviderFactory.GetHashSize(keyedHash);
 	}
 
 	public void SetUsePlatformHash(bool e) {
@@ -165,25 +165,25 @@ namespace App.Crypto {
 	/// final block closes the digest, so empty input still yields the digest of zero bytes.
 	/// </summary>
 	public void ProcessStream() {
-		byte[] buf = new byte[App.Crypto.FipsPolicy._jj];
+		byte[] buf = new byte[App.Crypto.FipsPolicy.ReadBufferSize];
 		int ic = 0;
 		
 		outputBuffer.Clear();
 		OpenInput();
 		try {
 			do {
-				ic = InputStream._tY(buf);
+				ic = InputStream.Read(buf);
 				if (ic > 0) {
-					ProcessBlock(ByteArrayHelper._rDc(buf, 0, ic), false);
+					ProcessBlock(ByteArrayHelper.CopyRange(buf, 0, ic), false);
 				}
 				// A read of zero or fewer bytes is ignored by UpdateProgress, so the last read
 				// reports no progress.
 				UpdateProgress(ic);
 			} while (ic > 0);
-			ProcessBlock(App.Crypto.FipsPolicy._1mb, true);
+			ProcessBlock(App.Crypto.FipsPolicy.EmptyBytes, true);
 		}
 		catch (IOException ie) {
-			throw new App.Crypto.EngineException(104, "An I/O exception has occurred: " + App.Crypto.EngineException._R9c(ie));
+			throw new App.Crypto.EngineException(104, "An I/O exception has occurred: " + App.Crypto.EngineException.GetMessage(ie));
 		}
 		finally {
 			// Runs even when the read fails, so a stream opened here is always released and
@@ -219,7 +219,7 @@ namespace App.Crypto {
 		// a digest takes effect only on the next one.
 		if (hashState == 1) {
 			try {
-				App.Crypto.CryptoProviderFactory._cSc(keyedHash, hmacKey.ToBytes());							
+				App.Crypto.CryptoProviderFactory.SetHmacKey(keyedHash, hmacKey.ToBytes());							
 			}
 			catch (App.Crypto.CryptoFailure e) {
 				throw new App.Crypto.EngineException(e);
@@ -227,23 +227,23 @@ namespace App.Crypto {
 			// State 2 marks the key as applied, so later chunks skip re-keying.
 			hashState = 2;
 		} else if (hashState == 0 && algorithm <= Sha3512 && algorithm >= Sha3224) {
-			((ISha3Hash)ActiveHash)._GCc(sha3Version);					
+			((ISha3Hash)ActiveHash).SetSha3Version(sha3Version);					
 		}
 		if (lastChunk) {
 			try {
 				if (hashState == 2) {
 					keyedHash.TransformFinalBlock(buf, 0, l);
-					outputBuffer.SetBytes(App.Crypto.CryptoProviderFactory._OT(keyedHash));
+					outputBuffer.SetBytes(App.Crypto.CryptoProviderFactory.GetHashValue(keyedHash));
 					hashState = 3;
 				}
 				else {
 					ActiveHash.TransformFinalBlock(buf, 0, l);
-					outputBuffer.SetBytes(App.Crypto.CryptoProviderFactory._OT(ActiveHash));
+					outputBuffer.SetBytes(App.Crypto.CryptoProviderFactory.GetHashValue(ActiveHash));
 					hashState = 4;
 				}
 			}
 			catch (Exception e) {
-				throw new App.Crypto.EngineException(0, App.Crypto.EngineException._R9c(e));
+				throw new App.Crypto.EngineException(0, App.Crypto.EngineException.GetMessage(e));
 			}
 		} else {
 			try {
@@ -255,7 +255,7 @@ namespace App.Crypto {
 				}
 			}
 			catch (Exception e) {
-				throw new App.Crypto.EngineException(0, App.Crypto.EngineException._R9c(e));
+				throw new App.Crypto.EngineException(0, App.Crypto.EngineException.GetMessage(e));
 			}
 		}
 		return outputBuffer.ToBytes();
@@ -272,37 +272,37 @@ namespace App.Crypto {
 
 	protected internal override String ProcessProperty(App.Crypto.ArgumentReader e) {
 		// HashSize is read-only; an attempt to set it falls through to the base handler.
-		if (e._0xB("HashSize") && e._bVb()) {
+		if (e.IsName("HashSize") && e.IsQuery()) {
 			return GetHashSize() + "";
-		} else if (e._0xB("SHA3Version")) {
-			if (e._bVb()) {
+		} else if (e.IsName("SHA3Version")) {
+			if (e.IsQuery()) {
 				return sha3Version.ToString() + "";
 			}
-			sha3Version = e._LMb();
-		} else if (e._0xB("CloseInputStreamAfterProcessing")) {
-			if (e._bVb()) {
+			sha3Version = e.GetInt();
+		} else if (e.IsName("CloseInputStreamAfterProcessing")) {
+			if (e.IsQuery()) {
 				return closeInputStreamAfterProcessing.ToString() + "";
 			}
-			closeInputStreamAfterProcessing = e._gXA();
-		} else if (e._0xB("UseFIPSCompliantAPI")) {
-			if (e._bVb()) {
+			closeInputStreamAfterProcessing = e.GetBool();
+		} else if (e.IsName("UseFIPSCompliantAPI")) {
+			if (e.IsQuery()) {
 				return base.ProcessProperty(e);
 			}
 			// The algorithm is rebuilt only when the FIPS flag actually changes, because
 			// CreateAlgorithm discards any digest in progress.
-			if (App.Crypto.FipsPolicy._hiA != e._gXA()) {
+			if (App.Crypto.FipsPolicy.Enabled != e.GetBool()) {
 				base.ProcessProperty(e);
 				CreateAlgorithm();
 			}
-		} else if (e._0xB("UsePlatformHash")) {
-			if (e._bVb()) {
+		} else if (e.IsName("UsePlatformHash")) {
+			if (e.IsQuery()) {
 				if (!usePlatformHash) {
 					return "False";
 				} else {
 					return "True";
 				}
 			}
-			SetUsePlatformHash(e._gXA());
+			SetUsePlatformHash(e.GetBool());
 		} else {
 			return base.ProcessProperty(e);
 		}
@@ -317,7 +317,7 @@ namespace App.Crypto {
 		algorithm = 2;
 		CreateAlgorithm();		
 		hmacKey.Clear();
-		InputBytesBuffer._5vc();
+		InputBytesBuffer.Clear();
 		InputPathBuffer.Clear();
 		outputBuffer.Clear();
 		CloseInput();
@@ -338,7 +338,7 @@ namespace App.Crypto {
 		// Provider choice: FIPS mode (2) takes precedence over the platform hash (3); otherwise
 		// the default (1) is used. The HMAC branches below ignore this value.
 		int i = 1;
-		if (App.Crypto.FipsPolicy._hiA) {
+		if (App.Crypto.FipsPolicy.Enabled) {
 			i = 2;
 		} else if (usePlatformHash) {
 			i = 3;
@@ -347,117 +347,117 @@ namespace App.Crypto {
 		try {
 			switch (algorithm) {
 				case 0:
-					ActiveHash = App.Crypto.CryptoProviderFactory._r6c("sha1", i);
+					ActiveHash = App.Crypto.CryptoProviderFactory.CreateHash("sha1", i);
 					ActiveHash.Initialize();
 					hashState = 0;
 					break;
 				case 1:
-					ActiveHash = App.Crypto.CryptoProviderFactory._r6c("sha224", i);
+					ActiveHash = App.Crypto.CryptoProviderFactory.CreateHash("sha224", i);
 					ActiveHash.Initialize();
 					hashState = 0;
 					break;
 				case 2:
-					ActiveHash = App.Crypto.CryptoProviderFactory._r6c("sha256", i);
+					ActiveHash = App.Crypto.CryptoProviderFactory.CreateHash("sha256", i);
 					ActiveHash.Initialize();
 					hashState = 0;
 					break;
 				case 3:
-					ActiveHash = App.Crypto.CryptoProviderFactory._r6c("sha384", i);
+					ActiveHash = App.Crypto.CryptoProviderFactory.CreateHash("sha384", i);
 					ActiveHash.Initialize();
 					hashState = 0;
 					break;
 				case 4:
-					ActiveHash = App.Crypto.CryptoProviderFactory._r6c("sha512", i);
+					ActiveHash = App.Crypto.CryptoProviderFactory.CreateHash("sha512", i);
 					ActiveHash.Initialize();
 					hashState = 0;
 					break;
 				case 21:
-					ActiveHash = App.Crypto.CryptoProviderFactory._r6c("SHA512/224", i);
+					ActiveHash = App.Crypto.CryptoProviderFactory.CreateHash("SHA512/224", i);
 					ActiveHash.Initialize();
 					hashState = 0;
 					break;
 				case 22:
-					ActiveHash = App.Crypto.CryptoProviderFactory._r6c("SHA512/256", i);
+					ActiveHash = App.Crypto.CryptoProviderFactory.CreateHash("SHA512/256", i);
 					ActiveHash.Initialize();
 					hashState = 0;
 					break;		
 				case 5:
-					ActiveHash = App.Crypto.CryptoProviderFactory._r6c("md2", i);
+					ActiveHash = App.Crypto.CryptoProviderFactory.CreateHash("md2", i);
 					ActiveHash.Initialize();
 					hashState = 0;
 					break;
 				case 6:
-					ActiveHash = App.Crypto.CryptoProviderFactory._r6c("md4", i);
+					ActiveHash = App.Crypto.CryptoProviderFactory.CreateHash("md4", i);
 					ActiveHash.Initialize();
 					hashState = 0;
 					break;
 				case 7:
-					ActiveHash = App.Crypto.CryptoProviderFactory._r6c("md5", i);
+					ActiveHash = App.Crypto.CryptoProviderFactory.CreateHash("md5", i);
 					ActiveHash.Initialize();
 					hashState = 0;
 					break;
 				case 8:
-					ActiveHash = App.Crypto.CryptoProviderFactory._r6c("ripemd160", i);
+					ActiveHash = App.Crypto.CryptoProviderFactory.CreateHash("ripemd160", i);
 					ActiveHash.Initialize();
 					hashState = 0;
 					break;
 				case 9:
-					ActiveHash = App.Crypto.CryptoProviderFactory._r6c("md5sha1", i);
+					ActiveHash = App.Crypto.CryptoProviderFactory.CreateHash("md5sha1", i);
 					ActiveHash.Initialize();
 					hashState = 0;
 					break;
 				case 10:
-					keyedHash = App.Crypto.CryptoProviderFactory._eBB("hmacmd5");
+					keyedHash = App.Crypto.CryptoProviderFactory.CreateHmac("hmacmd5");
 					keyedHash.Initialize();
 					hashState = ModeHmac;
 					break;
 				case 16:
-					keyedHash = App.Crypto.CryptoProviderFactory._eBB("hmacripemd160");
+					keyedHash = App.Crypto.CryptoProviderFactory.CreateHmac("hmacripemd160");
 					keyedHash.Initialize();
 					hashState = ModeHmac;
 					break;
 				case 11:
-					keyedHash = App.Crypto.CryptoProviderFactory._eBB("hmacsha1");
+					keyedHash = App.Crypto.CryptoProviderFactory.CreateHmac("hmacsha1");
 					keyedHash.Initialize();
 					hashState = ModeHmac;
 					break;
 				case 13:
-					keyedHash = App.Crypto.CryptoProviderFactory._eBB("hmacsha256");
+					keyedHash = App.Crypto.CryptoProviderFactory.CreateHmac("hmacsha256");
 					keyedHash.Initialize();
 					hashState = ModeHmac;
 					break;
 				case 14:
-					keyedHash = App.Crypto.CryptoProviderFactory._eBB("hmacsha384");
+					keyedHash = App.Crypto.CryptoProviderFactory.CreateHmac("hmacsha384");
 					keyedHash.Initialize();
 					hashState = ModeHmac;
 					break;
 				case 15:
-					keyedHash = App.Crypto.CryptoProviderFactory._eBB("hmacsha512");
+					keyedHash = App.Crypto.CryptoProviderFactory.CreateHmac("hmacsha512");
 					keyedHash.Initialize();
 					hashState = ModeHmac;
 					break;
 				case 12:
-					keyedHash = App.Crypto.CryptoProviderFactory._eBB("hmacsha224");
+					keyedHash = App.Crypto.CryptoProviderFactory.CreateHmac("hmacsha224");
 					keyedHash.Initialize();
 					hashState = ModeHmac;
 					break;
 				case Sha3224:
-					ActiveHash = App.Crypto.CryptoProviderFactory._r6c("sha3_224", i);
+					ActiveHash = App.Crypto.CryptoProviderFactory.CreateHash("sha3_224", i);
 					ActiveHash.Initialize();
 					hashState = 0;
 					break;
 				case Sha3256:
-					ActiveHash = App.Crypto.CryptoProviderFactory._r6c("sha3_256", i);
+					ActiveHash = App.Crypto.CryptoProviderFactory.CreateHash("sha3_256", i);
 					ActiveHash.Initialize();
 					hashState = 0;
 					break;
 				case Sha3384:
-					ActiveHash = App.Crypto.CryptoProviderFactory._r6c("sha3_384", i);
+					ActiveHash = App.Crypto.CryptoProviderFactory.CreateHash("sha3_384", i);
 					ActiveHash.Initialize();
 					hashState = 0;
 					break;
 				case Sha3512:
-					ActiveHash = App.Crypto.CryptoProviderFactory._r6c("sha3_512", i);
+					ActiveHash = App.Crypto.CryptoProviderFactory.CreateHash("sha3_512", i);
 					ActiveHash.Initialize();
 					hashState = 0;
 					break;
@@ -489,10 +489,10 @@ namespace App.Crypto {
 					InputStream = new SharedCore.FileDataSource(InputPathBuffer.ToText());
 				}
 				catch (FileNotFoundException ie) {
-					throw new App.Crypto.EngineException(_OVb, "An I/O exception has occurred: " + App.Crypto.EngineException._R9c(ie));
+					throw new App.Crypto.EngineException(ErrorReadFailed, "An I/O exception has occurred: " + App.Crypto.EngineException.GetMessage(ie));
 				}
 			} else {
-				InputStream = new SharedCore.BytesInputStream(InputBytesBuffer._fgB());
+				InputStream = new SharedCore.BytesInputStream(InputBytesBuffer.ToArray());
 			}
 		} else {
 			closeInput = closeInputStreamAfterProcessing;
@@ -502,7 +502,7 @@ namespace App.Crypto {
 			if (fi) {
 				totalBytes = App.Crypto.CryptoHelper.GetStreamLength(InputPathBuffer.ToText());
 			} else {
-				totalBytes = InputStream._3Hc();
+				totalBytes = InputStream.GetBytesLeft();
 			}
 		}
 		catch (Exception) {
@@ -514,11 +514,11 @@ namespace App.Crypto {
 	private void CloseInput() {
 		try {
 			if (closeInput && InputStream != null) {
-				InputStream._N7B();
+				InputStream.Close();
 			}
 		}
 		catch (IOException) {
-			throw new App.Crypto.EngineException(_Hb, "Error writing data.");
+			throw new App.Crypto.EngineException(ErrorWriteFailed, "Error writing data.");
 		}
 	    finally {
             InputStream = null;
@@ -544,12 +544,12 @@ namespace App.Crypto {
 
 	public override void ReportStatus(int e, String x) {
 		if (ProgressListener != null)
-			ProgressListener._O6B(e, x);
+			ProgressListener.OnHashStatus(e, x);
 	}
 
 	public virtual void NotifyProgress(long e, int x) {
 		if (ProgressListener != null)
-			ProgressListener._vfB(e, x);
+			ProgressListener.OnHashProgress(e, x);
 	}
 } // class
 } // namespace

@@ -12,7 +12,7 @@ namespace App.Crypto {
 		/// </summary>
 		bool ItemExists(string path) {
 			try {
-				this._lbC(path);
+				this.GetObjectInfo(path);
 				return true;
 			} catch (EngineException) {
 			}
@@ -25,21 +25,21 @@ namespace App.Crypto {
 		/// </summary>
 		void SelectRemotePath(TextBuffer remotePath) {
 			if (remotePath.ByteLength() == 0) { throw new EngineException(ErrorMissingValue, "RemotePath must be specified."); }
-			this._Wzc(remotePath.ToText());
+			this.SetBucket(remotePath.ToText());
 		}
 
 		public void RemoveFile(string path) {
 			TextBuffer dir = new TextBuffer(), name = new TextBuffer();
 			TransferSession.SplitLastSegment(path, dir, name, true);
 			this.SelectRemotePath(dir);
-			this._MUA(name.ToText());
+			this.DeleteObject(name.ToText());
 		}
 
 		public void MoveFile(string path) {
 			TextBuffer dir = new TextBuffer(), name = new TextBuffer();
 			TransferSession.SplitLastSegment(path, dir, name, true);
 			this.SelectRemotePath(dir);
-			this._SVb(name.ToText());
+			this.GetObject(name.ToText());
 		}
 
 		public void SyncDirectory(string path, bool recursive) {
@@ -47,27 +47,27 @@ namespace App.Crypto {
 			TransferSession.SplitLastSegment(path, dir, filter, true);
 			// With no directory part, the path-less branch runs and the filter is ignored.
 			if (dir.ByteLength() == 0) {
-				this._tVB();
+				this.ListBuckets();
 				return;
 			}
-			this._Wzc(dir.ToText());
+			this.SetBucket(dir.ToText());
 			// A "/" delimiter keeps the listing to one level when recursion is off.
-			if (!recursive) { this._81B("/"); }
+			if (!recursive) { this.SetObjectDelimiter("/"); }
 			if (filter.ByteLength() > 0) {
 				// The filter is given a trailing "/" so it matches a folder prefix, not any name
 				// starting with the same text.
 				if (!filter._ElA("/")) { filter.Append("/"); }
-				this._ksb(filter.ToText());
+				this.SetObjectPrefix(filter.ToText());
 				this._tCB(true);
 			}
 			// Listing repeats while the marker is non-empty; the finally block clears delimiter,
 			// prefix, marker and flag even if a page fails.
 			try {
 				do {
-					this._x();
-				} while (this._44A(this._iDb()) > 0);
+					this.ListObjects();
+				} while (this._44A(this.GetObjectMarker()) > 0);
 			} finally {
-				this._81B(""); this._ksb(""); this._WyA(""); this._tCB(false);
+				this.SetObjectDelimiter(""); this.SetObjectPrefix(""); this.SetObjectMarker(""); this._tCB(false);
 			}
 		}
 
@@ -76,11 +76,11 @@ namespace App.Crypto {
 			TransferSession.SplitLastSegment(path, dir, name, true);
 			this.SelectRemotePath(dir);
 			if (name.ByteLength() == 0) {
-				this._8jA();
+				this.CreateBucket();
 				return;
 			}
 			if (!name._ElA("/")) { name.Append("/"); }
-			this._Es(name.ToText());
+			this.CreateObject(name.ToText());
 		}
 
 		public void RemoveDirectory(string path) {
@@ -89,13 +89,13 @@ namespace App.Crypto {
 			this.SelectRemotePath(dir);
 			// An empty name removes every listed entry first, then the container itself.
 			if (name.ByteLength() == 0) {
-				this._x();
-				for (int i = 0; i < this.GetTags()._SiA(); i++) { this._MUA(((FragmentState)this.GetTags()._IjB(i))._jp()); }
-				this._jsb();
+				this.ListObjects();
+				for (int i = 0; i < this.GetTags()._SiA(); i++) { this.DeleteObject(((FragmentState)this.GetTags()._IjB(i))._jp()); }
+				this.DeleteBucket();
 				return;
 			}
 			if (!name._ElA("/")) { name.Append("/"); }
-			this._MUA(name.ToText());
+			this.DeleteObject(name.ToText());
 		}
 
 		public void RenameFile(string path, string newName) {
@@ -109,7 +109,7 @@ namespace App.Crypto {
 			// The existence check runs before the write, so without overwrite an existing name
 			// raises ErrorOverwriteDenied.
 			if (!overwrite && this.ItemExists(name.ToText())) { throw new EngineException(ErrorOverwriteDenied, "Item with the same name already exists."); }
-			this._Es(name.ToText());
+			this.CreateObject(name.ToText());
 		}
 
 	}

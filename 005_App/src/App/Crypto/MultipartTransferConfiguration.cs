@@ -63,13 +63,13 @@ namespace App.Crypto
     /// </summary>
     protected internal override string GetPropertyValue(ArgumentReader reader)
     {
-      if (reader._0xB("EnableTransferAcceleration") ||
-        reader._0xB("UseTransferAcceleration") ||
-        reader._0xB("ProductToken") ||
-        reader._0xB("UserToken") ||
-        reader._0xB("UseServerSideEncryption"))
+      if (reader.IsName("EnableTransferAcceleration") ||
+        reader.IsName("UseTransferAcceleration") ||
+        reader.IsName("ProductToken") ||
+        reader.IsName("UserToken") ||
+        reader.IsName("UseServerSideEncryption"))
       {
-        throw new EngineException(202, "Unknown config property name \"" + reader._2lB() + "\".");
+        throw new EngineException(202, "Unknown config property name \"" + reader.GetName() + "\".");
       }
       else
       {

@@ -96,7 +96,7 @@ namespace App.Crypto {
 			authType = 2;
 		}
 		public void SetUserName(string value) {
-			userName = ByteArrayHelper._sRB(value);
+			userName = ByteArrayHelper.EmptyIfNull(value);
 			UpdateAuthorizationHeader();
 		}
 		public void SetPort(int value) {
@@ -109,7 +109,7 @@ namespace App.Crypto {
 			mode = value;
 		}
 		public void SetPassword(string value) {
-			password = ByteArrayHelper._sRB(value);
+			password = ByteArrayHelper.EmptyIfNull(value);
 			UpdateAuthorizationHeader();
 		}
 		public void SetPreAuthenticate(bool value) {
@@ -128,7 +128,7 @@ namespace App.Crypto {
 		public void SetAutoDetect(bool value) {
 			// Only false is accepted. Passing true throws error 702.
 			if (value)
-				throw new EngineException(702,"Automatic proxy detection functionality is not available in " + Platform._jsB()  + ".");
+				throw new EngineException(702,"Automatic proxy detection functionality is not available in " + Platform.GetRuntimeName()  + ".");
 
 			autoDetect = value;
 		}
@@ -212,7 +212,7 @@ namespace App.Crypto {
 									break;
 								}
 								if (pattern[0] == '*') {
-									for (; pattern.Length > 0 && pattern[0] == '*'; pattern = ByteArrayHelper._iMA(pattern,1)) {
+									for (; pattern.Length > 0 && pattern[0] == '*'; pattern = ByteArrayHelper.SubstringFrom(pattern,1)) {
 									}
 									// Trailing stars match any remaining host text.
 									if (pattern.Length == 0) {
@@ -223,12 +223,12 @@ namespace App.Crypto {
 									// The first occurrence in the host is used and later
 									// occurrences are not tried.
 									int nextStar = pattern.IndexOf("*", StringComparison.Ordinal);
-									string segment = (nextStar < 0) ? pattern : ByteArrayHelper._f9A(pattern,0,nextStar);
+									string segment = (nextStar < 0) ? pattern : ByteArrayHelper.SubstringRange(pattern,0,nextStar);
 									int found = rest.IndexOf(segment, StringComparison.Ordinal);
 									if (found < 0) {
 										break;
 									}
-									rest = ByteArrayHelper._iMA(rest,found);
+									rest = ByteArrayHelper.SubstringFrom(rest,found);
 								}
 								else {
 									int star = pattern.IndexOf("*", StringComparison.Ordinal);
@@ -240,11 +240,11 @@ namespace App.Crypto {
 									}
 									// Text before the first star must match the start of the host
 									// literally.
-									if (!ByteArrayHelper._f9A(rest,0,star).Equals(ByteArrayHelper._f9A(pattern,0,star))) {
+									if (!ByteArrayHelper.SubstringRange(rest,0,star).Equals(ByteArrayHelper.SubstringRange(pattern,0,star))) {
 										break;
 									}
-									rest = ByteArrayHelper._iMA(rest,star);
-									pattern = ByteArrayHelper._iMA(pattern,star);
+									rest = ByteArrayHelper.SubstringFrom(rest,star);
+									pattern = ByteArrayHelper.SubstringFrom(pattern,star);
 								}
 							}
 							if (matched) {
@@ -270,7 +270,7 @@ namespace App.Crypto {
 				case 0: break;
 				default: return;
 			}
-			AuthorizationHeader = "Basic " + ByteArrayHelper._GHb(1,userName + ":" + password);
+			AuthorizationHeader = "Basic " + ByteArrayHelper.EncodeText(1,userName + ":" + password);
 		}
 		// creates a copy of this instance.
 		public override Object Clone() {

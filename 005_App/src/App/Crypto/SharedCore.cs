@@ -71,8 +71,8 @@ namespace App.Crypto {
 			_plainText = new SharedCore.TextBuilder();
 			_htmlText = new SharedCore.TextBuilder();
 			_parser = new XmlNodeNavigator(this, _xSb);
-			_parser._EG("HTMLComments=true");
-			_parser._EG("ValidateLessThanSign=false");
+			_parser.Config("HTMLComments=true");
+			_parser.Config("ValidateLessThanSign=false");
 		}
 		public override void ResetConverter() {
 			Initialize();
@@ -106,7 +106,7 @@ namespace App.Crypto {
 		}
 		public void SetTempFilePath(
 			string path) {
-			_tempFilePath = ByteArrayHelper._sRB(path);
+			_tempFilePath = ByteArrayHelper.EmptyIfNull(path);
 		}
 		public string GetOuterContentType() {
 			return _outerContentType;
@@ -129,7 +129,7 @@ namespace App.Crypto {
 				if (ShouldUseTempFile()) {
 					TempFile = SharedCore.FileHandle._1kB(_tempFilePath);
 					try {
-						output = SharedCore.StreamAdapter._w8b(new SharedCore.CachedStream(SharedCore.StreamAdapter._jhc(new SharedCore.FileOutputStream(TempFile))));
+						output = SharedCore.StreamAdapter.Wrap(new SharedCore.CachedStream(SharedCore.StreamAdapter._jhc(new SharedCore.FileOutputStream(TempFile))));
 					} catch (System.IO.IOException) {
 						throw new EngineException(_6OB, "Error creating temporary file.");
 					}
@@ -143,7 +143,7 @@ namespace App.Crypto {
 					base.AppendText(_plainText._iuB());
 					_Jib(GetOutput());
 				} else {
-					body._EG("MaxParts=" + partCount + 3);
+					body.Config("MaxParts=" + partCount + 3);
 					body._kwA().Clear();
 					for (int i = 0; i < partCount; i++) body._kwA().Add(new MultipartPart());
 					if(_htmlText._KGb > 0) {
@@ -180,7 +180,7 @@ namespace App.Crypto {
 						if (EncodingHelper._lqb().Length > 0) {
 							body._mlb(0, "charset=\"" + EncodingHelper._lqb() + "\"");
 						}
-						body._2tB(0, _plainText == null ? FipsPolicy._1mb : EncodingHelper._yhB(_plainText._iuB()));
+						body._2tB(0, _plainText == null ? FipsPolicy.EmptyBytes : EncodingHelper._yhB(_plainText._iuB()));
 						body._TrB(0, "text/plain");
 						body._xdb(0, _messageTextEncoding);
 					}else{
@@ -228,7 +228,7 @@ namespace App.Crypto {
 							body._xdb(partIndex, 2);
 							string extension = "";
 							if (resourcePath.LastIndexOf(".", System.StringComparison.Ordinal) >= 0) {
-								extension = ByteArrayHelper._iMA(resourcePath, resourcePath.LastIndexOf(".", System.StringComparison.Ordinal));
+								extension = ByteArrayHelper.SubstringFrom(resourcePath, resourcePath.LastIndexOf(".", System.StringComparison.Ordinal));
 							}
 							if (extension.Equals(".css")) {
 								body._xdb(partIndex, 1);
@@ -248,13 +248,13 @@ namespace App.Crypto {
 					}
 				}
 				if (!ShouldUseTempFile()) {
-					base.AppendText(base.GetTextBody() + ByteArrayHelper._YZ(((SharedCore.MemoryOutput)output)._0Sc()));
+					base.AppendText(base.GetTextBody() + ByteArrayHelper.GetLatin1String(((SharedCore.MemoryOutput)output)._0Sc()));
 				}
 				_messageBuilt = true;
 			} finally {
 				if (output != null) {
 					try {
-						output._N7B();
+						output.Close();
 					} catch (System.IO.IOException) {
 					}
 				}
@@ -287,7 +287,7 @@ namespace App.Crypto {
 						try {
 							TempFile._AGb();
 						} catch (System.Exception) {
-							_dDb(new EngineException(_Hb, "Could not delete temporary file \"" + TempFile._gEC() + "\"."));
+							_dDb(new EngineException(ErrorWriteFailed, "Could not delete temporary file \"" + TempFile._gEC() + "\"."));
 						}
 						TempFile = null;
 					}
@@ -315,79 +315,79 @@ namespace App.Crypto {
 		}
 		protected internal override string GetOrSetProperty(
 			ArgumentReader request) {
-			if (request._0xB("CurrentDirectory")) {
-				if (request._bVb()) {
+			if (request.IsName("CurrentDirectory")) {
+				if (request.IsQuery()) {
 					return GetCurrentDirectory();
 				}
 				else {
-					SetCurrentDirectory(request._a4A());
+					SetCurrentDirectory(request.GetString());
 				}
-			} else if (request._0xB("TempFilePath")) {
-				if (request._bVb()) {
+			} else if (request.IsName("TempFilePath")) {
+				if (request.IsQuery()) {
 					return GetTempFilePath();
 				}
 				else {
-					SetTempFilePath(request._a4A());
+					SetTempFilePath(request.GetString());
 				}
-			} else if (request._0xB("OuterMimeContentType")) {
-				if (request._bVb()) {
+			} else if (request.IsName("OuterMimeContentType")) {
+				if (request.IsQuery()) {
 					return GetOuterContentType();
 				}
 				else {
-					SetOuterContentType(request._a4A());
+					SetOuterContentType(request.GetString());
 				}
-			} else if (request._0xB("OverrideFilename")) {
-				if (request._bVb()) {
+			} else if (request.IsName("OverrideFilename")) {
+				if (request.IsQuery()) {
 					return GetOverrideFilename().ToString() ?? "";
 				}
 				else {
-					SetOverrideFilename(request._gXA());
+					SetOverrideFilename(request.GetBool());
 				}
-			} else if (request._0xB("AttachmentType")) {
+			} else if (request.IsName("AttachmentType")) {
 				int index = request._ix();
-				if (request._bVb()) {
+				if (request.IsQuery()) {
 					return ((MailAttachment)_attachments._IjB(index))._Xrc();
 				}
 				else {
-					((MailAttachment)_attachments._IjB(index))._hZA(request._a4A());
+					((MailAttachment)_attachments._IjB(index))._hZA(request.GetString());
 				}
-			} else if (request._0xB("MessageTextEncoding")) {
-				if (request._bVb()) {
+			} else if (request.IsName("MessageTextEncoding")) {
+				if (request.IsQuery()) {
 					return "" + _messageTextEncoding;
 				}
 				else {
-					_messageTextEncoding = request._LMb();
+					_messageTextEncoding = request.GetInt();
 				}
-			} else if (request._0xB("HTMLComments")) {
+			} else if (request.IsName("HTMLComments")) {
 				return _parser._UEc(request);    
-			} else if (request._0xB("UseTempFile")) {
-				if (request._bVb()) {
+			} else if (request.IsName("UseTempFile")) {
+				if (request.IsQuery()) {
 					return GetUseTempFile().ToString() ?? "";
 				}
 				else {
-					SetUseTempFile(request._gXA());
+					SetUseTempFile(request.GetBool());
 				}
-			} else if (request._0xB("AttachmentEncoding")) {
+			} else if (request.IsName("AttachmentEncoding")) {
 				int index = request._ix();
-				if (request._bVb()) {
+				if (request.IsQuery()) {
 					return "" + ((MailAttachment)_attachments._IjB(index))._Gib();
 				}
 				else {
-					((MailAttachment)_attachments._IjB(index))._Fxb(request._LMb());
+					((MailAttachment)_attachments._IjB(index))._Fxb(request.GetInt());
 				}
-			} else if (request._0xB("ConvertImgData2CID")) {
-				if (request._bVb()) {
+			} else if (request.IsName("ConvertImgData2CID")) {
+				if (request.IsQuery()) {
 					return _convertImgDataToCid.ToString() ?? "";
 				}
 				else {
-					_convertImgDataToCid = request._gXA();
+					_convertImgDataToCid = request.GetBool();
 				}
-			} else if (request._0xB("RemoveStyleContent")) {
-				if (request._bVb()) {
+			} else if (request.IsName("RemoveStyleContent")) {
+				if (request.IsQuery()) {
 					return _removeStyleContent.ToString() ?? "";
 				}
 				else {
-					_removeStyleContent = request._gXA();
+					_removeStyleContent = request.GetBool();
 				}
 			} else {
 				return base.GetOrSetProperty(request);
@@ -452,7 +452,7 @@ namespace App.Crypto {
 			_inStyle = false;
 			_baseHref = "";
 			_parser._F6A();
-			_parser._2rB(_7fC());
+			_parser._2rB(GetCharset());
 			System.IO.TextReader reader;
 			char[] buffer = new char[4096];
 			int count;
@@ -474,7 +474,7 @@ namespace App.Crypto {
 				if (_sourceFilePath.Length > 0) {
 					SharedCore.StreamAdapter fileStream = null;
 					try {
-						fileStream = SharedCore.StreamAdapter._w8b(new SharedCore.CachedStreamSource(SharedCore.StreamAdapter._jhc(new SharedCore.FileDataSource(_sourceFilePath))));
+						fileStream = SharedCore.StreamAdapter.Wrap(new SharedCore.CachedStreamSource(SharedCore.StreamAdapter._jhc(new SharedCore.FileDataSource(_sourceFilePath))));
 						reader = BlockCopier._hvc(fileStream, EncodingHelper._lqb());
 						while((count = reader.Read(buffer, 0, buffer.Length)) > 0) {
 							if (!_htmlPassThrough) {
@@ -485,12 +485,12 @@ namespace App.Crypto {
 						}
 					} finally {
 						try {
-							if(fileStream != null) fileStream._N7B();
+							if(fileStream != null) fileStream.Close();
 						} catch(System.Exception) { }
 					}
 				}
 			} catch(System.IO.IOException) {
-				throw new EngineException(_OVb, "Cannot read file.");
+				throw new EngineException(ErrorReadFailed, "Cannot read file.");
 			}
 			_parser._noB(false);
 		}
@@ -541,10 +541,10 @@ namespace App.Crypto {
 		}
 		public void SetSourceFilePath(
 			string path) {
-			_sourceFilePath = ByteArrayHelper._sRB(path);
+			_sourceFilePath = ByteArrayHelper.EmptyIfNull(path);
 			ParseSource();
 			if(path.Length > 0) {
-				SetCurrentDirectory(ByteArrayHelper._f9A(path, 0, path.LastIndexOf(SharedCore.FileHandle._TRb, System.StringComparison.Ordinal) + 1));
+				SetCurrentDirectory(ByteArrayHelper.SubstringRange(path, 0, path.LastIndexOf(SharedCore.FileHandle._TRb, System.StringComparison.Ordinal) + 1));
 			}
 		}
 		string EncodeIdentifier(
@@ -575,7 +575,7 @@ namespace App.Crypto {
 				index = FindByName(name, list);
 			}
 			if(index == -1) {
-				string extension = name.IndexOf(".", System.StringComparison.Ordinal) >= 0 ? ByteArrayHelper._iMA(name, name.IndexOf(".", System.StringComparison.Ordinal)) : "";
+				string extension = name.IndexOf(".", System.StringComparison.Ordinal) >= 0 ? ByteArrayHelper.SubstringFrom(name, name.IndexOf(".", System.StringComparison.Ordinal)) : "";
 				if (ByteArrayHelper._r8B(extension, ".GIF")) {
 					list.Add(new EncodedText(name, EncodeIdentifier(name), "image/gif"));
 				}else if (ByteArrayHelper._r8B(extension, ".JPG") || ByteArrayHelper._r8B(extension, ".JPEG")) {
@@ -599,19 +599,19 @@ namespace App.Crypto {
 			if(!url.StartsWith("data:", System.StringComparison.Ordinal)) {
 				return "";
 			}
-			url = ByteArrayHelper._iMA(url, "data:".Length);
+			url = ByteArrayHelper.SubstringFrom(url, "data:".Length);
 			int separator = url.IndexOf(";", System.StringComparison.Ordinal);
 			if(separator < 0) {
 				return "";
 			}
-			string mediaType = ByteArrayHelper._f9A(url, 0, separator);
-			url = ByteArrayHelper._iMA(url, separator + 1).Trim();
+			string mediaType = ByteArrayHelper.SubstringRange(url, 0, separator);
+			url = ByteArrayHelper.SubstringFrom(url, separator + 1).Trim();
 			separator = url.IndexOf(",", System.StringComparison.Ordinal);
 			if(separator < 0) {
 				return "";
 			}
-			string encoding = ByteArrayHelper._f9A(url, 0, separator).Trim();
-			url = ByteArrayHelper._iMA(url, separator + 1).Trim();
+			string encoding = ByteArrayHelper.SubstringRange(url, 0, separator).Trim();
+			url = ByteArrayHelper.SubstringFrom(url, separator + 1).Trim();
 			if(!ByteArrayHelper._r8B(encoding, "base64")) {
 				return "";
 			}
@@ -672,9 +672,9 @@ namespace App.Crypto {
 					separator = baseUrl.IndexOf("\\", System.StringComparison.Ordinal);
 				}
 			    if(separator >= 0) {
-					baseUrl = ByteArrayHelper._f9A(baseUrl, 0, separator + 1);
+					baseUrl = ByteArrayHelper.SubstringRange(baseUrl, 0, separator + 1);
 				}
-				relative = ByteArrayHelper._iMA(relative, 1);
+				relative = ByteArrayHelper.SubstringFrom(relative, 1);
 		    }
 		    if(!baseUrl.EndsWith("/", System.StringComparison.Ordinal) && !baseUrl.EndsWith("\\", System.StringComparison.Ordinal)) {
 				baseUrl += "/";
@@ -831,7 +831,7 @@ namespace App.Crypto {
 				string attrName = attribute._c6c();
 				string attrValue = attribute._W7c();
 				if (attrValue.ToLower(CultureInfo.InvariantCulture).StartsWith("file:///", System.StringComparison.Ordinal)) {
-					attrValue = ByteArrayHelper._iMA(attrValue, 8);
+					attrValue = ByteArrayHelper.SubstringFrom(attrValue, 8);
 				}
 				_htmlText._LGb(" " + attrName);
 				if(attrValue.Length > 0) {

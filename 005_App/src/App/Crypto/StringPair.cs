@@ -115,7 +115,7 @@ namespace App.Crypto
         public void CopyFrom(IntList other)
         {
             items = new int[other.items.Length];
-            SharedCore.ArrayCopy._c(other.items, 0, items, 0, items.Length);
+            SharedCore.ArrayCopy.Copy(other.items, 0, items, 0, items.Length);
             count = other.count;
         }
         public void Add(int value)
@@ -125,7 +125,7 @@ namespace App.Crypto
                 // Capacity grows by half each time, for example 10, 15, 22. A capacity below 2
                 // would not grow.
                 int[] grown = new int[items.Length + items.Length / 2];
-                SharedCore.ArrayCopy._c(items, 0, grown, 0, items.Length);
+                SharedCore.ArrayCopy.Copy(items, 0, grown, 0, items.Length);
                 items = grown;
             }
             items[count] = value;
@@ -144,7 +144,7 @@ namespace App.Crypto
             {
                 int next = index + 1;
                 int moved = size - next;
-                SharedCore.ArrayCopy._c(items, next, items, index, moved);
+                SharedCore.ArrayCopy.Copy(items, next, items, index, moved);
             }
             count--;
         }

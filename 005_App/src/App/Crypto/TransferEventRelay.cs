@@ -48,8 +48,8 @@
 			protected internal override string GetPropertyValue(ArgumentReader reader) {
 				// These names are rejected as unknown here, so they never reach the base
 				// validation.
-				if (reader._0xB("EnableTransferAcceleration") || reader._0xB("UseTransferAcceleration") || reader._0xB("ProductToken") || reader._0xB("UserToken") || reader._0xB("UseServerSideEncryption")) {
-					throw new EngineException(202, "Unknown config property name \"" + reader._2lB() + "\".");
+				if (reader.IsName("EnableTransferAcceleration") || reader.IsName("UseTransferAcceleration") || reader.IsName("ProductToken") || reader.IsName("UserToken") || reader.IsName("UseServerSideEncryption")) {
+					throw new EngineException(202, "Unknown config property name \"" + reader.GetName() + "\".");
 				}
 				
 				return base.GetPropertyValue(reader);

@@ -93,7 +93,7 @@ namespace App.Crypto
       principal.Clear();
       rootPath.Clear();
       userName.Clear();
-      payload._5vc();
+      payload.Clear();
 
       customHeaders.Clear();
       resources.Clear();
@@ -174,12 +174,12 @@ namespace App.Crypto
 
     public byte[] GetPayload()
     {
-      return payload._fgB();
+      return payload.ToArray();
     }
 
     public void SetPayload(byte[] value)
     {
-      payload._y0A(value);
+      payload.Set(value);
     }
 
     public SharedCore.ObjectList GetResourceList()
@@ -233,24 +233,24 @@ namespace App.Crypto
 
     protected internal override string ReadConfiguration(ArgumentReader reader)
     {
-      if (reader._0xB("CreatePermission"))
+      if (reader.IsName("CreatePermission"))
       {
-        if (reader._bVb())
+        if (reader.IsQuery())
           return createPermission.ToText();
 
-        createPermission.Set(reader._a4A());
+        createPermission.Set(reader.GetString());
       }
-      else if (reader._0xB("HomeDir") && reader._bVb())
+      else if (reader.IsName("HomeDir") && reader.IsQuery())
       {
         QueryHomeDirectory(ScratchBuffer);
         return ScratchBuffer.ToText();
       }
-      else if (reader._0xB("RecursiveDelete"))
+      else if (reader.IsName("RecursiveDelete"))
       {
-        if (reader._bVb())
+        if (reader.IsQuery())
           return (recursiveDelete ? "True" : "False");
 
-        recursiveDelete = reader._gXA();
+        recursiveDelete = reader.GetBool();
       }
       else
       {
@@ -596,7 +596,7 @@ namespace App.Crypto
 
         StartTransfer(true);
 
-        _xLA(1); // Download
+        SetFollowRedirects(1); // Download
         SendRequestWithData(url.ToText(), MethodGet, "", false);
       }
 
@@ -878,7 +878,7 @@ namespace App.Crypto
         BeginProgress(length);
 
         if (hasData)
-          TransmitData(location.ToText(), method, payload._fgB(), payload._kDC(), true);
+          TransmitData(location.ToText(), method, payload.ToArray(), payload._kDC(), true);
         else
           SendMethodRequest(location.ToText(), method, "");
       }
@@ -1021,7 +1021,7 @@ namespace App.Crypto
         BuildRequestUrl(url, requestUrl);
         // Encoding is switched off when the URL already counts as encoded by ByteArrayHelper, so
         // it is not encoded twice.
-        _EG(ByteArrayHelper._M2c(requestUrl.ToText()) ? "EncodeURL=FALSE" : "EncodeURL=TRUE");
+        Config(ByteArrayHelper._M2c(requestUrl.ToText()) ? "EncodeURL=FALSE" : "EncodeURL=TRUE");
 
         _Zeb(requestUrl.ToText());
 
@@ -1043,7 +1043,7 @@ namespace App.Crypto
     protected internal override void ClearSession()
     {
       dataNodeRequest = false;
-      _xLA(0);
+      SetFollowRedirects(0);
 
       base.ClearSession();
     }

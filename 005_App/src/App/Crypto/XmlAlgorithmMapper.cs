@@ -1224,7 +1224,7 @@ namespace App.Crypto
 			// the buffer's other handler.
 			if (buffer._kDC() == token)
 			{
-				buffer._5vc();
+				buffer.Clear();
 				return;
 			}
 

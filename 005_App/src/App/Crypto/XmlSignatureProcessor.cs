@@ -91,7 +91,7 @@ namespace App.Crypto
 
     public byte[] GetSignedBytes()
     {
-      return signedBytes._fgB();
+      return signedBytes.ToArray();
 
     }
 
@@ -99,75 +99,75 @@ namespace App.Crypto
 
     protected internal override string ResolveSetting(ArgumentReader argument)
     {
-      if (argument._0xB("SignatureID")) {
+      if (argument.IsName("SignatureID")) {
 
         // Each setting is read when the argument asks for a value and written otherwise. A write
         // falls through and returns an empty string.
-        if (argument._bVb()) {
+        if (argument.IsQuery()) {
 
           return GetSignatureId();
 
         }
 
-        SetSignatureId(argument._a4A());
+        SetSignatureId(argument.GetString());
 
       }
 
-      else if (argument._0xB("SignatureXML")) {
+      else if (argument.IsName("SignatureXML")) {
 
-        if (argument._bVb()) {
+        if (argument.IsQuery()) {
 
           return GetSignatureXml();
 
         }
 
-        SetSignatureXml(argument._a4A());
+        SetSignatureXml(argument.GetString());
 
       }
 
-      else if (argument._0xB("KeyInfoXML")) {
+      else if (argument.IsName("KeyInfoXML")) {
 
-        if (argument._bVb()) {
+        if (argument.IsQuery()) {
 
           return signature.KeyInfo._1kc.ToText();
 
         }
 
-        signature.KeyInfo._1kc.Set(argument._a4A());
+        signature.KeyInfo._1kc.Set(argument.GetString());
 
       }
 
-      else if (argument._0xB("KeyName")) {
+      else if (argument.IsName("KeyName")) {
 
-        if (argument._bVb()) {
+        if (argument.IsQuery()) {
 
           return signature.KeyInfo._oZA.ToText();
 
         }
 
-        signature.KeyInfo._oZA.Set(argument._a4A());
+        signature.KeyInfo._oZA.Set(argument.GetString());
 
       }
 
-      else if (argument._0xB("SignatureRelationship")) {
+      else if (argument.IsName("SignatureRelationship")) {
 
-        if (argument._bVb()) {
+        if (argument.IsQuery()) {
 
           return "" + signatureRelationship;
 
         }
 
-        signatureRelationship = argument._LMb();
+        signatureRelationship = argument.GetInt();
 
       }
 
-      else if (argument._0xB("SignerCertCount") && argument._bVb()) {
+      else if (argument.IsName("SignerCertCount") && argument.IsQuery()) {
 
         return "" + signature.KeyInfo._bt._lBb();
 
       }
 
-      else if (argument._0xB("SignerCertEncoded") && argument._bVb()) {
+      else if (argument.IsName("SignerCertEncoded") && argument.IsQuery()) {
 
         int index = argument._ix();
 
@@ -339,7 +339,7 @@ namespace App.Crypto
     public void SetSignedBytes(byte[] value)
     {
 
-      signedBytes._y0A(value);
+      signedBytes.Set(value);
 
     }
 
@@ -380,7 +380,7 @@ namespace App.Crypto
       // carries over into the next run.
       signatures._pDb();
 
-      signedBytes._5vc();
+      signedBytes.Clear();
 
       SetMode(2);
 
@@ -759,7 +759,7 @@ namespace App.Crypto
         // With an empty key buffer, no HMAC key is set and the hash stream runs with whatever key
         // it already holds.
         if (signedBytes._kDC() > 0) {
-          hmac.SetHmacKey(signedBytes._fgB());
+          hmac.SetHmacKey(signedBytes.ToArray());
 
         }
 

@@ -85,7 +85,7 @@ namespace App.Crypto {
 	/// </summary>
 	public void SetHashValue(byte[] e) {
 		InputStream = null;
-		inputData._5vc();
+		inputData.Clear();
 		inputPath.Clear();
 		hashValue.SetBytes(e);
 	}
@@ -123,12 +123,12 @@ namespace App.Crypto {
 	}
 
 	public byte[] GetInputData() {
-		return inputData._fgB();
+		return inputData.ToArray();
 	}
 
 	public void SetInputData(byte[] e) {
 		hashValue.Clear();
-		inputData._y0A(e);
+		inputData.Set(e);
 	}
 
 	public byte[] GetOutputBuffer() {
@@ -236,73 +236,73 @@ namespace App.Crypto {
 
 
 	protected internal override String ProcessProperty(App.Crypto.ArgumentReader e) {
-		if (e._0xB("UseOAEP")) {
-			if (e._bVb()) {
+		if (e.IsName("UseOAEP")) {
+			if (e.IsQuery()) {
 				return useOaep + "";
 			}
-			useOaep = e._gXA();
-		} else if (e._0xB("UsePSS")) {
-			if (e._bVb()) {
+			useOaep = e.GetBool();
+		} else if (e.IsName("UsePSS")) {
+			if (e.IsQuery()) {
 				return usePss + "";
 			}
-			usePss = e._gXA();
-		} else if (e._0xB("SaltLength")) {
-			if (e._bVb()) {
+			usePss = e.GetBool();
+		} else if (e.IsName("SaltLength")) {
+			if (e.IsQuery()) {
 				return saltLength + "";
 			}
-			saltLength = e._LMb();
-		} else if (e._0xB("KeySize")) {
-			if (e._bVb()) {
+			saltLength = e.GetInt();
+		} else if (e.IsName("KeySize")) {
+			if (e.IsQuery()) {
 				return keySize + "";
 			}
-			keySize = e._LMb();
-		} else if (e._0xB("ExchangeAlgorithm") && e._bVb()) {
+			keySize = e.GetInt();
+		} else if (e.IsName("ExchangeAlgorithm") && e.IsQuery()) {
 			return "RSA-PKCS1-KeyEx";
-		} else if (e._0xB("SignatureAlgorithm") && e._bVb()) {
+		} else if (e.IsName("SignatureAlgorithm") && e.IsQuery()) {
 			return "http://www.w3.org/2000/09/xmldsig#rsa-sha1";
-		} else if (e._0xB("CloseInputStreamAfterProcessing")) {
-			if (e._bVb()) {
+		} else if (e.IsName("CloseInputStreamAfterProcessing")) {
+			if (e.IsQuery()) {
 				return closeInputStreamAfterProcessing + "";
 			}
-			closeInputStreamAfterProcessing = e._gXA();
-		} else if (e._0xB("CloseOutputStreamAfterProcessing")) {
-			if (e._bVb()) {
+			closeInputStreamAfterProcessing = e.GetBool();
+		} else if (e.IsName("CloseOutputStreamAfterProcessing")) {
+			if (e.IsQuery()) {
 				return closeOutputStreamAfterProcessing + "";
 			}
-			closeOutputStreamAfterProcessing = e._gXA();
-		} else if (e._0xB("KeyFormat")) {
-			if (e._bVb()) {
+			closeOutputStreamAfterProcessing = e.GetBool();
+		} else if (e.IsName("KeyFormat")) {
+			if (e.IsQuery()) {
 				return encryptionKeys.GetKeyFormat() + "";
 			}
 			// One value sets the format on all three key sets, so they stay consistent.
-			encryptionKeys.SetKeyFormat(e._LMb());
-			signerKeys.SetKeyFormat(e._LMb());
-			recipientKeys.SetKeyFormat(e._LMb());
-		} else if (e._0xB("UseFIPSCompliantAPI")) {
-			if (e._bVb()) {
+			encryptionKeys.SetKeyFormat(e.GetInt());
+			signerKeys.SetKeyFormat(e.GetInt());
+			recipientKeys.SetKeyFormat(e.GetInt());
+		} else if (e.IsName("UseFIPSCompliantAPI")) {
+			if (e.IsQuery()) {
 				return base.ProcessProperty(e);
 			}
-			if (App.Crypto.FipsPolicy._hiA != e._gXA()) {
+			if (App.Crypto.FipsPolicy.Enabled != e.GetBool()) {
 				base.ProcessProperty(e);
 				// Switching FIPS mode creates a new RSA object. Its key is not carried over and
 				// must be loaded again.
 				rsa = new App.Crypto.RsaWrapper(App.Crypto.CryptoHelper.LoadAsymmetricAlgorithm("rsa"), keySize);
 			}
-		} else if (e._0xB("MGF1HashAlgorithm")) {
-			if (e._bVb()) {
+		} else if (e.IsName("MGF1HashAlgorithm")) {
+			if (e.IsQuery()) {
 				return GetMgf1HashName() + "";
 			}
-			SetMgf1HashName(e._a4A());
-		} else if (e._0xB("OAEPparams")) {
-			if (e._bVb()) {
+			SetMgf1HashName(e.GetString());
+		} else if (e.IsName("OAEPparams")) {
+			if (e.IsQuery()) {
 				return GetOaepParameters() + "";
 			}
-			SetOaepParameters(e._a4A());
-		} else if (e._0xB("CheckDigestInfo")) {
-			if (e._bVb()) {
+			SetOaepParameters(e.GetString());
+		} else if (e.IsName("CheckDigestInfo")) {
+			if (e.IsQuery()) {
 				return checkDigestInfo + "";
 			}
-			checkDigestInfo = e._gXA();
+			checkDigestInfo = e.GetBool();
 		} else {
 			return base.ProcessProperty(e);
 		}
@@ -357,7 +357,7 @@ namespace App.Crypto {
 			outputStream._mt(oh.ToBytes()); // writes out to file if necessary
 		}
 		catch (IOException ie) {
-			throw new App.Crypto.EngineException(104, "An I/O exception has occurred: " + App.Crypto.EngineException._R9c(ie));
+			throw new App.Crypto.EngineException(104, "An I/O exception has occurred: " + App.Crypto.EngineException.GetMessage(ie));
 		}
 		catch (App.Crypto.CryptoFailure e) {
 			throw new App.Crypto.EngineException(e);
@@ -393,7 +393,7 @@ namespace App.Crypto {
 			outputStream._mt(oh.ToBytes()); // writes out to file if necessary
 		}
 		catch (IOException ie) {
-			throw new App.Crypto.EngineException(104, "An I/O exception has occurred: " + App.Crypto.EngineException._R9c(ie));
+			throw new App.Crypto.EngineException(104, "An I/O exception has occurred: " + App.Crypto.EngineException.GetMessage(ie));
 		}
 		catch (App.Crypto.CryptoFailure e) {
 			throw new App.Crypto.EngineException(e);
@@ -431,13 +431,13 @@ namespace App.Crypto {
 	/// </summary>
 	protected internal virtual void ResetState() {
 		rsa.GenerateKey();
-		PendingBuffer._5vc();
+		PendingBuffer.Clear();
 		encryptionKeys.ResetBuffers();
 		recipientKeys.ResetBuffers();
 		signerKeys.ResetBuffers();
 		hashValue.Clear();
 		signature.Clear();
-		inputData._5vc();
+		inputData.Clear();
 		outputBuffer.Clear();
 		inputPath.Clear();
 		outputPath.Clear();
@@ -555,16 +555,16 @@ namespace App.Crypto {
 					InputStream = new SharedCore.FileDataSource(inputPath.ToText());
 				}
 				catch (FileNotFoundException ie) {
-					throw new App.Crypto.EngineException(_OVb, "An I/O exception has occurred: " + App.Crypto.EngineException._R9c(ie));
+					throw new App.Crypto.EngineException(ErrorReadFailed, "An I/O exception has occurred: " + App.Crypto.EngineException.GetMessage(ie));
 				}
 			} else {
-				InputStream = new SharedCore.BytesInputStream(inputData._fgB());
+				InputStream = new SharedCore.BytesInputStream(inputData.ToArray());
 			}
 		} else {
 			closeInput = closeInputStreamAfterProcessing;
 		}
 		try {
-			totalBytes = InputStream._3Hc();
+			totalBytes = InputStream.GetBytesLeft();
 		}
 		catch (Exception) {
 			totalBytes = -1;
@@ -576,7 +576,7 @@ namespace App.Crypto {
 					outputStream = new SharedCore.FileOutputStream(outputPath.ToText());
 				}
 				catch (FileNotFoundException ie) {
-					throw new App.Crypto.EngineException(_6OB, "An I/O exception has occurred: " + App.Crypto.EngineException._R9c(ie));
+					throw new App.Crypto.EngineException(_6OB, "An I/O exception has occurred: " + App.Crypto.EngineException.GetMessage(ie));
 				}
 			} else {
 				outputStream = new SharedCore.MemoryOutput();
@@ -596,44 +596,44 @@ namespace App.Crypto {
 	private void CloseStreams() {
 		try {
 			if (closeInput && InputStream != null) {
-				InputStream._N7B();
+				InputStream.Close();
 				InputStream = null;
 			}
 			if (closeOutput && outputStream != null) {
 				if (outputStream is SharedCore.MemoryOutput) {
 					outputBuffer.SetBytes(((SharedCore.MemoryOutput) outputStream)._0Sc());
 				}
-				outputStream._N7B();
+				outputStream.Close();
 				outputStream = null;
 			}
 		}
 		catch (IOException) {
-			throw new App.Crypto.EngineException(_Hb, "Error writing data.");
+			throw new App.Crypto.EngineException(ErrorWriteFailed, "Error writing data.");
 		}
 	}
 
 	private void ComputeHash(App.Crypto.TextBuffer res) {
 		String hashAlgo = App.Crypto.CryptoHelper.GetHashAlgorithmName(digestId);
-		byte[] buf = new byte[_jj];
+		byte[] buf = new byte[ReadBufferSize];
 		int ic = 0;
 		OpenStreams();
 		try {
 			System.Security.Cryptography.HashAlgorithm hash = App.Crypto.CryptoProviderFactory._4zB(hashAlgo);
 			do {
-				ic = InputStream._tY(buf);
+				ic = InputStream.Read(buf);
 				if (ic > 0) {
 					App.Crypto.CryptoHelper.ProcessHashBlock(hash, buf, ic, false, res);
 				}
                  UpdateProgress(ic);
 			} while (ic > 0);
 			// An empty final block completes the digest and writes it into res.
-			App.Crypto.CryptoHelper.ProcessHashBlock(hash, _1mb, 0, true, res);
+			App.Crypto.CryptoHelper.ProcessHashBlock(hash, EmptyBytes, 0, true, res);
 		}
 		catch (IOException ie) {
-			throw new App.Crypto.EngineException(104, "An I/O exception has occurred: " + App.Crypto.EngineException._R9c(ie));
+			throw new App.Crypto.EngineException(104, "An I/O exception has occurred: " + App.Crypto.EngineException.GetMessage(ie));
 		}
         catch (App.Crypto.CryptoFailure e){
-            throw new App.Crypto.EngineException(106, App.Crypto.EngineException._R9c(e));
+            throw new App.Crypto.EngineException(106, App.Crypto.EngineException.GetMessage(e));
         }
 		finally {
 			CloseStreams();
@@ -690,10 +690,10 @@ namespace App.Crypto {
 	/// Reads the whole input into memory; there is no size limit.
 	/// </summary>
 	private void ReadInput(App.Crypto.TextBuffer to) {
-		byte[] bigbuf = new byte[_jj];
+		byte[] bigbuf = new byte[ReadBufferSize];
 		int ic = 0;
 		do {
-			ic = InputStream._tY(bigbuf);
+			ic = InputStream.Read(bigbuf);
 			if (ic > 0) {
 				to.AppendBytes(bigbuf, ic);
 			}

@@ -74,17 +74,17 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       syncObj = new object();
       obj = new MultipartTransferConfiguration(this, syncObj);
       // Each setter call here is the same one the matching public property setter uses. For
-      // example, _OBA is the AccessKey setter and _XD is the Timeout setter.
-      obj._OBA("");
-      obj._g9(0);
-      obj._Wzc("");
-      obj._2BA(0);
-      obj._xLA(0);
-      obj._R8("");
-      obj._FT(false);
-      obj._CKA("us");
-      obj._aKB("");
-      obj._XD(60);
+      // example, SetAccessKey is the AccessKey setter and SetTimeout is the Timeout setter.
+      obj.SetAccessKey("");
+      obj.SetAccessPolicy(0);
+      obj.SetBucket("");
+      obj.SetEncryptionAlgorithm(0);
+      obj.SetFollowRedirects(0);
+      obj.SetLocalFile("");
+      obj.SetOverwrite(false);
+      obj.SetRegion("us");
+      obj.SetSecretKey("");
+      obj.SetTimeout(60);
     } catch (EngineException exc) { }
           // The check runs only when a non-empty key is passed. After it, rtk_pass is true, so
           // later operations skip the check.
@@ -186,20 +186,20 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     if (OnBucketList != null) {
       IbmstorageBucketListEventArgs e = new IbmstorageBucketListEventArgs();
         
-      e.Charset = obj._7fC();
+      e.Charset = obj.GetCharset();
       e._BucketName = (string)(bucketName);
       e._CreationDate = (string)(creationDate);
       e._OwnerId = (string)(ownerId);
       e._OwnerName = (string)(ownerName);
       
       // An exception from the handler is not allowed to unwind into the engine. It is wrapped with
-      // code -1, reported through OnError, and then handed to the engine through _x6.
+      // code -1, reported through OnError, and then handed to the engine through ReportError.
       try {
           OnBucketList(this, e);
       }catch(Exception exc_BucketList) {
         EngineException cs_exc_BucketList = new EngineException(exc_BucketList, -1, "An unhandled error occurred in the BucketList event handler: " + exc_BucketList.Message);
         ReportEventError(cs_exc_BucketList);
-        obj._x6(cs_exc_BucketList);
+        obj.ReportError(cs_exc_BucketList);
       }
     }
   }
@@ -214,7 +214,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     if (OnEndTransfer != null) {
       IbmstorageEndTransferEventArgs e = new IbmstorageEndTransferEventArgs();
         
-      e.Charset = obj._7fC();
+      e.Charset = obj.GetCharset();
       e._Direction = (int)(direction);
       
       try {
@@ -222,7 +222,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       }catch(Exception exc_EndTransfer) {
         EngineException cs_exc_EndTransfer = new EngineException(exc_EndTransfer, -1, "An unhandled error occurred in the EndTransfer event handler: " + exc_EndTransfer.Message);
         ReportEventError(cs_exc_EndTransfer);
-        obj._x6(cs_exc_EndTransfer);
+        obj.ReportError(cs_exc_EndTransfer);
       }
     }
   }
@@ -237,7 +237,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     if (OnError != null) {
       IbmstorageErrorEventArgs e = new IbmstorageErrorEventArgs();
         
-      e.Charset = obj._7fC();
+      e.Charset = obj.GetCharset();
       e._ErrorCode = (int)(errorCode);
       e._Description = (string)(description);
       
@@ -245,7 +245,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
           OnError(this, e);
       }catch(Exception exc_Error) {
       EngineException cs_exc_Error = new EngineException(exc_Error, -1, "An unhandled error occurred in the Error event handler: " + exc_Error.Message);
-        obj._x6(cs_exc_Error);
+        obj.ReportError(cs_exc_Error);
       }
     }
   }
@@ -261,7 +261,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     if (OnFragmentComplete != null) {
       IbmstorageFragmentCompleteEventArgs e = new IbmstorageFragmentCompleteEventArgs();
         
-      e.Charset = obj._7fC();
+      e.Charset = obj.GetCharset();
       e._FragmentNumber = (int)(fragmentNumber);
       e._FragmentCount = (int)(fragmentCount);
       // Seeds the event with the engine's current value, so a handler that leaves Interrupt
@@ -273,7 +273,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       }catch(Exception exc_FragmentComplete) {
         EngineException cs_exc_FragmentComplete = new EngineException(exc_FragmentComplete, -1, "An unhandled error occurred in the FragmentComplete event handler: " + exc_FragmentComplete.Message);
         ReportEventError(cs_exc_FragmentComplete);
-        obj._x6(cs_exc_FragmentComplete);
+        obj.ReportError(cs_exc_FragmentComplete);
       }
       // The write-back runs after the try/catch, so it also happens when the handler failed.
       interrupt[0] = e._Interrupt;
@@ -290,7 +290,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     if (OnHeader != null) {
       IbmstorageHeaderEventArgs e = new IbmstorageHeaderEventArgs();
         
-      e.Charset = obj._7fC();
+      e.Charset = obj.GetCharset();
       e._Field = (string)(field);
       e._Value = (string)(value);
       
@@ -299,7 +299,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       }catch(Exception exc_Header) {
       EngineException cs_exc_Header = new EngineException(exc_Header, -1, "An unhandled error occurred in the Header event handler: " + exc_Header.Message);
         ReportEventError(cs_exc_Header);
-        obj._x6(cs_exc_Header);
+        obj.ReportError(cs_exc_Header);
       }
     }
   }
@@ -314,7 +314,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     if (OnLog != null) {
       IbmstorageLogEventArgs e = new IbmstorageLogEventArgs();
         
-      e.Charset = obj._7fC();
+      e.Charset = obj.GetCharset();
       e._LogLevel = (int)(logLevel);
       e._Message = (string)(message);
       e._LogType = (string)(logType);
@@ -324,7 +324,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       }catch(Exception exc_Log) {
       EngineException cs_exc_Log = new EngineException(exc_Log, -1, "An unhandled error occurred in the Log event handler: " + exc_Log.Message);
         ReportEventError(cs_exc_Log);
-        obj._x6(cs_exc_Log);
+        obj.ReportError(cs_exc_Log);
       }
     }
   }
@@ -339,7 +339,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     if (OnMetadataList != null) {
       IbmstorageMetadataListEventArgs e = new IbmstorageMetadataListEventArgs();
         
-      e.Charset = obj._7fC();
+      e.Charset = obj.GetCharset();
       e._Name = (string)(name);
       e._Value = (string)(value);
       
@@ -348,7 +348,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       }catch(Exception exc_MetadataList) {
         EngineException cs_exc_MetadataList = new EngineException(exc_MetadataList, -1, "An unhandled error occurred in the MetadataList event handler: " + exc_MetadataList.Message);
         ReportEventError(cs_exc_MetadataList);
-        obj._x6(cs_exc_MetadataList);
+        obj.ReportError(cs_exc_MetadataList);
       }
     }
   }
@@ -363,7 +363,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     if (OnObjectList != null) {
       IbmstorageObjectListEventArgs e = new IbmstorageObjectListEventArgs();
         
-      e.Charset = obj._7fC();
+      e.Charset = obj.GetCharset();
       e._ObjectName = (string)(objectName);
       e._LastModified = (string)(lastModified);
       e._Size = (long)(size);
@@ -380,7 +380,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       }catch(Exception exc_ObjectList) {
         EngineException cs_exc_ObjectList = new EngineException(exc_ObjectList, -1, "An unhandled error occurred in the ObjectList event handler: " + exc_ObjectList.Message);
         ReportEventError(cs_exc_ObjectList);
-        obj._x6(cs_exc_ObjectList);
+        obj.ReportError(cs_exc_ObjectList);
       }
     }
   }
@@ -395,7 +395,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     if (OnPartList != null) {
       IbmstoragePartListEventArgs e = new IbmstoragePartListEventArgs();
         
-      e.Charset = obj._7fC();
+      e.Charset = obj.GetCharset();
       e._PartNumber = (int)(partNumber);
       e._ObjectName = (string)(objectName);
       e._LastModified = (string)(lastModified);
@@ -409,7 +409,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       }catch(Exception exc_PartList) {
         EngineException cs_exc_PartList = new EngineException(exc_PartList, -1, "An unhandled error occurred in the PartList event handler: " + exc_PartList.Message);
         ReportEventError(cs_exc_PartList);
-        obj._x6(cs_exc_PartList);
+        obj.ReportError(cs_exc_PartList);
       }
     }
   }
@@ -424,7 +424,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     if (OnPrefixList != null) {
       IbmstoragePrefixListEventArgs e = new IbmstoragePrefixListEventArgs();
         
-      e.Charset = obj._7fC();
+      e.Charset = obj.GetCharset();
       e._Prefix = (string)(prefix);
       
       try {
@@ -432,7 +432,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       }catch(Exception exc_PrefixList) {
         EngineException cs_exc_PrefixList = new EngineException(exc_PrefixList, -1, "An unhandled error occurred in the PrefixList event handler: " + exc_PrefixList.Message);
         ReportEventError(cs_exc_PrefixList);
-        obj._x6(cs_exc_PrefixList);
+        obj.ReportError(cs_exc_PrefixList);
       }
     }
   }
@@ -447,7 +447,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     if (OnProgress != null) {
       IbmstorageProgressEventArgs e = new IbmstorageProgressEventArgs();
         
-      e.Charset = obj._7fC();
+      e.Charset = obj.GetCharset();
       e._Direction = (int)(direction);
       e._BytesTransferred = (long)(bytesTransferred);
       e._TotalBytes = (long)(totalBytes);
@@ -458,7 +458,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       }catch(Exception exc_Progress) {
         EngineException cs_exc_Progress = new EngineException(exc_Progress, -1, "An unhandled error occurred in the Progress event handler: " + exc_Progress.Message);
         ReportEventError(cs_exc_Progress);
-        obj._x6(cs_exc_Progress);
+        obj.ReportError(cs_exc_Progress);
       }
     }
   }
@@ -473,7 +473,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     if (OnSSLServerAuthentication != null) {
       IbmstorageSSLServerAuthenticationEventArgs e = new IbmstorageSSLServerAuthenticationEventArgs();
         
-      e.Charset = obj._7fC();
+      e.Charset = obj.GetCharset();
       e._CertEncodedB = (byte[])(certEncoded);
       e._CertSubject = (string)(certSubject);
       e._CertIssuer = (string)(certIssuer);
@@ -486,7 +486,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       }catch(Exception exc_SSLServerAuthentication) {
         EngineException cs_exc_SSLServerAuthentication = new EngineException(exc_SSLServerAuthentication, -1, "An unhandled error occurred in the SSLServerAuthentication event handler: " + exc_SSLServerAuthentication.Message);
         ReportEventError(cs_exc_SSLServerAuthentication);
-        obj._x6(cs_exc_SSLServerAuthentication);
+        obj.ReportError(cs_exc_SSLServerAuthentication);
       }
       accept[0] = e._Accept;
     }
@@ -502,7 +502,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     if (OnSSLStatus != null) {
       IbmstorageSSLStatusEventArgs e = new IbmstorageSSLStatusEventArgs();
         
-      e.Charset = obj._7fC();
+      e.Charset = obj.GetCharset();
       e._Message = (string)(message);
       
       try {
@@ -510,7 +510,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       }catch(Exception exc_SSLStatus) {
         EngineException cs_exc_SSLStatus = new EngineException(exc_SSLStatus, -1, "An unhandled error occurred in the SSLStatus event handler: " + exc_SSLStatus.Message);
         ReportEventError(cs_exc_SSLStatus);
-        obj._x6(cs_exc_SSLStatus);
+        obj.ReportError(cs_exc_SSLStatus);
       }
     }
   }
@@ -525,7 +525,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     if (OnStartTransfer != null) {
       IbmstorageStartTransferEventArgs e = new IbmstorageStartTransferEventArgs();
         
-      e.Charset = obj._7fC();
+      e.Charset = obj.GetCharset();
       e._Direction = (int)(direction);
       
       try {
@@ -533,7 +533,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       }catch(Exception exc_StartTransfer) {
         EngineException cs_exc_StartTransfer = new EngineException(exc_StartTransfer, -1, "An unhandled error occurred in the StartTransfer event handler: " + exc_StartTransfer.Message);
         ReportEventError(cs_exc_StartTransfer);
-        obj._x6(cs_exc_StartTransfer);
+        obj.ReportError(cs_exc_StartTransfer);
       }
     }
   }
@@ -548,7 +548,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     if (OnTransfer != null) {
       IbmstorageTransferEventArgs e = new IbmstorageTransferEventArgs();
         
-      e.Charset = obj._7fC();
+      e.Charset = obj.GetCharset();
       e._Direction = (int)(direction);
       e._BytesTransferred = (long)(bytesTransferred);
       e._PercentDone = (int)(percentDone);
@@ -559,7 +559,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       }catch(Exception exc_Transfer) {
         EngineException cs_exc_Transfer = new EngineException(exc_Transfer, -1, "An unhandled error occurred in the Transfer event handler: " + exc_Transfer.Message);
         ReportEventError(cs_exc_Transfer);
-        obj._x6(cs_exc_Transfer);
+        obj.ReportError(cs_exc_Transfer);
       }
     }
   }
@@ -572,8 +572,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
   private void ReportEventError(EngineException ce) {
       if (OnError != null) {
           IbmstorageErrorEventArgs e = new IbmstorageErrorEventArgs();
-          e._ErrorCode = ce._17c();
-          e._Description = ce._5ub();
+          e._ErrorCode = ce.GetCode();
+          e._Description = ce.GetDescription();
           OnError(this, e);
       }
   }
@@ -588,7 +588,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
           // Each read builds a new wrapper over the engine's list. The true/false second argument
           // differs between collections (Metadata and QueryParams pass false) and must match what
           // the wrapper type expects.
-          return new S3BucketList(obj._j9A(), true);
+          return new S3BucketList(obj.GetBuckets(), true);
         } catch(EngineException exc_Buckets) {
           throw new ZenleRixIbmstorageException(exc_Buckets);
         }
@@ -599,8 +599,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public object SyncRoot {
         // Read and written straight through to the engine. The value given here replaces the lock
         // object passed in at construction.
-        get { return obj._6DC(); }
-        set { obj._nGc(value); }
+        get { return obj.GetSyncRoot(); }
+        set { obj.SetSyncRoot(value); }
     }
     [Description("The access key to use for authentication.")]
     [DefaultValue("")]
@@ -611,14 +611,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
           // Every property follows the same pattern: read or write through the engine, and rewrap
           // EngineException as ZenleRixIbmstorageException so callers only need to catch one
           // type.
-          return (string)(obj._8XA());
+          return (string)(obj.GetAccessKey());
         } catch(EngineException exc_AccessKey) {
           throw new ZenleRixIbmstorageException(exc_AccessKey);
         }
       }
       set {
         try {
-          obj._OBA((string)value);
+          obj.SetAccessKey((string)value);
         } catch(EngineException exc_AccessKey) {
           throw new ZenleRixIbmstorageException(exc_AccessKey);
         }
@@ -633,7 +633,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         try {
           // Casts the engine's int to the enum without checking it. A value outside the enum still
           // comes back as that number.
-          return (IbmstorageAccessPolicies)obj._zE();
+          return (IbmstorageAccessPolicies)obj.GetAccessPolicy();
         } catch(EngineException exc_AccessPolicy) {
           throw new ZenleRixIbmstorageException(exc_AccessPolicy);
         }
@@ -642,7 +642,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         try {
           // The enum is passed as its int value, and the constructor writes the same setter with 0
           // as the default. Reordering IbmstorageAccessPolicies would change what that 0 means.
-          obj._g9((int)value);
+          obj.SetAccessPolicy((int)value);
         } catch(EngineException exc_AccessPolicy) {
           throw new ZenleRixIbmstorageException(exc_AccessPolicy);
         }
@@ -655,14 +655,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string Bucket {
       get {
         try {
-          return (string)(obj._gQc());
+          return (string)(obj.GetBucket());
         } catch(EngineException exc_Bucket) {
           throw new ZenleRixIbmstorageException(exc_Bucket);
         }
       }
       set {
         try {
-          obj._Wzc((string)value);
+          obj.SetBucket((string)value);
         } catch(EngineException exc_Bucket) {
           throw new ZenleRixIbmstorageException(exc_Bucket);
         }
@@ -675,14 +675,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string ContentDisposition {
       get {
         try {
-          return (string)(obj._xJC());
+          return (string)(obj.GetContentDisposition());
         } catch(EngineException exc_ContentDisposition) {
           throw new ZenleRixIbmstorageException(exc_ContentDisposition);
         }
       }
       set {
         try {
-          obj._hU((string)value);
+          obj.SetContentDisposition((string)value);
         } catch(EngineException exc_ContentDisposition) {
           throw new ZenleRixIbmstorageException(exc_ContentDisposition);
         }
@@ -695,14 +695,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string ContentType {
       get {
         try {
-          return (string)(obj._iH());
+          return (string)(obj.GetContentType());
         } catch(EngineException exc_ContentType) {
           throw new ZenleRixIbmstorageException(exc_ContentType);
         }
       }
       set {
         try {
-          obj._w0b((string)value);
+          obj.SetContentType((string)value);
         } catch(EngineException exc_ContentType) {
           throw new ZenleRixIbmstorageException(exc_ContentType);
         }
@@ -715,7 +715,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public IbmstorageEncryptionAlgorithms EncryptionAlgorithm {
       get {
         try {
-          return (IbmstorageEncryptionAlgorithms)obj._1gA();
+          return (IbmstorageEncryptionAlgorithms)obj.GetEncryptionAlgorithm();
         } catch(EngineException exc_EncryptionAlgorithm) {
           throw new ZenleRixIbmstorageException(exc_EncryptionAlgorithm);
         }
@@ -724,7 +724,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         try {
           // As with AccessPolicy, the int value of the enum is what the engine stores, and 0 is
           // the constructor default.
-          obj._2BA((int)value);
+          obj.SetEncryptionAlgorithm((int)value);
         } catch(EngineException exc_EncryptionAlgorithm) {
           throw new ZenleRixIbmstorageException(exc_EncryptionAlgorithm);
         }
@@ -737,14 +737,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string EncryptionPassword {
       get {
         try {
-          return (string)(obj._sb());
+          return (string)(obj.GetEncryptionPassword());
         } catch(EngineException exc_EncryptionPassword) {
           throw new ZenleRixIbmstorageException(exc_EncryptionPassword);
         }
       }
       set {
         try {
-          obj._91b((string)value);
+          obj.SetEncryptionPassword((string)value);
         } catch(EngineException exc_EncryptionPassword) {
           throw new ZenleRixIbmstorageException(exc_EncryptionPassword);
         }
@@ -758,7 +758,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         try {
           // A null value from the engine is returned as null, not as an empty Firewall. A non-null
           // value is returned as a new wrapper on every read.
-          FirewallSettings retVal_Firewall = obj._YJ();
+          FirewallSettings retVal_Firewall = obj.GetFirewall();
           return (retVal_Firewall == null) ? null : new Firewall(retVal_Firewall); }
         catch (EngineException exc_Firewall) {
           throw new ZenleRixIbmstorageException(exc_Firewall);
@@ -768,7 +768,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         try {
           // Assigning null passes null to the engine; otherwise the wrapped value is unwrapped and
           // passed.
-          obj._HwA((value == null) ? null : value.Unwrap());
+          obj.SetFirewall((value == null) ? null : value.Unwrap());
         } catch(EngineException exc_Firewall) {
           throw new ZenleRixIbmstorageException(exc_Firewall);
         }
@@ -786,7 +786,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public IbmstorageFollowRedirects FollowRedirects {
       get {
         try {
-          return (IbmstorageFollowRedirects)obj._lP();
+          return (IbmstorageFollowRedirects)obj.GetFollowRedirects();
         } catch(EngineException exc_FollowRedirects) {
           throw new ZenleRixIbmstorageException(exc_FollowRedirects);
         }
@@ -795,7 +795,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         try {
           // The enum is passed as an int, and the constructor's default of 0 matches frNever in
           // the DefaultValue attribute above.
-          obj._xLA((int)value);
+          obj.SetFollowRedirects((int)value);
         } catch(EngineException exc_FollowRedirects) {
           throw new ZenleRixIbmstorageException(exc_FollowRedirects);
         }
@@ -810,7 +810,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       // progress.
       get {
         try {
-          return (bool)(obj._iBA());
+          return (bool)(obj.GetIdle());
         } catch(EngineException exc_Idle) {
           throw new ZenleRixIbmstorageException(exc_Idle);
         }
@@ -823,14 +823,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string LocalFile {
       get {
         try {
-          return (string)(obj._9aA());
+          return (string)(obj.GetLocalFile());
         } catch(EngineException exc_LocalFile) {
           throw new ZenleRixIbmstorageException(exc_LocalFile);
         }
       }
       set {
         try {
-          obj._R8((string)value);
+          obj.SetLocalFile((string)value);
         } catch(EngineException exc_LocalFile) {
           throw new ZenleRixIbmstorageException(exc_LocalFile);
         }
@@ -843,14 +843,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string LocalHost {
       get {
         try {
-          return (string)(obj._Kcc());
+          return (string)(obj.GetLocalHost());
         } catch(EngineException exc_LocalHost) {
           throw new ZenleRixIbmstorageException(exc_LocalHost);
         }
       }
       set {
         try {
-          obj._Pbc((string)value);
+          obj.SetLocalHost((string)value);
         } catch(EngineException exc_LocalHost) {
           throw new ZenleRixIbmstorageException(exc_LocalHost);
         }
@@ -863,7 +863,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       get {
         try {
           // false is passed here, unlike Buckets, Objects, ParsedHeaders and Parts.
-          return new S3MetadataList(obj._rAB(), false);
+          return new S3MetadataList(obj.GetMetadata(), false);
         } catch(EngineException exc_Metadata) {
           throw new ZenleRixIbmstorageException(exc_Metadata);
         }
@@ -876,7 +876,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       get {
         try {
           // Returns the engine's array directly, without a copy.
-          return (byte[])(obj._I8());
+          return (byte[])(obj.GetObjectData());
         } catch(EngineException exc_ObjectDataB) {
           throw new ZenleRixIbmstorageException(exc_ObjectDataB);
         }
@@ -885,7 +885,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         try {
           // The incoming array is cloned, so later changes by the caller do not affect the data
           // the engine will upload. Null passes through as null.
-          obj._asc((byte[])((value != null) ? value.Clone() : null));
+          obj.SetObjectData((byte[])((value != null) ? value.Clone() : null));
         } catch(EngineException exc_ObjectDataB) {
           throw new ZenleRixIbmstorageException(exc_ObjectDataB);
         }
@@ -900,7 +900,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         try {
           // Text view of the same buffer as ObjectDataB. It is decoded with the engine's charset,
           // so setting one property changes what the other returns.
-          return TextEncoding._JGB(obj._I8(), obj._7fC());
+          return TextEncoding.GetString(obj.GetObjectData(), obj.GetCharset());
         } catch (EngineException exc_ObjectData) {
           throw new ZenleRixIbmstorageException(exc_ObjectData);
         }
@@ -909,7 +909,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         try {
           // Encoded with the same charset used by the getter, so a round trip returns the same
           // string whenever that charset can represent it.
-          obj._asc(TextEncoding._FDA(value, obj._7fC()));
+          obj.SetObjectData(TextEncoding.GetBytes(value, obj.GetCharset()));
         } catch (EngineException exc_ObjectData) {
           throw new ZenleRixIbmstorageException(exc_ObjectData);
         }
@@ -921,7 +921,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     /// </summary>
     public void SetObjectData(byte[] value, int offset, int length) {
       try {
-        obj._asc(ByteArrayHelper._rDc(value, offset, length));
+        obj.SetObjectData(ByteArrayHelper.CopyRange(value, offset, length));
       }
       catch (EngineException exc) {
         throw new ZenleRixIbmstorageException(exc);
@@ -934,14 +934,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string ObjectDelimiter {
       get {
         try {
-          return (string)(obj._bQb());
+          return (string)(obj.GetObjectDelimiter());
         } catch(EngineException exc_ObjectDelimiter) {
           throw new ZenleRixIbmstorageException(exc_ObjectDelimiter);
         }
       }
       set {
         try {
-          obj._81B((string)value);
+          obj.SetObjectDelimiter((string)value);
         } catch(EngineException exc_ObjectDelimiter) {
           throw new ZenleRixIbmstorageException(exc_ObjectDelimiter);
         }
@@ -954,14 +954,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string ObjectMarker {
       get {
         try {
-          return (string)(obj._iDb());
+          return (string)(obj.GetObjectMarker());
         } catch(EngineException exc_ObjectMarker) {
           throw new ZenleRixIbmstorageException(exc_ObjectMarker);
         }
       }
       set {
         try {
-          obj._WyA((string)value);
+          obj.SetObjectMarker((string)value);
         } catch(EngineException exc_ObjectMarker) {
           throw new ZenleRixIbmstorageException(exc_ObjectMarker);
         }
@@ -974,14 +974,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string ObjectPrefix {
       get {
         try {
-          return (string)(obj._8F());
+          return (string)(obj.GetObjectPrefix());
         } catch(EngineException exc_ObjectPrefix) {
           throw new ZenleRixIbmstorageException(exc_ObjectPrefix);
         }
       }
       set {
         try {
-          obj._ksb((string)value);
+          obj.SetObjectPrefix((string)value);
         } catch(EngineException exc_ObjectPrefix) {
           throw new ZenleRixIbmstorageException(exc_ObjectPrefix);
         }
@@ -993,7 +993,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       public S3ObjectList Objects {
       get {
         try {
-          return new S3ObjectList(obj._zcc(), true);
+          return new S3ObjectList(obj.GetObjects(), true);
         } catch(EngineException exc_Objects) {
           throw new ZenleRixIbmstorageException(exc_Objects);
         }
@@ -1006,14 +1006,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string OtherHeaders {
       get {
         try {
-          return (string)(obj._eUc());
+          return (string)(obj.GetOtherHeaders());
         } catch(EngineException exc_OtherHeaders) {
           throw new ZenleRixIbmstorageException(exc_OtherHeaders);
         }
       }
       set {
         try {
-          obj._8fC((string)value);
+          obj.SetOtherHeaders((string)value);
         } catch(EngineException exc_OtherHeaders) {
           throw new ZenleRixIbmstorageException(exc_OtherHeaders);
         }
@@ -1026,14 +1026,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public bool Overwrite {
       get {
         try {
-          return (bool)(obj._kNB());
+          return (bool)(obj.GetOverwrite());
         } catch(EngineException exc_Overwrite) {
           throw new ZenleRixIbmstorageException(exc_Overwrite);
         }
       }
       set {
         try {
-          obj._FT((bool)value);
+          obj.SetOverwrite((bool)value);
         } catch(EngineException exc_Overwrite) {
           throw new ZenleRixIbmstorageException(exc_Overwrite);
         }
@@ -1047,7 +1047,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         try {
           // A new wrapper over the headers from the last request. It reflects whatever request ran
           // most recently, including one started by an Async method.
-          return new HeaderList(obj._lmB(), true);
+          return new HeaderList(obj.GetParsedHeaders(), true);
         } catch(EngineException exc_ParsedHeaders) {
           throw new ZenleRixIbmstorageException(exc_ParsedHeaders);
         }
@@ -1060,14 +1060,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string PartMarker {
       get {
         try {
-          return (string)(obj._r8b());
+          return (string)(obj.GetPartMarker());
         } catch(EngineException exc_PartMarker) {
           throw new ZenleRixIbmstorageException(exc_PartMarker);
         }
       }
       set {
         try {
-          obj._DdA((string)value);
+          obj.SetPartMarker((string)value);
         } catch(EngineException exc_PartMarker) {
           throw new ZenleRixIbmstorageException(exc_PartMarker);
         }
@@ -1079,7 +1079,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       public S3PartList Parts {
       get {
         try {
-          return new S3PartList(obj._xO(), true);
+          return new S3PartList(obj.GetParts(), true);
         } catch(EngineException exc_Parts) {
           throw new ZenleRixIbmstorageException(exc_Parts);
         }
@@ -1091,7 +1091,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public Proxy Proxy {
       get {
         try {
-          ProxyCredential retVal_Proxy = obj._73A();
+          ProxyCredential retVal_Proxy = obj.GetProxy();
           // Null handling here matches Firewall: null in, null out.
           return (retVal_Proxy == null) ? null : new Proxy(retVal_Proxy); }
         catch (EngineException exc_Proxy) {
@@ -1100,7 +1100,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       }
       set {
         try {
-          obj._j3c((value == null) ? null : value.Unwrap());
+          obj.SetProxy((value == null) ? null : value.Unwrap());
         } catch(EngineException exc_Proxy) {
           throw new ZenleRixIbmstorageException(exc_Proxy);
         }
@@ -1118,7 +1118,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       get {
         try {
           // false is passed here, like Metadata.
-          return new QueryParamList(obj._L0B(), false);
+          return new QueryParamList(obj.GetQueryParams(), false);
         } catch(EngineException exc_QueryParams) {
           throw new ZenleRixIbmstorageException(exc_QueryParams);
         }
@@ -1131,14 +1131,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string Range {
       get {
         try {
-          return (string)(obj._uTb());
+          return (string)(obj.GetRange());
         } catch(EngineException exc_Range) {
           throw new ZenleRixIbmstorageException(exc_Range);
         }
       }
       set {
         try {
-          obj._dZ((string)value);
+          obj.SetRange((string)value);
         } catch(EngineException exc_Range) {
           throw new ZenleRixIbmstorageException(exc_Range);
         }
@@ -1151,14 +1151,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string Region {
       get {
         try {
-          return (string)(obj._Pmb());
+          return (string)(obj.GetRegion());
         } catch(EngineException exc_Region) {
           throw new ZenleRixIbmstorageException(exc_Region);
         }
       }
       set {
         try {
-          obj._CKA((string)value);
+          obj.SetRegion((string)value);
         } catch(EngineException exc_Region) {
           throw new ZenleRixIbmstorageException(exc_Region);
         }
@@ -1171,14 +1171,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string SecretKey {
       get {
         try {
-          return (string)(obj._D1b());
+          return (string)(obj.GetSecretKey());
         } catch(EngineException exc_SecretKey) {
           throw new ZenleRixIbmstorageException(exc_SecretKey);
         }
       }
       set {
         try {
-          obj._aKB((string)value);
+          obj.SetSecretKey((string)value);
         } catch(EngineException exc_SecretKey) {
           throw new ZenleRixIbmstorageException(exc_SecretKey);
         }
@@ -1192,7 +1192,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         try {
           // A null value from the engine means no certificate is pinned, and it is returned as
           // null.
-          CertificateData retVal_SSLAcceptServerCert = obj._k1b();
+          CertificateData retVal_SSLAcceptServerCert = obj.GetSSLAcceptServerCert();
           return (retVal_SSLAcceptServerCert == null) ? null : new Certificate(retVal_SSLAcceptServerCert); }
         catch (EngineException exc_SSLAcceptServerCert) {
           throw new ZenleRixIbmstorageException(exc_SSLAcceptServerCert);
@@ -1200,7 +1200,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       }
       set {
         try {
-          obj._mLc((value == null) ? null : value.Unwrap());
+          obj.SetSSLAcceptServerCert((value == null) ? null : value.Unwrap());
         } catch(EngineException exc_SSLAcceptServerCert) {
           throw new ZenleRixIbmstorageException(exc_SSLAcceptServerCert);
         }
@@ -1217,7 +1217,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public Certificate SSLCert {
       get {
         try {
-          CertificateData retVal_SSLCert = obj._kLc();
+          CertificateData retVal_SSLCert = obj.GetSSLCert();
           return (retVal_SSLCert == null) ? null : new Certificate(retVal_SSLCert); }
         catch (EngineException exc_SSLCert) {
           throw new ZenleRixIbmstorageException(exc_SSLCert);
@@ -1225,7 +1225,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       }
       set {
         try {
-          obj._Xlc((value == null) ? null : value.Unwrap());
+          obj.SetSSLCert((value == null) ? null : value.Unwrap());
         } catch(EngineException exc_SSLCert) {
           throw new ZenleRixIbmstorageException(exc_SSLCert);
         }
@@ -1242,7 +1242,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public Certificate SSLServerCert {
       get {
         try {
-          CertificateData retVal_SSLServerCert = obj._VwB();
+          CertificateData retVal_SSLServerCert = obj.GetSSLServerCert();
           return (retVal_SSLServerCert == null) ? null : new Certificate(retVal_SSLServerCert); }
         catch (EngineException exc_SSLServerCert) {
           throw new ZenleRixIbmstorageException(exc_SSLServerCert);
@@ -1266,14 +1266,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public long StartByte {
       get {
         try {
-          return (long)(obj._uwc());
+          return (long)(obj.GetStartByte());
         } catch(EngineException exc_StartByte) {
           throw new ZenleRixIbmstorageException(exc_StartByte);
         }
       }
       set {
         try {
-          obj._z8((long)value);
+          obj.SetStartByte((long)value);
         } catch(EngineException exc_StartByte) {
           throw new ZenleRixIbmstorageException(exc_StartByte);
         }
@@ -1286,14 +1286,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public int Timeout {
       get {
         try {
-          return (int)(obj._O7b());
+          return (int)(obj.GetTimeout());
         } catch(EngineException exc_Timeout) {
           throw new ZenleRixIbmstorageException(exc_Timeout);
         }
       }
       set {
         try {
-          obj._XD((int)value);
+          obj.SetTimeout((int)value);
         } catch(EngineException exc_Timeout) {
           throw new ZenleRixIbmstorageException(exc_Timeout);
         }
@@ -1306,14 +1306,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public bool UseVirtualHosting {
       get {
         try {
-          return (bool)(obj._QB());
+          return (bool)(obj.GetUseVirtualHosting());
         } catch(EngineException exc_UseVirtualHosting) {
           throw new ZenleRixIbmstorageException(exc_UseVirtualHosting);
         }
       }
       set {
         try {
-          obj._nx((bool)value);
+          obj.SetUseVirtualHosting((bool)value);
         } catch(EngineException exc_UseVirtualHosting) {
           throw new ZenleRixIbmstorageException(exc_UseVirtualHosting);
         }
@@ -1326,14 +1326,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string VersionId {
       get {
         try {
-          return (string)(obj._Bmb());
+          return (string)(obj.GetVersionId());
         } catch(EngineException exc_VersionId) {
           throw new ZenleRixIbmstorageException(exc_VersionId);
         }
       }
       set {
         try {
-          obj._YHc((string)value);
+          obj.SetVersionId((string)value);
         } catch(EngineException exc_VersionId) {
           throw new ZenleRixIbmstorageException(exc_VersionId);
         }
@@ -1346,14 +1346,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public bool VersioningEnabled {
       get {
         try {
-          return (bool)(obj._GZB());
+          return (bool)(obj.GetVersioningEnabled());
         } catch(EngineException exc_VersioningEnabled) {
           throw new ZenleRixIbmstorageException(exc_VersioningEnabled);
         }
       }
       set {
         try {
-          obj._ZRA((bool)value);
+          obj.SetVersioningEnabled((bool)value);
         } catch(EngineException exc_VersioningEnabled) {
           throw new ZenleRixIbmstorageException(exc_VersioningEnabled);
         }
@@ -1366,14 +1366,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string VersionMarker {
       get {
         try {
-          return (string)(obj._ZAA());
+          return (string)(obj.GetVersionMarker());
         } catch(EngineException exc_VersionMarker) {
           throw new ZenleRixIbmstorageException(exc_VersionMarker);
         }
       }
       set {
         try {
-          obj._eLB((string)value);
+          obj.SetVersionMarker((string)value);
         } catch(EngineException exc_VersionMarker) {
           throw new ZenleRixIbmstorageException(exc_VersionMarker);
         }
@@ -1393,7 +1393,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._PRb(objectName, uploadId);
+      obj.AbortMultipartUpload(objectName, uploadId);
     } catch(EngineException exc_AbortMultipartUpload) {
       throw new ZenleRixIbmstorageException(exc_AbortMultipartUpload);
     }
@@ -1421,7 +1421,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     return Task.Run(() => {
       EngineException exception = null;
       try {
-        obj._PRb(objectName, uploadId);
+        obj.AbortMultipartUpload(objectName, uploadId);
       } catch(EngineException exc_AbortMultipartUpload) {
         exception = exc_AbortMultipartUpload;
       } finally {
@@ -1433,8 +1433,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
           // On success the event args keep their default error values. Handlers should test those
           // values and not assume the operation worked.
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           // Runs on the thread-pool thread inside finally. An exception from this handler is not
           // caught here and faults the returned task.
@@ -1452,7 +1452,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._edA(name, value);
+      obj.AddMetadata(name, value);
     } catch(EngineException exc_AddMetadata) {
       throw new ZenleRixIbmstorageException(exc_AddMetadata);
     }
@@ -1469,7 +1469,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     return Task.Run(() => {
       EngineException exception = null;
       try {
-        obj._edA(name, value);
+        obj.AddMetadata(name, value);
       } catch(EngineException exc_AddMetadata) {
         exception = exc_AddMetadata;
       } finally {
@@ -1477,8 +1477,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (AddMetadataCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           AddMetadataCompleted(this, e);
         }
@@ -1494,7 +1494,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._LNA(name, value);
+      obj.AddQueryParam(name, value);
     } catch(EngineException exc_AddQueryParam) {
       throw new ZenleRixIbmstorageException(exc_AddQueryParam);
     }
@@ -1511,7 +1511,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     return Task.Run(() => {
       EngineException exception = null;
       try {
-        obj._LNA(name, value);
+        obj.AddQueryParam(name, value);
       } catch(EngineException exc_AddQueryParam) {
         exception = exc_AddQueryParam;
       } finally {
@@ -1519,8 +1519,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (AddQueryParamCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           AddQueryParamCompleted(this, e);
         }
@@ -1540,7 +1540,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      return obj._TuA();
+      return obj.BucketExists();
     } catch(EngineException exc_BucketExists) {
       throw new ZenleRixIbmstorageException(exc_BucketExists);
     }
@@ -1560,7 +1560,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       // event tells it apart from a bucket that does not exist.
       bool retVal = false;
       try {
-        retVal = obj._TuA();
+        retVal = obj.BucketExists();
       } catch(EngineException exc_BucketExists) {
         exception = exc_BucketExists;
       } finally {
@@ -1568,8 +1568,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (BucketExistsCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           BucketExistsCompleted(this, e);
         }
@@ -1587,7 +1587,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._xRA(objectName, uploadId);
+      obj.CompleteMultipartUpload(objectName, uploadId);
     } catch(EngineException exc_CompleteMultipartUpload) {
       throw new ZenleRixIbmstorageException(exc_CompleteMultipartUpload);
     }
@@ -1604,7 +1604,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     return Task.Run(() => {
       EngineException exception = null;
       try {
-        obj._xRA(objectName, uploadId);
+        obj.CompleteMultipartUpload(objectName, uploadId);
       } catch(EngineException exc_CompleteMultipartUpload) {
         exception = exc_CompleteMultipartUpload;
       } finally {
@@ -1612,8 +1612,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (CompleteMultipartUploadCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           CompleteMultipartUploadCompleted(this, e);
         }
@@ -1645,7 +1645,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      return (string)(obj._EG(configurationString));
+      return (string)(obj.Config(configurationString));
     } catch(EngineException exc_Config) {
       throw new ZenleRixIbmstorageException(exc_Config);
     }
@@ -1656,7 +1656,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._PJc(srcObjectName, destBucket, destObjectName);
+      obj.CopyObject(srcObjectName, destBucket, destObjectName);
     } catch(EngineException exc_CopyObject) {
       throw new ZenleRixIbmstorageException(exc_CopyObject);
     }
@@ -1673,7 +1673,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     return Task.Run(() => {
       EngineException exception = null;
       try {
-        obj._PJc(srcObjectName, destBucket, destObjectName);
+        obj.CopyObject(srcObjectName, destBucket, destObjectName);
       } catch(EngineException exc_CopyObject) {
         exception = exc_CopyObject;
       } finally {
@@ -1681,8 +1681,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (CopyObjectCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           CopyObjectCompleted(this, e);
         }
@@ -1702,7 +1702,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._JIC(srcObjectName, destBucket, destObjectName, destPartNumber, destUploadId);
+      obj.CopyPart(srcObjectName, destBucket, destObjectName, destPartNumber, destUploadId);
     } catch(EngineException exc_CopyPart) {
       throw new ZenleRixIbmstorageException(exc_CopyPart);
     }
@@ -1719,7 +1719,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     return Task.Run(() => {
       EngineException exception = null;
       try {
-        obj._JIC(srcObjectName, destBucket, destObjectName, destPartNumber, destUploadId);
+        obj.CopyPart(srcObjectName, destBucket, destObjectName, destPartNumber, destUploadId);
       } catch(EngineException exc_CopyPart) {
         exception = exc_CopyPart;
       } finally {
@@ -1727,8 +1727,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (CopyPartCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           CopyPartCompleted(this, e);
         }
@@ -1744,7 +1744,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._8jA();
+      obj.CreateBucket();
     } catch(EngineException exc_CreateBucket) {
       throw new ZenleRixIbmstorageException(exc_CreateBucket);
     }
@@ -1761,7 +1761,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     return Task.Run(() => {
       EngineException exception = null;
       try {
-        obj._8jA();
+        obj.CreateBucket();
       } catch(EngineException exc_CreateBucket) {
         exception = exc_CreateBucket;
       } finally {
@@ -1769,8 +1769,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (CreateBucketCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           CreateBucketCompleted(this, e);
         }
@@ -1786,7 +1786,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._Es(objectName);
+      obj.CreateObject(objectName);
     } catch(EngineException exc_CreateObject) {
       throw new ZenleRixIbmstorageException(exc_CreateObject);
     }
@@ -1803,7 +1803,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     return Task.Run(() => {
       EngineException exception = null;
       try {
-        obj._Es(objectName);
+        obj.CreateObject(objectName);
       } catch(EngineException exc_CreateObject) {
         exception = exc_CreateObject;
       } finally {
@@ -1811,8 +1811,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (CreateObjectCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           CreateObjectCompleted(this, e);
         }
@@ -1828,7 +1828,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._jsb();
+      obj.DeleteBucket();
     } catch(EngineException exc_DeleteBucket) {
       throw new ZenleRixIbmstorageException(exc_DeleteBucket);
     }
@@ -1845,7 +1845,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     return Task.Run(() => {
       EngineException exception = null;
       try {
-        obj._jsb();
+        obj.DeleteBucket();
       } catch(EngineException exc_DeleteBucket) {
         exception = exc_DeleteBucket;
       } finally {
@@ -1853,8 +1853,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (DeleteBucketCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           DeleteBucketCompleted(this, e);
         }
@@ -1870,7 +1870,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._MUA(objectName);
+      obj.DeleteObject(objectName);
     } catch(EngineException exc_DeleteObject) {
       throw new ZenleRixIbmstorageException(exc_DeleteObject);
     }
@@ -1887,7 +1887,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     return Task.Run(() => {
       EngineException exception = null;
       try {
-        obj._MUA(objectName);
+        obj.DeleteObject(objectName);
       } catch(EngineException exc_DeleteObject) {
         exception = exc_DeleteObject;
       } finally {
@@ -1895,8 +1895,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (DeleteObjectCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           DeleteObjectCompleted(this, e);
         }
@@ -1916,7 +1916,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._Jvc();
+      obj.DoEvents();
     } catch(EngineException exc_DoEvents) {
       throw new ZenleRixIbmstorageException(exc_DoEvents);
     }
@@ -1927,7 +1927,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      return (string)(obj._7Dc());
+      return (string)(obj.GetBucketLocation());
     } catch(EngineException exc_GetBucketLocation) {
       throw new ZenleRixIbmstorageException(exc_GetBucketLocation);
     }
@@ -1947,7 +1947,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       // only in the Completed event.
       string retVal = null;
       try {
-        retVal = obj._7Dc();
+        retVal = obj.GetBucketLocation();
       } catch(EngineException exc_GetBucketLocation) {
         exception = exc_GetBucketLocation;
       } finally {
@@ -1955,8 +1955,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (GetBucketLocationCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           GetBucketLocationCompleted(this, e);
         }
@@ -1977,7 +1977,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      return (string)(obj._fHc(objectName, expires));
+      return (string)(obj.GetLink(objectName, expires));
     } catch(EngineException exc_GetLink) {
       throw new ZenleRixIbmstorageException(exc_GetLink);
     }
@@ -1996,7 +1996,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       // Null when the engine call fails, matching GetBucketLocationAsync.
       string retVal = null;
       try {
-        retVal = obj._fHc(objectName, expires);
+        retVal = obj.GetLink(objectName, expires);
       } catch(EngineException exc_GetLink) {
         exception = exc_GetLink;
       } finally {
@@ -2004,8 +2004,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (GetLinkCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           GetLinkCompleted(this, e);
         }
@@ -2022,7 +2022,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._SVb(objectName);
+      obj.GetObject(objectName);
     } catch(EngineException exc_GetObject) {
       throw new ZenleRixIbmstorageException(exc_GetObject);
     }
@@ -2039,7 +2039,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     return Task.Run(() => {
       EngineException exception = null;
       try {
-        obj._SVb(objectName);
+        obj.GetObject(objectName);
       } catch(EngineException exc_GetObject) {
         exception = exc_GetObject;
       } finally {
@@ -2047,8 +2047,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (GetObjectCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           GetObjectCompleted(this, e);
         }
@@ -2064,7 +2064,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._lbC(objectName);
+      obj.GetObjectInfo(objectName);
     } catch(EngineException exc_GetObjectInfo) {
       throw new ZenleRixIbmstorageException(exc_GetObjectInfo);
     }
@@ -2081,7 +2081,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     return Task.Run(() => {
       EngineException exception = null;
       try {
-        obj._lbC(objectName);
+        obj.GetObjectInfo(objectName);
       } catch(EngineException exc_GetObjectInfo) {
         exception = exc_GetObjectInfo;
       } finally {
@@ -2089,8 +2089,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (GetObjectInfoCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           GetObjectInfoCompleted(this, e);
         }
@@ -2110,7 +2110,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._ftA();
+      obj.Interrupt();
     } catch(EngineException exc_Interrupt) {
       throw new ZenleRixIbmstorageException(exc_Interrupt);
     }
@@ -2124,7 +2124,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._tVB();
+      obj.ListBuckets();
     } catch(EngineException exc_ListBuckets) {
       throw new ZenleRixIbmstorageException(exc_ListBuckets);
     }
@@ -2141,7 +2141,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     return Task.Run(() => {
       EngineException exception = null;
       try {
-        obj._tVB();
+        obj.ListBuckets();
       } catch(EngineException exc_ListBuckets) {
         exception = exc_ListBuckets;
       } finally {
@@ -2149,8 +2149,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (ListBucketsCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           ListBucketsCompleted(this, e);
         }
@@ -2166,7 +2166,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._BfC();
+      obj.ListMultipartUploads();
     } catch(EngineException exc_ListMultipartUploads) {
       throw new ZenleRixIbmstorageException(exc_ListMultipartUploads);
     }
@@ -2183,7 +2183,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     return Task.Run(() => {
       EngineException exception = null;
       try {
-        obj._BfC();
+        obj.ListMultipartUploads();
       } catch(EngineException exc_ListMultipartUploads) {
         exception = exc_ListMultipartUploads;
       } finally {
@@ -2191,8 +2191,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (ListMultipartUploadsCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           ListMultipartUploadsCompleted(this, e);
         }
@@ -2212,7 +2212,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._x();
+      obj.ListObjects();
     } catch(EngineException exc_ListObjects) {
       throw new ZenleRixIbmstorageException(exc_ListObjects);
     }
@@ -2229,7 +2229,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     return Task.Run(() => {
       EngineException exception = null;
       try {
-        obj._x();
+        obj.ListObjects();
       } catch(EngineException exc_ListObjects) {
         exception = exc_ListObjects;
       } finally {
@@ -2237,8 +2237,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (ListObjectsCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           ListObjectsCompleted(this, e);
         }
@@ -2254,7 +2254,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._tWc(objectName, uploadId);
+      obj.ListParts(objectName, uploadId);
     } catch(EngineException exc_ListParts) {
       throw new ZenleRixIbmstorageException(exc_ListParts);
     }
@@ -2271,7 +2271,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     return Task.Run(() => {
       EngineException exception = null;
       try {
-        obj._tWc(objectName, uploadId);
+        obj.ListParts(objectName, uploadId);
       } catch(EngineException exc_ListParts) {
         exception = exc_ListParts;
       } finally {
@@ -2279,8 +2279,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (ListPartsCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           ListPartsCompleted(this, e);
         }
@@ -2299,7 +2299,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._qT();
+      obj.ListVersions();
     } catch(EngineException exc_ListVersions) {
       throw new ZenleRixIbmstorageException(exc_ListVersions);
     }
@@ -2316,7 +2316,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     return Task.Run(() => {
       EngineException exception = null;
       try {
-        obj._qT();
+        obj.ListVersions();
       } catch(EngineException exc_ListVersions) {
         exception = exc_ListVersions;
       } finally {
@@ -2324,8 +2324,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (ListVersionsCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           ListVersionsCompleted(this, e);
         }
@@ -2344,7 +2344,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._2gC();
+      obj.Reset();
     } catch(EngineException exc_Reset) {
       throw new ZenleRixIbmstorageException(exc_Reset);
     }
@@ -2355,7 +2355,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._Eoc();
+      obj.ResetHeaders();
     } catch(EngineException exc_ResetHeaders) {
       throw new ZenleRixIbmstorageException(exc_ResetHeaders);
     }
@@ -2370,7 +2370,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._iAb(httpMethod, objectName, requestBody);
+      obj.SendCustomRequest(httpMethod, objectName, requestBody);
     } catch(EngineException exc_SendCustomRequest) {
       throw new ZenleRixIbmstorageException(exc_SendCustomRequest);
     }
@@ -2387,7 +2387,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     return Task.Run(() => {
       EngineException exception = null;
       try {
-        obj._iAb(httpMethod, objectName, requestBody);
+        obj.SendCustomRequest(httpMethod, objectName, requestBody);
       } catch(EngineException exc_SendCustomRequest) {
         exception = exc_SendCustomRequest;
       } finally {
@@ -2395,8 +2395,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (SendCustomRequestCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           SendCustomRequestCompleted(this, e);
         }
@@ -2417,7 +2417,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._N4(StreamAdapter._w8b(downloadStream));
+      obj.SetDownloadStream(StreamAdapter.Wrap(downloadStream));
     } catch(EngineException exc_SetDownloadStream) {
       throw new ZenleRixIbmstorageException(exc_SetDownloadStream);
     }
@@ -2433,7 +2433,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._G2A(StreamAdapter._w8b(uploadStream));
+      obj.SetUploadStream(StreamAdapter.Wrap(uploadStream));
     } catch(EngineException exc_SetUploadStream) {
       throw new ZenleRixIbmstorageException(exc_SetUploadStream);
     }
@@ -2448,7 +2448,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      return (string)(obj._Y0B(objectName));
+      return (string)(obj.StartMultipartUpload(objectName));
     } catch(EngineException exc_StartMultipartUpload) {
       throw new ZenleRixIbmstorageException(exc_StartMultipartUpload);
     }
@@ -2468,7 +2468,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       // unchanged.
       string retVal = null;
       try {
-        retVal = obj._Y0B(objectName);
+        retVal = obj.StartMultipartUpload(objectName);
       } catch(EngineException exc_StartMultipartUpload) {
         exception = exc_StartMultipartUpload;
       } finally {
@@ -2476,8 +2476,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (StartMultipartUploadCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           StartMultipartUploadCompleted(this, e);
         }
@@ -2494,7 +2494,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._3bB();
+      obj.UpdateBucketACL();
     } catch(EngineException exc_UpdateBucketACL) {
       throw new ZenleRixIbmstorageException(exc_UpdateBucketACL);
     }
@@ -2511,7 +2511,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     return Task.Run(() => {
       EngineException exception = null;
       try {
-        obj._3bB();
+        obj.UpdateBucketACL();
       } catch(EngineException exc_UpdateBucketACL) {
         exception = exc_UpdateBucketACL;
       } finally {
@@ -2519,8 +2519,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (UpdateBucketACLCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           UpdateBucketACLCompleted(this, e);
         }
@@ -2536,7 +2536,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._5KA(objectName);
+      obj.UpdateObjectACL(objectName);
     } catch(EngineException exc_UpdateObjectACL) {
       throw new ZenleRixIbmstorageException(exc_UpdateObjectACL);
     }
@@ -2553,7 +2553,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     return Task.Run(() => {
       EngineException exception = null;
       try {
-        obj._5KA(objectName);
+        obj.UpdateObjectACL(objectName);
       } catch(EngineException exc_UpdateObjectACL) {
         exception = exc_UpdateObjectACL;
       } finally {
@@ -2561,8 +2561,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (UpdateObjectACLCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           UpdateObjectACLCompleted(this, e);
         }
@@ -2582,7 +2582,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      obj._fXb(objectName, partNumber, uploadId);
+      obj.UploadPart(objectName, partNumber, uploadId);
     } catch(EngineException exc_UploadPart) {
       throw new ZenleRixIbmstorageException(exc_UploadPart);
     }
@@ -2599,7 +2599,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     return Task.Run(() => {
       EngineException exception = null;
       try {
-        obj._fXb(objectName, partNumber, uploadId);
+        obj.UploadPart(objectName, partNumber, uploadId);
       } catch(EngineException exc_UploadPart) {
         exception = exc_UploadPart;
       } finally {
@@ -2607,8 +2607,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
         if (UploadPartCompleted != null) {
           IbmstorageAsyncCompletedEventArgs e = new IbmstorageAsyncCompletedEventArgs();
           if (exception != null) {
-            e._ErrorCode = exception._17c();
-            e._Description = exception._5ub();
+            e._ErrorCode = exception.GetCode();
+            e._Description = exception.GetDescription();
           }
           UploadPartCompleted(this, e);
         }

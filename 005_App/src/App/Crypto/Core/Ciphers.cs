@@ -10,12 +10,10 @@ namespace App.Crypto {
 	internal class FipsPolicy {
 		public static bool Enabled = false;
 		public static readonly byte[] EmptyBytes = new byte[0];
-		public static bool _hiA { get { return Enabled; } }
-		public static readonly byte[] _1mb = EmptyBytes;
 		/// <summary>The size of the buffer input is read in.</summary>
-		public const int _jj = 65536;
-		protected const int _Hb = 105;
-		protected const int _OVb = 104;
+		public const int ReadBufferSize = 65536;
+		protected const int ErrorWriteFailed = 105;
+		protected const int ErrorReadFailed = 104;
 		protected internal object Context;
 
 		public FipsPolicy() { }
@@ -50,7 +48,7 @@ namespace App.Crypto {
 		public static int GetOutputBlockSize(ICryptoTransform t) { return t.OutputBlockSize; }
 
 		/// <summary>A hash by name; the provider choice (1 default, 2 FIPS, 3 platform) is .NET's own in every case.</summary>
-		public static HashAlgorithm _r6c(string name, int provider) {
+		public static HashAlgorithm CreateHash(string name, int provider) {
 			switch (name.ToLowerInvariant()) {
 				case "sha1": return SHA1.Create();
 				case "sha256": return SHA256.Create();
@@ -63,7 +61,7 @@ namespace App.Crypto {
 			}
 			throw new CryptoFailure(2801, "Unsupported hash algorithm: " + name);
 		}
-		public static KeyedHashAlgorithm _eBB(string name) {
+		public static KeyedHashAlgorithm CreateHmac(string name) {
 			switch (name.ToLowerInvariant()) {
 				case "hmacmd5": return new HMACMD5();
 				case "hmacsha1": return new HMACSHA1();
@@ -74,16 +72,16 @@ namespace App.Crypto {
 			throw new CryptoFailure(2801, "Unsupported hash algorithm: " + name);
 		}
 		/// <summary>The hash size in bits.</summary>
-		public static int _1cA(HashAlgorithm h) { return h.HashSize; }
-		public static byte[] _OT(HashAlgorithm h) { return h.Hash; }
-		public static void _cSc(KeyedHashAlgorithm h, byte[] key) { h.Key = key; }
+		public static int GetHashSize(HashAlgorithm h) { return h.HashSize; }
+		public static byte[] GetHashValue(HashAlgorithm h) { return h.Hash; }
+		public static void SetHmacKey(KeyedHashAlgorithm h, byte[] key) { h.Key = key; }
 
 		/// <summary>SHA-3 over .NET's one-shot SHA3 functions (the input is kept until the final block).</summary>
 		private class Sha3 : HashAlgorithm, ISha3Hash {
 			private Func<byte[], byte[]> hash;
 			private MemoryStream data = new MemoryStream();
 			public Sha3(Func<byte[], byte[]> hash, int bits) { this.hash = hash; HashSizeValue = bits; }
-			public void _GCc(int version) { if (version != 1) throw new CryptoFailure(2801, "Only SHA-3 version 1 is available."); }
+			public void SetSha3Version(int version) { if (version != 1) throw new CryptoFailure(2801, "Only SHA-3 version 1 is available."); }
 			public override void Initialize() { data.SetLength(0); }
 			protected override void HashCore(byte[] array, int ibStart, int cbSize) { data.Write(array, ibStart, cbSize); }
 			protected override byte[] HashFinal() { byte[] r = hash(data.ToArray()); data.SetLength(0); return r; }
@@ -223,7 +221,7 @@ namespace App.Crypto {
 	}
 }
 namespace App.Crypto { /// <summary>Told of a hash's progress (status messages, bytes done and percent).</summary>
-	internal interface HashProgressListener { void _O6B(int code, string message); void _vfB(long bytes, int percent); }
+	internal interface HashProgressListener { void OnHashStatus(int code, string message); void OnHashProgress(long bytes, int percent); }
 	/// <summary>A SHA-3 hash whose version (padding variant) can be set; .NET's SHA-3 has only the standard one (1).</summary>
-	internal interface ISha3Hash { void _GCc(int version); }
+	internal interface ISha3Hash { void SetSha3Version(int version); }
 	}

@@ -13,12 +13,9 @@ namespace App.Crypto {
 		public int GetCode() { return code; }
 		public int Code() { return code; }
 		public string GetDescription() { return Message; }
-		public int _17c() { return code; }
-		public string _5ub() { return Message; }
 
 		/// <summary>The message of any exception, or its type name when it has none.</summary>
 		public static string GetMessage(Exception e) { return (e.Message != null && e.Message.Length > 0) ? e.Message : e.GetType().Name; }
-		public static string _R9c(Exception e) { return GetMessage(e); }
 	}
 
 	/// <summary>A failure inside a cipher or hash.</summary>

@@ -18,7 +18,7 @@ namespace App.Crypto {
 	/// <summary>Facts about the runtime the engines run on.</summary>
 	internal static class Platform {
 		/// <summary>The name of the runtime, for messages.</summary>
-		public static string _jsB() { return System.Runtime.InteropServices.RuntimeInformation.FrameworkDescription; }
+		public static string GetRuntimeName() { return System.Runtime.InteropServices.RuntimeInformation.FrameworkDescription; }
 	}
 
 	/// <summary>A growable byte array with a length.</summary>
@@ -28,9 +28,6 @@ namespace App.Crypto {
 
 		public int Length() { return length; }
 		public int Count() { return length; }
-		public byte[] _fgB() { return ToArray(); }
-		public void _y0A(byte[] value) { Set(value); }
-		public void _5vc() { Clear(); }
 		public byte[] GetBytes() { return ToArray(); }
 		public void Clear() { length = 0; }
 		public void SetLength(int value) { if (value > data.Length) Array.Resize(ref data, value); length = value; }
@@ -68,32 +65,26 @@ namespace App.Crypto {
 		}
 
 		public string GetName() { return name; }
-		public string _2lB() { return GetName(); }
 		public bool IsName(string n) { return string.Equals(name, n, StringComparison.OrdinalIgnoreCase); }
 		public bool NameIs(string n) { return IsName(n); }
 		public bool Is(string n) { return IsName(n); }
 		public bool Matches(string n) { return IsName(n); }
-		public bool _0xB(string n) { return IsName(n); }
 
 		public bool IsRead() { return read; }
 		public bool IsQuery() { return read; }
 		public bool IsGet() { return read; }
-		public bool _bVb() { return read; }
 
 		public int GetIndex() { return index; }
 		public string GetValue() { return value; }
 		public string GetString() { return value; }
-		public string _a4A() { return GetString(); }
 		public bool GetBool() { string v = value.Trim(); return v.Equals("true", StringComparison.OrdinalIgnoreCase) || v == "1" || v.Equals("on", StringComparison.OrdinalIgnoreCase); }
 		public bool GetBoolValue() { return GetBool(); }
-		public bool _gXA() { return GetBool(); }
 		public int GetInt() {
 			int i;
 			if (!int.TryParse(value.Trim(), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out i)) throw new EngineException(202, "Invalid value for " + name + ": " + value);
 			return i;
 		}
 		public int GetIntValue() { return GetInt(); }
-		public int _LMb() { return GetInt(); }
 		public long GetLong() {
 			long l;
 			if (!long.TryParse(value.Trim(), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out l)) throw new EngineException(202, "Invalid value for " + name + ": " + value);
@@ -147,32 +138,31 @@ namespace App.Crypto {
 			return Encoding.ASCII.GetBytes(s);
 		}
 		public static byte[] CopyRange(byte[] data, int offset, int length) { byte[] o = new byte[length]; Array.Copy(data, offset, o, 0, length); return o; }
-		public static byte[] _rDc(byte[] data, int offset, int length) { return CopyRange(data, offset, length); }
 		/// <summary>A null string as "".</summary>
-		public static string _sRB(string s) { return s ?? ""; }
+		public static string EmptyIfNull(string s) { return s ?? ""; }
 		/// <summary>The string from the index on.</summary>
-		public static string _iMA(string s, int start) { return s.Substring(start); }
+		public static string SubstringFrom(string s, int start) { return s.Substring(start); }
 		/// <summary>The characters from start up to (not including) end.</summary>
-		public static string _f9A(string s, int start, int end) { return s.Substring(start, end - start); }
-		/// <summary>Encodes the UTF-8 of the text; kind 1 is base64.</summary>
+		public static string SubstringRange(string s, int start, int end) { return s.Substring(start, end - start); }
 		/// <summary>Text as bytes, one byte a character (Latin-1).</summary>
-		public static byte[] _epA(string s) { return Encoding.Latin1.GetBytes(s ?? ""); }
+		public static byte[] GetLatin1Bytes(string s) { return Encoding.Latin1.GetBytes(s ?? ""); }
 		/// <summary>Bytes as text, one character a byte (Latin-1).</summary>
-		public static string _YZ(byte[] data) { return Encoding.Latin1.GetString(data ?? new byte[0]); }
+		public static string GetLatin1String(byte[] data) { return Encoding.Latin1.GetString(data ?? new byte[0]); }
 		/// <summary>Encodes the bytes; kind 8 is hexadecimal (lower case when lowerCase).</summary>
-		public static byte[] _AB(int kind, byte[] data, int offset, int length, bool lowerCase) {
+		public static byte[] EncodeBytes(int kind, byte[] data, int offset, int length, bool lowerCase) {
 			if (kind != 8) throw new EngineException(202, "Unsupported encoding.");
 			string hex = Convert.ToHexString(data, offset, length);
 			return Encoding.ASCII.GetBytes(lowerCase ? hex.ToLowerInvariant() : hex);
 		}
 		/// <summary>Decodes the bytes; kind 8 is hexadecimal.</summary>
-		public static byte[] _pwc(int kind, byte[] data) {
+		public static byte[] DecodeBytes(int kind, byte[] data) {
 			if (kind != 8) throw new EngineException(202, "Unsupported encoding.");
 			return Convert.FromHexString(Encoding.ASCII.GetString(data));
 		}
 		/// <summary>The User-Agent the engines send when none is configured.</summary>
-		public static string GetUserAgent() { return "App.Crypto/" + typeof(ByteArrayHelper).Assembly.GetName().Version + " (" + Platform._jsB() + ")"; }
-		public static string _GHb(int kind, string s) {
+		public static string GetUserAgent() { return "App.Crypto/" + typeof(ByteArrayHelper).Assembly.GetName().Version + " (" + Platform.GetRuntimeName() + ")"; }
+		/// <summary>Encodes the UTF-8 of the text; kind 1 is base64.</summary>
+		public static string EncodeText(int kind, string s) {
 			if (kind != 1) throw new EngineException(202, "Unsupported encoding.");
 			return Convert.ToBase64String(Encoding.UTF8.GetBytes(s ?? ""));
 		}
@@ -191,6 +181,5 @@ namespace SharedCore {
 
 	internal static class ArrayCopy {
 		public static void Copy(Array src, int srcIndex, Array dst, int dstIndex, int length) { Array.Copy(src, srcIndex, dst, dstIndex, length); }
-		public static void _c(Array src, int srcIndex, Array dst, int dstIndex, int length) { Array.Copy(src, srcIndex, dst, dstIndex, length); }
 	}
 }

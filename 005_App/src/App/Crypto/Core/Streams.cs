@@ -9,7 +9,6 @@ namespace SharedCore {
 		internal StreamAdapter(Stream stream) { this.stream = stream; }
 		/// <summary>A stream given by a user; null stays null.</summary>
 		public static StreamAdapter Wrap(Stream stream) { return stream == null ? null : new StreamAdapter(stream); }
-		public static StreamAdapter _w8b(Stream stream) { return Wrap(stream); }
 		public virtual Stream BaseStream { get { return stream ?? new AdapterStream(this); } }
 		public bool CanSeek() { return stream != null && stream.CanSeek; }
 		public void Seek(long position) { stream.Seek(position, SeekOrigin.Begin); }
@@ -20,10 +19,9 @@ namespace SharedCore {
 		public virtual void Write(byte[] data, int offset, int length) { stream.Write(data, offset, length); }
 		public virtual void Close() { if (stream != null) stream.Dispose(); }
 		/// <summary>Reads up to the buffer's length; 0 at the end.</summary>
-		public int _tY(byte[] buffer) { return Read(buffer, 0, buffer.Length); }
+		public int Read(byte[] buffer) { return Read(buffer, 0, buffer.Length); }
 		/// <summary>The bytes left to read, or -1 when the stream cannot tell.</summary>
-		public long _3Hc() { return stream != null && stream.CanSeek ? stream.Length - stream.Position : -1; }
-		public void _N7B() { Close(); }
+		public long GetBytesLeft() { return stream != null && stream.CanSeek ? stream.Length - stream.Position : -1; }
 
 		/// <summary>A .NET view of an adapter that has no stream of its own (one that transforms what is written).</summary>
 		private class AdapterStream : Stream {
@@ -57,7 +55,6 @@ namespace SharedCore {
 		private FileInfo info;
 		public FileHandle(string path) { info = new FileInfo(path); }
 		public long Length { get { info.Refresh(); return info.Exists ? info.Length : 0L; } }
-		public long _e4c { get { return Length; } }
 		public bool Exists() { info.Refresh(); return info.Exists; }
 		public void Delete() { info.Delete(); }
 		public string GetFullPath() { return info.FullName; }
@@ -80,8 +77,6 @@ namespace SharedCore {
 		}
 		public static string GetString(byte[] data, string charset) { return data == null ? "" : Get(charset).GetString(data); }
 		public static byte[] GetBytes(string text, string charset) { return Get(charset).GetBytes(text ?? ""); }
-		public static string _JGB(byte[] data, string charset) { return GetString(data, charset); }
-		public static byte[] _FDA(string text, string charset) { return GetBytes(text, charset); }
 	}
 }
 

@@ -42,7 +42,7 @@ namespace App.Crypto {
 		private SharedCore.ObjectList queryParams = new SharedCore.ObjectList();
 		private bool interrupted;
 		/// <summary>The storage class name sent with new objects and buckets ("" for the default).</summary>
-		protected internal TextBuffer _uQB = new TextBuffer();
+		protected internal TextBuffer storageClassName = new TextBuffer();
 
 		protected TransferHandlerBase(object owner, object context, int provider) : base(owner, context) {
 			this.provider = provider;
@@ -87,8 +87,8 @@ namespace App.Crypto {
 				if (r.IsQuery()) return keepAlive ? "True" : "False";
 				keepAlive = r.GetBool();
 			} else if (r.Is("StorageClass")) {
-				if (r.IsQuery()) return _uQB.ToText();
-				_uQB.Set(r.GetString());
+				if (r.IsQuery()) return storageClassName.ToText();
+				storageClassName.Set(r.GetString());
 			} else {
 				return base.ReadConfiguration(r);
 			}
@@ -224,9 +224,9 @@ namespace App.Crypto {
 			RequireBucket();
 			string body = "";
 			string location = provider == ProviderAmazonS3 && region.Length > 0 && region != "us-east-1" ? region : provider == ProviderGoogleStorage ? region : "";
-			if (location.Length > 0 || (provider == ProviderGoogleStorage && _uQB.Length() > 0)) {
+			if (location.Length > 0 || (provider == ProviderGoogleStorage && storageClassName.Length() > 0)) {
 				body = "<CreateBucketConfiguration>" + (location.Length > 0 ? "<LocationConstraint>" + XmlEscape(location) + "</LocationConstraint>" : "")
-					+ (provider == ProviderGoogleStorage && _uQB.Length() > 0 ? "<StorageClass>" + XmlEscape(_uQB.ToText()) + "</StorageClass>" : "") + "</CreateBucketConfiguration>";
+					+ (provider == ProviderGoogleStorage && storageClassName.Length() > 0 ? "<StorageClass>" + XmlEscape(storageClassName.ToText()) + "</StorageClass>" : "") + "</CreateBucketConfiguration>";
 			}
 			List<string> h = new List<string>();
 			if (sendObjectACLs) h.Add(HeaderPrefix() + "acl: " + AclNames[accessPolicy]);
@@ -538,7 +538,7 @@ namespace App.Crypto {
 			List<string> h = new List<string>();
 			if (contentDisposition.Length > 0) h.Add("Content-Disposition: " + contentDisposition);
 			if (withAcl && sendObjectACLs) h.Add(HeaderPrefix() + "acl: " + AclNames[accessPolicy]);
-			if (withAcl && _uQB.Length() > 0) h.Add(HeaderPrefix() + "storage-class: " + _uQB.ToText());
+			if (withAcl && storageClassName.Length() > 0) h.Add(HeaderPrefix() + "storage-class: " + storageClassName.ToText());
 			foreach (StringPair m in metadata) h.Add(HeaderPrefix() + "meta-" + m.GetFirst() + ": " + m.GetSecond());
 			return h;
 		}
