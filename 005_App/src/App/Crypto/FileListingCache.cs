@@ -128,7 +128,7 @@ namespace App.Crypto {
 			}
 		}
 		
-		public void DeleteFile2(string path) {
+		public void DeleteFileByPath(string path) {
 			TextBuffer id = new TextBuffer();
 			this.ResolveId(path, id, false);
 			if (id.Length() > 0) {

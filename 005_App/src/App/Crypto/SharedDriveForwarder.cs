@@ -29,7 +29,7 @@ namespace App.Crypto {
 		{
 		}
 
-		public void FirePermissionList(System.String id, int role, int permissionType, System.String eamil, System.String domain, bool allowFileDiscovery)
+		public void FirePermissionList(System.String id, int role, int permissionType, System.String email, System.String domain, bool allowFileDiscovery)
 		{
 		}
 

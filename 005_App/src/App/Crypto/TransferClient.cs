@@ -1410,7 +1410,7 @@ namespace App.Crypto
 				break;
 			}
 			case 1:
-				this.listingCache.DeleteFile2(path.GetText());
+				this.listingCache.DeleteFileByPath(path.GetText());
 				break;
 			case 2:
 				this.rootedProvider.RemoveItem(path.GetText());
@@ -2160,7 +2160,7 @@ namespace App.Crypto
 						}
 						else
 						{
-							this.listingCache.DeleteFile2(path.GetText());
+							this.listingCache.DeleteFileByPath(path.GetText());
 						}
 					}
 					else

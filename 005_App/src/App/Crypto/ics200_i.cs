@@ -18,11 +18,11 @@ namespace App.Crypto {
 			 Initialize();
 		}
 
-		public  int GetMode2()
+		public  int GetCanonicalizationMode()
 		{
 			return mode;
 		}
-		public  void SetMode2( int value)
+		public  void SetCanonicalizationMode( int value)
 		{
 			 // Switching mode also switches streaming, so exclusive modes (2 and 3) always stream;
 			 // set the mode after any SetStreaming call that should win.
@@ -1007,7 +1007,7 @@ namespace App.Crypto {
 			 canonicalizer.SetIndex(processors.Count() - 1);
 			 canonicalizer.SetAppendOutput(false);
 			 canonicalizer.SetInputText(inputText);
-			 canonicalizer.SetMode2(MethodToMode(method));
+			 canonicalizer.SetCanonicalizationMode(MethodToMode(method));
 			 canonicalizer.SetIncludeComments(includeComments);
 			 canonicalizer.SetNormalizeNewlines(normalizeNewlines);
 			 canonicalizer.SetInclusivePrefixList(inclusivePrefixes);
