@@ -154,7 +154,7 @@ namespace WebDrive.API
                 Console.WriteLine("Domain User: " + Environment.UserDomainName);
                 Console.WriteLine("Machine Name: " + Environment.MachineName);
                 Console.WriteLine("WebDrive Version: " + WelvoNor.Utility.GetAppVersion());
-                Console.WriteLine($"Build Date: {SRBuild.GetBuildDate((Assembly)null)}");
+                Console.WriteLine($"Build Date: {SRBuild.GetBuildDate(null)}");
                 Console.WriteLine($"OS: {RuntimeInformation.OSDescription} 64-Bit: {Environment.Is64BitOperatingSystem}");
                 Console.WriteLine("Framework: " + RuntimeInformation.FrameworkDescription);
                 Console.WriteLine("Architecture: " + RuntimeInformation.OSArchitecture.ToString());
@@ -743,7 +743,7 @@ namespace WebDrive.API
             LoggerInstance log = new LoggerInstance(logger, Logger.SubSystem.Volume);
 
             log.Info("WebDrive Version: " + WelvoNor.Utility.GetAppVersion());
-            log.Info($"Build Date: {SRBuild.GetBuildDate((Assembly)null)}");
+            log.Info($"Build Date: {SRBuild.GetBuildDate(null)}");
             log.Info("OS: " + RuntimeInformation.OSDescription);
             log.Info("Framework: " + RuntimeInformation.FrameworkDescription);
             log.Info("Architecture: " + RuntimeInformation.OSArchitecture.ToString());

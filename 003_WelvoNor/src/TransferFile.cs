@@ -388,7 +388,7 @@ namespace WelvoNor
                         // For example, 3 of 12 files gives (int)(100.0 * 0.25) = 25. The cast
                         // truncates, so 2 of 3 gives 66.
                         jobStatus.JobProgress.PercentComplete =
-                        (int)(100.0 * ((double)jobStatus.JobProgress.FilesTransferred / (double)jobStatus.JobProgress.TotalFilesToTransfer));
+                        (int)(100.0 * (jobStatus.JobProgress.FilesTransferred / (double)jobStatus.JobProgress.TotalFilesToTransfer));
                         volumeStatus.UpdateJobStatus(jobStatus);
                     }
                 }

@@ -444,19 +444,19 @@ namespace WelvoNor
             // negative values give "0 Bytes".
             if (Bytes >= TERA_BYTE)
             {
-                Result = String.Format("{0:##.##} TB", (decimal)Bytes / TERA_BYTE);
+                Result = String.Format("{0:##.##} TB", Bytes / TERA_BYTE);
             }
             else if (Bytes >= GIGA_BYTE)
             {
-                Result = String.Format("{0:##.##} GB", (decimal)Bytes / GIGA_BYTE);
+                Result = String.Format("{0:##.##} GB", Bytes / GIGA_BYTE);
             }
             else if (Bytes >= MEGA_BYTE)
             {
-                Result = String.Format("{0:##.##} MB", (decimal)Bytes / MEGA_BYTE);
+                Result = String.Format("{0:##.##} MB", Bytes / MEGA_BYTE);
             }
             else if (Bytes >= KILO_BYTE)
             {
-                Result = String.Format("{0:##.##} KB", (decimal)Bytes / KILO_BYTE);
+                Result = String.Format("{0:##.##} KB", Bytes / KILO_BYTE);
             }
             else if (Bytes > 0 && Bytes < KILO_BYTE)
             {
@@ -663,8 +663,7 @@ namespace WelvoNor
             if (!File.Exists(fileSpec))
                 return new UserParams();
             var jsonStr = File.ReadAllText(fileSpec);
-            var settings = JsonConvert.DeserializeObject<UserParams>(jsonStr);
-            return settings;
+            return JsonConvert.DeserializeObject<UserParams>(jsonStr);
         }
 
         public static SiteParams LoadSiteParamsByName(string siteName)
@@ -820,8 +819,7 @@ namespace WelvoNor
             var drives = DriveInfo.GetDrives();
             // On Windows, DriveInfo names look like "D:\". The comparison is exact and
             // case-sensitive, so the argument must use that form.
-            var exists = drives.Any(x => x.Name == driveLetterWithColonAndSlash);
-            return exists;
+            return drives.Any(x => x.Name == driveLetterWithColonAndSlash);
         }
 
         public static string GetFreeDriveLetter()

@@ -85,7 +85,7 @@ internal class Wdfs : FileSystemBase
         Host = (Fsp.FileSystemHost)Host0;
         Host.SectorSize = ALLOCATION_UNIT;
         Host.SectorsPerAllocationUnit = 1;
-        Host.MaxComponentLength = (ushort)255;
+        Host.MaxComponentLength = 255;
         // Metadata results may be cached by the driver for 30000 ms (30 s).
         Host.FileInfoTimeout = Timeout;
         Host.VolumeInfoTimeout = Timeout;
@@ -295,7 +295,7 @@ internal class Wdfs : FileSystemBase
             // context.
             if (TryOpenExisting(FileName, out FileDesc))
             {
-                FileNode = (FileNode)new FileNode(_fs);
+                FileNode = new FileNode(_fs);
                 FileNode0 = FileNode;
                 FileDesc0 = FileDesc;
                 NormalizedName = FileDesc.FileSpec;
@@ -313,7 +313,7 @@ internal class Wdfs : FileSystemBase
                     if (status != 0)
                     {
                         Interlocked.Decrement(ref FileDesc.OpenCount);
-                        ThrowIoExceptionWithWin32((int)status);
+                        ThrowIoExceptionWithWin32(status);
                     }
                 }
 
@@ -555,7 +555,7 @@ internal class Wdfs : FileSystemBase
             // only 10 bytes are written. A write starting at or past the end writes nothing and
             // still succeeds.
             if (Offset + Length > (ulong)FileDesc.cacheFile.CacheInfo.FileInfo.FileLength)
-                Length = (uint)((long)FileDesc.cacheFile.CacheInfo.FileInfo.FileLength - (long)Offset);
+                Length = (uint)(FileDesc.cacheFile.CacheInfo.FileInfo.FileLength - (long)Offset);
         }
 
         byte[] bytes = new byte[Length];
@@ -934,7 +934,7 @@ internal class Wdfs : FileSystemBase
         public void GetFileInfoFromWebDriveFileInfo (WebDriveFileInfo Info, out Fsp.Interop.FileInfo FileInfo)
         {
        
-            FileInfo.FileAttributes = (UInt32)_fs.ProcessFileAttributes(Info);
+            FileInfo.FileAttributes = _fs.ProcessFileAttributes(Info);
             FileInfo.ReparseTag = 0;
             FileInfo.FileSize = (UInt64)(Info.IsDirectory ? 0 : Info.FileLength);
             FileInfo.AllocationSize = (FileInfo.FileSize + ALLOCATION_UNIT - 1) / ALLOCATION_UNIT * ALLOCATION_UNIT;

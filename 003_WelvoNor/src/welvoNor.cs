@@ -234,7 +234,7 @@ namespace WelvoNor
 			int len = outBuffer.Length;
 			if (len > UInt16.MaxValue)
 			{
-				len = (int)UInt16.MaxValue;
+				len = UInt16.MaxValue;
 			}
 			this.ioStream.WriteByte((byte)(len / 256));
 			this.ioStream.WriteByte((byte)(len & 255));

@@ -28,7 +28,7 @@ namespace Bradeto.Common
       if (o.Type == JTokenType.TimeSpan)
       {
         JToken jt = oSource.SelectToken(o.Path);
-        if ((object)jt != null)
+        if (jt != null)
         {
           // Milliseconds read as int; -1 is the sentinel for TimeSpan.MaxValue, e.g. 1500 becomes
           // 00:00:01.5.
@@ -46,7 +46,7 @@ namespace Bradeto.Common
       else if (o.Type == JTokenType.Date)
       {
         JToken jt = oSource.SelectToken(o.Path);
-        if ((object)jt != null)
+        if (jt != null)
         {
           ulong val = jt.Value<ulong>();
           // Zero maps to DateTime ticks 0 rather than the Unix epoch.

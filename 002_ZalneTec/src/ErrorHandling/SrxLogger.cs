@@ -121,7 +121,7 @@ namespace ZalneTec.ErrorHandling
                 var st = (SyslogTarget)LogManager.Configuration.FindTargetByName("SysLogLogger");
                 if (st != null)
                 {
-                    var sysTarget = (SyslogTarget)st;
+                    var sysTarget = st;
 
                     if (sysLogEnabled)
                     {

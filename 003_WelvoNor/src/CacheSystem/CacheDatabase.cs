@@ -265,7 +265,7 @@ namespace WelvoNor.CacheSystem
                 CommandAddParameter(command, "$FileNameUpperCase", Utility.UpperCaseFileSpec(info.FileInfo.FileName));
                 CommandAddParameter(command, "$FileAttributes", (int)info.FileInfo.FileAttributes);
                 CommandAddParameter(command, "$FileLength", info.FileInfo.FileLength);
-                CommandAddParameter(command, "$State", (int)info.State);
+                CommandAddParameter(command, "$State", info.State);
                 CommandAddParameter(command, "$Flags", (int)info.FileInfo.Flags);
                 // DateTime.ToBinary keeps the Kind along with the ticks. ReaderToCacheInfo
                 // reverses it with DateTime.FromBinary, so local and UTC times come back as they
@@ -341,7 +341,7 @@ namespace WelvoNor.CacheSystem
                 CommandAddParameter(command, "$FileNameUpperCase", Utility.UpperCaseFileSpec(info.FileInfo.FileName));
                 CommandAddParameter(command, "$FileAttributes", (int)info.FileInfo.FileAttributes);
                 CommandAddParameter(command, "$FileLength", info.FileInfo.FileLength);
-                CommandAddParameter(command, "$State", (int)info.State);
+                CommandAddParameter(command, "$State", info.State);
                 CommandAddParameter(command, "$Flags", (int)info.FileInfo.Flags);
                 CommandAddParameter(command, "$CreationDate", info.FileInfo.CreationTime.ToBinary());
                 CommandAddParameter(command, "$ModifiedDate", info.FileInfo.LastModifiedTime.ToBinary());
@@ -691,7 +691,7 @@ namespace WelvoNor.CacheSystem
             var separators = new char[] { '\\', '/' };
             var filesToFind = fileSpec.Split(separators, StringSplitOptions.RemoveEmptyEntries);
 
-            info.FileId = 1;
+            info.FileId = CacheManager.RootFolderFileId;
 
             foreach (var file in filesToFind)
             {

@@ -234,8 +234,7 @@ namespace WelvoNor.CacheSystem
 
 		public CacheDatabaseContext GetDatabaseContext()
 		{
-			CacheDatabaseContext ctx = new CacheDatabaseContext(pool);
-			return ctx;
+			return new CacheDatabaseContext(pool);
 		}
 
 		public void DownloadPending()
@@ -627,8 +626,7 @@ namespace WelvoNor.CacheSystem
 		}
 		public SqliteConnection ConnectionFactory()
 		{
-			var conn = new SqliteConnection(_dbFileSpec);
-			return conn;
+			return new SqliteConnection(_dbFileSpec);
 		}
 
 

@@ -47,8 +47,7 @@ namespace WelvoNor.CacheSystem
         /// </summary>
         public bool OnDownloadData(long offset, byte[] array, int length)
         {
-            var success = WriteToFile(array, offset, length);
-            return success;
+            return WriteToFile(array, offset, length);
         }
 
         public void AbortDownload(bool wait = true)

@@ -52,8 +52,7 @@ namespace WelvoNor.CacheSystem
         }
         public string ParentDir {
             get {
-                var dirRoot = Utility.GetParentDirectory(FileSpec);
-                return dirRoot;
+                return Utility.GetParentDirectory(FileSpec);
             }
         }
         private DateTime _lastUsedTime = DateTime.MinValue;

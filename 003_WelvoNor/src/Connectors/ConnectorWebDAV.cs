@@ -533,8 +533,7 @@ namespace WelvoNor.Connectors
         {
             // Local paths use backslashes; "\a\b.txt" becomes "/a/b.txt" under rootDir.
             string fs = fileSpec.Replace('\\', '/');
-            string p = Utility.Combine(rootDir, fs, true);
-            return p;
+            return Utility.Combine(rootDir, fs, true);
         }
 
         private string GetUrl(string fileSpec)

@@ -6,7 +6,7 @@ namespace Bradeto.Common.Extensions
     /// </summary>
     public class GarratroConvert
     {
-        public static UInt16 ToUInt16(string s, UInt16 iDefault = (UInt16)0)
+        public static UInt16 ToUInt16(string s, UInt16 iDefault = 0)
         {
             try
             {
@@ -19,7 +19,7 @@ namespace Bradeto.Common.Extensions
             return iDefault;
         }
 
-        public static UInt32 ToUInt32(string s, UInt32 iDefault = (UInt32)0)
+        public static UInt32 ToUInt32(string s, UInt32 iDefault = 0)
         {
             try
             {

@@ -477,16 +477,14 @@ namespace Bradeto.Common.Extensions
         {
             try
             {
-                byte[] bytes = Convert.FromBase64String(s);
-                return bytes;
+                return Convert.FromBase64String(s);
             }
             catch (Exception)
             {
             }
             // Input that is not base64 comes back as its raw bytes in Encoding.Default, so callers
             // cannot tell the two cases apart.
-            byte[] bytes1 = Encoding.Default.GetBytes(s);
-            return bytes1;
+            return Encoding.Default.GetBytes(s);
         }
 
         public static bool NxStartsWith(this string s, string pattern)
@@ -625,8 +623,7 @@ namespace Bradeto.Common.Extensions
 
         public static string NxBase64Encode(this string s1, byte[] b)
         {
-            var base64 = Convert.ToBase64String(b);
-            return base64;
+            return Convert.ToBase64String(b);
         }
 
         public static string NxBase64Decode(this string s1, string base64EncodedData)

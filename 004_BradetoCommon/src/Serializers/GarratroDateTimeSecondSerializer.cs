@@ -66,7 +66,7 @@ namespace Bradeto.Common.Serializers
 
         // The number is normalized to milliseconds before building the date, so seconds and
         // milliseconds inputs both map to the same instant.
-        var d = System.DateTimeOffset.FromUnixTimeMilliseconds((long)(ulong)serializer.Deserialize<ulong>(reader).NxUnixToMilliseconds());
+        var d = System.DateTimeOffset.FromUnixTimeMilliseconds((long)serializer.Deserialize<ulong>(reader).NxUnixToMilliseconds());
         if (typeof(DateTime) == objectType)
           return d.UtcDateTime;
 
@@ -76,7 +76,7 @@ namespace Bradeto.Common.Serializers
       catch (System.Exception)
       {
         var v = serializer.Deserialize<long>(reader);
-        var ms = (long)(ulong)((ulong)Math.Abs(v)).NxUnixToMilliseconds();
+        var ms = (long)((ulong)Math.Abs(v)).NxUnixToMilliseconds();
         var d = System.DateTimeOffset.FromUnixTimeMilliseconds(v < 0 ? -ms : ms);
         if (typeof(DateTime) == objectType)
           return d.UtcDateTime;

@@ -184,7 +184,7 @@ namespace Bradeto.Common.Serializers
 
         // ...if all else fails, just return the unixDateTime
         //    IE this should be a unix time in milliseconds.
-        return unixDateTime < 0 ? (ulong)0 : unixDateTime;
+        return unixDateTime < 0 ? 0 : unixDateTime;
 
       }
       catch (System.Exception)

@@ -1958,7 +1958,7 @@ namespace App.Crypto {
     }
 
     void ICloudComponent.FireFragmentComplete(int fragmentNumber, int fragmentCount, bool[] interrupt) {
-      ((TransferSession)this).CheckAbort(fragmentNumber, fragmentCount, interrupt);
+      this.CheckAbort(fragmentNumber, fragmentCount, interrupt);
     }
 
     public void FireResourceList(string id, string name, string path, int resourceType, string modifiedTime, long size, int accessType, string revision, string hash, bool deleted) {

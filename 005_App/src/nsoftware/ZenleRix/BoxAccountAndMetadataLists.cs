@@ -25,7 +25,7 @@ namespace nsoftware.ZenleRix {
     public void Add(BoxAccount value) {
       // A read-only list still allows reads, lookups, enumeration and cloning. Only changes throw.
       if (readOnly) throw new System.NotSupportedException("Operation prohibited: list is read-only.");
-      m_List.Add((object)UnwrapHelper(value));
+      m_List.Add(UnwrapHelper(value));
     }
 
     /// <summary>
@@ -36,7 +36,7 @@ namespace nsoftware.ZenleRix {
     public bool Contains(BoxAccount value) {
       // Lookups compare the unwrapped records in the backing list, not the wrapper objects the
       // caller holds.
-      return m_List.Contains((object)UnwrapHelper(value));
+      return m_List.Contains(UnwrapHelper(value));
     }
 
     /// <summary>
@@ -45,7 +45,7 @@ namespace nsoftware.ZenleRix {
     /// <param name="value">The BoxAccount to look for.</param>
     /// <returns>The index of the BoxAccount</returns>
     public int IndexOf(BoxAccount value) {
-      return m_List.IndexOf((object)UnwrapHelper(value));
+      return m_List.IndexOf(UnwrapHelper(value));
     }
 
     /// <summary>
@@ -55,7 +55,7 @@ namespace nsoftware.ZenleRix {
     /// <param name="value">The BoxAccount to insert.</param>
     public void Insert(int index, BoxAccount value) {
       if (readOnly) throw new System.NotSupportedException("Operation prohibited: list is read-only.");
-      m_List.Insert(index, (object)UnwrapHelper(value));
+      m_List.Insert(index, UnwrapHelper(value));
     }
 
     /// <summary>
@@ -67,8 +67,8 @@ namespace nsoftware.ZenleRix {
       if (readOnly) throw new System.NotSupportedException("Operation prohibited: list is read-only.");
       // The return value reports whether the record was present before removal. The backing list's
       // Remove returns nothing, so the check has to come first.
-      bool contained = m_List.Contains((object)UnwrapHelper(value));
-      m_List.Remove((object)UnwrapHelper(value));
+      bool contained = m_List.Contains(UnwrapHelper(value));
+      m_List.Remove(UnwrapHelper(value));
       return contained;
     }
 
@@ -104,7 +104,7 @@ namespace nsoftware.ZenleRix {
     public int Add(object value) {
       if (readOnly) throw new System.NotSupportedException("Operation prohibited: list is read-only.");
       // Returns the position the backing list reports for the new item.
-      return m_List.Add((object)UnwrapHelper(value));
+      return m_List.Add(UnwrapHelper(value));
     }
 
     /// <summary>
@@ -113,7 +113,7 @@ namespace nsoftware.ZenleRix {
     /// <param name="value">An item to look for in the collection.</param>
     /// <returns>True if the collection contains the given item.</returns>
     public bool Contains(object value) {
-      return m_List.Contains((object)UnwrapHelper(value));
+      return m_List.Contains(UnwrapHelper(value));
     }
 
     /// <summary>
@@ -122,7 +122,7 @@ namespace nsoftware.ZenleRix {
     /// <param name="value">An item to look for in the collection.</param>
     /// <returns>The zero-based index of the given item, -1 if not found.</returns>
     public int IndexOf(object value) {
-      return m_List.IndexOf((object)UnwrapHelper(value));
+      return m_List.IndexOf(UnwrapHelper(value));
     }
 
     /// <summary>
@@ -132,7 +132,7 @@ namespace nsoftware.ZenleRix {
     /// <param name="value">An item to insert.</param>
     public void Insert(int index, object value) {
       if (readOnly) throw new System.NotSupportedException("Operation prohibited: list is read-only.");
-      m_List.Insert(index, (object)UnwrapHelper(value));
+      m_List.Insert(index, UnwrapHelper(value));
     }
 
     /// <summary>
@@ -145,7 +145,7 @@ namespace nsoftware.ZenleRix {
 
       set {
         if (readOnly) throw new System.NotSupportedException("Operation prohibited: list is read-only.");
-        m_List[index] = (object)UnwrapHelper(value);
+        m_List[index] = UnwrapHelper(value);
       }
     }
 
@@ -155,7 +155,7 @@ namespace nsoftware.ZenleRix {
     /// <param name="value">The item to remove.</param>
     public void Remove(object value) {
       if (readOnly) throw new System.NotSupportedException("Operation prohibited: list is read-only.");
-      m_List.Remove((object)UnwrapHelper(value));
+      m_List.Remove(UnwrapHelper(value));
     }
 
     /// <summary>
@@ -327,7 +327,7 @@ m_List[index] = UnwrapHelper(value);
       // must be non-null, because Clone is called on each one.
       SharedCore.ObjectList l = new SharedCore.ObjectList();
       for (int i = 0; i < Count; i++)
-        l.Add((object)UnwrapHelper(this[i].Clone()));
+        l.Add(UnwrapHelper(this[i].Clone()));
       return new BoxAccountList(l, readOnly);
     }
   }
@@ -349,7 +349,7 @@ m_List[index] = UnwrapHelper(value);
     }
 
     protected object WrapHelper(object o) {
-      if(o != null) return Wrap((object) o);
+      if(o != null) return Wrap(o);
       return null;
     }
 
@@ -396,7 +396,7 @@ return WrapHelper(m_Enumerator.Current);
     /// <param name="value">A BoxMetadata to append to the collection.</param>
     public void Add(BoxMetadata value) {
       if (readOnly) throw new System.NotSupportedException("Operation prohibited: list is read-only.");
-      m_List.Add((object)UnwrapHelper(value));
+      m_List.Add(UnwrapHelper(value));
     }
 
     /// <summary>
@@ -406,7 +406,7 @@ return WrapHelper(m_Enumerator.Current);
     /// <returns>True if the BoxMetadataList contains the given BoxMetadata.</returns>
     public bool Contains(BoxMetadata value) {
       // Lookups compare the unwrapped records, not the wrapper objects.
-      return m_List.Contains((object)UnwrapHelper(value));
+      return m_List.Contains(UnwrapHelper(value));
     }
 
     /// <summary>
@@ -415,7 +415,7 @@ return WrapHelper(m_Enumerator.Current);
     /// <param name="value">The BoxMetadata to look for.</param>
     /// <returns>The index of the BoxMetadata</returns>
     public int IndexOf(BoxMetadata value) {
-      return m_List.IndexOf((object)UnwrapHelper(value));
+      return m_List.IndexOf(UnwrapHelper(value));
     }
 
     /// <summary>
@@ -425,7 +425,7 @@ return WrapHelper(m_Enumerator.Current);
     /// <param name="value">The BoxMetadata to insert.</param>
     public void Insert(int index, BoxMetadata value) {
       if (readOnly) throw new System.NotSupportedException("Operation prohibited: list is read-only.");
-      m_List.Insert(index, (object)UnwrapHelper(value));
+      m_List.Insert(index, UnwrapHelper(value));
     }
 
     /// <summary>
@@ -437,8 +437,8 @@ return WrapHelper(m_Enumerator.Current);
       if (readOnly) throw new System.NotSupportedException("Operation prohibited: list is read-only.");
       // The return value reports whether the record was present before removal, because the
       // backing Remove returns nothing.
-      bool contained = m_List.Contains((object)UnwrapHelper(value));
-      m_List.Remove((object)UnwrapHelper(value));
+      bool contained = m_List.Contains(UnwrapHelper(value));
+      m_List.Remove(UnwrapHelper(value));
       return contained;
     }
 
@@ -470,7 +470,7 @@ return WrapHelper(m_Enumerator.Current);
     /// <param name="value">An item to append to the collection.</param>
     public int Add(object value) {
       if (readOnly) throw new System.NotSupportedException("Operation prohibited: list is read-only.");
-      return m_List.Add((object)UnwrapHelper(value));
+      return m_List.Add(UnwrapHelper(value));
     }
 
     /// <summary>
@@ -479,7 +479,7 @@ return WrapHelper(m_Enumerator.Current);
     /// <param name="value">An item to look for in the collection.</param>
     /// <returns>True if the collection contains the given item.</returns>
     public bool Contains(object value) {
-      return m_List.Contains((object)UnwrapHelper(value));
+      return m_List.Contains(UnwrapHelper(value));
     }
 
     /// <summary>
@@ -488,7 +488,7 @@ return WrapHelper(m_Enumerator.Current);
     /// <param name="value">An item to look for in the collection.</param>
     /// <returns>The zero-based index of the given item, -1 if not found.</returns>
     public int IndexOf(object value) {
-      return m_List.IndexOf((object)UnwrapHelper(value));
+      return m_List.IndexOf(UnwrapHelper(value));
     }
 
     /// <summary>
@@ -498,7 +498,7 @@ return WrapHelper(m_Enumerator.Current);
     /// <param name="value">An item to insert.</param>
     public void Insert(int index, object value) {
       if (readOnly) throw new System.NotSupportedException("Operation prohibited: list is read-only.");
-      m_List.Insert(index, (object)UnwrapHelper(value));
+      m_List.Insert(index, UnwrapHelper(value));
     }
 
     object System.Collections.IList.this[int index] {
@@ -508,7 +508,7 @@ return WrapHelper(m_Enumerator.Current);
 
       set {
         if (readOnly) throw new System.NotSupportedException("Operation prohibited: list is read-only.");
-        m_List[index] = (object)UnwrapHelper(value);
+        m_List[index] = UnwrapHelper(value);
       }
     }
 
@@ -518,7 +518,7 @@ return WrapHelper(m_Enumerator.Current);
     /// <param name="value">The item to remove.</param>
     public void Remove(object value) {
       if (readOnly) throw new System.NotSupportedException("Operation prohibited: list is read-only.");
-      m_List.Remove((object)UnwrapHelper(value));
+      m_List.Remove(UnwrapHelper(value));
     }
 
     /// <summary>
@@ -682,7 +682,7 @@ m_List[index] = UnwrapHelper(value);
       // must be non-null.
       SharedCore.ObjectList l = new SharedCore.ObjectList();
       for (int i = 0; i < Count; i++)
-        l.Add((object)UnwrapHelper(this[i].Clone()));
+        l.Add(UnwrapHelper(this[i].Clone()));
       return new BoxMetadataList(l, readOnly);
     }
   }
@@ -703,7 +703,7 @@ m_List[index] = UnwrapHelper(value);
     }
 
     protected object WrapHelper(object o) {
-      if(o != null) return Wrap((object) o);
+      if(o != null) return Wrap(o);
       return null;
     }
 

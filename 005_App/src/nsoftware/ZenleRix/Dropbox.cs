@@ -2383,7 +2383,7 @@ namespace nsoftware.ZenleRix {
           // An exception from a user handler is wrapped with code -1 and a message naming the
           // event. It is reported to OnError and then to the engine, instead of unwinding into
           // engine code that is in the middle of a transfer.
-          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the EndTransfer event handler: " + (string) (ex.Message));
+          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the EndTransfer event handler: " + ex.Message);
           ReportEventError(error);
           obj.RaiseEventError(error);
         }
@@ -2414,7 +2414,7 @@ namespace nsoftware.ZenleRix {
           // FireError does not call ReportEventError, so a failing OnError handler is never
           // reported back to OnError. That would only recurse into the same handler. The engine is
           // still told through RaiseEventError.
-          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the Error event handler: " + (string) (ex.Message));
+          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the Error event handler: " + ex.Message);
           obj.RaiseEventError(error);
         }
       }
@@ -2442,7 +2442,7 @@ namespace nsoftware.ZenleRix {
           OnFragmentComplete(this, e);
         }
         catch (Exception ex) {
-          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the FragmentComplete event handler: " + (string) (ex.Message));
+          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the FragmentComplete event handler: " + ex.Message);
           ReportEventError(error);
           obj.RaiseEventError(error);
         }
@@ -2473,7 +2473,7 @@ namespace nsoftware.ZenleRix {
           OnHeader(this, e);
         }
         catch (Exception ex) {
-          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the Header event handler: " + (string) (ex.Message));
+          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the Header event handler: " + ex.Message);
           ReportEventError(error);
           obj.RaiseEventError(error);
         }
@@ -2502,7 +2502,7 @@ namespace nsoftware.ZenleRix {
           OnLog(this, e);
         }
         catch (Exception ex) {
-          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the Log event handler: " + (string) (ex.Message));
+          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the Log event handler: " + ex.Message);
           ReportEventError(error);
           obj.RaiseEventError(error);
         }
@@ -2534,7 +2534,7 @@ namespace nsoftware.ZenleRix {
           OnProgress(this, e);
         }
         catch (Exception ex) {
-          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the Progress event handler: " + (string) (ex.Message));
+          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the Progress event handler: " + ex.Message);
           ReportEventError(error);
           obj.RaiseEventError(error);
         }
@@ -2572,7 +2572,7 @@ namespace nsoftware.ZenleRix {
           OnResourceList(this, e);
         }
         catch (Exception ex) {
-          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the ResourceList event handler: " + (string) (ex.Message));
+          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the ResourceList event handler: " + ex.Message);
           ReportEventError(error);
           obj.RaiseEventError(error);
         }
@@ -2605,7 +2605,7 @@ namespace nsoftware.ZenleRix {
           OnSharedLinkList(this, e);
         }
         catch (Exception ex) {
-          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the SharedLinkList event handler: " + (string) (ex.Message));
+          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the SharedLinkList event handler: " + ex.Message);
           ReportEventError(error);
           obj.RaiseEventError(error);
         }
@@ -2645,7 +2645,7 @@ namespace nsoftware.ZenleRix {
           OnSSLServerAuthentication(this, e);
         }
         catch (Exception ex) {
-          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the SSLServerAuthentication event handler: " + (string) (ex.Message));
+          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the SSLServerAuthentication event handler: " + ex.Message);
           ReportEventError(error);
           obj.RaiseEventError(error);
         }
@@ -2675,7 +2675,7 @@ namespace nsoftware.ZenleRix {
           OnSSLStatus(this, e);
         }
         catch (Exception ex) {
-          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the SSLStatus event handler: " + (string) (ex.Message));
+          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the SSLStatus event handler: " + ex.Message);
           ReportEventError(error);
           obj.RaiseEventError(error);
         }
@@ -2702,7 +2702,7 @@ namespace nsoftware.ZenleRix {
           OnStartTransfer(this, e);
         }
         catch (Exception ex) {
-          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the StartTransfer event handler: " + (string) (ex.Message));
+          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the StartTransfer event handler: " + ex.Message);
           ReportEventError(error);
           obj.RaiseEventError(error);
         }
@@ -2734,7 +2734,7 @@ namespace nsoftware.ZenleRix {
           OnTransfer(this, e);
         }
         catch (Exception ex) {
-          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the Transfer event handler: " + (string) (ex.Message));
+          App.Crypto.EngineException error = new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the Transfer event handler: " + ex.Message);
           ReportEventError(error);
           obj.RaiseEventError(error);
         }

@@ -359,7 +359,7 @@ public class Googledrive : System.ComponentModel.Component, ICloudComponent5, IA
 
 	[System.ComponentModel.Category("GoogleDrive")]
 	[System.ComponentModel.Description("The current status of the component.")]
-	[System.ComponentModel.DefaultValue((bool)(true))]
+	[System.ComponentModel.DefaultValue(true)]
 	public bool Idle {
 		get {
 			try {
@@ -484,7 +484,7 @@ public class Googledrive : System.ComponentModel.Component, ICloudComponent5, IA
 
 	[System.ComponentModel.Category("GoogleDrive")]
 	[System.ComponentModel.Description("Determines if local files are overwritten.")]
-	[System.ComponentModel.DefaultValue((bool)(false))]
+	[System.ComponentModel.DefaultValue(false)]
 	public bool Overwrite {
 		get {
 			try {
@@ -859,7 +859,7 @@ public class Googledrive : System.ComponentModel.Component, ICloudComponent5, IA
 
 	[System.ComponentModel.Category("GoogleDrive")]
 	[System.ComponentModel.Description("A timeout for the component.")]
-	[System.ComponentModel.DefaultValue((int)(60))]
+	[System.ComponentModel.DefaultValue(60)]
 	public int Timeout {
 		get {
 			try {
@@ -881,7 +881,7 @@ public class Googledrive : System.ComponentModel.Component, ICloudComponent5, IA
 
 	[System.ComponentModel.Category("GoogleDrive")]
 	[System.ComponentModel.Description("Whether to use resumable uploads.")]
-	[System.ComponentModel.DefaultValue((bool)(false))]
+	[System.ComponentModel.DefaultValue(false)]
 	public bool UseResumableUpload {
 		get {
 			try {

@@ -187,10 +187,10 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       IbmstorageBucketListEventArgs e = new IbmstorageBucketListEventArgs();
         
       e.Charset = obj.GetCharset();
-      e._BucketName = (string)(bucketName);
-      e._CreationDate = (string)(creationDate);
-      e._OwnerId = (string)(ownerId);
-      e._OwnerName = (string)(ownerName);
+      e._BucketName = bucketName;
+      e._CreationDate = creationDate;
+      e._OwnerId = ownerId;
+      e._OwnerName = ownerName;
       
       // An exception from the handler is not allowed to unwind into the engine. It is wrapped with
       // code -1, reported through OnError, and then handed to the engine through ReportError.
@@ -215,7 +215,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       IbmstorageEndTransferEventArgs e = new IbmstorageEndTransferEventArgs();
         
       e.Charset = obj.GetCharset();
-      e._Direction = (int)(direction);
+      e._Direction = direction;
       
       try {
           OnEndTransfer(this, e);
@@ -238,8 +238,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       IbmstorageErrorEventArgs e = new IbmstorageErrorEventArgs();
         
       e.Charset = obj.GetCharset();
-      e._ErrorCode = (int)(errorCode);
-      e._Description = (string)(description);
+      e._ErrorCode = errorCode;
+      e._Description = description;
       
       try {
           OnError(this, e);
@@ -262,11 +262,11 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       IbmstorageFragmentCompleteEventArgs e = new IbmstorageFragmentCompleteEventArgs();
         
       e.Charset = obj.GetCharset();
-      e._FragmentNumber = (int)(fragmentNumber);
-      e._FragmentCount = (int)(fragmentCount);
+      e._FragmentNumber = fragmentNumber;
+      e._FragmentCount = fragmentCount;
       // Seeds the event with the engine's current value, so a handler that leaves Interrupt
       // untouched keeps that value.
-      e._Interrupt = (bool)(interrupt[0]);
+      e._Interrupt = interrupt[0];
       
       try {
           OnFragmentComplete(this, e);
@@ -291,8 +291,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       IbmstorageHeaderEventArgs e = new IbmstorageHeaderEventArgs();
         
       e.Charset = obj.GetCharset();
-      e._Field = (string)(field);
-      e._Value = (string)(value);
+      e._Field = field;
+      e._Value = value;
       
       try {
           OnHeader(this, e);
@@ -315,9 +315,9 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       IbmstorageLogEventArgs e = new IbmstorageLogEventArgs();
         
       e.Charset = obj.GetCharset();
-      e._LogLevel = (int)(logLevel);
-      e._Message = (string)(message);
-      e._LogType = (string)(logType);
+      e._LogLevel = logLevel;
+      e._Message = message;
+      e._LogType = logType;
       
       try {
           OnLog(this, e);
@@ -340,8 +340,8 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       IbmstorageMetadataListEventArgs e = new IbmstorageMetadataListEventArgs();
         
       e.Charset = obj.GetCharset();
-      e._Name = (string)(name);
-      e._Value = (string)(value);
+      e._Name = name;
+      e._Value = value;
       
       try {
           OnMetadataList(this, e);
@@ -364,16 +364,16 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       IbmstorageObjectListEventArgs e = new IbmstorageObjectListEventArgs();
         
       e.Charset = obj.GetCharset();
-      e._ObjectName = (string)(objectName);
-      e._LastModified = (string)(lastModified);
-      e._Size = (long)(size);
-      e._ETag = (string)(ETag);
-      e._OwnerId = (string)(ownerId);
-      e._OwnerName = (string)(ownerName);
-      e._UploadId = (string)(uploadId);
-      e._VersionId = (string)(versionId);
-      e._LatestVersion = (bool)(latestVersion);
-      e._Deleted = (bool)(deleted);
+      e._ObjectName = objectName;
+      e._LastModified = lastModified;
+      e._Size = size;
+      e._ETag = ETag;
+      e._OwnerId = ownerId;
+      e._OwnerName = ownerName;
+      e._UploadId = uploadId;
+      e._VersionId = versionId;
+      e._LatestVersion = latestVersion;
+      e._Deleted = deleted;
       
       try {
           OnObjectList(this, e);
@@ -396,13 +396,13 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       IbmstoragePartListEventArgs e = new IbmstoragePartListEventArgs();
         
       e.Charset = obj.GetCharset();
-      e._PartNumber = (int)(partNumber);
-      e._ObjectName = (string)(objectName);
-      e._LastModified = (string)(lastModified);
-      e._Size = (long)(size);
-      e._ETag = (string)(ETag);
-      e._OwnerId = (string)(ownerId);
-      e._OwnerName = (string)(ownerName);
+      e._PartNumber = partNumber;
+      e._ObjectName = objectName;
+      e._LastModified = lastModified;
+      e._Size = size;
+      e._ETag = ETag;
+      e._OwnerId = ownerId;
+      e._OwnerName = ownerName;
       
       try {
           OnPartList(this, e);
@@ -425,7 +425,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       IbmstoragePrefixListEventArgs e = new IbmstoragePrefixListEventArgs();
         
       e.Charset = obj.GetCharset();
-      e._Prefix = (string)(prefix);
+      e._Prefix = prefix;
       
       try {
           OnPrefixList(this, e);
@@ -448,10 +448,10 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       IbmstorageProgressEventArgs e = new IbmstorageProgressEventArgs();
         
       e.Charset = obj.GetCharset();
-      e._Direction = (int)(direction);
-      e._BytesTransferred = (long)(bytesTransferred);
-      e._TotalBytes = (long)(totalBytes);
-      e._PercentDone = (int)(percentDone);
+      e._Direction = direction;
+      e._BytesTransferred = bytesTransferred;
+      e._TotalBytes = totalBytes;
+      e._PercentDone = percentDone;
       
       try {
           OnProgress(this, e);
@@ -474,12 +474,12 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       IbmstorageSSLServerAuthenticationEventArgs e = new IbmstorageSSLServerAuthenticationEventArgs();
         
       e.Charset = obj.GetCharset();
-      e._CertEncodedB = (byte[])(certEncoded);
-      e._CertSubject = (string)(certSubject);
-      e._CertIssuer = (string)(certIssuer);
-      e._Status = (string)(status);
+      e._CertEncodedB = certEncoded;
+      e._CertSubject = certSubject;
+      e._CertIssuer = certIssuer;
+      e._Status = status;
       // The event starts with the engine's own verdict, so a handler that does nothing keeps it.
-      e._Accept = (bool)(accept[0]);
+      e._Accept = accept[0];
       
       try {
           OnSSLServerAuthentication(this, e);
@@ -503,7 +503,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       IbmstorageSSLStatusEventArgs e = new IbmstorageSSLStatusEventArgs();
         
       e.Charset = obj.GetCharset();
-      e._Message = (string)(message);
+      e._Message = message;
       
       try {
           OnSSLStatus(this, e);
@@ -526,7 +526,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       IbmstorageStartTransferEventArgs e = new IbmstorageStartTransferEventArgs();
         
       e.Charset = obj.GetCharset();
-      e._Direction = (int)(direction);
+      e._Direction = direction;
       
       try {
           OnStartTransfer(this, e);
@@ -549,10 +549,10 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       IbmstorageTransferEventArgs e = new IbmstorageTransferEventArgs();
         
       e.Charset = obj.GetCharset();
-      e._Direction = (int)(direction);
-      e._BytesTransferred = (long)(bytesTransferred);
-      e._PercentDone = (int)(percentDone);
-      e._TextB = (byte[])(text);
+      e._Direction = direction;
+      e._BytesTransferred = bytesTransferred;
+      e._PercentDone = percentDone;
+      e._TextB = text;
       
       try {
           OnTransfer(this, e);
@@ -611,14 +611,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
           // Every property follows the same pattern: read or write through the engine, and rewrap
           // EngineException as ZenleRixIbmstorageException so callers only need to catch one
           // type.
-          return (string)(obj.GetAccessKey());
+          return obj.GetAccessKey();
         } catch(EngineException exc_AccessKey) {
           throw new ZenleRixIbmstorageException(exc_AccessKey);
         }
       }
       set {
         try {
-          obj.SetAccessKey((string)value);
+          obj.SetAccessKey(value);
         } catch(EngineException exc_AccessKey) {
           throw new ZenleRixIbmstorageException(exc_AccessKey);
         }
@@ -655,14 +655,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string Bucket {
       get {
         try {
-          return (string)(obj.GetBucket());
+          return obj.GetBucket();
         } catch(EngineException exc_Bucket) {
           throw new ZenleRixIbmstorageException(exc_Bucket);
         }
       }
       set {
         try {
-          obj.SetBucket((string)value);
+          obj.SetBucket(value);
         } catch(EngineException exc_Bucket) {
           throw new ZenleRixIbmstorageException(exc_Bucket);
         }
@@ -675,14 +675,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string ContentDisposition {
       get {
         try {
-          return (string)(obj.GetContentDisposition());
+          return obj.GetContentDisposition();
         } catch(EngineException exc_ContentDisposition) {
           throw new ZenleRixIbmstorageException(exc_ContentDisposition);
         }
       }
       set {
         try {
-          obj.SetContentDisposition((string)value);
+          obj.SetContentDisposition(value);
         } catch(EngineException exc_ContentDisposition) {
           throw new ZenleRixIbmstorageException(exc_ContentDisposition);
         }
@@ -695,14 +695,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string ContentType {
       get {
         try {
-          return (string)(obj.GetContentType());
+          return obj.GetContentType();
         } catch(EngineException exc_ContentType) {
           throw new ZenleRixIbmstorageException(exc_ContentType);
         }
       }
       set {
         try {
-          obj.SetContentType((string)value);
+          obj.SetContentType(value);
         } catch(EngineException exc_ContentType) {
           throw new ZenleRixIbmstorageException(exc_ContentType);
         }
@@ -737,14 +737,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string EncryptionPassword {
       get {
         try {
-          return (string)(obj.GetEncryptionPassword());
+          return obj.GetEncryptionPassword();
         } catch(EngineException exc_EncryptionPassword) {
           throw new ZenleRixIbmstorageException(exc_EncryptionPassword);
         }
       }
       set {
         try {
-          obj.SetEncryptionPassword((string)value);
+          obj.SetEncryptionPassword(value);
         } catch(EngineException exc_EncryptionPassword) {
           throw new ZenleRixIbmstorageException(exc_EncryptionPassword);
         }
@@ -810,7 +810,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       // progress.
       get {
         try {
-          return (bool)(obj.GetIdle());
+          return obj.GetIdle();
         } catch(EngineException exc_Idle) {
           throw new ZenleRixIbmstorageException(exc_Idle);
         }
@@ -823,14 +823,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string LocalFile {
       get {
         try {
-          return (string)(obj.GetLocalFile());
+          return obj.GetLocalFile();
         } catch(EngineException exc_LocalFile) {
           throw new ZenleRixIbmstorageException(exc_LocalFile);
         }
       }
       set {
         try {
-          obj.SetLocalFile((string)value);
+          obj.SetLocalFile(value);
         } catch(EngineException exc_LocalFile) {
           throw new ZenleRixIbmstorageException(exc_LocalFile);
         }
@@ -843,14 +843,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string LocalHost {
       get {
         try {
-          return (string)(obj.GetLocalHost());
+          return obj.GetLocalHost();
         } catch(EngineException exc_LocalHost) {
           throw new ZenleRixIbmstorageException(exc_LocalHost);
         }
       }
       set {
         try {
-          obj.SetLocalHost((string)value);
+          obj.SetLocalHost(value);
         } catch(EngineException exc_LocalHost) {
           throw new ZenleRixIbmstorageException(exc_LocalHost);
         }
@@ -876,7 +876,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       get {
         try {
           // Returns the engine's array directly, without a copy.
-          return (byte[])(obj.GetObjectData());
+          return obj.GetObjectData();
         } catch(EngineException exc_ObjectDataB) {
           throw new ZenleRixIbmstorageException(exc_ObjectDataB);
         }
@@ -934,14 +934,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string ObjectDelimiter {
       get {
         try {
-          return (string)(obj.GetObjectDelimiter());
+          return obj.GetObjectDelimiter();
         } catch(EngineException exc_ObjectDelimiter) {
           throw new ZenleRixIbmstorageException(exc_ObjectDelimiter);
         }
       }
       set {
         try {
-          obj.SetObjectDelimiter((string)value);
+          obj.SetObjectDelimiter(value);
         } catch(EngineException exc_ObjectDelimiter) {
           throw new ZenleRixIbmstorageException(exc_ObjectDelimiter);
         }
@@ -954,14 +954,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string ObjectMarker {
       get {
         try {
-          return (string)(obj.GetObjectMarker());
+          return obj.GetObjectMarker();
         } catch(EngineException exc_ObjectMarker) {
           throw new ZenleRixIbmstorageException(exc_ObjectMarker);
         }
       }
       set {
         try {
-          obj.SetObjectMarker((string)value);
+          obj.SetObjectMarker(value);
         } catch(EngineException exc_ObjectMarker) {
           throw new ZenleRixIbmstorageException(exc_ObjectMarker);
         }
@@ -974,14 +974,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string ObjectPrefix {
       get {
         try {
-          return (string)(obj.GetObjectPrefix());
+          return obj.GetObjectPrefix();
         } catch(EngineException exc_ObjectPrefix) {
           throw new ZenleRixIbmstorageException(exc_ObjectPrefix);
         }
       }
       set {
         try {
-          obj.SetObjectPrefix((string)value);
+          obj.SetObjectPrefix(value);
         } catch(EngineException exc_ObjectPrefix) {
           throw new ZenleRixIbmstorageException(exc_ObjectPrefix);
         }
@@ -1006,14 +1006,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string OtherHeaders {
       get {
         try {
-          return (string)(obj.GetOtherHeaders());
+          return obj.GetOtherHeaders();
         } catch(EngineException exc_OtherHeaders) {
           throw new ZenleRixIbmstorageException(exc_OtherHeaders);
         }
       }
       set {
         try {
-          obj.SetOtherHeaders((string)value);
+          obj.SetOtherHeaders(value);
         } catch(EngineException exc_OtherHeaders) {
           throw new ZenleRixIbmstorageException(exc_OtherHeaders);
         }
@@ -1026,14 +1026,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public bool Overwrite {
       get {
         try {
-          return (bool)(obj.GetOverwrite());
+          return obj.GetOverwrite();
         } catch(EngineException exc_Overwrite) {
           throw new ZenleRixIbmstorageException(exc_Overwrite);
         }
       }
       set {
         try {
-          obj.SetOverwrite((bool)value);
+          obj.SetOverwrite(value);
         } catch(EngineException exc_Overwrite) {
           throw new ZenleRixIbmstorageException(exc_Overwrite);
         }
@@ -1060,14 +1060,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string PartMarker {
       get {
         try {
-          return (string)(obj.GetPartMarker());
+          return obj.GetPartMarker();
         } catch(EngineException exc_PartMarker) {
           throw new ZenleRixIbmstorageException(exc_PartMarker);
         }
       }
       set {
         try {
-          obj.SetPartMarker((string)value);
+          obj.SetPartMarker(value);
         } catch(EngineException exc_PartMarker) {
           throw new ZenleRixIbmstorageException(exc_PartMarker);
         }
@@ -1131,14 +1131,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string Range {
       get {
         try {
-          return (string)(obj.GetRange());
+          return obj.GetRange();
         } catch(EngineException exc_Range) {
           throw new ZenleRixIbmstorageException(exc_Range);
         }
       }
       set {
         try {
-          obj.SetRange((string)value);
+          obj.SetRange(value);
         } catch(EngineException exc_Range) {
           throw new ZenleRixIbmstorageException(exc_Range);
         }
@@ -1151,14 +1151,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string Region {
       get {
         try {
-          return (string)(obj.GetRegion());
+          return obj.GetRegion();
         } catch(EngineException exc_Region) {
           throw new ZenleRixIbmstorageException(exc_Region);
         }
       }
       set {
         try {
-          obj.SetRegion((string)value);
+          obj.SetRegion(value);
         } catch(EngineException exc_Region) {
           throw new ZenleRixIbmstorageException(exc_Region);
         }
@@ -1171,14 +1171,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string SecretKey {
       get {
         try {
-          return (string)(obj.GetSecretKey());
+          return obj.GetSecretKey();
         } catch(EngineException exc_SecretKey) {
           throw new ZenleRixIbmstorageException(exc_SecretKey);
         }
       }
       set {
         try {
-          obj.SetSecretKey((string)value);
+          obj.SetSecretKey(value);
         } catch(EngineException exc_SecretKey) {
           throw new ZenleRixIbmstorageException(exc_SecretKey);
         }
@@ -1266,14 +1266,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public long StartByte {
       get {
         try {
-          return (long)(obj.GetStartByte());
+          return obj.GetStartByte();
         } catch(EngineException exc_StartByte) {
           throw new ZenleRixIbmstorageException(exc_StartByte);
         }
       }
       set {
         try {
-          obj.SetStartByte((long)value);
+          obj.SetStartByte(value);
         } catch(EngineException exc_StartByte) {
           throw new ZenleRixIbmstorageException(exc_StartByte);
         }
@@ -1286,14 +1286,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public int Timeout {
       get {
         try {
-          return (int)(obj.GetTimeout());
+          return obj.GetTimeout();
         } catch(EngineException exc_Timeout) {
           throw new ZenleRixIbmstorageException(exc_Timeout);
         }
       }
       set {
         try {
-          obj.SetTimeout((int)value);
+          obj.SetTimeout(value);
         } catch(EngineException exc_Timeout) {
           throw new ZenleRixIbmstorageException(exc_Timeout);
         }
@@ -1306,14 +1306,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public bool UseVirtualHosting {
       get {
         try {
-          return (bool)(obj.GetUseVirtualHosting());
+          return obj.GetUseVirtualHosting();
         } catch(EngineException exc_UseVirtualHosting) {
           throw new ZenleRixIbmstorageException(exc_UseVirtualHosting);
         }
       }
       set {
         try {
-          obj.SetUseVirtualHosting((bool)value);
+          obj.SetUseVirtualHosting(value);
         } catch(EngineException exc_UseVirtualHosting) {
           throw new ZenleRixIbmstorageException(exc_UseVirtualHosting);
         }
@@ -1326,14 +1326,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string VersionId {
       get {
         try {
-          return (string)(obj.GetVersionId());
+          return obj.GetVersionId();
         } catch(EngineException exc_VersionId) {
           throw new ZenleRixIbmstorageException(exc_VersionId);
         }
       }
       set {
         try {
-          obj.SetVersionId((string)value);
+          obj.SetVersionId(value);
         } catch(EngineException exc_VersionId) {
           throw new ZenleRixIbmstorageException(exc_VersionId);
         }
@@ -1346,14 +1346,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public bool VersioningEnabled {
       get {
         try {
-          return (bool)(obj.GetVersioningEnabled());
+          return obj.GetVersioningEnabled();
         } catch(EngineException exc_VersioningEnabled) {
           throw new ZenleRixIbmstorageException(exc_VersioningEnabled);
         }
       }
       set {
         try {
-          obj.SetVersioningEnabled((bool)value);
+          obj.SetVersioningEnabled(value);
         } catch(EngineException exc_VersioningEnabled) {
           throw new ZenleRixIbmstorageException(exc_VersioningEnabled);
         }
@@ -1366,14 +1366,14 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
     public string VersionMarker {
       get {
         try {
-          return (string)(obj.GetVersionMarker());
+          return obj.GetVersionMarker();
         } catch(EngineException exc_VersionMarker) {
           throw new ZenleRixIbmstorageException(exc_VersionMarker);
         }
       }
       set {
         try {
-          obj.SetVersionMarker((string)value);
+          obj.SetVersionMarker(value);
         } catch(EngineException exc_VersionMarker) {
           throw new ZenleRixIbmstorageException(exc_VersionMarker);
         }
@@ -1645,7 +1645,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      return (string)(obj.Config(configurationString));
+      return obj.Config(configurationString);
     } catch(EngineException exc_Config) {
       throw new ZenleRixIbmstorageException(exc_Config);
     }
@@ -1927,7 +1927,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      return (string)(obj.GetBucketLocation());
+      return obj.GetBucketLocation();
     } catch(EngineException exc_GetBucketLocation) {
       throw new ZenleRixIbmstorageException(exc_GetBucketLocation);
     }
@@ -1977,7 +1977,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      return (string)(obj.GetLink(objectName, expires));
+      return obj.GetLink(objectName, expires);
     } catch(EngineException exc_GetLink) {
       throw new ZenleRixIbmstorageException(exc_GetLink);
     }
@@ -2448,7 +2448,7 @@ public class Ibmstorage : System.ComponentModel.Component, IStorageComponent, IA
       rtk_pass = true;
     }
     try {
-      return (string)(obj.StartMultipartUpload(objectName));
+      return obj.StartMultipartUpload(objectName);
     } catch(EngineException exc_StartMultipartUpload) {
       throw new ZenleRixIbmstorageException(exc_StartMultipartUpload);
     }

@@ -347,7 +347,7 @@ namespace nsoftware.ZenleRix {
           OnLog(this, e);
         }
         catch (Exception ex) {
-          obj.RaiseEventError(new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the Log event handler: " + (string) (ex.Message)));
+          obj.RaiseEventError(new App.Crypto.EngineException(ex, -1, "An unhandled error occurred in the Log event handler: " + ex.Message));
         }
       }
     }

@@ -513,11 +513,11 @@ namespace nsoftware.ZenleRix
 				// create the wrapped object and set defaults.
 				syncObj = new object();
 				obj = new CloudEngine(this, syncObj);
-				obj.SetAuthorization((String) "");
-				obj.SetEncryptionAlgorithm((Int32) 0);
-				obj.SetLocalFilePath((String) "");
-				obj.SetOverwrite((Boolean) false);
-				obj.SetTimeout((Int32) 60);
+				obj.SetAuthorization("");
+				obj.SetEncryptionAlgorithm(0);
+				obj.SetLocalFilePath("");
+				obj.SetOverwrite(false);
+				obj.SetTimeout(60);
 
 			}
 			catch (EngineException)
@@ -677,7 +677,7 @@ namespace nsoftware.ZenleRix
 			{
 				try
 				{
-					obj.SetAuthorization((String) value);
+					obj.SetAuthorization(value);
 
 				}
 				catch (EngineException e)
@@ -709,7 +709,7 @@ namespace nsoftware.ZenleRix
 			{
 				try
 				{
-					obj.SetChangeMarker((String) value);
+					obj.SetChangeMarker(value);
 
 				}
 				catch (EngineException e)
@@ -795,7 +795,7 @@ namespace nsoftware.ZenleRix
 			{
 				try
 				{
-					obj.SetDrive((String) value);
+					obj.SetDrive(value);
 
 				}
 				catch (EngineException e)
@@ -827,7 +827,7 @@ namespace nsoftware.ZenleRix
 			{
 				try
 				{
-					obj.SetDriveMarker((String) value);
+					obj.SetDriveMarker(value);
 
 				}
 				catch (EngineException e)
@@ -913,7 +913,7 @@ namespace nsoftware.ZenleRix
 			{
 				try
 				{
-					obj.SetEncryptionData((String) value);
+					obj.SetEncryptionData(value);
 
 				}
 				catch (EngineException e)
@@ -1001,7 +1001,7 @@ namespace nsoftware.ZenleRix
 			{
 				try
 				{
-					obj.SetLocalFilePath((String) value);
+					obj.SetLocalFilePath(value);
 
 				}
 				catch (EngineException e)
@@ -1033,7 +1033,7 @@ namespace nsoftware.ZenleRix
 			{
 				try
 				{
-					obj.SetLocalHost((String) value);
+					obj.SetLocalHost(value);
 
 				}
 				catch (EngineException e)
@@ -1065,7 +1065,7 @@ namespace nsoftware.ZenleRix
 			{
 				try
 				{
-					obj.SetNextChangeMarker((String) value);
+					obj.SetNextChangeMarker(value);
 
 				}
 				catch (EngineException e)
@@ -1097,7 +1097,7 @@ namespace nsoftware.ZenleRix
 			{
 				try
 				{
-					obj.SetOtherHeaders((String) value);
+					obj.SetOtherHeaders(value);
 
 				}
 				catch (EngineException e)
@@ -1130,7 +1130,7 @@ namespace nsoftware.ZenleRix
 			{
 				try
 				{
-					obj.SetOverwrite((Boolean) value);
+					obj.SetOverwrite(value);
 
 				}
 				catch (EngineException e)
@@ -1228,7 +1228,7 @@ namespace nsoftware.ZenleRix
 			{
 				try
 				{
-					obj.SetRemoteId((String) value);
+					obj.SetRemoteId(value);
 
 				}
 				catch (EngineException e)
@@ -1260,7 +1260,7 @@ namespace nsoftware.ZenleRix
 			{
 				try
 				{
-					obj.SetRemotePath((String) value);
+					obj.SetRemotePath(value);
 
 				}
 				catch (EngineException e)
@@ -1381,7 +1381,7 @@ namespace nsoftware.ZenleRix
 			{
 				try
 				{
-					obj.SetResourceMarker((String) value);
+					obj.SetResourceMarker(value);
 
 				}
 				catch (EngineException e)
@@ -1431,7 +1431,7 @@ namespace nsoftware.ZenleRix
 			{
 				try
 				{
-					obj.SetResumeURL((String) value);
+					obj.SetResumeURL(value);
 
 				}
 				catch (EngineException e)
@@ -1463,7 +1463,7 @@ namespace nsoftware.ZenleRix
 			{
 				try
 				{
-					obj.SetSearchMarker((String) value);
+					obj.SetSearchMarker(value);
 
 				}
 				catch (EngineException e)
@@ -1584,7 +1584,7 @@ namespace nsoftware.ZenleRix
 			{
 				try
 				{
-					obj.SetStartByte((Int64) value);
+					obj.SetStartByte(value);
 
 				}
 				catch (EngineException e)
@@ -1615,7 +1615,7 @@ namespace nsoftware.ZenleRix
 			{
 				try
 				{
-					obj.SetTimeout((Int32) value);
+					obj.SetTimeout(value);
 
 				}
 				catch (EngineException e)
@@ -1648,7 +1648,7 @@ namespace nsoftware.ZenleRix
 			{
 				try
 				{
-					obj.SetUseResumableUpload((Boolean) value);
+					obj.SetUseResumableUpload(value);
 
 				}
 				catch (EngineException e)
@@ -1822,7 +1822,7 @@ namespace nsoftware.ZenleRix
 			}
 			try
 			{
-				return obj.Config((String) configurationString);
+				return obj.Config(configurationString);
 			}
 			catch (EngineException e)
 			{
@@ -1873,7 +1873,7 @@ namespace nsoftware.ZenleRix
 				EngineException ex = null;
 				try
 				{
-					obj.CopyResource((String)(parentId), (String)(newName));
+					obj.CopyResource(parentId, newName);
 				}
 				catch (EngineException e)
 				{
@@ -1908,7 +1908,7 @@ namespace nsoftware.ZenleRix
 			}
 			try
 			{
-				return obj.CreateFolder((String) folderName);
+				return obj.CreateFolder(folderName);
 
 			}
 			catch (EngineException e)
@@ -1977,7 +1977,7 @@ namespace nsoftware.ZenleRix
 			}
 			try
 			{
-				return obj.CreateLink((Boolean) readOnly);
+				return obj.CreateLink(readOnly);
 
 			}
 			catch (EngineException e)
@@ -2008,7 +2008,7 @@ namespace nsoftware.ZenleRix
 				string _return_value = null;
 				try
 				{
-					_return_value = obj.CreateLink((Boolean) readOnly);
+					_return_value = obj.CreateLink(readOnly);
 				}
 				catch (EngineException e)
 				{
@@ -2551,7 +2551,7 @@ namespace nsoftware.ZenleRix
 			}
 			try
 			{
-				obj.MoveResource((String) parentId);
+				obj.MoveResource(parentId);
 
 			}
 			catch (EngineException e)
@@ -2755,7 +2755,7 @@ namespace nsoftware.ZenleRix
 			}
 			try
 			{
-				obj.Search((String) query);
+				obj.Search(query);
 
 			}
 			catch (EngineException e)
@@ -2783,7 +2783,7 @@ namespace nsoftware.ZenleRix
 				EngineException ex = null;
 				try
 				{
-					obj.Search((String)(query));
+					obj.Search(query);
 				}
 				catch (EngineException e)
 				{
@@ -2850,7 +2850,7 @@ namespace nsoftware.ZenleRix
 				EngineException ex = null;
 				try
 				{
-					obj.SendCustomRequest((String)(httpMethod), (String)(requestPath), (String)(requestBody));
+					obj.SendCustomRequest(httpMethod, requestPath, requestBody);
 				}
 				catch (EngineException e)
 				{
@@ -2988,7 +2988,7 @@ namespace nsoftware.ZenleRix
 			}
 			try
 			{
-				return obj.UploadFile((String) fileName);
+				return obj.UploadFile(fileName);
 
 			}
 			catch (EngineException e)

@@ -272,7 +272,7 @@ namespace nsoftware.ZenleRix
     {
       ObjectList nl = new ObjectList();
       for (int i = 0; i < this.Count; ++i)
-        nl.Add(UnwrapHelper(((QueryParam)this[i]).Clone()));
+        nl.Add(UnwrapHelper(this[i].Clone()));
       return new QueryParamList(nl, this.readOnly);
     }
   }

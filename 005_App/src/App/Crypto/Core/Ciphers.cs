@@ -204,7 +204,7 @@ namespace App.Crypto {
 			}
 			if (outputFile.Length > 0 && !overwrite && File.Exists(outputFile)) throw new EngineException(2801, "Output file exists and Overwrite is set to False.");
 			Stream src = inputStream != null ? inputStream.BaseStream : inputFile.Length > 0 ? File.OpenRead(inputFile) : new MemoryStream(inputBytes ?? new byte[0]);
-			Stream dst = outputFile.Length > 0 ? File.Create(outputFile) : (Stream) new MemoryStream();
+			Stream dst = outputFile.Length > 0 ? File.Create(outputFile) : new MemoryStream();
 			try {
 				using (ICryptoTransform t = encrypt ? a.CreateEncryptor(k, v) : a.CreateDecryptor(k, v))
 				using (CryptoStream cs = new CryptoStream(dst, t, CryptoStreamMode.Write, true)) {
