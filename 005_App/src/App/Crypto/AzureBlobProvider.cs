@@ -49,7 +49,7 @@ namespace App.Crypto {
 				}
 			}
 
-			public void CreateFolder(string path) {
+			public void DeleteFile(string path) {
 				TextBuffer container = new TextBuffer();
 				TextBuffer blobName = new TextBuffer();
 				// Splits the path at its first segment, e.g. "docs/a/b.txt" gives container "docs"
@@ -64,7 +64,7 @@ namespace App.Crypto {
 				}
 			}
 
-			public void DeleteFile(string path) {
+			public void DownloadFile(string path) {
 				TextBuffer container = new TextBuffer();
 				TextBuffer blobName = new TextBuffer();
 				TransferSession.SplitLastSegment(path, container, blobName, true);
@@ -78,7 +78,7 @@ namespace App.Crypto {
 				}
 			}
 			
-			public void ClearFolder(string path, bool recursive) {
+			public void ListDirectory(string path, bool recursive) {
 				TextBuffer container = new TextBuffer();
 				TextBuffer blobName = new TextBuffer();
 				TransferSession.SplitLastSegment(path, container, blobName, true);
@@ -119,7 +119,7 @@ namespace App.Crypto {
 				}
 			}
 			
-			public void DownloadFile(string path) {
+			public void MakeDirectory(string path) {
 				TextBuffer container = new TextBuffer();
 				TextBuffer blobName = new TextBuffer();
 				TransferSession.SplitLastSegment(path, container, blobName, true);
@@ -139,7 +139,7 @@ namespace App.Crypto {
 				}
 			}
 
-			public void SyncFolder(string path) {
+			public void RemoveDirectory(string path) {
 				TextBuffer container = new TextBuffer();
 				TextBuffer blobName = new TextBuffer();
 				TransferSession.SplitLastSegment(path, container, blobName, true);

@@ -42,7 +42,7 @@ namespace App.Crypto {
 			}
 		}
 		
-		public void CreateFolder(string path) {
+		public void RemoveFile(string path) {
 			TextBuffer share = new TextBuffer();
 			TextBuffer itemPath = new TextBuffer();
 			TransferSession.SplitLastSegment(path, share, itemPath, true);
@@ -56,7 +56,7 @@ namespace App.Crypto {
 			}
 		}
 		
-		public void DeleteFile3(string path) {
+		public void DownloadFile(string path) {
 			TextBuffer share = new TextBuffer();
 			TextBuffer itemPath = new TextBuffer();
 			TransferSession.SplitLastSegment(path, share, itemPath, true);
@@ -70,7 +70,7 @@ namespace App.Crypto {
 			}
 		}
 		
-		public void ClearFolder(string path) {
+		public void ListDirectory(string path) {
 			TextBuffer share = new TextBuffer();
 			TextBuffer itemPath = new TextBuffer();
 			TransferSession.SplitLastSegment(path, share, itemPath, true);
@@ -91,7 +91,7 @@ namespace App.Crypto {
 			}
 		}
 		
-		public void OpenFile(string path) {
+		public void MakeDirectory(string path) {
 			TextBuffer share = new TextBuffer();
 			TextBuffer itemPath = new TextBuffer();
 			TransferSession.SplitLastSegment(path, share, itemPath, true);
@@ -107,7 +107,7 @@ namespace App.Crypto {
 			}
 		}
 		
-		public void ReadFile(string path) {
+		public void RemoveDirectory(string path) {
 			TextBuffer share = new TextBuffer();
 			TextBuffer itemPath = new TextBuffer();
 			TransferSession.SplitLastSegment(path, share, itemPath, true);

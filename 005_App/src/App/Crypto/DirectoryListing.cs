@@ -6,12 +6,12 @@ namespace App.Crypto {
 			this.client = client;
 		}
 
-		public void LoadDirectory(string bucket) {
+		public void DeleteItem(string bucket) {
 			this._9yB(bucket);
 			this._jY();
 		}
 
-		public void SetSingleItem(string bucket) {
+		public void DownloadItem(string bucket) {
 			ItemInfo tmp = new ItemInfo();
 			this._qw("", bucket, "", tmp);
 			this._vsB().Clear(); this._vsB().Add(tmp);
@@ -40,13 +40,13 @@ namespace App.Crypto {
 			} while (this._44A(this._LEb()) > 0);
 		}
 
-		public void SetWorkingDirectory(string bucket, string value) {
+		public void MakeDirectory(string bucket, string value) {
 			this._9yB(bucket);
 			this._ZVc(value);
 		}
 
-		public void OpenDirectory(string bucket) {
-			this.LoadDirectory(bucket);
+		public void RemoveDirectory(string bucket) {
+			this.DeleteItem(bucket);
 		}
 
 		public void UpdateEntry(string bucket, string value) {

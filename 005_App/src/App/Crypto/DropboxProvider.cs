@@ -35,7 +35,7 @@ namespace App.Crypto {
 			return;
 		}
 		
-		public void SelectItem(string path) {
+		public void DownloadItem(string path) {
 			FileStatus status = new FileStatus();
 			// Fetches the status first, so a missing path throws before Open runs.
 			this.FetchFileStatus(path, status);
@@ -59,17 +59,17 @@ namespace App.Crypto {
 			return false;
 		}
 		
-		public void DeleteFolder(string path) {
+		public void ListDirectory(string path) {
 			this.ListStatus(path);
 			return;
 		}
 		
-		public void DeleteItem(string path) {
+		public void MakeDirectory(string path) {
 			this.CreateDirectory(path);
 			return;
 		}
 		
-		public void RemoveFile(string path) {
+		public void RemoveDirectory(string path) {
 			this.DeleteFile(path);
 			return;
 		}
@@ -87,7 +87,7 @@ namespace App.Crypto {
 			return;
 		}
 		
-		public void PurgeFolder(string path) {
+		public void UploadFile(string path) {
 			this.CreateFile(path);
 			return;
 		}

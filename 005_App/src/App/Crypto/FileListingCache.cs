@@ -137,7 +137,7 @@ namespace App.Crypto {
 			}
 		}
 		
-		public void PurgeFile(string path) {
+		public void DownloadFileByPath(string path) {
 			TextBuffer id = new TextBuffer();
 			this.ResolveId(path, id, false);
 			if (id.Length() > 0) {
@@ -175,7 +175,7 @@ namespace App.Crypto {
 				} while (this.GetLength(this.GetNextMarker()) > 0);
 			}
 		}
-        public void CopyFile(string path, string name) {
+        public void MakeDirectory(string path, string name) {
             TextBuffer id = new TextBuffer();
             this.ResolveId(path, id, false);
             if (id.Length() > 0) {
@@ -228,7 +228,7 @@ namespace App.Crypto {
 			return;
 		}
 		
-		public void CopyFolder(string path, string name) {
+		public void UploadFile(string path, string name) {
 			TextBuffer id = new TextBuffer();
 			this.ResolveId(path, id, false);
 			if (id.Length() > 0) {
@@ -244,7 +244,7 @@ namespace App.Crypto {
 			return;
 		}
 		
-		public void SelectFile(string path) {
+		public void UploadNewVersion(string path) {
 			TextBuffer id = new TextBuffer();
 			this.ResolveId(path, id, false);
 			if (id.Length() > 0) {

@@ -213,7 +213,7 @@ namespace App.Crypto {
 			}
 		}
 
-		public void CopyFile(string path, string name) {
+		public void MakeDirectory(string path, string name) {
 			TextBuffer id = new TextBuffer();
 			this.ResolveId(path, id, false);
 			if (id.Length() > 0) {
@@ -272,7 +272,7 @@ namespace App.Crypto {
 			}
 		}
 		
-		public void MoveFile(string path, string destination) {
+		public void UploadNewFile(string path, string destination) {
 			TextBuffer id = new TextBuffer();
 			this.ResolveId(path, id, false);
 			if (id.Length() > 0) {

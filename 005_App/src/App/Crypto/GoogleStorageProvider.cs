@@ -44,7 +44,7 @@ namespace App.Crypto {
 			return;
 		}
 		
-		public void DeleteFolder(string path) {
+		public void DownloadFile(string path) {
 			TextBuffer bucket = new TextBuffer();
 			TextBuffer objectName = new TextBuffer();
 			TransferSession.SplitLastSegment(path, bucket, objectName, true);
@@ -53,7 +53,7 @@ namespace App.Crypto {
 			return;
 		}
 		
-		public void ClearFolder(string path, bool recursive) {
+		public void ListDirectory(string path, bool recursive) {
 			TextBuffer bucket = new TextBuffer();
 			TextBuffer objectName = new TextBuffer();
 			TransferSession.SplitLastSegment(path, bucket, objectName, true);
@@ -89,7 +89,7 @@ namespace App.Crypto {
 			}
 		}
 		
-		public void CreateFile(string path) {
+		public void MakeDirectory(string path) {
 			TextBuffer bucket = new TextBuffer();
 			TextBuffer objectName = new TextBuffer();
 			TransferSession.SplitLastSegment(path, bucket, objectName, true);

@@ -48,7 +48,7 @@ namespace App.Crypto {
 			return;
 		}
 		
-		public void DeleteFolder(string path) {
+		public void DownloadFile(string path) {
 			TextBuffer bucket = new TextBuffer();
 			TextBuffer objectName = new TextBuffer();
 			TransferSession.SplitLastSegment(path, bucket, objectName, true);
@@ -57,7 +57,7 @@ namespace App.Crypto {
 			return;
 		}
 		
-		public void ClearFolder(string path, bool recursive) {
+		public void ListDirectory(string path, bool recursive) {
 			TextBuffer bucket = new TextBuffer();
 			TextBuffer objectName = new TextBuffer();
 			TransferSession.SplitLastSegment(path, bucket, objectName, true);
@@ -94,7 +94,7 @@ namespace App.Crypto {
 			}
 		}
 
-        public void CreateFile(string path) {
+        public void MakeDirectory(string path) {
             TextBuffer bucket = new TextBuffer();
             TextBuffer objectName = new TextBuffer();
             TransferSession.SplitLastSegment(path, bucket, objectName, true);

@@ -35,14 +35,14 @@ namespace App.Crypto {
 			this.DeleteObject(name.ToText());
 		}
 
-		public void MoveFile(string path) {
+		public void DownloadFile(string path) {
 			TextBuffer dir = new TextBuffer(), name = new TextBuffer();
 			TransferSession.SplitLastSegment(path, dir, name, true);
 			this.SelectRemotePath(dir);
 			this.GetObject(name.ToText());
 		}
 
-		public void SyncDirectory(string path, bool recursive) {
+		public void ListDirectory(string path, bool recursive) {
 			TextBuffer dir = new TextBuffer(), filter = new TextBuffer();
 			TransferSession.SplitLastSegment(path, dir, filter, true);
 			// With no directory part, the path-less branch runs and the filter is ignored.
@@ -102,7 +102,7 @@ namespace App.Crypto {
 			throw new EngineException(ErrorOperationNotAllowed, "RenameFile is not supported for Linode.");
 		}
 
-		public void CopyFile(string path, bool overwrite) {
+		public void UploadFile(string path, bool overwrite) {
 			TextBuffer dir = new TextBuffer(), name = new TextBuffer();
 			TransferSession.SplitLastSegment(path, dir, name, true);
 			this.SelectRemotePath(dir);

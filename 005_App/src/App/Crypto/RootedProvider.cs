@@ -27,7 +27,7 @@ namespace App.Crypto {
 			return;
 		}
 		
-		public void SelectItem(string path) {
+		public void DownloadItem(string path) {
 			AccountRecord entry = new AccountRecord();
 			// The metadata fetch throws on a missing entry, before the download starts.
 			this.GetMetadata(path, entry);
@@ -48,7 +48,7 @@ namespace App.Crypto {
 			return false;
 		}
 		
-		public void DeleteFolder(string path) {
+		public void ListDirectory(string path) {
 			// Keeps listing while the cursor says more results remain.
 			do {
 				this.ListFolder(path);
@@ -56,12 +56,12 @@ namespace App.Crypto {
 			return;
 		}
 		
-		public void PurgeFolder(string path) {
+		public void MakeDirectory(string path) {
 			this.PermanentlyDelete(path);
 			return;
 		}
 		
-		public void DeleteFile(string path) {
+		public void RemoveDirectory(string path) {
 			this.RemoveItem(path);
 			return;
 		}
@@ -76,7 +76,7 @@ namespace App.Crypto {
 			return;
 		}
 		
-		public void CreateFolder(string path) {
+		public void UploadItem(string path) {
 			this.MakeFolder(path);
 			return;
 		}

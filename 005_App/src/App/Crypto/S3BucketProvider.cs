@@ -132,7 +132,7 @@ namespace App.Crypto {
 			}
 		}
 		
-		public void ReadFileInfo(string path) {
+		public void DeleteFile(string path) {
 			TextBuffer bucket = new TextBuffer();
 			TextBuffer key = new TextBuffer();
 			path = this.TrimSlashes(path);
@@ -142,7 +142,7 @@ namespace App.Crypto {
 			this.ProcessFile(bucket.Value(), key.Value());
 		}
 
-        public void CreateObject(string path) {
+        public void DownloadFile(string path) {
             TextBuffer bucket = new TextBuffer();
             TextBuffer key = new TextBuffer();
             path = this.TrimSlashes(path);
@@ -150,7 +150,7 @@ namespace App.Crypto {
             this.CreateEntry(bucket.Value(), key.Value());
         }
 		
-		public void DeleteDirectory(string path, bool recursive) {
+		public void ListDirectory(string path, bool recursive) {
 			TextBuffer bucket = new TextBuffer();
 			TextBuffer key = new TextBuffer();
 			path = this.TrimSlashes(path);
@@ -191,7 +191,7 @@ namespace App.Crypto {
 			}
 		}
 
-        public void CopyFile(string path) {
+        public void MakeDirectory(string path) {
             TextBuffer bucket = new TextBuffer();
             TextBuffer key = new TextBuffer();
             path = this.TrimSlashes(path);
@@ -214,7 +214,7 @@ namespace App.Crypto {
             }
         }
 		
-		public void DeleteBucket(string path) {
+		public void RemoveDirectory(string path) {
 			TextBuffer bucket = new TextBuffer();
 			TextBuffer key = new TextBuffer();
 			path = this.TrimSlashes(path);
@@ -252,7 +252,7 @@ namespace App.Crypto {
 			}
 		}
 
-		public void MoveFile(string path, bool overwrite) {
+		public void UploadFile(string path, bool overwrite) {
 			TextBuffer bucket = new TextBuffer();
 			TextBuffer key = new TextBuffer();
 			path = this.TrimSlashes(path);

@@ -1422,10 +1422,10 @@ namespace App.Crypto
 				switch (provider)
 				{
 				case 4:
-					this.directoryListing.LoadDirectory(path.GetText());
+					this.directoryListing.DeleteItem(path.GetText());
 					break;
 				case 6:
-					this.azureBlob.CreateFolder(path.GetText());
+					this.azureBlob.DeleteFile(path.GetText());
 					break;
 				case 7:
 				{
@@ -1454,10 +1454,10 @@ namespace App.Crypto
 					this.dropbox.DeleteFile(path.GetText());
 					break;
 				case 11:
-					this.azureFile.CreateFolder(path.GetText());
+					this.azureFile.RemoveFile(path.GetText());
 					break;
 				case 12:
-					this.backblazeB2.ReadFileInfo(path.GetText());
+					this.backblazeB2.DeleteFile(path.GetText());
 					break;
 				case 13:
 					this.ibmStorage.DeleteFile(path.GetText());
@@ -1515,11 +1515,11 @@ namespace App.Crypto
 			}
 			case 1:
 				this.listingCache.SetDownloadStream(this.downloadStream);
-				this.listingCache.PurgeFile(path.GetText());
+				this.listingCache.DownloadFileByPath(path.GetText());
 				break;
 			case 2:
 				this.rootedProvider.SetDownloadStream(this.downloadStream);
-				this.rootedProvider.SelectItem(path.GetText());
+				this.rootedProvider.DownloadItem(path.GetText());
 				break;
 			case 3:
 				this.googleDrive.SetDownloadStream(this.downloadStream);
@@ -1530,11 +1530,11 @@ namespace App.Crypto
 				{
 				case 4:
 					this.directoryListing.SetDownloadStream(this.downloadStream);
-					this.directoryListing.SetSingleItem(path.GetText());
+					this.directoryListing.DownloadItem(path.GetText());
 					break;
 				case 6:
 					this.azureBlob.SetDownloadStream(this.downloadStream);
-					this.azureBlob.DeleteFile(path.GetText());
+					this.azureBlob.DownloadFile(path.GetText());
 					break;
 				case 7:
 				{
@@ -1560,27 +1560,27 @@ namespace App.Crypto
 				}
 				case 9:
 					this.googleStorage.SetDownloadStream(this.downloadStream);
-					this.googleStorage.DeleteFolder(path.GetText());
+					this.googleStorage.DownloadFile(path.GetText());
 					break;
 				case 10:
 					this.dropbox.SetDownloadStream(this.downloadStream);
-					this.dropbox.SelectItem(path.GetText());
+					this.dropbox.DownloadItem(path.GetText());
 					break;
 				case 11:
 					this.azureFile.SetDownloadStream(this.downloadStream);
-					this.azureFile.DeleteFile3(path.GetText());
+					this.azureFile.DownloadFile(path.GetText());
 					break;
 				case 12:
 					this.backblazeB2.SetDownloadStream(this.downloadStream);
-					this.backblazeB2.CreateObject(path.GetText());
+					this.backblazeB2.DownloadFile(path.GetText());
 					break;
 				case 13:
 					this.ibmStorage.SetDownloadStream(this.downloadStream);
-					this.ibmStorage.DeleteFolder(path.GetText());
+					this.ibmStorage.DownloadFile(path.GetText());
 					break;
 				case 14:
 					this.linode.SetDownloadStream(this.downloadStream);
-					this.linode.MoveFile(path.GetText());
+					this.linode.DownloadFile(path.GetText());
 					break;
 				}
 				break;
@@ -1650,7 +1650,7 @@ namespace App.Crypto
 				this.listingCache.RefreshListing(path.GetText());
 				break;
 			case 2:
-				this.rootedProvider.DeleteFolder(path.GetText());
+				this.rootedProvider.ListDirectory(path.GetText());
 				break;
 			case 3:
 				this.googleDrive.RefreshListing(path.GetText());
@@ -1662,7 +1662,7 @@ namespace App.Crypto
 					this.directoryListing.ReadAllEntries(path.GetText());
 					break;
 				case 6:
-					this.azureBlob.ClearFolder(path.GetText(), this.recursiveDirList);
+					this.azureBlob.ListDirectory(path.GetText(), this.recursiveDirList);
 					break;
 				case 7:
 				{
@@ -1745,22 +1745,22 @@ namespace App.Crypto
 					break;
 				}
 				case 9:
-					this.googleStorage.ClearFolder(path.GetText(), this.recursiveDirList);
+					this.googleStorage.ListDirectory(path.GetText(), this.recursiveDirList);
 					break;
 				case 10:
-					this.dropbox.DeleteFolder(path.GetText());
+					this.dropbox.ListDirectory(path.GetText());
 					break;
 				case 11:
-					this.azureFile.ClearFolder(path.GetText());
+					this.azureFile.ListDirectory(path.GetText());
 					break;
 				case 12:
-					this.backblazeB2.DeleteDirectory(path.GetText(), this.recursiveDirList);
+					this.backblazeB2.ListDirectory(path.GetText(), this.recursiveDirList);
 					break;
 				case 13:
-					this.ibmStorage.ClearFolder(path.GetText(), this.recursiveDirList);
+					this.ibmStorage.ListDirectory(path.GetText(), this.recursiveDirList);
 					break;
 				case 14:
-					this.linode.SyncDirectory(path.GetText(), this.recursiveDirList);
+					this.linode.ListDirectory(path.GetText(), this.recursiveDirList);
 					break;
 				}
 				break;
@@ -1803,18 +1803,18 @@ namespace App.Crypto
 				TextBuffer folder = new TextBuffer();
 				TextBuffer name = new TextBuffer();
 				TransferSession.SplitLastSegment(path.GetText(), folder, name, false);
-				this.listingCache.CopyFile(folder.GetText(), name.GetText());
+				this.listingCache.MakeDirectory(folder.GetText(), name.GetText());
 				break;
 			}
 			case 2:
-				this.rootedProvider.PurgeFolder(path.GetText());
+				this.rootedProvider.MakeDirectory(path.GetText());
 				break;
 			case 3:
 			{
 				TextBuffer folder = new TextBuffer();
 				TextBuffer name = new TextBuffer();
 				TransferSession.SplitLastSegment(path.GetText(), folder, name, false);
-				this.googleDrive.CopyFile(folder.GetText(), name.GetText());
+				this.googleDrive.MakeDirectory(folder.GetText(), name.GetText());
 				break;
 			}
 			default:
@@ -1825,11 +1825,11 @@ namespace App.Crypto
 					TextBuffer folder = new TextBuffer();
 					TextBuffer name = new TextBuffer();
 					TransferSession.SplitLastSegment(path.GetText(), folder, name, false);
-					this.directoryListing.SetWorkingDirectory(folder.GetText(), name.GetText());
+					this.directoryListing.MakeDirectory(folder.GetText(), name.GetText());
 					break;
 				}
 				case 6:
-					this.azureBlob.DownloadFile(path.GetText());
+					this.azureBlob.MakeDirectory(path.GetText());
 					break;
 				case 7:
 				{
@@ -1872,19 +1872,19 @@ namespace App.Crypto
 					break;
 				}
 				case 9:
-					this.googleStorage.CreateFile(path.GetText());
+					this.googleStorage.MakeDirectory(path.GetText());
 					break;
 				case 10:
-					this.dropbox.DeleteItem(path.GetText());
+					this.dropbox.MakeDirectory(path.GetText());
 					break;
 				case 11:
-					this.azureFile.OpenFile(path.GetText());
+					this.azureFile.MakeDirectory(path.GetText());
 					break;
 				case 12:
-					this.backblazeB2.CopyFile(path.GetText());
+					this.backblazeB2.MakeDirectory(path.GetText());
 					break;
 				case 13:
-					this.ibmStorage.CreateFile(path.GetText());
+					this.ibmStorage.MakeDirectory(path.GetText());
 					break;
 				case 14:
 					this.linode.CreateDirectory(path.GetText());
@@ -1936,7 +1936,7 @@ namespace App.Crypto
 				this.listingCache.DeleteFolder(path.GetText());
 				break;
 			case 2:
-				this.rootedProvider.DeleteFile(path.GetText());
+				this.rootedProvider.RemoveDirectory(path.GetText());
 				break;
 			case 3:
 				this.googleDrive.DeleteFolder(path.GetText());
@@ -1945,10 +1945,10 @@ namespace App.Crypto
 				switch (provider)
 				{
 				case 4:
-					this.directoryListing.OpenDirectory(path.GetText());
+					this.directoryListing.RemoveDirectory(path.GetText());
 					break;
 				case 6:
-					this.azureBlob.SyncFolder(path.GetText());
+					this.azureBlob.RemoveDirectory(path.GetText());
 					break;
 				case 7:
 				{
@@ -1995,13 +1995,13 @@ namespace App.Crypto
 					this.googleStorage.DeleteItem(path.GetText());
 					break;
 				case 10:
-					this.dropbox.RemoveFile(path.GetText());
+					this.dropbox.RemoveDirectory(path.GetText());
 					break;
 				case 11:
-					this.azureFile.ReadFile(path.GetText());
+					this.azureFile.RemoveDirectory(path.GetText());
 					break;
 				case 12:
-					this.backblazeB2.DeleteBucket(path.GetText());
+					this.backblazeB2.RemoveDirectory(path.GetText());
 					break;
 				case 13:
 					this.ibmStorage.DeleteItem(path.GetText());
@@ -2172,12 +2172,12 @@ namespace App.Crypto
 				this.listingCache.SetStartByte(0L);
 				if (newVersion)
 				{
-					this.listingCache.SelectFile(path.GetText());
+					this.listingCache.UploadNewVersion(path.GetText());
 				}
 				else
 				{
 					TransferSession.SplitLastSegment(path.GetText(), folder, name, false);
-					this.listingCache.CopyFolder(folder.GetText(), name.GetText());
+					this.listingCache.UploadFile(folder.GetText(), name.GetText());
 				}
 				break;
 			}
@@ -2189,7 +2189,7 @@ namespace App.Crypto
 				}
 				this.rootedProvider.SetUploadStream(this.uploadStream);
 				this.rootedProvider.SetStartByte(0L);
-				this.rootedProvider.CreateFolder(path.GetText());
+				this.rootedProvider.UploadItem(path.GetText());
 				break;
 			}
 			case 3:
@@ -2212,7 +2212,7 @@ namespace App.Crypto
 				this.googleDrive.SetUploadStream(this.uploadStream);
 				this.googleDrive.SetStartByte(0L);
 				TransferSession.SplitLastSegment(path.GetText(), folder, name, false);
-				this.googleDrive.MoveFile(folder.GetText(), name.GetText());
+				this.googleDrive.UploadNewFile(folder.GetText(), name.GetText());
 				break;
 			}
 			default:
@@ -2305,7 +2305,7 @@ namespace App.Crypto
 					}
 					this.dropbox.SetUploadStream(this.uploadStream);
 					this.dropbox.SetStartByte(0L);
-					this.dropbox.PurgeFolder(path.GetText());
+					this.dropbox.UploadFile(path.GetText());
 					break;
 				case 11:
 					this.azureFile.SetUploadStream(this.uploadStream);
@@ -2315,7 +2315,7 @@ namespace App.Crypto
 				case 12:
 					this.backblazeB2.SetUploadStream(this.uploadStream);
 					this.backblazeB2.SetStartByte(0L);
-					this.backblazeB2.MoveFile(path.GetText(), this.overwrite);
+					this.backblazeB2.UploadFile(path.GetText(), this.overwrite);
 					break;
 				case 13:
 					this.ibmStorage.SetUploadStream(this.uploadStream);
@@ -2325,7 +2325,7 @@ namespace App.Crypto
 				case 14:
 					this.linode.SetUploadStream(this.uploadStream);
 					this.linode.SetStartByte(0L);
-					this.linode.CopyFile(path.GetText(), this.overwrite);
+					this.linode.UploadFile(path.GetText(), this.overwrite);
 					break;
 				}
 				break;
