@@ -915,7 +915,7 @@ namespace WebDrive.API
                     }
 
 
-                    string args = $"/F /CREATE /HRESULT /SC ONSTART /TN \"{taskName}\" /RU {username} /RP \"{password}\" /TR \"{command}\"";
+                    string args = $"/F /CREATE /HRESULT /SC ONSTART /TN \"{taskName}\" /RU \"{username}\" /RP \"{password}\" /TR \"{command}\"";
 
                     if (bElevate)
                     {
@@ -1077,7 +1077,7 @@ namespace WebDrive.API
             }
 
 
-            args = $"/F /CREATE /HRESULT /TN \"{taskName}\" /TR \"{command}\" /NP";
+            args = $"/F /CREATE /HRESULT /TN \"{taskName}\" /TR \"{command}\"";
 
             // At-startup and at-logon jobs always get /RL HIGHEST, with or without --elevate.
             if (job.Schedule.Type == JobScheduleType.AtStartup || job.Schedule.Type == JobScheduleType.AtLogon || bElevate)
@@ -1085,11 +1085,15 @@ namespace WebDrive.API
                 args += " /RL HIGHEST";
             }
 
-            // password is never empty at this point because of the space fallback above, so /RU
-            // and /RP are always added.
-            if (!string.IsNullOrEmpty(password))
+            // Without --password the space fallback above is left: the task stores no password
+            // (/NP), which schtasks refuses beside /RP.
+            if (!string.IsNullOrWhiteSpace(password))
             {
-                args += $" /RU {username} /RP \"{password}\"";
+                args += $" /RU \"{username}\" /RP \"{password}\"";
+            }
+            else
+            {
+                args += $" /RU \"{username}\" /NP";
             }
 
             if (job.Schedule.Type == JobScheduleType.AtLogon)

@@ -8,8 +8,8 @@ namespace WelvoNor
 {
         /// <summary>
         /// Interactive shell over one connector; a command resolves names against the cached
-        /// listing from the last "dir", so "cd", "get", "delete" and similar only find entries
-        /// listed there.
+        /// listing from the last "dir" in the current folder, so "cd", "get", "delete" and similar
+        /// only find entries listed there.
         /// </summary>
         public class WebDriveCLI
         {
@@ -361,6 +361,7 @@ namespace WelvoNor
                     _parentFolderIds.Pop();
                     _currentFolderInfo = _parentFolderInfos.Pop();
                     _currentFolder = Utility.GetParentDirectory(_currentFolder);
+                    listing.Clear();
                 }
                 Console.WriteLine(_currentFolder);
                 return;
@@ -388,6 +389,7 @@ namespace WelvoNor
             }
 
             _currentFolder = _currentFolder + folderInfo.FileSpec;
+            listing.Clear();
             Console.WriteLine(_currentFolder);
         }
 

@@ -180,7 +180,7 @@ namespace SftpClient
 
 					if (IsServerRole())
 					{
-						secret = this.publicValueF.ModPow(this.privateExponent, this.dhPrime);
+						secret = this.publicValueE.ModPow(this.privateExponent, this.dhPrime);
 						this.sharedSecretLength = secret.ToByteArray().Length;
 						if (this.sharedSecretLength % 8 == 7)
 						{
@@ -189,13 +189,11 @@ namespace SftpClient
 					}
 					else
 					{
-						secret = this.publicValueE.ModPow(this.privateExponent, this.dhPrime);
+						secret = this.publicValueF.ModPow(this.privateExponent, this.dhPrime);
 						this.sharedSecretLength = secret.ToByteArray().Length;
-						while ((this.sharedSecretLength % 8) == 7)
+						if (this.sharedSecretLength % 8 == 7)
 						{
-							SelectDhGroup();
-							secret = this.publicValueE.ModPow(this.privateExponent, this.dhPrime);
-							this.sharedSecretLength = secret.ToByteArray().Length;
+							throw new SshException(1200, "key length mod 8 equals 7");
 						}
 					}
 				}

@@ -1377,6 +1377,7 @@ internal class SftpClientBase : KeyExchangeAlgorithm
 								}
 								else if (keyType == 2)
 								{
+									hashAlgorithm = "SHA1";
 									signatureAlgorithm = "ssh-dss";
 								}
 								else if (keyType == 3)
@@ -1466,12 +1467,16 @@ internal class SftpClientBase : KeyExchangeAlgorithm
 										signer.y(6);
 										signer.j(signedData.K());
 									}
-									else if (keyType == 3)
+									else if (keyType == 2 || keyType == 3)
 									{
 										HashAlgorithm hash = CryptoUtil.f(hashAlgorithm);
 										byte[] digest = hash.ComputeHash(signedData.K());
 										signer.y(4161);
 										signer.j(digest);
+									}
+									else if (keyType == 4)
+									{
+										signer.j(signedData.K());
 									}
 									signer.q();
 									byte[] signature = signer.V();

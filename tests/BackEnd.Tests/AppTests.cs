@@ -244,4 +244,31 @@ namespace BackEnd.Tests
             Assert.Throws<ZenleRixBoxException>(() => unauthorized.ListResources("d:0"));
         }
     }
+
+    public class RecordCloneTests
+    {
+        [Fact]
+        public void AClonedRecordIsIndependentOfTheOriginal()
+        {
+            var param = new QueryParam("name", "value");
+            var paramCopy = (QueryParam)param.Clone();
+            paramCopy.Name = "other";
+            paramCopy.Value = "changed";
+            Assert.Equal("name", param.Name);
+            Assert.Equal("value", param.Value);
+            Assert.Equal("other", paramCopy.Name);
+
+            var box = new BoxResource { Id = "f:1", Name = "a.txt" };
+            var boxCopy = (BoxResource)box.Clone();
+            boxCopy.Name = "b.txt";
+            Assert.Equal("a.txt", box.Name);
+            Assert.Equal("f:1", boxCopy.Id);
+
+            var drive = new GDriveResource { Id = "1", Name = "a.txt" };
+            var driveCopy = (GDriveResource)drive.Clone();
+            driveCopy.Name = "b.txt";
+            Assert.Equal("a.txt", drive.Name);
+            Assert.Equal("1", driveCopy.Id);
+        }
+    }
 }

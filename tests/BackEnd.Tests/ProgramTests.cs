@@ -181,6 +181,17 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void Cli_cd_forgets_the_listing_of_the_folder_it_left()
+        {
+            Site("clicd");
+            var cli = Run("dir\ncd sub\ncd sub\npwd\nquit\n", "--cli", "--sitename", "clicd");
+
+            Assert.Equal(0, cli.Code);
+            Assert.Contains("File sub not found in current directory", cli.Out);
+            Assert.DoesNotContain("/sub/sub", cli.Out);
+        }
+
+        [Fact]
         public void Mount_nowait_then_commands_over_the_pipe_and_dismount()
         {
             Site("mnt");
@@ -301,13 +312,14 @@ namespace BackEnd.Tests
             string tasks = Path.Combine(_root, "tasks.json");
 
             foreach (var (args, task, command) in new[] {
-                (new[] { "--setconnectatstartup", "--sitename", "boot" }, "WebDrive-Startup-boot", "--mount"),
-                (new[] { "--setjobschedule", "--job", "nightly", "--jobid", "job-0002" }, "WebDrive-Job-job-0002", "--job 'nightly'") })
+                (new[] { "--setconnectatstartup", "--sitename", "boot", "--username", "Test User" }, "WebDrive-Startup-boot", "--mount"),
+                (new[] { "--setjobschedule", "--job", "nightly", "--jobid", "job-0002", "--username", "Test User" }, "WebDrive-Job-job-0002", "--job 'nightly'") })
             {
                 string[] With(string action) => args.Take(1).Append(action).Concat(args.Skip(1)).ToArray();
 
                 Assert.Contains("successfully been created", Run(null, With("on")).Out);
                 Assert.Contains(command, File.ReadAllText(tasks));
+                Assert.Contains("\"user\": \"Test User\"", File.ReadAllText(tasks));
                 Assert.Contains("Task To Run", Run(null, With("query")).Out);
                 Assert.Contains("successfully deleted", Run(null, With("off")).Out);
                 Assert.DoesNotContain(task, File.ReadAllText(tasks));

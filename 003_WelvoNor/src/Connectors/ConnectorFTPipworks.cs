@@ -60,12 +60,12 @@ namespace WelvoNor.Connectors
 
 			client.Passive = siteParams.FtpPassive;
 
-			string url = siteParams.ServerUrl.StartsWith("ftp:") ? siteParams.ServerUrl : "sftp://" + siteParams.ServerUrl;
+			string url = siteParams.ServerUrl.StartsWith("ftp:") ? siteParams.ServerUrl : "ftp://" + siteParams.ServerUrl;
 
-			// A value containing "::" (an IPv6 form) is passed unparsed as the host.
+			// A value containing "::" (an IPv6 form) is passed unparsed as the host, without its scheme.
 			if (url.Contains("::"))
             {
-				client.RemoteHost = url;
+				client.RemoteHost = url.Substring(url.StartsWith("ftp://") ? "ftp://".Length : "ftp:".Length);
 			}
 			else
             {
@@ -97,9 +97,12 @@ namespace WelvoNor.Connectors
 			if (siteParams.FtpSSLMode == FtpSSLMode.sslImplicit)
 			{
 				client.SSLStartMode = FtpSSLStartModes.sslImplicit;
-				// Implicit TLS forces port 990, but an enabled explicit port set below still
-				// overrides it.
-				client.RemotePort = 990;
+				// Implicit TLS uses port 990 in place of the standard port 21 only, so a URL port is
+				// kept, and an enabled explicit port set below still overrides it.
+				if (client.RemotePort == 21)
+				{
+					client.RemotePort = 990;
+				}
 			}
 			else if (siteParams.FtpSSLMode == FtpSSLMode.sslExplicit)
 			{
@@ -262,6 +265,9 @@ namespace WelvoNor.Connectors
 				}
 			}
 
+			dirListEventArgs.FileInfo.LastAccessTime = dirListEventArgs.FileInfo.LastModifiedTime;
+			dirListEventArgs.FileInfo.FileLength = e.FileSize;
+
 			if (isSymbolicLink)
 			{
 				// Symlinks are held back and resolved after the listing finishes, because
@@ -270,9 +276,6 @@ namespace WelvoNor.Connectors
 				SymLinks.Add(dirListEventArgs.Clone());
 				return;
 			}
-
-			dirListEventArgs.FileInfo.LastAccessTime = dirListEventArgs.FileInfo.LastModifiedTime;
-			dirListEventArgs.FileInfo.FileLength = e.FileSize;
 
 			Log.Verbose($"    list: '{e.DirEntry}' File: '{e.FileName}' Modified: {dirListEventArgs.FileInfo.LastModifiedTime} e.FileTime: {e.FileTime} Created: {dirListEventArgs.FileInfo.CreationTime}");
 

@@ -86,7 +86,7 @@ namespace WelvoNor.Connectors
             // fix for ipworks exceptions caused by paths with colons, such as in resolves paths
             if (Url.Contains("::"))
             {
-                client.SSHHost = Url;
+                client.SSHHost = Url.Substring(Url.StartsWith("sftp://") ? "sftp://".Length : "sftp:".Length);
             }
             else
             {

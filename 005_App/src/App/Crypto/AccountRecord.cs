@@ -160,11 +160,27 @@ namespace App.Crypto {
         }
 
         /// <summary>
-        /// This is a shallow copy: the ten TextBuffer references are carried over unchanged. Use
-        /// CopyFrom when the target must keep its own buffers.
+        /// The ten text buffers are copied, so the clone does not share them with this record.
         /// </summary>
         public virtual object Clone() {
-            return MemberwiseClone();
+            AccountRecord copy = (AccountRecord)MemberwiseClone();
+            copy._firstLabel = CopyBuffer(_firstLabel);
+            copy._lastLabel = CopyBuffer(_lastLabel);
+            copy._middleLabel = CopyBuffer(_middleLabel);
+            copy._shortLabel = CopyBuffer(_shortLabel);
+            copy._longLabel = CopyBuffer(_longLabel);
+            copy._codeLabel = CopyBuffer(_codeLabel);
+            copy._altLabel = CopyBuffer(_altLabel);
+            copy._keyLabel = CopyBuffer(_keyLabel);
+            copy._groupLabel = CopyBuffer(_groupLabel);
+            copy._ownerLabel = CopyBuffer(_ownerLabel);
+            return copy;
+        }
+
+        private static TextBuffer CopyBuffer(TextBuffer source) {
+            TextBuffer buffer = new TextBuffer();
+            buffer.Set(source.ToText());
+            return buffer;
         }
 
         /// <summary>

@@ -240,11 +240,33 @@ namespace App.Crypto {
         }
 
         /// <summary>
-        /// MemberwiseClone copies the buffer references rather than their text. Use CopyFrom when
-        /// independent buffers are required.
+        /// The text buffers are copied, so the clone does not share them with this record.
         /// </summary>
         public virtual object Clone() {
-            return MemberwiseClone();
+            ContactRecord copy = (ContactRecord)MemberwiseClone();
+            copy._givenName = CopyBuffer(_givenName);
+            copy._familyName = CopyBuffer(_familyName);
+            copy._middleName = CopyBuffer(_middleName);
+            copy._nickName = CopyBuffer(_nickName);
+            copy._prefixName = CopyBuffer(_prefixName);
+            copy._suffixName = CopyBuffer(_suffixName);
+            copy._companyName = CopyBuffer(_companyName);
+            copy._departmentName = CopyBuffer(_departmentName);
+            copy._jobTitle = CopyBuffer(_jobTitle);
+            copy._workEmail = CopyBuffer(_workEmail);
+            copy._homePhone = CopyBuffer(_homePhone);
+            copy._workPhone = CopyBuffer(_workPhone);
+            copy._mobilePhone = CopyBuffer(_mobilePhone);
+            copy._faxNumber = CopyBuffer(_faxNumber);
+            copy._websiteUrl = CopyBuffer(_websiteUrl);
+            copy._birthdayText = CopyBuffer(_birthdayText);
+            return copy;
+        }
+
+        private static TextBuffer CopyBuffer(TextBuffer source) {
+            TextBuffer buffer = new TextBuffer();
+            buffer.Set(source.ToText());
+            return buffer;
         }
 
         /// <summary>

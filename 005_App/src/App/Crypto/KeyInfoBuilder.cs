@@ -123,7 +123,7 @@ namespace App.Crypto
 				string myAlgorithm = navigator.GetAttribute("Algorithm");
 
 				TextBuffer transformName = new TextBuffer();
-				MapTransformNameToUri(myAlgorithm, transformName);
+				MapTransformUriToName(myAlgorithm, transformName);
 
 				if (TransformAlgorithms.Length() > 0)
 					TransformAlgorithms.Append(",");

@@ -333,17 +333,45 @@ namespace App.Crypto {
 		}
 
 		/// <summary>
-		/// The clone shares the TextBuffer objects with this instance, so text set on one shows up
-		/// on the other. Use CopyFrom when the two need independent values.
+		/// The text buffers are copied, so the clone does not share them with this instance.
 		/// </summary>
 		virtual public System.Object Clone()
 		{
-			return MemberwiseClone();
+			ObjectMetadata copy = (ObjectMetadata) MemberwiseClone();
+			copy.identifier = CopyBuffer(identifier);
+			copy.displayName = CopyBuffer(displayName);
+			copy.location = CopyBuffer(location);
+			copy.description = CopyBuffer(description);
+			copy.kind = CopyBuffer(kind);
+			copy.ownerId = CopyBuffer(ownerId);
+			copy.ownerName = CopyBuffer(ownerName);
+			copy.contentType = CopyBuffer(contentType);
+			copy.checksum = CopyBuffer(checksum);
+			copy.revision = CopyBuffer(revision);
+			copy.hash = CopyBuffer(hash);
+			copy.tag = CopyBuffer(tag);
+			copy.sharing = CopyBuffer(sharing);
+			copy.url = CopyBuffer(url);
+			copy.parent = CopyBuffer(parent);
+			copy.label = CopyBuffer(label);
+			copy.category = CopyBuffer(category);
+			copy.extension = CopyBuffer(extension);
+			copy.format = CopyBuffer(format);
+			copy.encoding = CopyBuffer(encoding);
+			copy.comment = CopyBuffer(comment);
+			return copy;
+		}
+
+		private static TextBuffer CopyBuffer(TextBuffer source)
+		{
+			TextBuffer copy = new TextBuffer();
+			copy.SetValue(source.GetValue());
+			return copy;
 		}
 
 		/// <summary>
 		/// Copies each value through its getter and setter into this instance's own buffers.
-		/// Afterwards the two objects do not share text storage, unlike with Clone. Every field
+		/// Afterwards the two objects do not share text storage, as with Clone. Every field
 		/// must appear here, and a field left out keeps its old value.
 		/// </summary>
 		public void CopyFrom(ObjectMetadata source)

@@ -72,12 +72,17 @@ namespace App.Crypto {
         }
 
         /// <summary>
-        /// MemberwiseClone shares the TextBuffer fields with the original, so changing the name,
-        /// checksum or upload id on a clone also changes them on the original; offset and the
-        /// last-part flag are copied.
+        /// The text buffers are copied, so the clone does not share them with this part.
         /// </summary>
         public object Clone() {
-            return this.MemberwiseClone();
+            PartInfo2 copy = (PartInfo2) this.MemberwiseClone();
+            copy.name = new TextBuffer();
+            copy.name.SetValue(this.name.GetValue());
+            copy.checksum = new TextBuffer();
+            copy.checksum.SetValue(this.checksum.GetValue());
+            copy.uploadId = new TextBuffer();
+            copy.uploadId.SetValue(this.uploadId.GetValue());
+            return copy;
         }
     }
 }

@@ -49,12 +49,16 @@ namespace App.Crypto
             second.SetLong(value);
         }
         /// <summary>
-        /// This is a shallow copy, so the clone shares both TextBuffer instances with the original
-        /// and edits to one show in the other.
+        /// The text buffers are copied, so the clone does not share them with this pair.
         /// </summary>
         public virtual object Clone()
         {
-            return MemberwiseClone();
+            StringPair copy = (StringPair)MemberwiseClone();
+            copy.first = new TextBuffer();
+            copy.first.Set(first.ToText());
+            copy.second = new TextBuffer();
+            copy.second.Set(second.ToText());
+            return copy;
         }
         internal void AppendToSecond(string value)
         {

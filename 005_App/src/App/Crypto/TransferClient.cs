@@ -933,15 +933,16 @@ namespace App.Crypto
 		/// Runs one operation at a time. CheckIdle throws 143 if another action is in progress. The
 		/// action code is stored before PrepareProvider and before the provider call, because
 		/// ReportDirListing only accepts entries while the code is 7. The finally block puts it
-		/// back to 0 even when the provider call throws, so the client is idle again afterwards.
+		/// back to 0 even when PrepareProvider or the provider call throws, so the client is idle
+		/// again afterwards.
 		/// </summary>
 		private void RunAction(int action, string argument)
 		{
 			this.CheckIdle();
 			this.currentAction = action;
-			this.PrepareProvider();
 			try
 			{
+				this.PrepareProvider();
 				switch (this.currentAction)
 				{
 				case 1:

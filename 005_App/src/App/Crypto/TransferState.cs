@@ -33,8 +33,7 @@ namespace App.Crypto {
 		}
 
 		/// <summary>
-		/// Clears the values but keeps the same TextBuffer objects, so a Clone taken earlier still
-		/// shares them.
+		/// Clears the values but keeps the same TextBuffer objects.
 		/// </summary>
 		public void Reset()
 		{
@@ -181,13 +180,28 @@ namespace App.Crypto {
 		}
 
 		/// <summary>
-		/// MemberwiseClone copies references, so the copy shares every TextBuffer with this
-		/// instance. A SetPath or similar call on either one changes the text both see, while the
-		/// numeric fields are copied separately.
+		/// The text buffers are copied, so the clone does not share them with this instance.
 		/// </summary>
 		virtual public System.Object Clone()
 		{
-			return MemberwiseClone();
+			TransferState copy = (TransferState) MemberwiseClone();
+			copy.path = CopyBuffer(path);
+			copy.name = CopyBuffer(name);
+			copy.prefix = CopyBuffer(prefix);
+			copy.etag = CopyBuffer(etag);
+			copy.owner = CopyBuffer(owner);
+			copy.contentType = CopyBuffer(contentType);
+			copy.version = CopyBuffer(version);
+			copy.checksum = CopyBuffer(checksum);
+			copy.error = CopyBuffer(error);
+			return copy;
+		}
+
+		private static TextBuffer CopyBuffer(TextBuffer source)
+		{
+			TextBuffer copy = new TextBuffer();
+			copy.SetValue(source.GetValue());
+			return copy;
 		}
 	}
 }

@@ -1456,12 +1456,24 @@ namespace App.Crypto
 
     public virtual object Clone()
     {
-      return this.MemberwiseClone();
+      FileStatus copy = (FileStatus)this.MemberwiseClone();
+      copy.group = new TextBuffer();
+      copy.group.Set(group.ToText());
+      copy.pathSuffix = new TextBuffer();
+      copy.pathSuffix.Set(pathSuffix.ToText());
+      copy.owner = new TextBuffer();
+      copy.owner.Set(owner.ToText());
+      copy.fullPath = new TextBuffer();
+      copy.fullPath.Set(fullPath.ToText());
+      copy.permission = new TextBuffer();
+      copy.permission.Set(permission.ToText());
+      copy.symlink = new TextBuffer();
+      copy.symlink.Set(symlink.ToText());
+      return copy;
     }
 
     /// <summary>
-    /// Copies every field one by one, so the text buffers are not shared as they would be with
-    /// Clone.
+    /// Copies every field one by one, so the text buffers are not shared, as with Clone.
     /// </summary>
     public void CopyFrom(FileStatus other)
     {
